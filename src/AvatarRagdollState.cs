@@ -1,0 +1,31 @@
+using TelraRio.Network;
+
+/// <summary>
+/// Ragdoll wake-up request; newer only for the same Id with a higher Increment.
+/// </summary>
+public class AvatarRagdollState : NStateEntity, IActualizable
+{
+    public bool WakeUp;
+    public bool Instantly;
+
+    public bool IsComparableWith(IActualizable other)
+    {
+        AvatarRagdollState syncInfo = other as AvatarRagdollState;
+
+        return syncInfo != null
+            && this.Id == syncInfo.Id;
+    }
+
+    public bool IsMoreActualThan(IActualizable other)
+    {
+        if (!IsComparableWith(other))
+        {
+            return false;
+        }
+
+        AvatarRagdollState syncInfo = other as AvatarRagdollState;
+
+        return syncInfo != null
+            && this.Increment > syncInfo.Increment;
+    }
+}

@@ -1,0 +1,15 @@
+using TelraRio.Character;
+using TelraRio.Weapon;
+
+namespace TelraRio.Network
+{
+  /// <summary>
+  /// One melee strike by its owner, with attack phase and weapon type.
+  /// </summary>
+  public class MeleeHitState : IEncodable
+  {
+    public int OwnerId;
+    public CharacterController.MeleeAttackState MeleeAttackState;
+    public MeleeWeapon.MeleeWeaponType MeleeWeaponType;
+  }
+}

@@ -1,0 +1,9 @@
+namespace TelraRio.Network
+{
+    /// <summary>
+    /// Uses the base spawn priority behaviour unchanged.
+    /// </summary>
+    public class NPCSpawnPriorityController : SpawnMessagePriorityController
+    { 
+    }
+}

@@ -1,0 +1,23 @@
+using Assets.Network.DataServer;
+using UnityEngine;
+using UnityEngine.UI;
+
+
+/// <summary>
+/// Empty component with no behaviour yet.
+/// </summary>
+public class UnboxPanel : MonoBehaviour
+{
+
+    // Use this for initialization
+    void Start()
+    {
+
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+
+    }
+}
