@@ -45,7 +45,7 @@ public class AvatarRagdollStateProcessor : NStateProcessor<AvatarRagdollState>
             return;
         }
 
-        this.ActionTimer = this.ActionTime;
+        this.ActionTimer = ActionTime;
 
         if (!this.remoteController.Player.InteractVehicleStatus.Equals(PlayerInteractVehicleStatus.OutVehicle))
         {

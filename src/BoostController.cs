@@ -1,4 +1,3 @@
-using TelraRio.Extras;
 using TelraRio.GlobalComponent;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using Assets.Network.DataServer;
 using TelraRio.Character.Stats;
-using TelraRio.Network.DataServer;
-using TelraRio.Network.UI.NetworkStoreUI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

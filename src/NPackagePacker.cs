@@ -2,11 +2,9 @@ using TelraRio;
 using System;
 using System.Collections.Generic;
 using Assets.Network;
-using TelraRio.Digest;
 using TelraRio.GlobalComponent;
 using TelraRio.Network;
 using TelraRio.Network.NState;
-using TelraRio.Statistics;
 using UnityEngine;
 
 /// <summary>

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using TelraRio.Network;
 using TelraRio.Network.NState;
-using TelraRio.Statistics;
 using UnityEngine;
 using Math = TelraRio.Character.Utils.Math;
 

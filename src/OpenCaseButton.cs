@@ -1,6 +1,5 @@
 using Assets.Network.DataServer;
 using TelraRio.GlobalComponent;
-using TelraRio.Network.DataServer;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,14 +1,7 @@
-using TelraRio.Character.Characteristics;
-using TelraRio.Digest;
-using TelraRio.Effects;
 using System;
-using TelraRio.Courier.Game.Digest;
 using TelraRio.GlobalComponent;
-using TelraRio.Interactive;
 using TelraRio.Network;
 using TelraRio.Network.NState;
-using TelraRio.Player;
-using TelraRio.Statistics;
 using UnityEngine;
 using Math = TelraRio.Character.Utils.Math;
 using Object = UnityEngine.Object;

@@ -1,6 +1,6 @@
 using Assets.Network.BitUtils;
 using TelraRio.Enemy;
-using TelraRio.Enemy.BaseNPC;
+using static TelraRio.Enemy.BaseNPC;
 using TelraRio.Network;
 using TelraRio.Network.Shooting;
 using Network.BitUtils;

@@ -1,22 +1,15 @@
 using UnityEngine;
 using TelraRio.Character.CharacterController;
-using Coffee;
-using TelraRio.Component;
-using TelraRio.Configs;
 using TelraRio.GlobalComponent;
-using TelraRio.Menu.Tutorial;
-using TelraRio.UI.Marks;
 using System.Collections.Generic;
 using System;
 using System.Collections;
 using System.Linq;
-using TelraRio.UI.MiniMap;
 using TelraRio.Vehicle;
 using TelraRio.Network.NState;
 using TelraRio.Network;
 using TelraRio.Network.Shooting;
 using Network;
-using Assets.Scripts.Network;
 using Assets.Network;
 using ClientManager = TelraRio.Network.ClientManager;
 

@@ -1,6 +1,5 @@
 using System;
 using TelraRio.Enemy;
-using Shared.MessagePriorityControllers;
 using UnityEngine;
 
 /// <summary>

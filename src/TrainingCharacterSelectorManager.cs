@@ -1,6 +1,5 @@
 using TelraRio.GlobalComponent;
 using TelraRio.Network.CharacterSelectSystem;
-using TelraRio.UI;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;

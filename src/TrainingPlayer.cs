@@ -1,4 +1,3 @@
-using HitReactionSystem;
 using TelraRio.Character.CharacterController;
 using TelraRio.MiniMap;
 using TelraRio.Network.NState;

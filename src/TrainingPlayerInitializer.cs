@@ -1,4 +1,3 @@
-using Assets.Scripts.Character.CharacterController.AbstractClasses;
 using TelraRio.Character;
 using TelraRio.Character.CharacterController;
 using TelraRio.GlobalComponent;

@@ -1,8 +1,6 @@
-using HitReactionSystem;
 using TelraRio.Character.CharacterController;
 using TelraRio.Character.Utils;
 using TelraRio.Enemy;
-using TelraRio.Extras;
 using TelraRio.GlobalComponent;
 using TelraRio.Weapon;
 using UnityEngine;

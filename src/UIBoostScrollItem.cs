@@ -1,6 +1,5 @@
 using TelraRio;
 using TelraRio.Network;
-using TelraRio.Network.DataServer;
 using UnityEngine;
 using UnityEngine.UI;
 

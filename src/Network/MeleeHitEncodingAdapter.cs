@@ -2,7 +2,7 @@ using Assets.Network.BitUtils;
 using TelraRio.Character;
 using TelraRio.Network;
 using TelraRio.Network.NState;
-using TelraRio.Weapon.MeleeWeapon;
+using static TelraRio.Weapon.MeleeWeapon;
 
 namespace Network
 {
@@ -37,7 +37,7 @@ namespace Network
             MeleeHitState state = new MeleeHitState()
                 {
                     OwnerId = IdManager.ReadId(buffer),
-                    MeleeAttackState = (CharacterController.MeleeAttackState)buffer.ReadInt(bits: 6, min: 0, max: (1 << 6) - 1),
+                    MeleeAttackState = (TelraRio.Character.CharacterController.MeleeAttackState)buffer.ReadInt(bits: 6, min: 0, max: (1 << 6) - 1),
                     MeleeWeaponType = (MeleeWeaponType)buffer.ReadInt(bits: 3, min: 0, max: (1 << 3) - 1)
                 };
 
@@ -54,7 +54,7 @@ namespace Network
             MeleeHitState state = new MeleeHitState()
                 {
                     OwnerId = 0,
-                    MeleeAttackState = CharacterController.MeleeAttackState.DoubleArmHit1,
+                    MeleeAttackState = TelraRio.Character.CharacterController.MeleeAttackState.DoubleArmHit1,
                     MeleeWeaponType = MeleeWeaponType.Hand
                 };
 

@@ -1,12 +1,9 @@
 using System;
 using Assets.Network.BitUtils;
-using Assets.Scripts.Network;
 using TelraRio.Character;
 using TelraRio.Enemy;
 using TelraRio.Network;
-using TelraRio.Network.Util;
 using TelraRio.Weapon;
-using TelraRio.Weapon.Ranged;
 using UnityEngine;
 using CharacterController = TelraRio.Character.CharacterController;
 

@@ -454,8 +454,8 @@ namespace Assets.Network
 			}
 			else
 			{
-				ClientManager.Instance.SubscribeToMessageActionFromServer(this.StatisticStateState, typeof(StatisticState), isResponceMessage: true);
-                ClientManager.Instance.SubscribeToMessageActionFromServer(this.RecieveFragState, typeof(FragState), isResponceMessage: true);
+				ClientManager.Instance.SubscribeToMessageActionFromServer(this.StatisticStateState, typeof(StatisticState), rewrite: true);
+                ClientManager.Instance.SubscribeToMessageActionFromServer(this.RecieveFragState, typeof(FragState), rewrite: true);
             }
 
 			UpdateUi();

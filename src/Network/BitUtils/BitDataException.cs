@@ -2,7 +2,7 @@ using System;
 
 namespace Network.BitUtils
 {
-    class BitDataException : Exception
+    public class BitDataException : Exception
     {
         public BitDataException(string message) : base(message) { }
 

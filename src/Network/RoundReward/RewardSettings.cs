@@ -1,9 +1,3 @@
-using Network.RoundReward.Frags;
-using Network.RoundReward.HeadshotScript;
-using Network.RoundReward.KdrScript;
-using Network.RoundReward.GrenadeKill;
-using Network.RoundReward.FirstPlace;
-using Network.RoundReward.PickUp;
 using UnityEngine;
 using UnityEngine.Serialization;
 

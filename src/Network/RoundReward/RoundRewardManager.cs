@@ -5,12 +5,6 @@ using System.Linq;
 using Assets.Network.DataServer;
 using TelraRio.GlobalComponent;
 using TelraRio.Network;
-using Network.RoundReward.FirstPlace;
-using Network.RoundReward.Frags;
-using Network.RoundReward.GrenadeKill;
-using Network.RoundReward.HeadshotScript;
-using Network.RoundReward.KdrScript;
-using Network.RoundReward.PickUp;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -81,7 +81,7 @@ namespace TelraRio.Network
             ;
 
             state.Id = IdManager.ReadId(buffer);
-            state.Input.MoveInput = buffer.ReadVector2(3, -1f, 1f, EncodeAngleAxis.XY);
+            state.Input.MoveInput = buffer.ReadVector2(3, -1f, 1f, EncodeAngleAxis.XY, true);
             state.Input.LookPos = buffer.ReadVector3(6, -1f, 1f, EncodeAngleAxis.XYZ, false);
             state.Position = EncodingHelperManager.Instance.ReadPosition(buffer, 0.05f);
             state.Rotation = buffer.ReadQuaternionWithAngle(2f, EncodeAngleAxis.XYZ);

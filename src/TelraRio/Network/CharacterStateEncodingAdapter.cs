@@ -63,7 +63,7 @@ namespace TelraRio.Network
             ;
 
             state.Id = IdManager.ReadId(buffer);
-            state.Input.MoveInput = buffer.ReadVector2(3, -1f, 1f, EncodeAngleAxis.XY);
+            state.Input.MoveInput = buffer.ReadVector2(3, -1f, 1f, EncodeAngleAxis.XY, true);
             state.Input.LookPos = buffer.ReadVector3(6, -1f, 1f, EncodeAngleAxis.XYZ, false);
 
             state.MovingInput = buffer.ReadEnum<AvatarMovingInput>();

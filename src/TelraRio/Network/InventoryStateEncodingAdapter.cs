@@ -24,7 +24,7 @@ namespace TelraRio.Network
         {
             var state = (InventoryState) encodable;
             
-            buffer.WriteByte(state.Id);
+            buffer.WriteByte((byte)state.Id);
             
             buffer.WriteInt(state.PistolItemInfo.ItemId, bits: 8, min: 0, max: 255);
             // The count is clamped before writing so it fits the 0..50 range of the 6-bit field.

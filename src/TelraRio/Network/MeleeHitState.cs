@@ -9,7 +9,7 @@ namespace TelraRio.Network
   public class MeleeHitState : IEncodable
   {
     public int OwnerId;
-    public CharacterController.MeleeAttackState MeleeAttackState;
+    public Character.CharacterController.MeleeAttackState MeleeAttackState;
     public MeleeWeapon.MeleeWeaponType MeleeWeaponType;
   }
 }

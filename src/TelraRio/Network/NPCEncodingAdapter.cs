@@ -1,6 +1,6 @@
 using Assets.Network.BitUtils;
 using TelraRio.Enemy;
-using TelraRio.Enemy.BaseNPC;
+using static TelraRio.Enemy.BaseNPC;
 using TelraRio.Network.Shooting;
 using Network.BitUtils;
 using UnityEngine;
@@ -42,7 +42,7 @@ namespace TelraRio.Network
             buffer.WriteInt(state.Increment, bits: 8, min: 0, max: 255);
             // The type is sent in 3 bits with range -1..4, so 8 codes cover 6 values.
             buffer.WriteInt((int)state.Input.ControllerType, bits: 3, min: -1, max: 4);
-            // This bit is always written as false. ReadFrom below does not read it.
+            // This bit is always written as false; ReadFrom skips it.
             buffer.WriteBool(false);
 
             // Only Simple, Smart and Pedestrian controllers write an extra move bit; other types
@@ -79,15 +79,13 @@ namespace TelraRio.Network
             // The increment is read with ReadFloat, while WriteTo writes it with WriteInt.
             state.Increment = (byte) buffer.ReadFloat(bits: 8, min: 0, max: 255, false);
             NPCControllerType controllerType = (NPCControllerType) buffer.ReadInt(bits: 3, min: -1, max: 4);
-            
+            buffer.ReadBool();
           
 
-            // The set of types that reads input here is not the same as the set that writes it in
-            // WriteTo.
             switch (controllerType)
             {
-                case NPCControllerType.None:
                 case NPCControllerType.Simple:
+                case NPCControllerType.Smart:
                 case NPCControllerType.Pedestrian:
                     state.Input = SimpleRead(buffer, state);
                     break;

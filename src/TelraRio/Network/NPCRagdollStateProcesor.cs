@@ -3,7 +3,6 @@ using LiteNetLib.Utils ;
 using TelraRio.Enemy;
 using TelraRio.GlobalComponent;
 using TelraRio.Network.NState;
-using TelraRio.UI ;
 using UnityEngine ;
 
 namespace TelraRio.Network

@@ -1,8 +1,6 @@
 using Assets.Network.BitUtils;
 using TelraRio.Network.Shooting;
 using Network.BitUtils;
-using TelraRio.Player;
-using TelraRio.Player.FSM;
 using UnityEngine;
 
 namespace TelraRio.Network

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TelraRio.Character;
-using TelraRio.Courier.Character;
 using TelraRio.GlobalComponent;
 using TelraRio.PickUps;
 

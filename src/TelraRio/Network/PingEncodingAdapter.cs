@@ -1,6 +1,5 @@
 using Assets.Network.BitUtils;
 using TelraRio.Network.NState;
-using RoomNetworking;
 
 namespace TelraRio.Network
 {

@@ -1,6 +1,5 @@
 using System;
 using Assets.Network.BitUtils;
-using RoomNetworking;
 
 namespace TelraRio.Network
 {

@@ -1,4 +1,3 @@
-using Shared.MessagePriorityControllers;
 using UnityEngine;
 
 namespace TelraRio.Network

@@ -358,7 +358,7 @@ namespace Assets.Network.BitUtils
         }
 
         public static float ReadFloat(ExpandableBitArray src, ref int offset, int precisionBits,
-                            float minValue, float maxValue, bool isRoundNull = false)
+                            float minValue, float maxValue, bool clamped = false)
         {
             long decoded = 0;
 
@@ -380,7 +380,7 @@ namespace Assets.Network.BitUtils
             // it.
             float result = valuePrecision + Mathf.Min(minValue, maxValue);
 
-            if (isRoundNull)
+            if (clamped)
             {
                 // Snaps values closer to zero than one step to exactly 0, hiding quantization
                 // noise around zero.

@@ -140,34 +140,34 @@ namespace Assets.Network.BitUtils
             BitArrayIO.WriteUInt(buff, ref offset, value);
         }
 
-        public void WriteInt(int value, int precisionBits, int minValue, int maxValue)
+        public void WriteInt(int value, int bits, int min, int max)
         {
-            BitArrayIO.WriteInt(buff, ref offset, value, precisionBits, minValue, maxValue);
+            BitArrayIO.WriteInt(buff, ref offset, value, bits, min, max);
         }
 
-        public void WriteInt(int value, int minValue, int valueCount)
+        public void WriteInt(int value, int min, int valueCount)
         {
-            BitArrayIO.WriteInt(buff, ref offset, value, minValue, valueCount);
+            BitArrayIO.WriteInt(buff, ref offset, value, min, valueCount);
         }
 
-        public void WriteInt(int value, int precisionBits)
+        public void WriteInt(int value, int bits)
         {
-            BitArrayIO.WriteInt(buff, ref offset, value, precisionBits);
+            BitArrayIO.WriteInt(buff, ref offset, value, bits);
         }
 
-        public int ReadInt(int precisionBits, int minValue, int maxValue)
+        public int ReadInt(int bits, int min, int max)
         {
-            return BitArrayIO.ReadInt(buff, ref offset, precisionBits, minValue, maxValue);
+            return BitArrayIO.ReadInt(buff, ref offset, bits, min, max);
         }
 
-        public int ReadInt(int precisionBits)
+        public int ReadInt(int bits)
         {
-            return BitArrayIO.ReadInt(buff, ref offset, precisionBits);
+            return BitArrayIO.ReadInt(buff, ref offset, bits);
         }
 
-        public int ReadInt(int minValue, int valueCount)
+        public int ReadInt(int min, int valueCount)
         {
-            return BitArrayIO.ReadInt(buff, ref offset, minValue, valueCount);
+            return BitArrayIO.ReadInt(buff, ref offset, min, valueCount);
         }
 
         public void WriteBool(bool value)
@@ -180,81 +180,81 @@ namespace Assets.Network.BitUtils
             return BitArrayIO.ReadBool(buff, ref offset);
         }
 
-        public void WriteFloat(float value, int precisionBits, float minValue, float maxValue)
+        public void WriteFloat(float value, int bits, float min, float max)
         {
-            BitArrayIO.WriteFloat(buff, ref offset, value, precisionBits, minValue, maxValue);
+            BitArrayIO.WriteFloat(buff, ref offset, value, bits, min, max);
         }
 
-        public float ReadFloat(int precisionBits, float minValue, float maxValue, bool isRoundNull = false)
+        public float ReadFloat(int bits, float min, float max, bool relative = false)
         {
-            return BitArrayIO.ReadFloat(buff, ref offset, precisionBits, minValue, maxValue, isRoundNull);
+            return BitArrayIO.ReadFloat(buff, ref offset, bits, min, max, relative);
         }
 
-        public void WriteVector3(Vector3 value, int precisionBits, float minValue, float maxValue,
-            EncodeAngleAxis encodeAxis = EncodeAngleAxis.XYZ)
+        public void WriteVector3(Vector3 value, int bits, float min, float max,
+            EncodeAngleAxis axis = EncodeAngleAxis.XYZ)
         {
-            BitArrayIO.WriteVector3(buff, ref offset, value, precisionBits, minValue, maxValue, encodeAxis);
+            BitArrayIO.WriteVector3(buff, ref offset, value, bits, min, max, axis);
         }
 
-        public Vector3 ReadVector3(int precisionBits, float minValue, float maxValue,
-            EncodeAngleAxis encodeAxis = EncodeAngleAxis.XYZ, bool isRoundNull = false)
+        public Vector3 ReadVector3(int bits, float min, float max,
+            EncodeAngleAxis axis = EncodeAngleAxis.XYZ, bool relative = false)
         {
-            return BitArrayIO.ReadVector3(buff, ref offset, precisionBits, minValue, maxValue, encodeAxis, isRoundNull);
+            return BitArrayIO.ReadVector3(buff, ref offset, bits, min, max, axis, relative);
         }
 
-        public Vector2 ReadVector2(int precisionBits, float minValue, float maxValue,
-            EncodeAngleAxis encodeAxis = EncodeAngleAxis.XY, bool isRoundNull = false)
+        public Vector2 ReadVector2(int bits, float min, float max,
+            EncodeAngleAxis axis = EncodeAngleAxis.XY, bool relative = false)
         {
-            return BitArrayIO.ReadVector2(buff, ref offset, precisionBits, minValue, maxValue, encodeAxis, isRoundNull);
+            return BitArrayIO.ReadVector2(buff, ref offset, bits, min, max, axis, relative);
         }
 
-        public void WriteVector2(Vector2 value, int precisionBits, float minValue, float maxValue,
-            EncodeAngleAxis encodeAxis = EncodeAngleAxis.XY)
+        public void WriteVector2(Vector2 value, int bits, float min, float max,
+            EncodeAngleAxis axis = EncodeAngleAxis.XY)
         {
-            BitArrayIO.WriteVector2(buff, ref offset, value, precisionBits, minValue, maxValue, encodeAxis);
+            BitArrayIO.WriteVector2(buff, ref offset, value, bits, min, max, axis);
         }
 
-        public Quaternion ReadQuaternionWithAngle(float requiredPrecision,
-            EncodeAngleAxis encodeAxis = EncodeAngleAxis.XYZ)
+        public Quaternion ReadQuaternionWithAngle(float precision,
+            EncodeAngleAxis axis = EncodeAngleAxis.XYZ)
         {
-            return BitArrayIO.ReadQuaternionWithAngle(buff, ref offset, requiredPrecision, encodeAxis);
+            return BitArrayIO.ReadQuaternionWithAngle(buff, ref offset, precision, axis);
         }
 
-        public void WriteQuaternionWithAngle(Quaternion rotation, float requiredPrecision,
-            EncodeAngleAxis encodeAxis = EncodeAngleAxis.XYZ)
+        public void WriteQuaternionWithAngle(Quaternion rotation, float precision,
+            EncodeAngleAxis axis = EncodeAngleAxis.XYZ)
         {
-            BitArrayIO.WriteQuaternionWithAngle(buff, ref offset, rotation, requiredPrecision, encodeAxis);
+            BitArrayIO.WriteQuaternionWithAngle(buff, ref offset, rotation, precision, axis);
         }
 
-        public void WriteQuaternionWithBits(Quaternion rotation, int precisionBits,
-            EncodeAngleAxis encodeAxis = EncodeAngleAxis.XYZ)
+        public void WriteQuaternionWithBits(Quaternion rotation, int bits,
+            EncodeAngleAxis axis = EncodeAngleAxis.XYZ)
         {
-            BitArrayIO.WriteQuaternionWithBits(buff, ref offset, rotation, precisionBits, encodeAxis);
+            BitArrayIO.WriteQuaternionWithBits(buff, ref offset, rotation, bits, axis);
         }
 
-        public Quaternion ReadQuaternionWithBits(int precisionBits, EncodeAngleAxis encodeAxis = EncodeAngleAxis.XYZ)
+        public Quaternion ReadQuaternionWithBits(int bits, EncodeAngleAxis axis = EncodeAngleAxis.XYZ)
         {
-            return BitArrayIO.ReadQuaternionWithBits(buff, ref offset, precisionBits, encodeAxis);
+            return BitArrayIO.ReadQuaternionWithBits(buff, ref offset, bits, axis);
         }
 
-        public void WriteDirectionWithAngle(Vector3 data, float requiredPrecision)
+        public void WriteDirectionWithAngle(Vector3 data, float precision)
         {
-            BitArrayIO.WriteDirectionWithAngle(buff, ref offset, data, requiredPrecision);
+            BitArrayIO.WriteDirectionWithAngle(buff, ref offset, data, precision);
         }
 
-        public void WriteDirectionWithBits(Vector3 value, int precisionBits)
+        public void WriteDirectionWithBits(Vector3 value, int bits)
         {
-            BitArrayIO.WriteDirectionWithBits(buff, ref offset, value, precisionBits);
+            BitArrayIO.WriteDirectionWithBits(buff, ref offset, value, bits);
         }
 
-        public Vector3 ReadDirectionWithAngle(float requiredPrecision)
+        public Vector3 ReadDirectionWithAngle(float precision)
         {
-            return BitArrayIO.ReadDirectionWithAngle(buff, ref offset, requiredPrecision);
+            return BitArrayIO.ReadDirectionWithAngle(buff, ref offset, precision);
         }
 
-        public Vector3 ReadDirectionWithBits(int precisionBits)
+        public Vector3 ReadDirectionWithBits(int bits)
         {
-            return BitArrayIO.ReadDirectionWithBits(buff, ref offset, precisionBits);
+            return BitArrayIO.ReadDirectionWithBits(buff, ref offset, bits);
         }
 
         public void WriteEnum<T>(T enumValue) where T : struct, IConvertible

@@ -1,4 +1,3 @@
-using DelegateSupport;
 using TelraRio.Character;
 using TelraRio.Character.Stats;
 using TelraRio.GlobalComponent;

@@ -1,5 +1,4 @@
-using Assets.Network.DebugManager;
-using TelraRio.Assets.Scripts;
+using static Assets.Network.DebugManager;
 using TelraRio.Character;
 using TelraRio.Character.CharacterController;
 using TelraRio.GlobalComponent;

@@ -1,4 +1,3 @@
-using Assets.Scripts.Character;
 using TelraRio.Character;
 using TelraRio.Character.CharacterController;
 using TelraRio.Network;

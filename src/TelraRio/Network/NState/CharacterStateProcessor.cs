@@ -1,12 +1,11 @@
 using System ;
 using System.Collections.Generic ;
 using System.Linq ;
-using Assets.Network.DebugManager;
+using static Assets.Network.DebugManager;
 using LiteNetLib.Utils ;
 using TelraRio.Character;
 using TelraRio.GlobalComponent;
 using TelraRio.Network.NState;
-using TelraRio.UI;
 using TelraRio.Vehicle ;
 using TelraRio.Weapon;
 using UnityEngine ;
@@ -104,7 +103,7 @@ namespace TelraRio.Network.NState
 
 			// Entering a vehicle is acted on only while the player is on foot, so a repeated flag
 			// does not start a second transformation.
-			if ( input.GetInVehicle && remoteControllerCharacter.Player.InteractVehicleStatus.Equals( CharacterController.PlayerInteractVehicleStatus.OutVehicle ) ) {
+			if ( input.GetInVehicle && remoteControllerCharacter.Player.InteractVehicleStatus.Equals( Character.CharacterController.PlayerInteractVehicleStatus.OutVehicle ) ) {
 				remoteControllerCharacter.Reset() ;
 				transformer.ServerTransformation(TransformerStatus.Vehicle, () => {
 					VehiclePriorityController  priorityController          = transformer.InitedVehicle.GetComponent<VehiclePriorityController>() ;
@@ -120,7 +119,7 @@ namespace TelraRio.Network.NState
 					} ) ;
 				} ) ;
 			}
-			if ( input.GetOutVehicle && remoteControllerCharacter.Player.InteractVehicleStatus.Equals( CharacterController.PlayerInteractVehicleStatus.InVehicle ) ) {
+			if ( input.GetOutVehicle && remoteControllerCharacter.Player.InteractVehicleStatus.Equals( Character.CharacterController.PlayerInteractVehicleStatus.InVehicle ) ) {
 				transformer.ServerTransformation( TransformerStatus.Robot, null ) ;
 				// Inputs queued before the change are dropped so they are not replayed after it.
 				remoteControllerCharacter.InputsQueue.Clear() ;
@@ -291,7 +290,7 @@ namespace TelraRio.Network.NState
 					transform.rotation                      = LastState.Rotation ;
 					ClearSyncList() ;
 				}
-				if ( entity.IsDead && !remoteControllerCharacter.Player.IsDead && remoteControllerCharacter.Player.InteractVehicleStatus != CharacterController.PlayerInteractVehicleStatus.InVehicle && !remoteControllerCharacter.Player.TransformerController.TransformationInProgress ) {
+				if ( entity.IsDead && !remoteControllerCharacter.Player.IsDead && remoteControllerCharacter.Player.InteractVehicleStatus != Character.CharacterController.PlayerInteractVehicleStatus.InVehicle && !remoteControllerCharacter.Player.TransformerController.TransformationInProgress ) {
 					AvatarManager.Instance.DieOnClient( remoteControllerCharacter.Player ) ;
 				}
 				if ( entity.SwitchWeaponOnServer != 0 ) {
@@ -307,7 +306,7 @@ namespace TelraRio.Network.NState
 			}
 			// Only characters on foot take position correction. LastState is not updated while the
 			// character is in a vehicle.
-			if ( !remoteControllerCharacter.Player.InteractVehicleStatus.Equals( CharacterController.PlayerInteractVehicleStatus.OutVehicle ) ) {
+			if ( !remoteControllerCharacter.Player.InteractVehicleStatus.Equals( Character.CharacterController.PlayerInteractVehicleStatus.OutVehicle ) ) {
 				return ;
 			}
 			remoteControllerCharacter.RagdolledStatus = PLayerRagdollStatus.InstantlyWakeUp ;
@@ -446,7 +445,7 @@ namespace TelraRio.Network.NState
 			transform.position = newPosition ;
 			// After a full snap the navigation agent is warped as well. Otherwise the agent would
 			// keep its old position.
-			if ( remoteControllerCharacter.Player.InteractVehicleStatus == CharacterController.PlayerInteractVehicleStatus.OutVehicle && offsetBetweenPositions > PositionMaxError * Sizes && remoteControllerCharacter.Player.agent.enabled ) {
+			if ( remoteControllerCharacter.Player.InteractVehicleStatus == Character.CharacterController.PlayerInteractVehicleStatus.OutVehicle && offsetBetweenPositions > PositionMaxError * Sizes && remoteControllerCharacter.Player.agent.enabled ) {
 					remoteControllerCharacter.Player.agent.Warp( newPosition ) ;
 			}
 			transform.rotation *= compensateRotation ;

@@ -776,7 +776,7 @@ namespace TelraRio.Network.Shooting
                 var player = owner as Player;
 
                 // Player shooting trace point modification
-                if (player != null && player.InteractVehicleStatus == DriverVehicleStatus.None)
+                if (player != null && player.InteractVehicleStatus == PlayerInteractVehicleStatus.OutVehicle)
                 {
                     var weaponHoldPosition =
                         owner.transform.position + TargetManager.Instance.HumanoidWeaponHoldPosition;

@@ -5,7 +5,7 @@ using Network.BitUtils;
 using UnityEngine;
 using CharacterController = TelraRio.Character.CharacterController;
 
-namespace TelraRio.Network.TelraRio.Network
+namespace TelraRio.Network
 {
     /// <summary>
     /// Encodes a smart NPC's pose, controller input, attack state, look target and HP.

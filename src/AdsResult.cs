@@ -1,0 +1,9 @@
+/// <summary>
+/// How a rewarded ad ended; only Finished earns the reward.
+/// </summary>
+public enum AdsResult
+{
+    Finished,
+    Skipped,
+    Failed
+}

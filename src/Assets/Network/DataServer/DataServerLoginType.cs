@@ -1,0 +1,13 @@
+namespace Assets.Network.DataServer
+{
+    /// <summary>
+    /// Sent by name as the login "type".
+    /// </summary>
+    public enum DataServerLoginType
+    {
+        GooglePlay,
+        Token,
+        Tester,
+        Robot
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+using TelraRio.Character;
+
+[Serializable]
+public class CharacterStuffItem : StuffItemBase
+{
+    public CharacterType CharacterType;
+}

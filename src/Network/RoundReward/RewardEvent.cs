@@ -1,0 +1,11 @@
+namespace Network.RoundReward
+{
+    public enum RewardEvent
+    {
+        Frag,
+        Death,
+        Headshot,
+        GrenadeKill,
+        PickUp
+    }
+}

@@ -1,0 +1,11 @@
+namespace TelraRio.Character
+{
+    public enum AbilityList
+    {
+        AreaDamage,
+        Shield,
+        AreaDamegePerTime,
+        Turret,
+        SelfDestruction
+    }
+}

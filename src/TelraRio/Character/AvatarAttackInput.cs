@@ -1,0 +1,10 @@
+namespace TelraRio.Character
+{
+    public enum AvatarAttackInput
+    {
+        None,
+        Aim,
+        Attack,
+        Grenade
+    }
+}

@@ -1,0 +1,12 @@
+namespace TelraRio.Character
+{
+    public enum AvatarMovingInput
+    {
+        None,
+        Walk,
+        Sprint,
+        Jump,
+        ShootRope,
+        Ragdoll
+    }
+}

@@ -1,0 +1,10 @@
+namespace TelraRio.Character.CharacterController
+{
+    public enum PlayerInteractVehicleStatus
+    {
+        OutVehicle,
+        GetInVehicle,
+        InVehicle,
+        GetOutVehicle
+    }
+}

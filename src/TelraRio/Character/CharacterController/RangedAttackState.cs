@@ -1,0 +1,8 @@
+namespace TelraRio.Character.CharacterController
+{
+    public enum RangedAttackState
+    {
+        NoState,
+        HardRangedFireAndReload
+    }
+}

@@ -1,0 +1,10 @@
+namespace TelraRio.Character.Stats
+{
+    public enum LoginState
+    {
+        NotSet,
+        TryGooglePlay,
+        GooglePlay,
+        StaticToken
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelraRio.Enemy
+{
+    public enum RagdollState
+    {
+        Ragdolled
+    }
+}

@@ -1,0 +1,6 @@
+namespace TelraRio.GlobalComponent
+{
+    public class AbilityInventoryItemInfo : InventoryItemInfo
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace TelraRio.GlobalComponent
+{
+    public enum MessageType
+    {
+        Erorr
+    }
+}

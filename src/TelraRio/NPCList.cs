@@ -1,0 +1,7 @@
+namespace TelraRio
+{
+    public enum NPCList
+    {
+        None
+    }
+}

@@ -1,0 +1,9 @@
+namespace TelraRio.Network
+{
+    public enum RoundState
+    {
+        AboutToStart,
+        InProgress,
+        AboutToRestart
+    }
+}

@@ -1,0 +1,10 @@
+namespace TelraRio.Network.Shooting
+{
+    public enum TracerType
+    {
+        None,
+        SimpleBullet,
+        LongRedLaser,
+        Turret
+    }
+}

@@ -1,0 +1,8 @@
+namespace TelraRio.PickUps
+{
+    public enum PickupType
+    {
+        Money,
+        QuestItem
+    }
+}

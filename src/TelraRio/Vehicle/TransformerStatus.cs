@@ -1,0 +1,9 @@
+namespace TelraRio.Vehicle
+{
+    public enum TransformerStatus
+    {
+        Robot,
+        Character,
+        Vehicle
+    }
+}

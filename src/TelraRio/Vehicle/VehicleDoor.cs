@@ -1,0 +1,7 @@
+namespace TelraRio.Vehicle
+{
+    public enum VehicleDoor
+    {
+        LeftDoor
+    }
+}

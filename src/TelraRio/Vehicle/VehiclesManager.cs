@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using System.Linq;
+using TelraRio.GlobalComponent;
+using TelraRio.Network;
+using TelraRio.Network.Shooting;
+using UnityEngine;
+
+namespace TelraRio.Vehicle
+{
+    /// <summary>
+    /// Network ids of the vehicles in play, and spawning of vehicles announced by the server.
+    /// </summary>
+    public class VehiclesManager : MonoBehaviour
+    {
+        public enum VehicleControllerType
+        {
+            None,
+            Autopilot
+        }
+
+        public static VehiclesManager Instance;
+
+        public DrivableVehicle[] VehiclePrefabs = new DrivableVehicle[0];
+
+        private readonly Dictionary<ushort, DrivableVehicle> idToVehicle = new Dictionary<ushort, DrivableVehicle>();
+        private readonly Dictionary<DrivableVehicle, ushort> vehicleToId = new Dictionary<DrivableVehicle, ushort>();
+        private readonly Dictionary<ushort, VehicleClientStateProcessor> clientProcessors = new Dictionary<ushort, VehicleClientStateProcessor>();
+
+        private void Awake()
+        {
+            Instance = this;
+        }
+
+        /// <summary>
+        /// Gives a vehicle its network id until it goes back to the pool.
+        /// </summary>
+        public void RegisterVehicle(DrivableVehicle vehicle, ushort id)
+        {
+            idToVehicle[id] = vehicle;
+            vehicleToId[vehicle] = id;
+            PoolManager.Instance.AddBeforeReturnEvent(vehicle, poolingObject =>
+            {
+                idToVehicle.Remove(id);
+                vehicleToId.Remove(vehicle);
+            });
+
+            if (NetworkShootManager.Instance && vehicle.GetVehicleStatus())
+                vehicle.GetVehicleStatus().NetworkRegistration();
+        }
+
+        public ushort GetVehicleId(DrivableVehicle vehicle)
+        {
+            ushort id;
+            return vehicle && vehicleToId.TryGetValue(vehicle, out id) ? id : (ushort)0;
+        }
+
+        public DrivableVehicle GetVehicleById(ushort id)
+        {
+            DrivableVehicle vehicle;
+            idToVehicle.TryGetValue(id, out vehicle);
+            return vehicle;
+        }
+
+        public VehicleStateProcessor GetVehicleStateProcessorById(ushort id)
+        {
+            var vehicle = GetVehicleById(id);
+            return vehicle ? vehicle.GetComponent<VehicleStateProcessor>() : null;
+        }
+
+        public bool CheckVehicleUsage(ushort id)
+        {
+            return idToVehicle.ContainsKey(id);
+        }
+
+        public bool CheckVehicleUsage(DrivableVehicle vehicle)
+        {
+            return vehicle && vehicleToId.ContainsKey(vehicle);
+        }
+
+        public IEnumerable<DrivableVehicle> GetUsedVehicles()
+        {
+            return idToVehicle.Values;
+        }
+
+        public void RegisterVehicleClientProccesor(VehicleClientStateProcessor processor, ushort id)
+        {
+            clientProcessors[id] = processor;
+        }
+
+        public void UnregisterVehicleClientProccesor(ushort id)
+        {
+            clientProcessors.Remove(id);
+        }
+
+        /// <summary>
+        /// Client side: takes a vehicle of the given kind from the pool under the server's id.
+        /// </summary>
+        public VehicleSpawnStateProccesor VehicleSpawn(VehicleList type, int materialIndex, ushort id, ushort dummyDriverIndex, ushort driverId)
+        {
+            var prefab = VehiclePrefabs.FirstOrDefault(p => p.VehicleSpecificPrefab.Name == type);
+            if (!prefab)
+                return null;
+
+            var vehicle = PoolManager.Instance.GetFromPool(prefab);
+            RegisterVehicle(vehicle, id);
+            MakeVehicleIsActual(vehicle, dummyDriverIndex, driverId, materialIndex);
+            return vehicle.GetComponent<VehicleSpawnStateProccesor>();
+        }
+
+        /// <summary>
+        /// dummyDriverIndex is the seated NPC's index plus one (0 = none) and driverId 0 means no
+        /// driver.
+        /// </summary>
+        public void MakeVehicleIsActual(DrivableVehicle vehicle, ushort dummyDriverIndex, ushort driverId, int materialIndex)
+        {
+            vehicle.BodyMaterialIndex = materialIndex;
+            if (vehicle.DummyDriver)
+                vehicle.DummyDriver.DummyDriverIndex = dummyDriverIndex - 1;
+
+            var driver = NetworkShootManager.Instance ? NetworkShootManager.Instance.GetEntityById(driverId) : null;
+            if (driverId == 0 || driver)
+                vehicle.CurrentDriver = driver;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace TelraRio.Weapon
+{
+    public enum AttackMethod
+    {
+        Attack,
+        AttackByDirection,
+        AttackEntity
+    }
+}

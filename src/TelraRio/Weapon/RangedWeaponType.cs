@@ -1,0 +1,8 @@
+namespace TelraRio.Weapon
+{
+    public enum RangedWeaponType
+    {
+        Pistol,
+        Taser
+    }
+}

@@ -1,0 +1,8 @@
+namespace TelraRio.Weapon
+{
+    public enum WeaponType
+    {
+        Ranged,
+        Grenade
+    }
+}

@@ -1,0 +1,8 @@
+namespace UITemplate.Analytics
+{
+    public enum AnalyticsEventType
+    {
+        MapFailedFastconnect,
+        MapFailedDirectconnect
+    }
+}

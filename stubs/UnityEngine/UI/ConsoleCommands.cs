@@ -1,0 +1,182 @@
+// Stand-in for the screen, touch and keyboard: typed lines print the active UI and press its controls.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace UnityEngine
+{
+    public static class ConsoleCommands
+    {
+        public static bool Execute(string line)
+        {
+            string[] parts = line.Trim().Split(new[] { ' ' }, 2);
+            string arg = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+            switch (parts[0])
+            {
+                case "screen":
+                    Walk((go, path) =>
+                    {
+                        if (go.transform is RectTransform || go.GetComponent<UIBehaviour>() != null)
+                        {
+                            Console.WriteLine(path + Describe(go));
+                        }
+                    });
+                    return true;
+                case "click":
+                    Click(arg);
+                    return true;
+                case "type":
+                    TypeText(arg);
+                    return true;
+                case "key":
+                    if (Enum.TryParse(arg, true, out KeyCode key))
+                    {
+                        Input.Press(key);
+                    }
+                    else
+                    {
+                        Console.WriteLine("unknown key " + arg);
+                    }
+                    return true;
+            }
+            return false;
+        }
+
+        private static string Describe(GameObject go)
+        {
+            var sb = new StringBuilder();
+            foreach (var c in go.GetComponents<UIBehaviour>().Where(c => c.enabled))
+            {
+                switch (c)
+                {
+                    case Text t:
+                        sb.Append(" \"" + t.text.Replace("\n", "\\n") + "\"");
+                        break;
+                    case InputField f:
+                        sb.Append(" [input \"" + f.text + "\"]");
+                        break;
+                    case Toggle g:
+                        sb.Append(g.isOn ? " [x]" : " [ ]");
+                        break;
+                    case Slider s:
+                        sb.Append(" [slider " + s.value + "/" + s.maxValue + "]");
+                        break;
+                    case Button b:
+                        sb.Append(b.interactable ? " [button]" : " [button, disabled]");
+                        break;
+                }
+            }
+            return sb.ToString();
+        }
+
+        // Like Unity's pointer events: the nearest object up the hierarchy that handles the press gets down, up and click.
+        private static void Click(string path)
+        {
+            GameObject go = FindActive(path);
+            if (go == null)
+            {
+                Console.WriteLine("no active object " + path);
+                return;
+            }
+            var data = new PointerEventData { position = new Vector2(go.transform.position.x, go.transform.position.y) };
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                var handlers = t.gameObject.GetComponents<Component>().Where(c => !(c is Behaviour b) || b.isActiveAndEnabled).ToArray();
+                if (!handlers.Any(c => c is IPointerDownHandler || c is Selectable))
+                {
+                    continue;
+                }
+                foreach (var h in handlers.OfType<IPointerDownHandler>())
+                {
+                    h.OnPointerDown(data);
+                }
+                foreach (var h in handlers.OfType<IPointerUpHandler>())
+                {
+                    h.OnPointerUp(data);
+                }
+                foreach (var s in handlers.OfType<Selectable>().Where(s => s.interactable))
+                {
+                    if (s is Button button)
+                    {
+                        button.onClick.Invoke();
+                    }
+                    else if (s is Toggle toggle)
+                    {
+                        toggle.isOn = !toggle.isOn;
+                    }
+                }
+                return;
+            }
+            // Outside the UI, Unity sends mouse messages to an object with a collider.
+            if (go.GetComponent<Collider>() != null)
+            {
+                go.SendMessage("OnMouseDown");
+                go.SendMessage("OnMouseUp");
+            }
+            else
+            {
+                Console.WriteLine("nothing to click on " + path);
+            }
+        }
+
+        // The path may hold spaces: the first prefix naming an active input field is the path, the rest the text.
+        private static void TypeText(string arg)
+        {
+            for (int i = 0; i <= arg.Length; i++)
+            {
+                if (i < arg.Length && arg[i] != ' ')
+                {
+                    continue;
+                }
+                GameObject go = FindActive(arg.Substring(0, i));
+                InputField field = go != null ? go.GetComponent<InputField>() : null;
+                if (field != null && field.isActiveAndEnabled && field.interactable)
+                {
+                    field.text = i < arg.Length ? arg.Substring(i + 1) : string.Empty;
+                    field.onEndEdit.Invoke(field.text);
+                    return;
+                }
+            }
+            Console.WriteLine("no active input field in " + arg);
+        }
+
+        private static GameObject FindActive(string path)
+        {
+            GameObject found = null;
+            Walk((go, p) =>
+            {
+                if (found == null && p == path)
+                {
+                    found = go;
+                }
+            });
+            return found;
+        }
+
+        private static void Walk(Action<GameObject, string> visit)
+        {
+            Visit(Object.FindObjectsOfType<Transform>().Where(t => t.parent == null), string.Empty, visit);
+        }
+
+        // Active objects depth-first; a repeated sibling name gets "#2", "#3", ...
+        private static void Visit(IEnumerable<Transform> level, string prefix, Action<GameObject, string> visit)
+        {
+            var seen = new Dictionary<string, int>();
+            foreach (Transform t in level.ToArray())
+            {
+                if (!t.gameObject.activeInHierarchy)
+                {
+                    continue;
+                }
+                seen.TryGetValue(t.name, out int n);
+                seen[t.name] = ++n;
+                string path = prefix + t.name + (n > 1 ? "#" + n : string.Empty);
+                visit(t.gameObject, path);
+                Visit(t.Cast<Transform>(), path + "/", visit);
+            }
+        }
+    }
+}
