@@ -4,8 +4,10 @@ using Network.NetworkStats;
 using TelraRio.Character;
 using TelraRio.Character.Input;
 using TelraRio.Network;
+using TelraRio.GlobalComponent;
 using TelraRio.Network.Shooting;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Scenes
 {
@@ -16,21 +18,45 @@ namespace Scenes
     {
         public static void Build()
         {
-            var network = new GameObject("NetworkManager");
-            var networkManager = network.AddComponent<CustomNetworkManager>();
-            networkManager.maxConnections = networkManager.MaxPlayerPerRoomEver + 1;
+            AddEncoding().CustomNetworkManager = NetworkRoot.Build();
 
-            var encoding = new GameObject("Encoding");
-            encoding.AddComponent<NetworkStatsManager>();
-            encoding.AddComponent<EncodingHelperManager>().CustomNetworkManager = networkManager;
-            encoding.AddComponent<EncodingAdapterHelper>();
-            encoding.AddComponent<DataEncoder>();
-            AddAdapters(encoding);
+            var managers = new GameObject("Managers");
+            managers.AddComponent<MainThreadExecuter>();
+            managers.AddComponent<ConfirmManager>();
+            managers.AddComponent<PingChecker>().SendInterval = 1f;
+            // ReplicationManager turns its own GameObject off on a server.
+            new GameObject("Replication").AddComponent<ReplicationManager>();
+            // NPackagePacker turns its own GameObject off on a client.
+            new GameObject("PackagePacker").AddComponent<NPackagePacker>().PriorityMultiplierParameter = 0.5f;
+            managers.AddComponent<StashManager>();
+
+            var canvas = new GameObject("Canvas");
+            canvas.AddComponent<RectTransform>();
+            var ui = canvas.AddComponent<UIGame>();
+            ui.WaitPanel = new GameObject("WaitPanel");
+            ui.WaitPanel.AddComponent<RectTransform>();
+            ui.WaitPanel.transform.SetParent(canvas.transform, false);
+            ui.WaitPanel.AddComponent<Image>();
+            ui.WaitPanel.SetActive(false);
 
             new GameObject("Input").AddComponent<InputManager>();
             var camera = new GameObject("Main Camera");
             camera.AddComponent<Camera>();
             camera.AddComponent<CameraManager>();
+        }
+
+        /// <summary>
+        /// The encoding registry; it comes before the network root, whose ClientManager reads NetworkStatsManager in OnEnable.
+        /// </summary>
+        public static EncodingHelperManager AddEncoding()
+        {
+            var encoding = new GameObject("Encoding");
+            encoding.AddComponent<NetworkStatsManager>();
+            var helper = encoding.AddComponent<EncodingHelperManager>();
+            encoding.AddComponent<EncodingAdapterHelper>();
+            encoding.AddComponent<DataEncoder>();
+            AddAdapters(encoding);
+            return helper;
         }
 
         /// <summary>

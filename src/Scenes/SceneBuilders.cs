@@ -1,3 +1,5 @@
+using System;
+using TelraRio.Network;
 using UnityEngine.SceneManagement;
 
 namespace Scenes
@@ -9,7 +11,16 @@ namespace Scenes
     {
         public static void RegisterAll()
         {
-            SceneManager.RegisterSceneBuilder("Game", GameScene.Build);
+            SceneManager.RegisterSceneBuilder(Constants.Scenes.Menu.ToString(), MenuScene.Build);
+            SceneManager.RegisterSceneBuilder(Constants.Scenes.Game.ToString(), GameScene.Build);
+            // Locations are loaded additively over the Game scene and hold nothing the network code looks up.
+            foreach (Locations location in Enum.GetValues(typeof(Locations)))
+            {
+                if (location != Locations.None)
+                {
+                    SceneManager.RegisterSceneBuilder(location.ToString(), () => { });
+                }
+            }
         }
     }
 }

@@ -162,6 +162,14 @@ namespace TelraRio.Network
             nPlayer.Player.NickName = nickName;
             if (nPlayer.Initializer)
                 nPlayer.Initializer.Init(characterItemId, skinItemId);
+
+            // Spawn messages announce the avatar with the selector's items.
+            var selector = nPlayer.AvatarGameObject.GetComponent<CharacterSelector>();
+            if (selector)
+            {
+                selector.CurrentCharacterItemId = characterItemId;
+                selector.CurrentSkinItemId = skinItemId;
+            }
         }
 
         private void SetClient(NPlayer nPlayer, ClientId client)

@@ -50,7 +50,7 @@ namespace UnityEngine
         public static readonly List<Action> EndOfFrameHooks = new List<Action>();
 
         // Handles one typed line (screen, click, type, key ...); returns false for an unknown command.
-        public static Func<string, bool> CommandHandler;
+        public static Func<string, bool> CommandHandler = ConsoleCommands.Execute;
 
         public static int FrameRate { get; set; } = 60;
 
@@ -181,7 +181,7 @@ namespace UnityEngine
 
         private static void RunStarts()
         {
-            foreach (var b in Behaviours().Where(b => !b.started && b.awoken && b.enabled && !b.destroyed).ToArray())
+            foreach (var b in Behaviours().Where(b => !b.started && b.awoken && b.enabled && !b.destroyed && !DestroyPending(b)).ToArray())
             {
                 b.started = true;
                 if (Call(b, "Start", null) is IEnumerator routine)
@@ -189,6 +189,12 @@ namespace UnityEngine
                     StartCoroutine(b, routine);
                 }
             }
+        }
+
+        // Unity sends no Start to a component whose object is already being destroyed this frame.
+        private static bool DestroyPending(Component c)
+        {
+            return destroyQueue.Any(p => p.Value <= Time.time && (p.Key == (object)c || p.Key == (object)c.gameObject || (p.Key is GameObject go && c.transform.IsChildOf(go.transform))));
         }
 
         private static void Broadcast(string message)

@@ -14,12 +14,6 @@ namespace UnityEngine
         [SerializeField]
         private Vector2 m_SizeDelta;
 
-        public Vector2 sizeDelta
-        {
-            get { return m_SizeDelta; }
-            set { m_SizeDelta = value; }
-        }
-
         // Centred on the pivot, as with Unity's default pivot (0.5, 0.5).
         public Rect rect
         {

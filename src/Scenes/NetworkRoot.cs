@@ -1,0 +1,44 @@
+using Assets.Code.Common.Firebase;
+using Assets.Network.DataServer;
+using TelraRio.Network;
+using UnityEngine.Networking;
+using UnityEngine;
+
+namespace Scenes
+{
+    /// <summary>
+    /// The network-root GameObject every scene holds. UNet's NetworkManager keeps the first one across loads and a
+    /// later scene's copy destroys itself.
+    /// </summary>
+    public static class NetworkRoot
+    {
+        public static CustomNetworkManager Build()
+        {
+            var root = new GameObject("NetworkManager");
+            // Kept with the root: ConfigReader sets its round count and ClientManager reaches it while a scene unloads.
+            root.AddComponent<RoundManager>();
+            // ConfigReader's Awake must run before ConnectManager's, which reads the mode it sets.
+            root.AddComponent<ConfigReader>();
+            var networkManager = root.AddComponent<CustomNetworkManager>();
+            networkManager.networkAddress = "127.0.0.1";
+            networkManager.networkPort = 7777;
+            networkManager.PortMin = 7777;
+            networkManager.PortMax = 7786;
+            networkManager.maxConnections = networkManager.MaxPlayerPerRoomEver + 1;
+            networkManager.playerPrefab = EngineLoop.NewPrefab("Client");
+            networkManager.playerPrefab.AddComponent<NetworkIdentity>();
+            networkManager.playerPrefab.AddComponent<Client>();
+
+            root.AddComponent<ClientManager>().MenuSceneName = Constants.Scenes.Menu.ToString();
+            var connectManager = root.AddComponent<ConnectManager>();
+            connectManager.CurrentVersion = "1.0";
+            connectManager.DataServerCompatibleApiVersion = "1-0";
+            connectManager.LoginType = DataServerLoginType.Token;
+            root.AddComponent<FirebaseManager>();
+            var sceneManager = root.AddComponent<NetworkSceneManager>();
+            sceneManager.FirstLocation = Locations.Location1;
+            sceneManager.LocationSettingses = new NetworkSceneManager.LocationSettings[0];
+            return networkManager;
+        }
+    }
+}
