@@ -13,28 +13,33 @@ using Xunit;
 // run frames until IntegrationTest.Pass or a failure (failed assert, Fail, logged error or exception) or its timeout.
 public class IntegrationTestRunner
 {
-    // [Ignore]d tests are left out, as UTT skips them.
-    public static IEnumerable<object[]> Tests()
+    // [Ignore]d tests are left out, as UTT skips them. The data-server tests run beside the backend stand-in.
+    public static IEnumerable<object[]> Tests(bool backend)
     {
         return typeof(IntegrationTestRunner).Assembly.GetTypes()
             .Where(t => t.IsDefined(typeof(IntegrationTest.DynamicTestAttribute)) && !t.IsDefined(typeof(IntegrationTest.IgnoreAttribute)))
+            .Where(t => (t.Namespace == "UnitTest.DataServer") == backend)
             .Select(t => new object[] { t.FullName });
     }
 
     [Theory]
-    [MemberData(nameof(Tests))]
+    [MemberData(nameof(Tests), false)]
     public void Run(string testName)
+    {
+        RunTest(testName, BackendFixture.DeadUrl);
+    }
+
+    internal static void RunTest(string testName, string functionsUrl)
     {
         var type = typeof(IntegrationTestRunner).Assembly.GetType(testName);
         var failures = IntegrationTest.Results.Failures;
         float timeout = type.GetCustomAttribute<IntegrationTest.TimeoutAttribute>()?.timeout ?? 5f;
-        EngineLoop.Reset();
+        BackendFixture.NewWorld(functionsUrl);
         IntegrationTest.Results.Reset();
         Application.QuietLog = true;
         Application.logMessageReceived += OnLog;
         try
         {
-            Scenes.SceneBuilders.RegisterAll();
             SceneManager.LoadScene(type.GetCustomAttribute<IntegrationTest.DynamicTestAttribute>().SceneName);
             // The load happens on the next frame; the test is added to the loaded scene, as UTT's runner does.
             EngineLoop.Step();
@@ -43,6 +48,10 @@ public class IntegrationTestRunner
             while (!IntegrationTest.Results.Passed && failures.Count == 0 && watch.Elapsed.TotalSeconds < timeout)
             {
                 EngineLoop.Step();
+            }
+            if (functionsUrl != BackendFixture.DeadUrl)
+            {
+                BackendFixture.Settle();
             }
         }
         finally
@@ -59,5 +68,16 @@ public class IntegrationTestRunner
         {
             IntegrationTest.Results.Failures.Add(logType + ": " + message);
         }
+    }
+}
+
+[Collection("Backend")]
+public class BackendIntegrationTestRunner
+{
+    [Theory]
+    [MemberData(nameof(IntegrationTestRunner.Tests), true, MemberType = typeof(IntegrationTestRunner))]
+    public void Run(string testName)
+    {
+        IntegrationTestRunner.RunTest(testName, BackendFixture.FunctionsUrl);
     }
 }

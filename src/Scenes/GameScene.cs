@@ -1,7 +1,10 @@
 using Assets.Network.Encode.Adapters;
 using Network;
 using Network.NetworkStats;
+using Assets.Network;
+using TelraRio;
 using TelraRio.Character;
+using TelraRio.Character.CharacterController;
 using TelraRio.Character.Input;
 using TelraRio.Network;
 using TelraRio.GlobalComponent;
@@ -29,6 +32,11 @@ namespace Scenes
             // NPackagePacker turns its own GameObject off on a client.
             new GameObject("PackagePacker").AddComponent<NPackagePacker>().PriorityMultiplierParameter = 0.5f;
             managers.AddComponent<StashManager>();
+            managers.AddComponent<PoolManager>();
+            managers.AddComponent<TextUtils>();
+            managers.AddComponent<Stuff>();
+            managers.AddComponent<PlayerAccountInfoManager>().RandomNicks = new[] { "Rookie", "Ranger", "Falcon", "Nomad" };
+            new GameObject("Avatars").AddComponent<AvatarManager>().AvatarPrefab = AvatarPrefab();
 
             var canvas = new GameObject("Canvas");
             canvas.AddComponent<RectTransform>();
@@ -39,10 +47,54 @@ namespace Scenes
             ui.WaitPanel.AddComponent<Image>();
             ui.WaitPanel.SetActive(false);
 
+            AddChat(canvas);
+
             new GameObject("Input").AddComponent<InputManager>();
             var camera = new GameObject("Main Camera");
-            camera.AddComponent<Camera>();
             camera.AddComponent<CameraManager>();
+            var debug = managers.AddComponent<DebugManager>();
+            debug.Camera = camera.AddComponent<Camera>();
+            debug.DebugInfoPrefab = EngineLoop.NewPrefab("DebugInfo");
+            debug.DebugInfoPrefab.AddComponent<Text>();
+        }
+
+        /// <summary>
+        /// A player's avatar: what spawning it and announcing it to every client need.
+        /// </summary>
+        private static GameObject AvatarPrefab()
+        {
+            var avatar = EngineLoop.NewPrefab("Avatar");
+            avatar.AddComponent<Player>();
+            avatar.AddComponent<CharacterSelector>();
+            avatar.AddComponent<PlayerInitializer>();
+            var spawn = avatar.AddComponent<SpawnAvatarPriorityController>();
+            spawn.normalProcessor = avatar.AddComponent<SpawnAvatarStateProcessor>();
+            spawn.specificProcessor = avatar.AddComponent<SpecificSpawnAvatarStateProcessor>();
+            return avatar;
+        }
+
+        /// <summary>
+        /// The chat: its messages, the input field and the send button.
+        /// </summary>
+        private static void AddChat(GameObject canvas)
+        {
+            var chatPanel = Ui("Chat", canvas);
+            var chat = chatPanel.AddComponent<ChatManager>();
+            chat.ContentTransform = Ui("Messages", chatPanel).transform;
+            chat.TextField = Ui("Input", chatPanel).AddComponent<InputField>();
+            chat.SendButton = Ui("Send", chatPanel).AddComponent<Button>();
+            Ui("Text", chat.SendButton.gameObject).AddComponent<Text>().text = "Send";
+            chat.MessagePrefab = EngineLoop.NewPrefab("Message");
+            chat.MessagePrefab.AddComponent<RectTransform>();
+            chat.MessagePrefab.AddComponent<Text>();
+        }
+
+        private static GameObject Ui(string name, GameObject parent)
+        {
+            var go = new GameObject(name);
+            go.AddComponent<RectTransform>();
+            go.transform.SetParent(parent.transform, false);
+            return go;
         }
 
         /// <summary>

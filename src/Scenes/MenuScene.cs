@@ -30,6 +30,7 @@ namespace Scenes
             AddButton(menu.DefaultPanel, "Host", buttons.Connect);
             menu.FirstPanel = Panel(canvas, "FirstPanel", "Sign in to play", false);
             AddButton(menu.FirstPanel, "GooglePlay", buttons.TryLoginOnGooglePlay);
+            AddButton(menu.FirstPanel, "Continue", menu.ShowDefault);
             menu.SelectServerPanel = Panel(canvas, "SelectServerPanel", "Choose a server", false);
             AddButton(menu.SelectServerPanel, "Connect", buttons.DirectConnect);
             AddButton(menu.SelectServerPanel, "Back", menu.ShowDefault);

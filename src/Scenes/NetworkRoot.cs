@@ -7,13 +7,17 @@ using UnityEngine;
 namespace Scenes
 {
     /// <summary>
-    /// The network-root GameObject every scene holds. UNet's NetworkManager keeps the first one across loads and a
-    /// later scene's copy destroys itself.
+    /// The network-root GameObject of the first scene. UNet's NetworkManager keeps it across loads, so a later
+    /// scene builds no copy: a copy's components would take the singletons over for the frame it lives.
     /// </summary>
     public static class NetworkRoot
     {
         public static CustomNetworkManager Build()
         {
+            if (NetworkManager.singleton)
+            {
+                return (CustomNetworkManager)NetworkManager.singleton;
+            }
             var root = new GameObject("NetworkManager");
             // Kept with the root: ConfigReader sets its round count and ClientManager reaches it while a scene unloads.
             root.AddComponent<RoundManager>();

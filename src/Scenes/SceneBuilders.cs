@@ -1,5 +1,6 @@
 using System;
 using TelraRio.Network;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace Scenes
@@ -11,6 +12,8 @@ namespace Scenes
     {
         public static void RegisterAll()
         {
+            // Script Execution Order: a Client flushes its buffers after the priority controllers and the packer filled them.
+            EngineLoop.ExecutionOrder[typeof(Client)] = 100;
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Menu.ToString(), MenuScene.Build);
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Game.ToString(), GameScene.Build);
             // Locations are loaded additively over the Game scene and hold nothing the network code looks up.

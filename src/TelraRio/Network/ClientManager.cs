@@ -158,7 +158,7 @@ namespace TelraRio.Network
 
             // With auto disconnect on, one extra seat is counted, so the server reports full one
             // client sooner.
-            return NetworkManager.singleton.maxConnections >= (UseAutoDisconnect == false ? NetworkClientsCount : NetworkClientsCount + 1);
+            return NetworkManager.singleton.maxConnections <= (UseAutoDisconnect == false ? NetworkClientsCount : NetworkClientsCount + 1);
         }
 
         #endregion

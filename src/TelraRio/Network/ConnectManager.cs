@@ -491,7 +491,7 @@ namespace TelraRio.Network
 					case DataServerLoginType.Robot:
 					{
 						DataServerManager.SetServiceAccountId(serviceAccountId);
-						DataServerManager.SetMasterToken(ServerToken);
+						DataServerManager.SetMasterToken(MasterToken);
 						GooglePlayLogin();
 						
 						break;
@@ -864,10 +864,14 @@ namespace TelraRio.Network
 				yield break;
 			}
 
-			// When servers exist but none matches DataServerCompatibleApiVersion, the old-version
-			// panel is shown and the callback is never invoked.
+			// When servers exist but none matches DataServerCompatibleApiVersion, the callback
+			// reports failure and the old-version panel is shown over its error panel.
 			if (serversOnlineCount > 0 && compatibleServersOnlineCount <= 0)
 			{
+				if (callback != null)
+				{
+					callback(false);
+				}
 				if (!IsOnNetScene)
 				{
 					UIMenu.Instance.ShowOldVersionPanel();

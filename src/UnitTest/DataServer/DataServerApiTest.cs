@@ -28,8 +28,8 @@ namespace UnitTest.DataServer
         {
             //Setting server info
             var testDataServerInfo = new List<Assets.Code.Common.Firebase.FirebaseManager.DataServerInfo>();
-            // Points the data-server client at a single fixed host before any request is queued.
-            testDataServerInfo.Add(new Assets.Code.Common.Firebase.FirebaseManager.DataServerInfo() { ip = "10.168.1.95", port = 8080, version = "1-0" });
+            // Points the data-server client at a single host before any request is queued.
+            testDataServerInfo.Add(new Assets.Code.Common.Firebase.FirebaseManager.DataServerInfo() { ip = Environment.GetEnvironmentVariable("BACKEND_HOST") ?? "127.0.0.1", port = int.Parse(Environment.GetEnvironmentVariable("BACKEND_PORT") ?? "8080"), version = "1-0" });
 
             DataServerManager.SetDSList(testDataServerInfo);
             // Marks the connection as up directly, so the requests below are made without a

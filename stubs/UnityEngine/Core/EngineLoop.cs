@@ -54,6 +54,9 @@ namespace UnityEngine
 
         public static int FrameRate { get; set; } = 60;
 
+        // The project's Script Execution Order setting: a script type's order, 0 when unlisted; lower runs first.
+        public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
+
         #region Host
 
         // Loads the first scene and runs frames until Application.Quit.
@@ -176,7 +179,8 @@ namespace UnityEngine
         private static IEnumerable<MonoBehaviour> Behaviours()
         {
             return objects.ToArray().Where(g => !g.destroyed && !g.IsPrefabAsset && g.activeInHierarchy)
-                .SelectMany(g => g.components.ToArray()).OfType<MonoBehaviour>();
+                .SelectMany(g => g.components.ToArray()).OfType<MonoBehaviour>()
+                .OrderBy(b => ExecutionOrder.TryGetValue(b.GetType(), out int order) ? order : 0);
         }
 
         private static void RunStarts()

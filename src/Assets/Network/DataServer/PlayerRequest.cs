@@ -28,8 +28,8 @@ namespace Assets.Network.DataServer
             var response = BlockingRequest.Get(url, DataServerManager.VersionAndTokenHeader, timeout);
 
             var responseObject = Deserialize<PlayerInfoResponse>(response.Content);
-            responseObject.data.deserializeMessages = new List<RewardMessage>();
-            if (responseObject.data.messages != null)
+            if (responseObject.data != null) responseObject.data.deserializeMessages = new List<RewardMessage>();
+            if (responseObject.data?.messages != null)
                 foreach (var messageDataInPlayerInfo in responseObject.data.messages)
                 {
                     if(string.IsNullOrEmpty(messageDataInPlayerInfo.content))
