@@ -35,7 +35,6 @@ namespace Scenes
             managers.AddComponent<PoolManager>();
             managers.AddComponent<TextUtils>();
             managers.AddComponent<Stuff>();
-            managers.AddComponent<PlayerAccountInfoManager>().RandomNicks = new[] { "Rookie", "Ranger", "Falcon", "Nomad" };
             new GameObject("Avatars").AddComponent<AvatarManager>().AvatarPrefab = AvatarPrefab();
 
             var canvas = new GameObject("Canvas");
@@ -48,6 +47,7 @@ namespace Scenes
             ui.WaitPanel.SetActive(false);
 
             AddChat(canvas);
+            AddNetworkStatus(canvas);
 
             new GameObject("Input").AddComponent<InputManager>();
             var camera = new GameObject("Main Camera");
@@ -87,6 +87,26 @@ namespace Scenes
             chat.MessagePrefab = EngineLoop.NewPrefab("Message");
             chat.MessagePrefab.AddComponent<RectTransform>();
             chat.MessagePrefab.AddComponent<Text>();
+        }
+
+        /// <summary>
+        /// The network status panel: connected or not, server or client, players, ping, and its button.
+        /// </summary>
+        private static void AddNetworkStatus(GameObject canvas)
+        {
+            var panel = Ui("NetworkStatus", canvas);
+            var status = panel.AddComponent<UINetworkStatus>();
+            status.Connector = panel.AddComponent<FastConnector>();
+            status.StatusText = Ui("Status", panel).AddComponent<Text>();
+            status.StatusTextTwo = Ui("Role", panel).AddComponent<Text>();
+            status.PlayerCountText = Ui("Players", panel).AddComponent<Text>();
+            status.PingValueText = Ui("Ping", panel).AddComponent<Text>();
+            status.IsLANToggle = Ui("LAN", panel).AddComponent<Toggle>();
+            status.IsServerToggle = Ui("Server", panel).AddComponent<Toggle>();
+            var button = Ui("Button", panel);
+            status.Button = button.transform;
+            button.AddComponent<Button>().onClick.AddListener(status.ProceedButtonAction);
+            status.ButtonText = Ui("Text", button).AddComponent<Text>();
         }
 
         private static GameObject Ui(string name, GameObject parent)

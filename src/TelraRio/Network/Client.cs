@@ -269,7 +269,7 @@ namespace TelraRio.Network
 
                 ClientManager.Instance.ProceedSendBufferStatsActions(this, (int)channel, new NetworkBufferStats()
                 {
-                    BytesCount = nBuffer.BitesCount,
+                    BytesCount = (nBuffer.BitesCount + 7) / 8,
                     MessageCount = nBuffer.MessageCount,
                     EntityTypeStats = nBuffer.GetEntityStats(),
                 });

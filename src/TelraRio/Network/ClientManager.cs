@@ -518,7 +518,9 @@ namespace TelraRio.Network
 
         public void ProceedSendBufferStatsActions(Client client, int channel, NetworkBufferStats stats)
         {
-            if (SendBufferStatsEvent == null) return;
+            var clientId = NetworkClients.Find(item => item.UnityClient == client);
+            if (SendBufferStatsEvent == null || clientId == null) return;
+            SendBufferStatsEvent(clientId, channel, stats);
         }
 
         public void OnClientDisconnect(ClientId client)

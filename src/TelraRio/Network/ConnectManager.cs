@@ -173,7 +173,7 @@ namespace TelraRio.Network
 		{
 			get
 			{
-				return presetNetworkGameMode == NetworkGameMode.Server || presetNetworkGameMode == NetworkGameMode.Host ;
+				return CurrentNetworkGameModeMode == NetworkGameMode.Server || CurrentNetworkGameModeMode == NetworkGameMode.Host ;
 			}
 		}
 
@@ -979,14 +979,13 @@ namespace TelraRio.Network
 				
 				case NetworkGameMode.Server:
 				case NetworkGameMode.Host:
-					FindFreeServerPort();
-					// If the host fails to start, a new port is taken and ProceedConnect runs
-					// again with no attempt limit; each FindFreeServerPort call stores the port,
-					// so successive attempts walk up through PortMin..PortMax and wrap.
-					if (!CreateLanHost(NetworkManager.singleton.networkPort))
+					// If the host fails to start, the next port is taken; each FindFreeServerPort
+					// call stores the port, so the attempts walk once through PortMin..PortMax and wrap.
+					var manager = (CustomNetworkManager)NetworkManager.singleton;
+					for (int attempt = manager.PortMin; attempt <= manager.PortMax; attempt++)
 					{
-						FindFreeServerPort();
-						ProceedConnect();
+						if (CreateLanHost(FindFreeServerPort()))
+							break;
 					}
 					break;
 			}

@@ -182,7 +182,7 @@ namespace TelraRio.Network
       yield return loading;
       Scene scene = SceneManager.GetSceneByName(location.ToString());
       SceneManager.SetActiveScene(scene);
-      ApplyLocationSettings(nextLocationServerOnly);
+      ApplyLocationSettings(location);
       if (OnLocationLoad != null)
       {
         OnLocationLoad();
@@ -239,7 +239,7 @@ namespace TelraRio.Network
     /// </summary>
     void UpdateConfirmList(ClientId client)
     {
-      if (!ConfirmList.ContainsKey(client) && !(client.UnityClient.isServer))
+      if (!ConfirmList.ContainsKey(client) && !(client.UnityClient.isLocalPlayer))
       {
         ConfirmList.Add(client, -1);
         needSend = true;

@@ -106,7 +106,10 @@ namespace UnityEngine.Networking
 
         public void StartMatchMaker()
         {
-            matchMaker = gameObject.AddComponent<NetworkMatch>();
+            if (matchMaker == null)
+            {
+                matchMaker = gameObject.AddComponent<NetworkMatch>();
+            }
         }
 
         public void StopMatchMaker()
