@@ -32,12 +32,17 @@ namespace Scenes
             AddButton(menu.FirstPanel, "GooglePlay", buttons.TryLoginOnGooglePlay);
             AddButton(menu.FirstPanel, "Continue", menu.ShowDefault);
             menu.SelectServerPanel = Panel(canvas, "SelectServerPanel", "Choose a server", false);
+            var serverList = menu.SelectServerPanel.AddComponent<UIServerList>();
+            serverList.Content = Ui("Servers", menu.SelectServerPanel).transform;
+            serverList.ServerButton = Ui("ServerButton", menu.SelectServerPanel).AddComponent<Button>();
+            Label(serverList.ServerButton.gameObject, "Text", string.Empty);
+            serverList.ServerButton.gameObject.SetActive(false);
             AddButton(menu.SelectServerPanel, "Connect", buttons.DirectConnect);
             AddButton(menu.SelectServerPanel, "Back", menu.ShowDefault);
 
             menu.WaitPanel = Panel(canvas, "WaitPanel", "Please wait...", false);
             menu.LoadingPanel = Panel(canvas, "LoadingPanel", "Connecting...", false);
-            AddButton(menu.LoadingPanel, "Cancel", buttons.Cancel);
+            AddButton(menu.LoadingPanel, "Cancel", () => { buttons.Cancel(); menu.ShowDefault(); });
             menu.NoInternetPanel = Popup(canvas, menu, "NoInternetPanel", "No internet connection");
             menu.ConnectionErrorPanel = Popup(canvas, menu, "ConnectionErrorPanel", "Connection lost");
             menu.DataServerConnectErrorPanel = Panel(canvas, "DataServerConnectErrorPanel", "Cannot reach the data server", false);

@@ -473,6 +473,8 @@ namespace TelraRio.Network
 			{
 				DataServerManager.SetToken(ServerToken);
 				DataServerManager.DataSereverConnected = true;
+				// Players who registered before the data server was found wait in its cache.
+				DataServerManager.RestartCachedTasks();
 				if (OnDataServerConnected != null)
 					OnDataServerConnected();
 			}
@@ -1151,7 +1153,7 @@ namespace TelraRio.Network
 				
 				// The target must still be listed and have room on every attempt; a missing or
 				// full server ends the search.
-				var serverInfo = infoList.FirstOrDefault(server => server.id == targetServer.id);
+				var serverInfo = infoList.FirstOrDefault(server => server.id == targetServer?.id);
 				if (serverInfo == null || serverInfo.IsFull)
 				{	
 					StopClient();

@@ -121,7 +121,7 @@ namespace Assets.Network.DataServer
             return info != null && !string.IsNullOrEmpty(info.ip) && info.port != 0  && info.version == ConnectManager.Instance.DataServerCompatibleApiVersion;
         }
 
-        private static void RestartCachedTasks()
+        public static void RestartCachedTasks()
         {
             Debug.Log("RestartCachedTasks");
             while (cachedDSRequests.Count > 0)

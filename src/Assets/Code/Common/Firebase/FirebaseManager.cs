@@ -151,7 +151,8 @@ namespace Assets.Code.Common.Firebase
                 port = manager.networkPort,
                 title = ConnectManager.Instance.ServerTitle,
                 clients = clients,
-                maxClients = manager.maxConnections,
+                // With auto-disconnect one connection is reserved for refusing a player (ConfigReader).
+                maxClients = ClientManager.Instance.UseAutoDisconnect ? manager.maxConnections - 1 : manager.maxConnections,
                 compatible_versions = ConnectManager.Instance.CompatibleVersions.Append(ConnectManager.Instance.CurrentVersion).ToList()
             };
             Call<ServerInfo>(UpdateServerFunction, JsonConvert.SerializeObject(info));

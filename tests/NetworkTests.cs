@@ -1,0 +1,350 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using Assets.Code.Common.Firebase;
+using Network.NetworkStats;
+using TelraRio.Character.Stats;
+using TelraRio.Network;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.Networking.Match;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The network issue's jobs: the test process is a dedicated server (or a client, or a host for matches) through the
+// project's own classes, and the other peers are the program started as separate processes on 127.0.0.1.
+[Collection("Backend")]
+public class NetworkTests : IDisposable
+{
+    private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+    private readonly List<GameProcess> processes = new List<GameProcess>();
+    private readonly int port = GameProcess.FreePort();
+
+    // Job 7: the stored port is taken, the next one is busy, so the one after is used; Game and the first location
+    // load, and the server lists itself on the backend.
+    [Fact]
+    public void DedicatedServerTakesTheNextFreePortLoadsTheFirstLocationAndPublishesItself()
+    {
+        using (var busy = new UdpClient(port + 1))
+        {
+            StartServer(manager => BaseProfile.StoreValue(port, "last-used-port"), 2);
+        }
+        Assert.Equal(port + 2, NetworkManager.singleton.networkPort);
+        Assert.Equal(port + 2, BaseProfile.GetValue<int>("last-used-port"));
+        Assert.Equal(Locations.Location1.ToString(), SceneManager.GetActiveScene().name);
+        Assert.NotNull(Listed(server => server.port == port + 2 && server.compatible_versions.Contains("1.0")));
+    }
+
+    // Job 8: from the menu, a too old client is told so; fast connect joins the compatible server, Disconnect goes
+    // back to the menu, and direct connect joins it again.
+    [Fact]
+    public void ClientJoinsFromTheMenuByFastAndDirectConnectAndDisconnects()
+    {
+        processes.Add(new GameProcess(GameProcess.Config(port, true, "'8.8'")));
+        BackendFixture.NewWorld(BackendFixture.FunctionsUrl);
+        SceneManager.LoadScene("Menu");
+        Assert.True(BackendFixture.StepUntil(() => UIMenu.Instance && UIMenu.Instance.FirstPanel.activeSelf));
+        var listed = Listed(server => server.port == port);
+        Assert.NotNull(listed);
+        ConnectManager.Instance.CurrentVersion = "0.1";
+        EngineLoop.Command("click Canvas/FirstPanel/Continue");
+        EngineLoop.Command("click Canvas/DefaultPanel/Play");
+        Assert.True(BackendFixture.StepUntil(() => UIMenu.Instance.OldVersionPanel.activeSelf));
+
+        ConnectManager.Instance.CurrentVersion = "8.8";
+        UIMenu.Instance.ShowDefault();
+        EngineLoop.Command("click Canvas/DefaultPanel/Play");
+        Assert.True(BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1"));
+        Assert.Equal(port, NetworkManager.singleton.networkPort);
+
+        ConnectManager.Instance.Disconnect();
+        Assert.True(BackendFixture.StepUntil(() => UIMenu.Instance && !ClientManager.IsNetworkActiv));
+        ConnectManager.Instance.SetDirectServer(listed);
+        ConnectManager.Instance.ProceedDirectConnectToServer();
+        Assert.True(BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1"));
+    }
+
+    // Job 9: both players are accepted, the server spawns their avatars and each client sees both.
+    [Fact]
+    public void ServerAcceptsPlayersAndEachSeesTheOthersAvatar()
+    {
+        StartServer();
+        var a = Join();
+        var b = Join();
+        Assert.Equal(2, RemoteClients().Count(client => AvatarManager.Instance.ServerOnlyAvatarList.ContainsKey(client)));
+        Assert.True(a.WaitFor("Avatar \\d+ spawned", 2));
+        Assert.True(b.WaitFor("Avatar \\d+ spawned", 2));
+    }
+
+    // Job 9's rules: a client of another version is turned away; a full server with UseAutoDisconnect refuses.
+    [Fact]
+    public void ServerTurnsAwayAWrongVersionAndRefusesWhenFull()
+    {
+        StartServer();
+        ConnectManager.Instance.CurrentVersion = "2.0";
+        var old = Start();
+        Assert.True(old.Shows("Canvas/Nickname"));
+        Assert.Empty(AvatarManager.Instance.ServerOnlyAvatarList);
+
+        ConnectManager.Instance.CurrentVersion = "1.0";
+        ClientManager.Instance.UseAutoDisconnect = true;
+        NetworkManager.singleton.maxConnections = 1;
+        Assert.True(Start().Shows("Canvas/Nickname"));
+        Assert.Empty(AvatarManager.Instance.ServerOnlyAvatarList);
+    }
+
+    // Job 9's rule: a player who comes back before its old connection timed out takes its place again.
+    [Fact]
+    public void ReturningPlayerReconnectsToItsPlace()
+    {
+        StartServer(manager => manager.connectionConfig.DisconnectTimeout = 60000);
+        var first = Join();
+        var player = RemoteClients().Single();
+        ClientId reconnected = null;
+        ClientManager.Instance.OnClientReconnectEvent += client => reconnected = client;
+        first.Kill();
+        processes.Add(new GameProcess(GameProcess.Config(port, false), first.Folder));
+        Assert.True(BackendFixture.StepUntil(() => reconnected != null));
+        Assert.Equal(player.Id, reconnected.Id);
+        Assert.True(processes.Last().Shows("Status \"Connected\""));
+        Assert.Single(RemoteClients());
+    }
+
+    // Job 10: a client's message reaches the server's subscriber for its type; two messages to a client go out in one
+    // flush and both are decoded there.
+    [Fact]
+    public void MessagesReachTheSubscribersOfTheirTypeBothWays()
+    {
+        StartServer();
+        var a = Join();
+        var client = RemoteClients().Single();
+        ChatMessageState received = null;
+        ClientManager.Instance.SubscribeToMessageAction(client, (state, from, fromServer) => received = fromServer ? null : (ChatMessageState)state, typeof(ChatMessageState), false);
+        Say(a, "up");
+        Assert.True(BackendFixture.StepUntil(() => received != null));
+        Assert.Equal("up", received.MessageText);
+
+        int flushed = 0;
+        ClientManager.Instance.SendBufferStatsEvent += (to, channel, stats) => flushed = to == client && channel == 0 && flushed == 0 ? stats.MessageCount : flushed;
+        ushort id = AvatarManager.Instance.ServerOnlyAvatarList[client].Id;
+        ClientManager.Instance.SendMessageToClient(client, new ChatMessageState { PlayerId = id, MessageText = "down1" }, Channel.Reliable);
+        ClientManager.Instance.SendMessageToClient(client, new ChatMessageState { PlayerId = id, MessageText = "down2" }, Channel.Reliable);
+        Assert.True(BackendFixture.StepUntil(() => flushed > 0));
+        Assert.True(flushed >= 2);
+        Assert.True(a.Shows("down1") && a.Shows("down2"));
+    }
+
+    // Job 11: pings measure each client's latency on the server and on the client.
+    [Fact]
+    public void PingsMeasureLatencyOnBothSides()
+    {
+        StartServer();
+        Object.FindObjectOfType<PingChecker>().SendInterval = 0.1f;
+        var a = Join();
+        var client = RemoteClients().Single();
+        Assert.True(BackendFixture.StepUntil(() => client.UnityClient.Latency > 0));
+        Assert.Equal(Time.timeSinceLevelLoad % TelraRio.Network.Shooting.NetworkShootManager.PositionsLifeTime, PingChecker.ServerTimeIncrement, 2);
+        Assert.True(BackendFixture.StepUntil(() =>
+        {
+            a.Type("screen");
+            return a.WaitFor("Ping \"[1-9]", 1, 0.5f);
+        }));
+    }
+
+    // Job 12: a reliable message is resent until the client's confirmation is accepted, then no more.
+    [Fact]
+    public void ReliableMessageIsResentUntilConfirmed()
+    {
+        StartServer();
+        Join();
+        var client = RemoteClients().Single();
+        Assert.True(BackendFixture.StepUntil(() => NetworkSceneManager.Instance.ServerOnlyClientLoadLocation(client)));
+        int confirms = 0;
+        bool sent = false;
+        ConfirmManager.Instance.RelibleSendAllClent(new OnSceneLoadState { Location = Locations.Location1 }, 0.1f, () => sent = true, Channel.Unreliable, (confirm, message) => ++confirms >= 3);
+        Assert.True(BackendFixture.StepUntil(() => sent));
+        Assert.Equal(3, confirms);
+        BackendFixture.StepUntil(() => false, 0.6f);
+        Assert.Equal(3, confirms);
+    }
+
+    // Job 13: the client loads and confirms the server's location, follows it to the next one at a round's end, and
+    // goes back to the menu when the server stops.
+    [Fact]
+    public void ClientFollowsTheServersLocationsAndReturnsToTheMenu()
+    {
+        StartServer();
+        var a = Join();
+        var client = RemoteClients().Single();
+        Assert.True(BackendFixture.StepUntil(() => NetworkSceneManager.Instance.ServerOnlyClientLoadLocation(client)));
+        RoundManager.Instance.AboutToRestartTime = 0.2f;
+        typeof(RoundManager).GetField("timer", Private).SetValue(RoundManager.Instance, 0f);
+        Assert.True(BackendFixture.StepUntil(() => SceneManager.GetActiveScene().name == "Location2" && NetworkSceneManager.Instance.ServerOnlyClientLoadLocation(client)));
+        ConnectManager.Instance.Disconnect();
+        Assert.True(a.Shows("Canvas/Nickname"));
+    }
+
+    // Job 14: a chat line goes to the other client through the server; at most 30 letters, one message per 0.5 s.
+    [Fact]
+    public void ChatRelaysLinesWithinTheLimits()
+    {
+        StartServer();
+        var a = Join();
+        string nick = AvatarManager.Instance.ServerOnlyAvatarList[RemoteClients().Single()].Player.NickName;
+        var b = Join();
+        Say(a, "hello");
+        Assert.True(b.Shows("[" + nick + "]: hello"));
+        BackendFixture.StepUntil(() => false, 0.6f);
+        a.Type("type Canvas/Chat/Input " + new string('x', 30) + "yyyy");
+        a.Type("type Canvas/Chat/Input tooSoon");
+        Assert.True(b.Shows(": " + new string('x', 30) + "\""));
+        Assert.True(a.Shows("0.5"));
+        Assert.False(b.Shows("tooSoon", 2));
+    }
+
+    // Job 15: the bytes sent to a client count against its traffic per second and shrink the bit quota of its next send.
+    [Fact]
+    public void SendQuotaShrinksAsAClientsTrafficIsUsed()
+    {
+        StartServer();
+        Join();
+        var client = RemoteClients().Single();
+        NetworkStatsManager.Instance.MaxTrafficPerSecond = 2000;
+        NetworkStatsManager.Instance.Init();
+        Assert.Equal(2000 / ClientManager.Instance.SendRate * 8, NetworkStatsManager.Instance.GetCurrentQuotaForClient(client));
+        ClientManager.Instance.ProceedSendBufferStatsActions(client.UnityClient, (int)Channel.Reliable, new NetworkBufferStats { BytesCount = 1900, MessageCount = 1 });
+        ClientManager.Instance.ProceedSendBufferStatsActions(client.UnityClient, (int)Channel.Unreliable, new NetworkBufferStats { BytesCount = 70, MessageCount = 1 });
+        Assert.Equal(30 * 8, NetworkStatsManager.Instance.GetCurrentQuotaForClient(client));
+    }
+
+    // Job 16: a match made through the matchmaking stand-in is listed, joined and destroyed.
+    [Fact]
+    public void InternetMatchIsCreatedFoundJoinedAndDestroyed()
+    {
+        BackendFixture.NewWorld(BackendFixture.DeadUrl);
+        SceneManager.LoadScene("Menu");
+        EngineLoop.Step();
+        MatchInfo created = null, joined = null;
+        List<MatchInfoSnapshot> found = null;
+        bool destroyed = false;
+        ConnectManager.Instance.CreateInternetMatch("h-arena", string.Empty, (ok, info, match) => created = match);
+        Assert.True(BackendFixture.StepUntil(() => created != null));
+        ConnectManager.Instance.FindInternetMatch("h-arena", (ok, info, list) => found = list);
+        Assert.True(BackendFixture.StepUntil(() => found != null));
+        var snapshot = found.Single();
+        ConnectManager.Instance.JoinInternetMatch(snapshot, (ok, info, match) => joined = match);
+        Assert.True(BackendFixture.StepUntil(() => joined != null));
+        Assert.Equal(created.networkId, joined.networkId);
+        ConnectManager.Instance.DestroyMatch(created, (ok, info) => destroyed = ok);
+        Assert.True(BackendFixture.StepUntil(() => destroyed));
+        found = null;
+        ConnectManager.Instance.FindInternetMatch("h-arena", (ok, info, list) => found = list);
+        Assert.True(BackendFixture.StepUntil(() => found != null));
+        Assert.Empty(found);
+    }
+
+    public void Dispose()
+    {
+        if (ClientManager.IsNetworkActiv && ConnectManager.Instance)
+        {
+            ConnectManager.Instance.Disconnect();
+        }
+        foreach (var process in processes)
+        {
+            process.Dispose();
+        }
+        if (ConnectManager.Instance)
+        {
+            BackendFixture.Settle();
+        }
+        BackendFixture.NewWorld(BackendFixture.DeadUrl);
+    }
+
+    // What one program keeps for its life in statics is cleared, as a new program would find it: also scene handlers
+    // of destroyed objects (NetworkSceneManager subscribes once per program).
+    public NetworkTests()
+    {
+        BackendFixture.NewWorld(BackendFixture.DeadUrl);
+        var field = typeof(SceneManager).GetField("sceneLoaded", Private);
+        var handlers = (Action<Scene, LoadSceneMode>)field.GetValue(null);
+        field.SetValue(null, handlers?.GetInvocationList().Where(handler => !(handler.Target is Object target) || target).Aggregate((Delegate)null, Delegate.Combine));
+        ClientManager.IsServer = false;
+        ClientManager.IsNetworkActiv = false;
+        typeof(ConfigReader).GetField("inited", Private).SetValue(null, false);
+        typeof(NetworkSceneManager).GetField("IsInit", Private).SetValue(null, false);
+        typeof(NetworkSceneManager).GetField("currentLocation", Private).SetValue(null, Locations.None);
+    }
+
+    // A dedicated server in this process, from a server config for this test's port.
+    private void StartServer(Action<CustomNetworkManager> beforeStart = null, int morePorts = 0)
+    {
+        string config = GameProcess.Config(port, true);
+        System.IO.File.WriteAllText(config, System.IO.File.ReadAllText(config).Replace("'portMax': " + port, "'portMax': " + (port + morePorts)));
+        BackendFixture.NewWorld(BackendFixture.FunctionsUrl);
+        SceneManager.RegisterSceneBuilder("Game", () =>
+        {
+            bool first = !NetworkManager.singleton;
+            Scenes.GameScene.Build();
+            if (first)
+            {
+                typeof(ConfigReader).GetField("args", Private).SetValue(Object.FindObjectOfType<ConfigReader>(), new[] { "host", "-configFile", config });
+                beforeStart?.Invoke(Object.FindObjectOfType<CustomNetworkManager>());
+            }
+        });
+        SceneManager.LoadScene("Game");
+        Assert.True(BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1" && NetworkSceneManager.Instance.SceneIsLoaded()));
+    }
+
+    private GameProcess Start()
+    {
+        var process = new GameProcess(GameProcess.Config(port, false));
+        processes.Add(process);
+        return process;
+    }
+
+    // A client process, once the server has spawned its avatar, the client has confirmed the location and set up its game.
+    private GameProcess Join()
+    {
+        int accepted = AvatarManager.Instance.ServerOnlyAvatarList.Count;
+        var process = Start();
+        Assert.True(BackendFixture.StepUntil(() => AvatarManager.Instance.ServerOnlyAvatarList.Count > accepted && RemoteClients().All(NetworkSceneManager.Instance.ServerOnlyClientLoadLocation)));
+        Assert.True(process.WaitFor("OnClientConnectEvent"));
+        return process;
+    }
+
+    // The backend's game server matching the filter, once it is listed.
+    private static FirebaseManager.ServerInfo Listed(Func<FirebaseManager.ServerInfo, bool> match)
+    {
+        FirebaseManager.ServerInfo found = null;
+        BackendFixture.StepUntil(() =>
+        {
+            var request = FirebaseManager.Instance.UpdateKnownServers();
+            BackendFixture.StepUntil(() => request.Result != null);
+            return (found = request.Result.result?.FirstOrDefault(match)) != null;
+        });
+        return found;
+    }
+
+    // Types a chat line until the chat takes it (it ignores lines until the player's own avatar is listed).
+    private static void Say(GameProcess process, string text)
+    {
+        for (int i = 0; i < 20; i++)
+        {
+            process.Type("type Canvas/Chat/Input " + text);
+            if (process.Shows("Input [input \"\"]", 1))
+            {
+                return;
+            }
+        }
+        Assert.Fail("chat never took " + text);
+    }
+
+    private static List<ClientId> RemoteClients()
+    {
+        return ClientManager.Instance.NetworkClients.Where(client => !client.isLocalPlayer).ToList();
+    }
+}
+
