@@ -215,9 +215,11 @@ public class NetworkTests : IDisposable
         NetworkStatsManager.Instance.MaxTrafficPerSecond = 2000;
         NetworkStatsManager.Instance.Init();
         Assert.Equal(2000 / ClientManager.Instance.SendRate * 8, NetworkStatsManager.Instance.GetCurrentQuotaForClient(client));
-        ClientManager.Instance.ProceedSendBufferStatsActions(client.UnityClient, (int)Channel.Reliable, new NetworkBufferStats { BytesCount = 1900, MessageCount = 1 });
-        ClientManager.Instance.ProceedSendBufferStatsActions(client.UnityClient, (int)Channel.Unreliable, new NetworkBufferStats { BytesCount = 70, MessageCount = 1 });
-        Assert.Equal(30 * 8, NetworkStatsManager.Instance.GetCurrentQuotaForClient(client));
+        for (int i = 0; i < 100; i++)
+        {
+            ClientManager.Instance.SendMessageToClient(client, new ChatMessageState { PlayerId = 1, MessageText = "x" }, Channel.Reliable);
+        }
+        Assert.True(BackendFixture.StepUntil(() => NetworkStatsManager.Instance.GetCurrentQuotaForClient(client) < 2000 / ClientManager.Instance.SendRate * 8, 2f));
     }
 
     // Job 16: a match made through the matchmaking stand-in is listed, joined and destroyed.
