@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 
-// The program (Host.dll, copied beside the tests) started straight in the Game scene in its own working folder, which
+// The program (Host.dll, copied beside the tests) started in a scene (Game unless named) in its own working folder, which
 // holds its PlayerPrefs.txt (its login); driven by typed lines and read through its output lines.
 public sealed class GameProcess : IDisposable
 {
@@ -14,7 +14,7 @@ public sealed class GameProcess : IDisposable
     private readonly Process process;
     private readonly List<string> lines = new List<string>();
 
-    public GameProcess(string config, string folder = null)
+    public GameProcess(string config, string folder = null, string scene = "Game")
     {
         Folder = folder ?? Directory.CreateTempSubdirectory("telrario-").FullName;
         var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
@@ -24,7 +24,7 @@ public sealed class GameProcess : IDisposable
             RedirectStandardOutput = true,
             RedirectStandardError = true
         };
-        foreach (var argument in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "Game", "-configFile", config })
+        foreach (var argument in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), scene, "-configFile", config })
         {
             info.ArgumentList.Add(argument);
         }

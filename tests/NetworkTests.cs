@@ -187,22 +187,35 @@ public class NetworkTests : IDisposable
         Assert.True(a.Shows("Canvas/Nickname"));
     }
 
-    // Job 14: a chat line goes to the other client through the server; at most 30 letters, one message per 0.5 s.
+    // Job 14: a chat line of a client that came through the menu goes to every client through the server; at most 30
+    // letters, one message per 0.5 s, an empty line sends nothing; lines after earlier ones ran out of time still show.
     [Fact]
     public void ChatRelaysLinesWithinTheLimits()
     {
         StartServer();
-        var a = Join();
+        var a = Join(true);
         string nick = AvatarManager.Instance.ServerOnlyAvatarList[RemoteClients().Single()].Player.NickName;
         var b = Join();
         Say(a, "hello");
         Assert.True(b.Shows("[" + nick + "]: hello"));
+        for (int i = 0; i < 5; i++)
+        {
+            BackendFixture.StepUntil(() => false, 0.6f);
+            a.Type("type Canvas/Chat/Input line" + i);
+        }
+        Assert.True(b.Shows("]: line4"));
+        BackendFixture.StepUntil(() => false, 5.5f);
+        Say(a, "late");
+        Assert.True(b.Shows("[" + nick + "]: late"));
+        Assert.True(a.Shows("[" + nick + "]: late"));
         BackendFixture.StepUntil(() => false, 0.6f);
+        a.Type("type Canvas/Chat/Input");
         a.Type("type Canvas/Chat/Input " + new string('x', 30) + "yyyy");
         a.Type("type Canvas/Chat/Input tooSoon");
         Assert.True(b.Shows(": " + new string('x', 30) + "\""));
         Assert.True(a.Shows("0.5"));
         Assert.False(b.Shows("tooSoon", 2));
+        Assert.Equal(0, b.Count("\\]: \"$"));
     }
 
     // Job 15: the bytes sent to a client count against its traffic per second and shrink the bit quota of its next send.
@@ -300,18 +313,25 @@ public class NetworkTests : IDisposable
         Assert.True(BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1" && NetworkSceneManager.Instance.SceneIsLoaded()));
     }
 
-    private GameProcess Start()
+    private GameProcess Start(string scene = "Game")
     {
-        var process = new GameProcess(GameProcess.Config(port, false));
+        var process = new GameProcess(GameProcess.Config(port, false), null, scene);
         processes.Add(process);
         return process;
     }
 
-    // A client process, once the server has spawned its avatar, the client has confirmed the location and set up its game.
-    private GameProcess Join()
+    // A client process (through the menu's Play, or straight in the Game scene), once the server has spawned its avatar,
+    // the client has confirmed the location and set up its game.
+    private GameProcess Join(bool fromMenu = false)
     {
         int accepted = AvatarManager.Instance.ServerOnlyAvatarList.Count;
-        var process = Start();
+        var process = Start(fromMenu ? "Menu" : "Game");
+        if (fromMenu)
+        {
+            Assert.True(process.Shows("Canvas/FirstPanel/Continue"));
+            process.Type("click Canvas/FirstPanel/Continue");
+            process.Type("click Canvas/DefaultPanel/Play");
+        }
         Assert.True(BackendFixture.StepUntil(() => AvatarManager.Instance.ServerOnlyAvatarList.Count > accepted && RemoteClients().All(NetworkSceneManager.Instance.ServerOnlyClientLoadLocation)));
         Assert.True(process.WaitFor("OnClientConnectEvent"));
         return process;

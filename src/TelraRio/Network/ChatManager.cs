@@ -4,6 +4,7 @@ namespace TelraRio.Network
     using TelraRio.Character.CharacterController;
     using System.Collections;
     using System.Collections.Generic;
+    using System.Linq;
     using UnityEngine;
     using UnityEngine.Networking;
     using UnityEngine.UI;
@@ -121,6 +122,10 @@ namespace TelraRio.Network
 
         private void InsertMessage(string messageText, bool localMessage, float returnToPoolDelay = -1)
         {
+            // Messages whose lifetime ran out are back in the pool already; kept here, the pool's next message would be trimmed as the oldest.
+            messages = new Queue<GameObject>(messages.Where(message => message.activeSelf));
+            lastMessages = new Queue<GameObject>(lastMessages.Where(message => message.activeSelf));
+
             GameObject messageGO = CreateMessage(messageText);
             messageGO.transform.SetParent(this.ContentTransform);
             messageGO.transform.localScale = Vector3.one;
