@@ -9,7 +9,11 @@ using TelraRio.Character.Input;
 using TelraRio.Network;
 using TelraRio.GlobalComponent;
 using TelraRio.Network.Shooting;
+using TelraRio.Network.NState;
+using TelraRio.Weapon;
+using TelraRio.GlobalComponent;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.UI;
 
 namespace Scenes
@@ -33,6 +37,7 @@ namespace Scenes
             new GameObject("PackagePacker").AddComponent<NPackagePacker>().PriorityMultiplierParameter = 0.5f;
             managers.AddComponent<StashManager>();
             managers.AddComponent<PoolManager>();
+            managers.AddComponent<SectorManager>();
             managers.AddComponent<TextUtils>();
             managers.AddComponent<Stuff>();
             new GameObject("Avatars").AddComponent<AvatarManager>().AvatarPrefab = AvatarPrefab();
@@ -45,6 +50,12 @@ namespace Scenes
             ui.WaitPanel.transform.SetParent(canvas.transform, false);
             ui.WaitPanel.AddComponent<Image>();
             ui.WaitPanel.SetActive(false);
+            ui.DeathPanel = Ui("DeathPanel", canvas);
+            Ui("Message", ui.DeathPanel).AddComponent<Text>().text = "You died";
+            var respawn = Ui("Respawn", ui.DeathPanel);
+            respawn.AddComponent<Button>().onClick.AddListener(() => AvatarManager.Instance.SendReadyToResurect());
+            Ui("Text", respawn).AddComponent<Text>().text = "Respawn";
+            ui.DeathPanel.SetActive(false);
 
             AddChat(canvas);
             AddNetworkStatus(canvas);
@@ -59,18 +70,47 @@ namespace Scenes
         }
 
         /// <summary>
-        /// A player's avatar: what spawning it and announcing it to every client need.
+        /// A player's avatar: its body, weapons and inventory, the input it moves by, and the processors and
+        /// priority controllers that spawn it and replicate it to every client.
         /// </summary>
         private static GameObject AvatarPrefab()
         {
             var avatar = EngineLoop.NewPrefab("Avatar");
+            // No ground here to stand on: the avatar keeps its height.
+            avatar.AddComponent<Rigidbody>().useGravity = false;
+            avatar.AddComponent<CapsuleCollider>();
+            avatar.AddComponent<NavMeshAgent>().enabled = false;
+            avatar.AddComponent<CharacterAnimationController>();
+            var weapons = avatar.AddComponent<WeaponController>();
+            weapons.Weapons = new TelraRio.Weapon.Weapon[] { AvatarWeapon(avatar, "Pistol"), AvatarWeapon(avatar, "Rifle") };
+            avatar.AddComponent<InventoryController>();
+            avatar.AddComponent<AbilityController>();
+            avatar.AddComponent<TelraRio.Vehicle.Transformer>();
             avatar.AddComponent<Player>();
             avatar.AddComponent<CharacterSelector>();
             avatar.AddComponent<PlayerInitializer>();
+            avatar.AddComponent<RemoteControllerCharacter>();
             var spawn = avatar.AddComponent<SpawnAvatarPriorityController>();
             spawn.normalProcessor = avatar.AddComponent<SpawnAvatarStateProcessor>();
             spawn.specificProcessor = avatar.AddComponent<SpecificSpawnAvatarStateProcessor>();
+            var state = avatar.AddComponent<AvatarPriorityController>();
+            state.normalProcessor = avatar.AddComponent<AvatarStateProcessor>();
+            state.specificProcessor = avatar.AddComponent<CharacterStateProcessor>();
+            avatar.AddComponent<InventoryPriorityController>().specificProcessor = avatar.AddComponent<InventoryStateProcessor>();
+            avatar.AddComponent<AbilityStatePriorityController>().normalProcessor = avatar.AddComponent<AbilityStateProcessor>();
+            avatar.AddComponent<AvatarRagdollPriorityController>().normalProcessor = avatar.AddComponent<AvatarRagdollStateProcessor>();
+            avatar.AddComponent<AvatarVehiclePriorityController>().normalProcessor = avatar.AddComponent<AvatarVehicleStateProcerssor>();
             return avatar;
+        }
+
+        private static TelraRio.Weapon.Weapon AvatarWeapon(GameObject avatar, string name)
+        {
+            var weapon = new GameObject(name);
+            weapon.transform.SetParent(avatar.transform, false);
+            var ranged = weapon.AddComponent<RangedWeapon>();
+            ranged.AmmoInCartridgeCount = 12;
+            ranged.AmmoOutOfCartridgeCount = 48;
+            return ranged;
         }
 
         /// <summary>

@@ -21,6 +21,8 @@ namespace Scenes
             var root = new GameObject("NetworkManager");
             // Kept with the root: ConfigReader sets its round count and ClientManager reaches it while a scene unloads.
             root.AddComponent<RoundManager>();
+            // ConfigReader sets the bot's behaviour from the config in its Awake.
+            root.AddComponent<PlayerControllerSimulator>();
             // ConfigReader's Awake must run before ConnectManager's, which reads the mode it sets.
             root.AddComponent<ConfigReader>();
             var networkManager = root.AddComponent<CustomNetworkManager>();

@@ -1,4 +1,5 @@
 using System;
+using TelraRio.Character.CharacterController;
 using TelraRio.Network;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,6 +15,12 @@ namespace Scenes
         {
             // Script Execution Order: a Client flushes its buffers after the priority controllers and the packer filled them.
             EngineLoop.ExecutionOrder[typeof(Client)] = 100;
+            // What "screen" tells of a moving body: an avatar's id, nick, health, weapon and death.
+            ConsoleCommands.DescribeWorldObject = go =>
+            {
+                var player = go.GetComponent<Player>();
+                return player ? string.Format(" avatar {0} {1} hp {2} weapon {3}{4}", player.GetEntityId(), player.NickName, player.Health.Current, player.weaponController ? player.weaponController.currentWeaponIndex : -1, player.IsDead ? " dead" : string.Empty) : string.Empty;
+            };
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Menu.ToString(), MenuScene.Build);
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Game.ToString(), GameScene.Build);
             // Locations are loaded additively over the Game scene and hold nothing the network code looks up.

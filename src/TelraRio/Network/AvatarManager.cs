@@ -117,6 +117,24 @@ namespace TelraRio.Network
             SetClient(nPlayer, isLocal ? client : null);
         }
 
+        /// <summary>
+        /// Client: asks the server to bring the dead local avatar back, as the profile's character and skin.
+        /// </summary>
+        public void SendReadyToResurect()
+        {
+            if (!hasLocalAvatar || !AvatarList.ContainsKey(LocalId) || !AvatarList[LocalId].Player.IsDead)
+                return;
+
+            var state = new AvatarReadyToResurectState
+            {
+                Id = LocalId,
+                CharacterItemId = StatsProfile.CharacterItemId,
+                SkinItemId = StatsProfile.SkinItemId,
+                SpawnPointId = -1
+            };
+            ClientManager.Instance.SendMessageToServer(state, Channel.Reliable);
+        }
+
         public void DieOnClient(Player player)
         {
             player.Die();
@@ -240,6 +258,20 @@ namespace TelraRio.Network
         {
             ClientManager.Instance.SubscribeToMessageAction(client, ReceiveAvatarRegisterState, typeof(AvatarRegisterState));
             ClientManager.Instance.SubscribeToMessageAction(client, ReceiveAvatarReadyToResurectState, typeof(AvatarReadyToResurectState));
+            ClientManager.Instance.SubscribeToMessageAction(client, ReceiveCharacterState, typeof(CharacterState));
+        }
+
+        /// <summary>
+        /// A client's input frame moves that client's avatar.
+        /// </summary>
+        private void ReceiveCharacterState(IEncodable stateEntity, ClientId client, bool fromServer)
+        {
+            var state = stateEntity as CharacterState;
+            NPlayer nPlayer;
+            if (state == null || !ServerOnlyAvatarList.TryGetValue(client, out nPlayer))
+                return;
+
+            ((CharacterStateProcessor)StateProcesorList[nPlayer.Id][true]).ApplyInputState(state);
         }
 
         private void ReceiveAvatarRegisterState(IEncodable stateEntity, ClientId client, bool fromServer)

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Rigidbody: keeps velocities and moves its transform each FixedUpdate step (no collisions).
+// Stand-in for UnityEngine.Rigidbody: keeps velocities and moves its transform each FixedUpdate step (no collisions);
+// its settings are copied with the object, as Unity serializes them.
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -8,10 +9,13 @@ namespace UnityEngine
         // Radians per second about the world axes.
         public Vector3 angularVelocity { get; set; }
 
+        [field: SerializeField]
         public bool isKinematic { get; set; }
 
+        [field: SerializeField]
         public bool useGravity { get; set; } = true;
 
+        [field: SerializeField]
         public float mass { get; set; } = 1f;
 
         public Vector3 position

@@ -10,6 +10,9 @@ namespace UnityEngine
 {
     public static class ConsoleCommands
     {
+        // What the game shows of a moving body on "screen" besides its place, e.g. its health.
+        public static Func<GameObject, string> DescribeWorldObject;
+
         public static bool Execute(string line)
         {
             string[] parts = line.Trim().Split(new[] { ' ' }, 2);
@@ -23,6 +26,12 @@ namespace UnityEngine
                         {
                             Console.WriteLine(path + Describe(go));
                         }
+                        else if (go.GetComponent<Rigidbody>() != null)
+                        {
+                            // No renderer: a moving body is shown by its place and what the game tells of it.
+                            Vector3 p = go.transform.position;
+                            Console.WriteLine(FormattableString.Invariant($"{path} @ ({p.x:0.0}, {p.y:0.0}, {p.z:0.0}){DescribeWorldObject?.Invoke(go)}"));
+                        }
                     });
                     return true;
                 case "click":
@@ -30,6 +39,17 @@ namespace UnityEngine
                     return true;
                 case "type":
                     TypeText(arg);
+                    return true;
+                case "axis":
+                    string[] axis = arg.Split(' ');
+                    if (axis.Length == 2 && float.TryParse(axis[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float value))
+                    {
+                        Input.SetAxis(axis[0], value);
+                    }
+                    else
+                    {
+                        Console.WriteLine("usage: axis <name> <value>");
+                    }
                     return true;
                 case "key":
                     if (Enum.TryParse(arg, true, out KeyCode key))

@@ -1,4 +1,5 @@
-// Stand-in for Unity's input devices and screen: nothing is pressed except the keys the console "key" command sends.
+// Stand-in for Unity's input devices and screen: the console's "key" line presses a key for a frame, its "axis" line
+// holds an axis (or a button: "Mouse0" is the left mouse button) at a value until changed.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,14 +10,26 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; }
 
+        private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+
         public static float GetAxis(string axisName)
         {
-            return 0;
+            return axes.TryGetValue(axisName, out float value) ? value : 0;
+        }
+
+        public static bool GetButton(string buttonName)
+        {
+            return GetAxis(buttonName) != 0;
         }
 
         public static bool GetMouseButton(int button)
         {
-            return false;
+            return GetButton("Mouse" + button);
+        }
+
+        internal static void SetAxis(string axisName, float value)
+        {
+            axes[axisName] = value;
         }
 
         // A typed key is down for the frame it arrives in and released in the next one.

@@ -1,23 +1,34 @@
+using TelraRio.Network;
 using UnityEngine;
 
 namespace TelraRio.Character.Input
 {
     /// <summary>
-    /// The value of each on-screen control; the controls are not part of this module, so every control reads
-    /// as untouched.
+    /// The value of each control: movement from the Horizontal and Vertical axes, every other control a button
+    /// named like its InputType; on an auto-controlled client the bot's controls.
     /// </summary>
     public class InputManager : MonoBehaviour
     {
         public static InputManager Instance;
 
+        private PlayerControllerSimulator simulator;
+
         private void Awake()
         {
             Instance = this;
+            simulator = FindObjectOfType<PlayerControllerSimulator>();
         }
 
         public T GetInput<T>(InputType type, T defaultValue = default(T))
         {
-            return defaultValue;
+            object value;
+            if (simulator && ConnectManager.Instance && ConnectManager.Instance.AutoControlledClient)
+                value = simulator.GetInput(type);
+            else if (type == InputType.Move)
+                value = new Vector2(Controls.GetAxis("Horizontal"), Controls.GetAxis("Vertical"));
+            else
+                value = Controls.GetAxis(type.ToString()) != 0;
+            return value is T ? (T)value : defaultValue;
         }
     }
 }

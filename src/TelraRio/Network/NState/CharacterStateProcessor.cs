@@ -251,7 +251,7 @@ namespace TelraRio.Network.NState
 			// Health, weapon and death fields are applied only for an increment that passes
 			// CheckIncrement against the previously stored state. Position correction below runs
 			// either way.
-			if ( LastSyncEntity != null && CheckIncrement( entity.Increment, LastState.Increment ) ) {
+			if ( LastState != null && CheckIncrement( entity.Increment, LastState.Increment ) ) {
 				ActualState = entity ;
 				if ( weaponController.currentWeaponIndex != entity.WeaponId ) {
 					weaponController.InitWeapon( entity.WeaponId ) ;
@@ -360,7 +360,7 @@ namespace TelraRio.Network.NState
 		}
 		protected override void OnTimeoutAction() {
 			ActualState = null ;
-			if ( LastState.IsDead ) {
+			if ( LastState != null && LastState.IsDead ) {
 				AvatarManager.Instance.DieOnClient( remoteControllerCharacter.Player ) ;
 			}
 		}
