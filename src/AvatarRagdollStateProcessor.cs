@@ -203,7 +203,6 @@ public class AvatarRagdollStateProcessor : NStateProcessor<AvatarRagdollState>
     protected override void OnTimeoutAction()
     {
         this.myRigidbody = null;
-        this.player.Dead = false;
 
         if (this.ControledClient == null || this.ControledClient.isLocalPlayer) { return; }
 

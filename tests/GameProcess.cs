@@ -74,6 +74,17 @@ public sealed class GameProcess : IDisposable
     // Types "screen" until a line of it contains the text.
     public bool Shows(string text, float seconds = 20f)
     {
+        return Shows(line => line.Contains(text), seconds);
+    }
+
+    // Types "screen" until a line of it matches the pattern.
+    public bool ShowsMatch(string pattern, float seconds = 20f)
+    {
+        return Shows(line => Regex.IsMatch(line, pattern), seconds);
+    }
+
+    private bool Shows(Func<string, bool> match, float seconds)
+    {
         var watch = Stopwatch.StartNew();
         while (watch.Elapsed.TotalSeconds < seconds)
         {
@@ -83,7 +94,7 @@ public sealed class GameProcess : IDisposable
                 start = lines.Count;
             }
             Type("screen");
-            if (BackendFixture.StepUntil(() => { lock (lines) { return lines.Skip(start).Any(line => line.Contains(text)); } }, 0.5f))
+            if (BackendFixture.StepUntil(() => { lock (lines) { return lines.Skip(start).Any(match); } }, 0.5f))
             {
                 return true;
             }

@@ -17,7 +17,7 @@ using Object = UnityEngine.Object;
 // The network issue's jobs: the test process is a dedicated server (or a client, or a host for matches) through the
 // project's own classes, and the other peers are the program started as separate processes on 127.0.0.1.
 [Collection("Backend")]
-public class NetworkTests : IDisposable
+public partial class NetworkTests : IDisposable
 {
     private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
     private readonly List<GameProcess> processes = new List<GameProcess>();

@@ -40,7 +40,18 @@ namespace Scenes
             managers.AddComponent<SectorManager>();
             managers.AddComponent<TextUtils>();
             managers.AddComponent<Stuff>();
-            new GameObject("Avatars").AddComponent<AvatarManager>().AvatarPrefab = AvatarPrefab();
+            // The respawn points are children of the avatar manager, which collects them in Awake.
+            var avatars = new GameObject("Avatars");
+            for (int i = 0; i < 4; i++)
+            {
+                var point = new GameObject("RespawnPoint" + i);
+                point.transform.SetParent(avatars.transform, false);
+                point.transform.position = new Vector3(i % 2 == 0 ? -10f : 10f, 0f, i < 2 ? -10f : 10f);
+                var sensor = point.AddComponent<SphereCollider>();
+                sensor.isTrigger = true;
+                point.AddComponent<AvatarRespawnPoint>();
+            }
+            avatars.AddComponent<AvatarManager>().AvatarPrefab = AvatarPrefab();
 
             var canvas = new GameObject("Canvas");
             canvas.AddComponent<RectTransform>();

@@ -130,7 +130,7 @@ namespace TelraRio.Network
                 Id = LocalId,
                 CharacterItemId = StatsProfile.CharacterItemId,
                 SkinItemId = StatsProfile.SkinItemId,
-                SpawnPointId = -1
+                SpawnPointId = 0
             };
             ClientManager.Instance.SendMessageToServer(state, Channel.Reliable);
         }

@@ -293,6 +293,12 @@ namespace TelraRio.Network.NState
 				if ( entity.IsDead && !remoteControllerCharacter.Player.IsDead && remoteControllerCharacter.Player.InteractVehicleStatus != Character.CharacterController.PlayerInteractVehicleStatus.InVehicle && !remoteControllerCharacter.Player.TransformerController.TransformationInProgress ) {
 					AvatarManager.Instance.DieOnClient( remoteControllerCharacter.Player ) ;
 				}
+				// The server resurrected the player's own avatar: it comes back where the server put it.
+				if ( !entity.IsDead && remoteControllerCharacter.Player.IsDead ) {
+					AvatarManager.Instance.ResurrectAvatar( remoteControllerCharacter.Player ) ;
+					transform.position = entity.Position ;
+					transform.rotation = entity.Rotation ;
+				}
 				if ( entity.SwitchWeaponOnServer != 0 ) {
 					remoteControllerCharacter.SetSwitchWeapon( 0 ) ;
 				}

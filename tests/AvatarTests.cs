@@ -1,0 +1,68 @@
+using System.Linq;
+using TelraRio.Character.CharacterController;
+using TelraRio.Network;
+using UnityEngine;
+using Xunit;
+
+// The avatars issue's jobs: the test process is the dedicated server; the players are the program started as client
+// processes, driven by typed lines and read through "screen".
+public partial class NetworkTests
+{
+    // Jobs 17 and 18: a person's held axis moves its avatar on its client, the input reaches the server, which moves
+    // the avatar there, and the other client sees it where the server put it.
+    [Fact]
+    public void PlayerInputMovesItsAvatarOnTheServerAndOnEveryClient()
+    {
+        StartServer();
+        var a = Join();
+        var avatar = AvatarManager.Instance.ServerOnlyAvatarList[RemoteClients().Single()];
+        var b = Join();
+        a.Type("axis Vertical 1");
+        Assert.True(BackendFixture.StepUntil(() => avatar.AvatarGameObject.transform.position.z > 4f));
+        a.Type("axis Vertical 0");
+        Assert.True(b.ShowsMatch(", ([4-9]|\\d\\d)\\.\\d\\) avatar " + avatar.Id + " "));
+        Assert.True(a.ShowsMatch(", ([4-9]|\\d\\d)\\.\\d\\) avatar " + avatar.Id + " "));
+    }
+
+    // Job 19: killed on the server, the avatar is dead on every client; its player asks to come back, and the server
+    // resurrects it at a free respawn point, which every client sees.
+    [Fact]
+    public void DeadAvatarComesBackWhenItsPlayerAsks()
+    {
+        StartServer();
+        var a = Join();
+        var avatar = AvatarManager.Instance.ServerOnlyAvatarList[RemoteClients().Single()];
+        var b = Join();
+        avatar.Player.OnHit(HitEntity.DamageType.Bullet, null, 150f, Vector3.zero, Vector3.forward);
+        Assert.True(avatar.Player.IsDead);
+        Assert.True(b.ShowsMatch("avatar " + avatar.Id + " .* hp 0 weapon 0 dead"));
+        Assert.True(a.Shows("Canvas/DeathPanel/Respawn"));
+        a.Type("click Canvas/DeathPanel/Respawn");
+        Assert.True(BackendFixture.StepUntil(() => !avatar.Player.IsDead));
+        Assert.Contains(avatar.AvatarGameObject.transform.position, AvatarManager.Instance.AvatarRespawnPoints.Select(point => point.transform.position));
+        Assert.Equal(100f, avatar.Player.Health.Current);
+        Assert.True(b.ShowsMatch("avatar " + avatar.Id + " .* hp 100 weapon 0$"));
+        Assert.False(a.Shows("Canvas/DeathPanel/Respawn", 1));
+    }
+
+    // Job 21: states of an avatar outside a client's active sector are not sent, so that client stops showing it; back
+    // in the sector, it shows again.
+    [Fact]
+    public void AvatarOutsideAClientsSectorIsNotSentToIt()
+    {
+        StartServer();
+        var a = Join();
+        var b = Join();
+        var far = AvatarManager.Instance.ServerOnlyAvatarList[RemoteClients().Last()];
+        Assert.True(a.Shows("avatar " + far.Id + " "));
+        far.AvatarGameObject.transform.position = new Vector3(1000f, 0f, 0f);
+        Assert.True(BackendFixture.StepUntil(() => !Shown(a, far.Id), 15f));
+        far.AvatarGameObject.transform.position = Vector3.zero;
+        Assert.True(a.Shows("avatar " + far.Id + " "));
+    }
+
+    private static bool Shown(GameProcess process, ushort id)
+    {
+        return process.Shows("avatar " + id + " ", 1f);
+    }
+}
