@@ -1,6 +1,8 @@
+using System.Linq;
 using UnityEngine;
 using TelraRio.Network;
 using Network;
+using Network.NetworkStats;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.UI;
@@ -18,6 +20,7 @@ public class UINetworkStatus : MonoBehaviour {
     public Text StatusTextTwo;
     public Text PingValueText;
     public Text PlayerCountText;
+    public Text TrafficText;
     public Text ButtonText;
     public Transform Button;
     public FastConnector Connector;
@@ -40,7 +43,7 @@ public class UINetworkStatus : MonoBehaviour {
             gameObject.SetActive(false);
         }
 
-        SetPlayerCount(ClientManager.Instance.NetworkClients.Count);
+        SetPlayerCount(Mathf.Max(0, ClientManager.Instance.NetworkClientsCount));
 
 
         if (ClientManager.IsNetworkActiv)
@@ -66,8 +69,8 @@ public class UINetworkStatus : MonoBehaviour {
         // Set here but never read in the shown code.
         isInit = true;
 
-        // Null is accepted because the handler ignores its argument and only recounts
-        // NetworkClients.
+        // Null is accepted because the handler ignores its argument and only recounts the
+        // players.
         OnClientConnectDisconnect(null);
         SetNetworkStatus(ClientManager.IsNetworkActiv);
     }
@@ -79,7 +82,7 @@ public class UINetworkStatus : MonoBehaviour {
 
     void OnClientConnectDisconnect(ClientId client)
     {
-        SetPlayerCount(ClientManager.Instance.NetworkClients.Count);
+        SetPlayerCount(Mathf.Max(0, ClientManager.Instance.NetworkClientsCount));
     }
 
     // Update mian UI info
@@ -127,6 +130,52 @@ public class UINetworkStatus : MonoBehaviour {
         }
 
         PingValueText.text = latency.ToString();
+    }
+
+    /// <summary>
+    /// Update traffic of the last second: on the server one line per client, with its bit quota; on a client the line
+    /// of its own connection
+    /// </summary>
+    public void SetTrafficStats()
+    {
+        if (!TrafficText || !NetworkStatsManager.Instance)
+        {
+            return;
+        }
+
+        var clients = ClientManager.Instance.NetworkClients.Where(client => client.UnityClient && client.isLocalPlayer != ClientManager.IsServer);
+        TrafficText.text = string.Join("\n", clients.Select(TrafficLine).ToArray());
+    }
+
+    // Bytes sent/received per channel, the loss of the other side's packets and the messages of each type.
+    private static string TrafficLine(ClientId client)
+    {
+        CurrentNetworkStats reliable, unreliable;
+        NetworkStatsManager.Instance.TryGetLastSecondStats(client, out reliable, out unreliable);
+        var line = string.Format("{0}: ping {1} ms, reliable {2}/{3} B/s, unreliable {4}/{5} B/s, input loss {6:0%}",
+            client.UnityClient.name, (int)client.UnityClient.Latency, reliable.CurrentSendSpeed, reliable.CurrentRecievedSpeed,
+            unreliable.CurrentSendSpeed, unreliable.CurrentRecievedSpeed, client.UnityClient.InputLossFactor);
+        if (ClientManager.IsServer)
+        {
+            line += string.Format(", quota {0} bits", NetworkStatsManager.Instance.GetCurrentQuotaForClient(client));
+        }
+
+        if (reliable.SendEntityTypeStats == null)
+        {
+            return line;
+        }
+
+        var types = reliable.SendEntityTypeStats.Keys
+            .Select(type => new
+            {
+                type.Name,
+                Sent = reliable.SendEntityTypeStats[type] + unreliable.SendEntityTypeStats[type],
+                Recieved = reliable.RecievedEntityTypeStats[type] + unreliable.RecievedEntityTypeStats[type]
+            })
+            .Where(count => count.Sent + count.Recieved > 0)
+            .Select(count => string.Format("{0} {1}/{2}", count.Name, count.Sent, count.Recieved))
+            .ToArray();
+        return types.Length == 0 ? line : line + ", messages " + string.Join(", ", types);
     }
 
     /// <summary>
@@ -179,6 +228,7 @@ public class UINetworkStatus : MonoBehaviour {
         // Shows 0 when there is no local client yet or it has no UnityClient.
         var latency = localClient == null || null == localClient.UnityClient ? 0 : (int) localClient.UnityClient.Latency;
         SetPingLatency(latency);
+        SetTrafficStats();
 
         // Runs every frame, refreshing the client, player count and status even without any
         // network event.

@@ -87,10 +87,25 @@ namespace Scenes
             chat.MessagePrefab = EngineLoop.NewPrefab("Message");
             chat.MessagePrefab.AddComponent<RectTransform>();
             chat.MessagePrefab.AddComponent<Text>();
+            AddLastMessages(chatPanel, chat);
         }
 
         /// <summary>
-        /// The network status panel: connected or not, server or client, players, ping, and its button.
+        /// The last messages of other players, on a panel that stretches open over the chat when one comes in.
+        /// </summary>
+        private static void AddLastMessages(GameObject chatPanel, ChatManager chat)
+        {
+            var area = (RectTransform)Ui("LastMessagesArea", chatPanel).transform;
+            area.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, 0, 300);
+            area.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Bottom, 0, 90);
+            var panel = Ui("LastMessages", area.gameObject);
+            chat.LastMessageContentTransform = panel.transform;
+            chat.LastMessageAniamtor = panel.AddComponent<PanelStretchAnimation>();
+            chat.LastMessageAniamtor.Parent = area;
+        }
+
+        /// <summary>
+        /// The network status panel: connected or not, server or client, players, ping, each connection's traffic, and its button.
         /// </summary>
         private static void AddNetworkStatus(GameObject canvas)
         {
@@ -101,6 +116,7 @@ namespace Scenes
             status.StatusTextTwo = Ui("Role", panel).AddComponent<Text>();
             status.PlayerCountText = Ui("Players", panel).AddComponent<Text>();
             status.PingValueText = Ui("Ping", panel).AddComponent<Text>();
+            status.TrafficText = Ui("Traffic", panel).AddComponent<Text>();
             status.IsLANToggle = Ui("LAN", panel).AddComponent<Toggle>();
             status.IsServerToggle = Ui("Server", panel).AddComponent<Toggle>();
             var button = Ui("Button", panel);
@@ -123,7 +139,8 @@ namespace Scenes
         public static EncodingHelperManager AddEncoding()
         {
             var encoding = new GameObject("Encoding");
-            encoding.AddComponent<NetworkStatsManager>();
+            // Messages are counted by type for the status panel, which only a debug build shows.
+            encoding.AddComponent<NetworkStatsManager>().GatherEntityTypeSats = Debug.isDebugBuild;
             var helper = encoding.AddComponent<EncodingHelperManager>();
             encoding.AddComponent<EncodingAdapterHelper>();
             encoding.AddComponent<DataEncoder>();

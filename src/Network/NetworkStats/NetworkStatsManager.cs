@@ -19,6 +19,7 @@ namespace Network.NetworkStats
         public int MaxTrafficPerSecond = 16384;
 
         private readonly Dictionary<ClientId, NClientTraffic> traffic = new Dictionary<ClientId, NClientTraffic>();
+        private readonly Dictionary<ClientId, CurrentNetworkStats[]> lastSecond = new Dictionary<ClientId, CurrentNetworkStats[]>();
         private float nextCheckout;
 
         private void Awake()
@@ -29,6 +30,7 @@ namespace Network.NetworkStats
         public void Init()
         {
             traffic.Clear();
+            lastSecond.Clear();
             var clientManager = ClientManager.Instance;
             clientManager.RecievedBufferStatsEvent -= OnBufferRecieved;
             clientManager.SendBufferStatsEvent -= OnBufferSend;
@@ -72,8 +74,20 @@ namespace Network.NetworkStats
             nextCheckout = Time.time + 1f;
             foreach (var clientTraffic in traffic.Values)
             {
-                clientTraffic.CheckoutStats(out _, out _);
+                clientTraffic.CheckoutStats(out var reliable, out var unreliable);
+                lastSecond[clientTraffic.client] = new[] { reliable, unreliable };
             }
+        }
+
+        /// <summary>
+        /// A client's traffic in the last whole second, per channel; false before its first second.
+        /// </summary>
+        public bool TryGetLastSecondStats(ClientId client, out CurrentNetworkStats reliable, out CurrentNetworkStats unreliable)
+        {
+            bool found = lastSecond.TryGetValue(client, out var stats);
+            reliable = found ? stats[(int)Channel.Reliable] : default(CurrentNetworkStats);
+            unreliable = found ? stats[(int)Channel.Unreliable] : default(CurrentNetworkStats);
+            return found;
         }
     }
 }
