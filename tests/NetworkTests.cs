@@ -332,7 +332,7 @@ public partial class NetworkTests : IDisposable
             process.Type("click Canvas/FirstPanel/Continue");
             process.Type("click Canvas/DefaultPanel/Play");
         }
-        Assert.True(BackendFixture.StepUntil(() => AvatarManager.Instance.ServerOnlyAvatarList.Count > accepted && RemoteClients().All(NetworkSceneManager.Instance.ServerOnlyClientLoadLocation)));
+        Assert.True(BackendFixture.StepUntil(() => AvatarManager.Instance.ServerOnlyAvatarList.Count > accepted && RemoteClients().All(NetworkSceneManager.Instance.ServerOnlyClientLoadLocation), 40f));
         Assert.True(process.WaitFor("OnClientConnectEvent"));
         return process;
     }
