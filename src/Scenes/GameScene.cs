@@ -34,7 +34,6 @@ namespace Scenes
             managers.AddComponent<StashManager>();
             managers.AddComponent<PoolManager>();
             managers.AddComponent<TextUtils>();
-            managers.AddComponent<Stuff>();
             new GameObject("Avatars").AddComponent<AvatarManager>().AvatarPrefab = AvatarPrefab();
 
             var canvas = new GameObject("Canvas");
@@ -48,6 +47,7 @@ namespace Scenes
 
             AddChat(canvas);
             AddNetworkStatus(canvas);
+            GameRounds.Build(managers, canvas);
 
             new GameObject("Input").AddComponent<InputManager>();
             var camera = new GameObject("Main Camera");

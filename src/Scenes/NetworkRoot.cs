@@ -42,6 +42,7 @@ namespace Scenes
             // Kept with the root, so a client started in the Game scene has the nicks a first login draws from and
             // keeps its nickname across location loads.
             root.AddComponent<PlayerAccountInfoManager>().RandomNicks = new[] { "Rookie", "Ranger", "Falcon", "Nomad" };
+            GameRounds.AddStuff(root);
             var sceneManager = root.AddComponent<NetworkSceneManager>();
             sceneManager.FirstLocation = Locations.Location1;
             sceneManager.LocationSettingses = new NetworkSceneManager.LocationSettings[0];

@@ -134,7 +134,9 @@ namespace Network.RoundReward
         /// </summary>
         private BoosterMultipliers getTotalMultipliers (ClientId client)
         {
-            var activeBoosts = Stuff.Singletone.StuffForPlayerOnServer[client].GetActiveBoosts();
+            // A player who left is no longer listed there; it keeps its reward without boosts.
+            StuffCollection stuff;
+            var activeBoosts = Stuff.Singletone.StuffForPlayerOnServer.TryGetValue(client, out stuff) ? stuff.GetActiveBoosts() : new BoostStuffItem[0];
             float expMult = 0;
             float moneyMult = 0;
             for (int i = 0; i < activeBoosts.Length; ++i)
@@ -246,11 +248,15 @@ namespace Network.RoundReward
         }
 
         /// <summary>
-        /// Throws for a client with no entry; does nothing when no action is registered.
+        /// A client with no entry (the host's own player, or one not yet set up) earns nothing; does nothing when no
+        /// action is registered.
         /// </summary>
         public void RaiseEvent (ClientId client, RewardEvent e)
         {
-            var action = rewardActions[client][e];
+            Dictionary<RewardEvent, RewardEventDelegate> actions;
+            if (!rewardActions.TryGetValue(client, out actions))
+                return;
+            var action = actions[e];
             if (action != null)
             {
                 action();

@@ -135,6 +135,9 @@ namespace TelraRio.Network
             if (state == null)
                 return;
 
+            // Once the server has uploaded the round's rewards, the player's money and level are read again.
+            if (state.rewardsLoadToDataServer && !rewardsLoaded && NetworkStoreManager.Instance)
+                NetworkStoreManager.Instance.UpdatePlayerData(UINetworkStoreManager.UpdateLevelAndMoneyDisplays);
             rewardsLoaded = state.rewardsLoadToDataServer;
             if (state.roundState == CurrentState)
                 timer = state.roundTime;
