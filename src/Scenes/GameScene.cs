@@ -39,7 +39,6 @@ namespace Scenes
             managers.AddComponent<PoolManager>();
             managers.AddComponent<SectorManager>();
             managers.AddComponent<TextUtils>();
-            managers.AddComponent<Stuff>();
             // The respawn points are children of the avatar manager, which collects them in Awake.
             var avatars = new GameObject("Avatars");
             for (int i = 0; i < 4; i++)
@@ -70,6 +69,7 @@ namespace Scenes
 
             AddChat(canvas);
             AddNetworkStatus(canvas);
+            GameRounds.Build(managers, canvas);
 
             new GameObject("Input").AddComponent<InputManager>();
             var camera = new GameObject("Main Camera");
