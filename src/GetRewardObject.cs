@@ -14,8 +14,7 @@ public class GetRewardObject :ScriptableObject
     #region private
 
     /// <summary>
-    /// None: never available. Once: until claimed. Timed: only while the stored end time has not
-    /// passed.
+    /// None: never available. Once: until claimed. Timed: once the stored end time has passed.
     /// </summary>
     public enum RewardType { None, Once, Timed };
     [SerializeField]
@@ -48,7 +47,7 @@ public class GetRewardObject :ScriptableObject
                 return (
                          !rewardInfos.ContainsKey(RewardId)
                          || (rewardInfos.ContainsKey(RewardId)
-                             && rewardInfos[RewardId].EndTime >= DateTime.Now)
+                             && rewardInfos[RewardId].EndTime <= DateTime.Now)
                        );
         }
         return false;

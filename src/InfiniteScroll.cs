@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// A looping carousel of items under content; one item is in the centre at a time.
+/// A looping carousel of items under content; only the centred item is shown.
 /// </summary>
 public class InfiniteScroll : MonoBehaviour
 {
@@ -37,6 +37,7 @@ public class InfiniteScroll : MonoBehaviour
 
         PrefabItems = items.Select(item => item.transform as RectTransform).ToArray();
         centerIndex = 0;
+        ShowCenter();
         if (OnContentUpdate != null)
             OnContentUpdate();
     }
@@ -47,7 +48,14 @@ public class InfiniteScroll : MonoBehaviour
         if (count == 0)
             return;
         centerIndex = (centerIndex + (forward ? 1 : count - 1)) % count;
+        ShowCenter();
         if (OnSelectItem != null)
             OnSelectItem();
+    }
+
+    private void ShowCenter()
+    {
+        for (int i = 0; i < content.childCount; i++)
+            content.GetChild(i).gameObject.SetActive(i == centerIndex);
     }
 }

@@ -127,6 +127,7 @@ public class NetworkStoreManager : MonoBehaviour
         }
         if (onUpdatePlayerData != null)
             onUpdatePlayerData(data);
+        UINetworkStoreManager.UpdateLevelAndMoneyDisplays();
     }
 
     #endregion

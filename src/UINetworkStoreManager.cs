@@ -296,13 +296,12 @@ public class UINetworkStoreManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// OnEnable can run before Start, so UpdateStoreState calls Init itself before touching the
-	/// panels.
+	/// OnEnable runs before Start, so UpdateStoreState inits the panels before updating them.
 	/// </summary>
 	private void OnEnable()
 	{
-		UpdateUI();
 		UpdateStoreState();
+		UpdateUI();
 	}
 
 	public class ShopPanel

@@ -54,9 +54,10 @@ namespace Scenes
             menu.ServerIsFullPanel = Popup(canvas, menu, "ServerIsFullPanel", "The server is full");
             menu.ServerNotFoundPanel = Popup(canvas, menu, "ServerNotFoundPanel", "No server found");
             menu.AllServersAreFullPanel = Popup(canvas, menu, "AllServersAreFullPanel", "All servers are full");
+            MenuStore.AddStore(canvas, managers, menu);
         }
 
-        private static GameObject Ui(string name, GameObject parent)
+        internal static GameObject Ui(string name, GameObject parent)
         {
             var go = new GameObject(name);
             go.AddComponent<RectTransform>();
@@ -67,14 +68,14 @@ namespace Scenes
             return go;
         }
 
-        private static Text Label(GameObject parent, string name, string text)
+        internal static Text Label(GameObject parent, string name, string text)
         {
             var label = Ui(name, parent).AddComponent<Text>();
             label.text = text;
             return label;
         }
 
-        private static GameObject Panel(GameObject canvas, string name, string message, bool active)
+        internal static GameObject Panel(GameObject canvas, string name, string message, bool active)
         {
             var panel = Ui(name, canvas);
             if (message != null)
@@ -92,12 +93,13 @@ namespace Scenes
             return panel;
         }
 
-        private static void AddButton(GameObject panel, string name, UnityAction onClick)
+        internal static Button AddButton(GameObject panel, string name, UnityAction onClick)
         {
             var button = Ui(name, panel);
             button.AddComponent<Image>();
             button.AddComponent<Button>().onClick.AddListener(onClick);
             Label(button, "Text", name);
+            return button.GetComponent<Button>();
         }
     }
 }

@@ -39,6 +39,8 @@ namespace Scenes
             connectManager.DataServerCompatibleApiVersion = "1-0";
             connectManager.LoginType = DataServerLoginType.Token;
             root.AddComponent<FirebaseManager>();
+            // Kept with the root: the client shows the ad banner once it leaves a match.
+            root.AddComponent<AdsManager>();
             // Kept with the root, so a client started in the Game scene has the nicks a first login draws from and
             // keeps its nickname across location loads.
             root.AddComponent<PlayerAccountInfoManager>().RandomNicks = new[] { "Rookie", "Ranger", "Falcon", "Nomad" };

@@ -1,4 +1,4 @@
-// Stand-in for the ad network SDK: no ad is ever available here, so every rewarded ad ends Failed and banners stay hidden.
+// Stand-in for the ad network SDK: shows nothing; a rewarded ad is always ready and reports itself finished, and the banner only records whether it is shown.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -19,23 +19,27 @@ namespace UnityEngine.Advertisements
     {
         public static bool IsReady(string placementId)
         {
-            return false;
+            return true;
         }
 
         public static void Show(string placementId, ShowOptions options)
         {
             if (options != null && options.resultCallback != null)
-                options.resultCallback(ShowResult.Failed);
+                options.resultCallback(ShowResult.Finished);
         }
 
         public static class Banner
         {
+            public static bool isShown { get; private set; }
+
             public static void Show(string placementId)
             {
+                isShown = true;
             }
 
             public static void Hide()
             {
+                isShown = false;
             }
         }
     }
