@@ -127,15 +127,15 @@ public class UINetworkStoreManager : MonoBehaviour
 		if (storeState == StufCategory.Character)
 		{
 			// The first queued Character cursor picks which character to preview. If that cursor
-			// points at the character already shown, it is dropped and the next one is used. This
-			// assumes at least one more entry remains after the removal.
+			// points at the character already shown, it is dropped and the next one, if any, is used.
 			if (NetworkStoreCursorManager.Singletone.ShowedCursors.ContainsKey(StufCategory.Character))
 			{
 				var currentId = NetworkStoreCursorManager.Singletone.ShowedCursors[StufCategory.Character].Keys.First();
 				if(Stuff.Singletone.AllStuff.GetItemById<CharacterStuffItem>(currentId).CharacterType == CharacterSelectorManager.Instance.CurrentCharacterType)
 				{
 					NetworkStoreCursorManager.Singletone.RemoveItem(currentId);
-					currentId = NetworkStoreCursorManager.Singletone.ShowedCursors[StufCategory.Character].Keys.First();
+					if (NetworkStoreCursorManager.Singletone.ShowedCursors.ContainsKey(StufCategory.Character))
+						currentId = NetworkStoreCursorManager.Singletone.ShowedCursors[StufCategory.Character].Keys.First();
 				}
 				CharacterSelectorManager.Instance.ShowCharacter(Stuff.Singletone.AllStuff.GetItemById<CharacterStuffItem>(currentId).CharacterType, true);
 				// The cursor is consumed once its character has been shown, so it is not shown

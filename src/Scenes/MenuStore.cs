@@ -7,6 +7,7 @@ using TelraRio.Network;
 using TelraRio.Network.CharacterSelectSystem;
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 using static Scenes.MenuScene;
 
 namespace Scenes
@@ -21,8 +22,9 @@ namespace Scenes
 
         public static void AddStore(GameObject canvas, GameObject managers, UIMenu menu)
         {
-            managers.AddComponent<Stuff>().AllStuff = Catalogue();
-            var storeManager = managers.AddComponent<NetworkStoreManager>();
+            // The character selector's part of the menu may hold the store's managers already.
+            (Object.FindObjectOfType<Stuff>() ?? managers.AddComponent<Stuff>()).AllStuff = Catalogue();
+            var storeManager = Object.FindObjectOfType<NetworkStoreManager>() ?? managers.AddComponent<NetworkStoreManager>();
             managers.AddComponent<BoostController>();
             managers.AddComponent<NetworkStoreCursorManager>();
             managers.AddComponent<AdsController>();
@@ -62,7 +64,10 @@ namespace Scenes
             }
             store.BuyButtonSetups = new UINetworkStoreManager.BuyButton { ButtonObject = AddButton(view, "Buy", () => { }) };
 
-            AddCharacterSelector(managers, store.Panels.CharactersPanel);
+            if (!Object.FindObjectOfType<CharacterSelectorManager>())
+            {
+                AddCharacterSelector(managers, store.Panels.CharactersPanel);
+            }
             AddCharacterPanel(store, store.Panels.CharactersPanel);
             store.SkinPanelSetup = new UINetworkStoreManager.SkinPanel
             {
@@ -143,11 +148,14 @@ namespace Scenes
         }
 
         /// <summary>
-        /// What the store's character and skin tabs look up; the character select screen is built on it.
+        /// The character selector the store's character and skin tabs look up, when the menu has none yet.
         /// </summary>
         private static void AddCharacterSelector(GameObject managers, GameObject panel)
         {
-            managers.AddComponent<PoolManager>();
+            if (!Object.FindObjectOfType<PoolManager>())
+            {
+                managers.AddComponent<PoolManager>();
+            }
             var selector = managers.AddComponent<CharacterSelectorManager>();
             selector.CharactersInfos = Enumerable.Range(0, 4).Select(i => new CharacterStuff
             {
