@@ -87,6 +87,24 @@ public class StoreTests
         BackendFixture.Settle();
     }
 
+    [Fact]
+    public void CharacterAboveThePlayersLevelIsLockedThenBoughtAndSelected()
+    {
+        StartStore();
+        Click("Canvas/DefaultPanel/Store", "Canvas/Store/View/Tabs/Character", "Canvas/Store/View/Character/Soldier");
+        Assert.Equal(new[] { "Not purchased", "Level 2" }, new[] { Text("Canvas/Store/View/Character/State"), Text("Canvas/Store/View/Character/Level") });
+        Assert.False(Find("Canvas/Store/View/Buy").GetComponent<Button>().interactable);
+        Post("http://" + BackendFixture.Host + ":" + BackendFixture.DataPort + "/api/player/updateAll",
+            "[{\"userId\":\"" + StatsProfile.StaticLogin.UserId + "\",\"money\":0,\"exp\":100,\"operation\":\"add\",\"stuffs\":[]}]");
+        bool updated = false;
+        Store.UpdatePlayerData(() => updated = true);
+        Assert.True(BackendFixture.StepUntil(() => updated));
+        Click("Canvas/Store/View/Character/Soldier", "Canvas/Store/View/Buy");
+        Assert.True(BackendFixture.StepUntil(() => Text("Canvas/Store/View/Character/State") == "Is selected"));
+        Assert.Equal(new[] { 2, 500 }, new[] { StatsProfile.CharacterItemId, Store.Money });
+        BackendFixture.Settle();
+    }
+
     // Job 40: the daily (timed) reward is claimed and shown; round-reward messages are shown once and deleted.
     [Fact]
     public void DailyRewardAndRewardMessagesAreShown()

@@ -46,22 +46,21 @@ namespace Scenes
             store.NormalPriceTextColor = Color.white;
             store.ExpensivePriceTextColor = Color.red;
             store.CurrentStoreState = StufCategory.Case;
-            store.Buttons = new UINetworkStoreManager.ShopButtons();
-            store.Panels = new UINetworkStoreManager.ShopPanels();
             var tabs = Ui("Tabs", view);
-            foreach (StufCategory category in Enum.GetValues(typeof(StufCategory)))
+            var categories = (StufCategory[])Enum.GetValues(typeof(StufCategory));
+            var buttons = categories.Select(category => new UINetworkStoreManager.ShopButtons.ButtonSetups
             {
-                var tab = new UINetworkStoreManager.ShopButtons.ButtonSetups { Button = AddButton(tabs, category.ToString(), () => store.ChangeStorePanel((int)category)) };
-                var panel = Panel(view, category.ToString(), null, false);
-                switch (category)
-                {
-                    case StufCategory.Character: store.Buttons.CharactersButton = tab; store.Panels.CharactersPanel = panel; break;
-                    case StufCategory.Skin: store.Buttons.SkinsButton = tab; store.Panels.SkinsPanel = panel; break;
-                    case StufCategory.Boost: store.Buttons.BoostButton = tab; store.Panels.BoostPanel = panel; break;
-                    case StufCategory.Case: store.Buttons.CaseButton = tab; store.Panels.CasePanel = panel; break;
-                    case StufCategory.Money: store.Buttons.MoneyButton = tab; store.Panels.MoneyPanel = panel; break;
-                }
-            }
+                Button = AddButton(tabs, category.ToString(), () => store.ChangeStorePanel((int)category))
+            }).ToArray();
+            var panels = categories.Select(category => Panel(view, category.ToString(), null, false)).ToArray();
+            store.Buttons = new UINetworkStoreManager.ShopButtons
+            {
+                CharactersButton = buttons[0], SkinsButton = buttons[1], BoostButton = buttons[2], CaseButton = buttons[3], MoneyButton = buttons[4]
+            };
+            store.Panels = new UINetworkStoreManager.ShopPanels
+            {
+                CharactersPanel = panels[0], SkinsPanel = panels[1], BoostPanel = panels[2], CasePanel = panels[3], MoneyPanel = panels[4]
+            };
             store.BuyButtonSetups = new UINetworkStoreManager.BuyButton { ButtonObject = AddButton(view, "Buy", () => { }) };
 
             if (!Object.FindObjectOfType<CharacterSelectorManager>())
