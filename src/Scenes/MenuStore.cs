@@ -119,7 +119,7 @@ namespace Scenes
                 BoostStuffItems = new[]
                 {
                     Boost(21, 1.5f, 1), Boost(22, 1.5f, 1), Boost(23, 1, 1.5f), Boost(24, 1, 1.5f),
-                    Boost(25, 1.5f, 1.5f), Boost(26, 1.5f, 1.5f), Boost(27, 1.5f, 1), Boost(28, 1, 1.5f)
+                    Boost(25, 1.5f, 1.5f), Boost(26, 1.5f, 1.5f), Boost(27, 2, 1), Boost(28, 1, 2)
                 },
                 CaseStuffItems = new[] { "Small case", "Big case", "Boost case", "Skin case" }.Select((name, i) => new CaseStuffItem
                 {
