@@ -47,6 +47,9 @@ public sealed class BackendFixture : IDisposable
             RedirectStandardOutput = true,
             RedirectStandardError = true
         };
+        // The tests' servers update themselves every second: one a test has stopped leaves the list at once, so a
+        // client's Play never picks it.
+        info.Environment["BACKEND_SERVER_TIMEOUT"] = "3";
         var listening = new ManualResetEventSlim();
         process = new Process { StartInfo = info };
         process.OutputDataReceived += (s, e) =>

@@ -86,13 +86,14 @@ public partial class NetworkTests : IDisposable
         StartServer();
         ConnectManager.Instance.CurrentVersion = "2.0";
         var old = Start();
-        Assert.True(old.Shows("Canvas/Nickname"));
+        Assert.True(old.Shows("Canvas/Nickname"), old.ToString());
         Assert.Empty(AvatarManager.Instance.ServerOnlyAvatarList);
 
         ConnectManager.Instance.CurrentVersion = "1.0";
         ClientManager.Instance.UseAutoDisconnect = true;
         NetworkManager.singleton.maxConnections = 1;
-        Assert.True(Start().Shows("Canvas/Nickname"));
+        var refused = Start();
+        Assert.True(refused.Shows("Canvas/Nickname"), refused.ToString());
         Assert.Empty(AvatarManager.Instance.ServerOnlyAvatarList);
     }
 
