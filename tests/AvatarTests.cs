@@ -36,6 +36,7 @@ public partial class NetworkTests
         avatar.Player.OnHit(HitEntity.DamageType.Bullet, null, 150f, Vector3.zero, Vector3.forward);
         Assert.True(avatar.Player.IsDead);
         Assert.True(b.ShowsMatch("avatar " + avatar.Id + " .* hp 0 weapon 0 dead"));
+        Assert.True(b.Shows("Ragdoll(Clone) @"));
         Assert.True(a.Shows("Canvas/DeathPanel/Respawn"));
         a.Type("click Canvas/DeathPanel/Respawn");
         Assert.True(BackendFixture.StepUntil(() => !avatar.Player.IsDead));
@@ -43,6 +44,15 @@ public partial class NetworkTests
         Assert.Equal(100f, avatar.Player.Health.Current);
         Assert.True(b.ShowsMatch("avatar " + avatar.Id + " .* hp 100 weapon 0$"));
         Assert.False(a.Shows("Canvas/DeathPanel/Respawn", 1));
+    }
+
+    // Job 20: the owner's client receives its avatar's inventory (the status panel counts the messages it got by type).
+    [Fact]
+    public void OwnersInventoryReachesItsClient()
+    {
+        StartServer();
+        var a = Join();
+        Assert.True(a.ShowsMatch("Traffic .*InventoryState \\d+/[1-9]"));
     }
 
     // Job 21: states of an avatar outside a client's active sector are not sent, so that client stops showing it; back
@@ -64,5 +74,36 @@ public partial class NetworkTests
     private static bool Shown(GameProcess process, ushort id)
     {
         return process.Shows("avatar " + id + " ", 1f);
+    }
+}
+
+// The rules the avatars' replication rests on.
+public class ReplicationRuleTests
+{
+    // What fits in the bit quota is sent; a state that does not fit makes room by dropping lower priorities, never higher.
+    [Fact]
+    public void PriorityListKeepsTheHighestPrioritiesWithinTheQuota()
+    {
+        var list = new PriorityList(100);
+        var low = new NSendableObject(null, null, 40, 1f, 1f);
+        var middle = new NSendableObject(null, null, 40, 2f, 2f);
+        list.Add(low);
+        list.Add(middle);
+        var high = new NSendableObject(null, null, 40, 3f, 3f);
+        list.Add(high);
+        Assert.Equal(new[] { middle, high }, list.OrderBy(item => item.PriorityWithMultiplier));
+        list.Add(new NSendableObject(null, null, 40, 0.5f, 0.5f));
+        Assert.Equal(80, list.CurrentSize);
+        Assert.DoesNotContain(low, list);
+    }
+
+    // A state is applied only when its byte increment is newer, across the wrap from 255 to 0.
+    [Fact]
+    public void StaleStatesAreDroppedByIncrementAcrossTheWrap()
+    {
+        Assert.True(BaseNStateProcessor.CheckIncrement(2, 250));
+        Assert.False(BaseNStateProcessor.CheckIncrement(250, 2));
+        Assert.False(BaseNStateProcessor.CheckIncrement(7, 7));
+        Assert.True(BaseNStateProcessor.CheckIncrement(8, 7));
     }
 }

@@ -97,7 +97,10 @@ namespace Scenes
             avatar.AddComponent<InventoryController>();
             avatar.AddComponent<AbilityController>();
             avatar.AddComponent<TelraRio.Vehicle.Transformer>();
-            avatar.AddComponent<Player>();
+            var player = avatar.AddComponent<Player>();
+            // The body left on death: one rigid piece, which stays at the height it fell at.
+            player.RagdollPrefab = EngineLoop.NewPrefab("Ragdoll");
+            player.RagdollPrefab.AddComponent<Rigidbody>().useGravity = false;
             avatar.AddComponent<CharacterSelector>();
             avatar.AddComponent<PlayerInitializer>();
             avatar.AddComponent<RemoteControllerCharacter>();
