@@ -65,6 +65,15 @@ public sealed class GameProcess : IDisposable
         }
     }
 
+    // The last output line matching the pattern, or null.
+    public string Last(string pattern)
+    {
+        lock (lines)
+        {
+            return lines.LastOrDefault(line => Regex.IsMatch(line, pattern));
+        }
+    }
+
     // Steps the in-process engine until the output has count lines matching the pattern.
     public bool WaitFor(string pattern, int count = 1, float seconds = 20f)
     {

@@ -36,6 +36,7 @@ namespace Scenes
             managers.AddComponent<TextUtils>();
             managers.AddComponent<Stuff>();
             new GameObject("Avatars").AddComponent<AvatarManager>().AvatarPrefab = AvatarPrefab();
+            LocationScene.AddWorldManagers();
 
             var canvas = new GameObject("Canvas");
             canvas.AddComponent<RectTransform>();

@@ -16,12 +16,12 @@ namespace Scenes
             EngineLoop.ExecutionOrder[typeof(Client)] = 100;
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Menu.ToString(), MenuScene.Build);
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Game.ToString(), GameScene.Build);
-            // Locations are loaded additively over the Game scene and hold nothing the network code looks up.
+            // Locations are loaded additively over the Game scene.
             foreach (Locations location in Enum.GetValues(typeof(Locations)))
             {
                 if (location != Locations.None)
                 {
-                    SceneManager.RegisterSceneBuilder(location.ToString(), () => { });
+                    SceneManager.RegisterSceneBuilder(location.ToString(), () => LocationScene.Build(location));
                 }
             }
         }

@@ -2,6 +2,8 @@ namespace TelraRio
 {
     public enum NPCList
     {
-        None
+        None,
+        Pedestrian,
+        Soldier
     }
 }

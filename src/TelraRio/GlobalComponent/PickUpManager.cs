@@ -1,3 +1,5 @@
+using TelraRio.Character.CharacterController;
+using TelraRio.Network;
 using TelraRio.PickUps;
 using UnityEngine;
 
@@ -22,6 +24,18 @@ namespace TelraRio.GlobalComponent
             instance = this;
         }
 
+        private void Start()
+        {
+            if (ClientManager.IsNetworkActiv)
+            {
+                OnNetworkActive();
+            }
+            else
+            {
+                ClientManager.Instance.OnNetworkActiveEvent += OnNetworkActive;
+            }
+        }
+
         /// <summary>
         /// The loaded spawner with this static id, or null.
         /// </summary>
@@ -34,5 +48,54 @@ namespace TelraRio.GlobalComponent
             }
             return null;
         }
+
+        /// <summary>
+        /// The player took the pickup: it leaves the world, and a client tells the server.
+        /// </summary>
+        public void TakePickup(Pickup pickup, Player picker)
+        {
+            PickupSpawner spawner = null;
+            foreach (var candidate in FindObjectsOfType<PickupSpawner>())
+            {
+                if (candidate.InitedPickup == pickup)
+                    spawner = candidate;
+            }
+            PoolManager.Instance.ReturnToPool(pickup);
+            if (!spawner || !ClientManager.IsNetworkActiv || ClientManager.IsServer)
+                return;
+
+            NPlayer avatar;
+            ClientManager.Instance.SendMessageToServer(new PickupTakedState
+            {
+                TakedPickupID = spawner.StaticID,
+                PickerID = AvatarManager.Instance.NPlayers.TryGetValue(picker, out avatar) ? avatar.Id : (ushort)0
+            }, Channel.Reliable);
+        }
+
+        #region Network
+
+        private void OnNetworkActive()
+        {
+            if (!ClientManager.IsServer)
+                return;
+
+            ClientManager.Instance.SubscribeToMessageActionFromAllClients(RecievePickupTakedState, typeof(PickupTakedState));
+            ClientManager.Instance.OnClientConnectEvent += OnClientConnect;
+        }
+
+        private void OnClientConnect(ClientId client)
+        {
+            ClientManager.Instance.SubscribeToMessageAction(client, RecievePickupTakedState, typeof(PickupTakedState));
+        }
+
+        private void RecievePickupTakedState(IEncodable state, ClientId client, bool fromServer)
+        {
+            var takedState = state as PickupTakedState;
+            var spawner = takedState == null ? null : GetPickupSpawnerByID(takedState.TakedPickupID);
+            if (spawner && spawner.InitedPickup)
+                PoolManager.Instance.ReturnToPool(spawner.InitedPickup);
+        }
+
+        #endregion
     }
 }

@@ -93,7 +93,8 @@ namespace TelraRio.GlobalComponent
                 return;
             }
 
-            if (!poolingObject.activeSelf)
+            // Already back (an object may be hidden before it is returned).
+            if (pools[prefab].Contains(poolingObject))
                 return;
 
             foreach (var initable in poolingObject.GetComponentsInChildren<IInitable>(true))

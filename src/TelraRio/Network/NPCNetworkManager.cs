@@ -158,6 +158,12 @@ namespace TelraRio.Network
             PoolManager.Instance.AddBeforeReturnEvent(npc, (poolingObject) =>
                                                            {
                                                                this.usedNPCs.Remove(npc);
+                                                               // A pooled NPC gives up its id, so a later state respawns it.
+                                                               if (this.idToNPC.ContainsKey(id) && this.idToNPC[id] == npc)
+                                                               {
+                                                                   this.idToNPC.Remove(id);
+                                                               }
+                                                               this.networkNpcs.Remove(npc);
                                                            });
 
             return npc;

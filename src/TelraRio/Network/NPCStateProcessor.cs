@@ -25,6 +25,14 @@ namespace TelraRio.Network
             return NPCNetworkManager.Instance.GetNpcId(currentNpc);
         }
 
+        /// <summary>
+        /// Not current once the NPC has fallen: a state offered before is not built after.
+        /// </summary>
+        public override bool IsActual()
+        {
+            return base.IsActual() && (remoteController.LastInput == null || remoteController.LastInput.ControllerType != BaseNPC.NPCControllerType.Ragdoll);
+        }
+
         public override NPCState GetEntity()
         {
             // Bumped before building the state so each outgoing message carries a new sequence

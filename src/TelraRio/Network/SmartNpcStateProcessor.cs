@@ -24,6 +24,14 @@ namespace TelraRio.Network
             return NPCNetworkManager.Instance.GetNpcId(currentNpc);
         }
 
+        /// <summary>
+        /// Current only while the NPC is smart-controlled: a state offered before it fell is not built after.
+        /// </summary>
+        public override bool IsActual()
+        {
+            return base.IsActual() && remoteController.LastInput != null && remoteController.LastInput.ControllerType == BaseNPC.NPCControllerType.Smart;
+        }
+
         public override SmartNPCState GetEntity()
         {
             Increment++;

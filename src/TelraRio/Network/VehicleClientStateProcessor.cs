@@ -159,7 +159,7 @@ namespace TelraRio.Network
         {
             // Drops out-of-order inputs once syncing has started; the very first state is always
             // accepted.
-            if (LastSyncEntity != null && (!CheckIncrement(state.Increment, lastVehicleState.Increment)))
+            if (lastVehicleState != null && (!CheckIncrement(state.Increment, lastVehicleState.Increment)))
                 return;
 
             lastVehicleState = state;
@@ -231,7 +231,8 @@ namespace TelraRio.Network
             if (!rootTransform)
                 return null;
 
-            VehicleClientCallbackState result = base.GetEntity();
+            // Built here rather than by base.GetEntity, which would bump Increment, the server's copy of the driver's input number.
+            VehicleClientCallbackState result = new VehicleClientCallbackState { Id = GetId() };
             result.Position = rootTransform.position;
             result.Rotation = rootTransform.rotation;
             result.Velocity = GetRigidbody() ? GetRigidbody().velocity : Vector3.zero;
@@ -322,6 +323,11 @@ namespace TelraRio.Network
             if (!ClientManager.IsServer)
             {
                 ClientFixedUpdate();
+            }
+            else if (lastVehicleState != null)
+            {
+                // The result of the driver's last input, echoed to the driver under its number.
+                GenerateCurrentVehicleClientCallbackState(lastVehicleState.Increment);
             }
         }
 

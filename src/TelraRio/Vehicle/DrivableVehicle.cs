@@ -1,4 +1,6 @@
 using TelraRio.Character.CharacterController;
+using TelraRio.GlobalComponent;
+using TelraRio.Network;
 using UnityEngine;
 
 namespace TelraRio.Vehicle
@@ -27,6 +29,21 @@ namespace TelraRio.Vehicle
                 MainRigidbody = GetComponent<Rigidbody>();
             if (!InitedWeaponController)
                 InitedWeaponController = GetComponentInChildren<VehicleWeaponController>();
+        }
+
+        /// <summary>
+        /// A vehicle the location put there gets its id on the server; a client shows only the
+        /// vehicles the server announces.
+        /// </summary>
+        private void Start()
+        {
+            if (!ClientManager.IsNetworkActiv || VehiclesManager.Instance.CheckVehicleUsage(this))
+                return;
+
+            if (ClientManager.IsServer)
+                VehiclesManager.Instance.RegisterVehicle(this, IdManager.GetId());
+            else
+                PoolManager.Instance.ReturnToPool(this);
         }
 
         public VehicleStatus GetVehicleStatus()

@@ -1,5 +1,6 @@
 using TelraRio.Character.CharacterController;
 using TelraRio.Character.Input;
+using TelraRio.Network;
 using UnityEngine;
 
 namespace TelraRio.Vehicle
@@ -33,7 +34,15 @@ namespace TelraRio.Vehicle
             if (!Remote && InputManager.Instance && CurrentVehicle.CurrentDriver && CurrentVehicle.CurrentDriver == PlayerInteractionsManager.LocalPlayer)
             {
                 var move = InputManager.Instance.GetInput<Vector2>(InputType.Move);
-                LastInput = new VehicleInput { Steer = move.x, Throttle = move.y };
+                var reciever = GetComponent<RemoteRecieverVehicle>();
+                LastInput = new VehicleInput { Steer = move.x, Throttle = move.y, Increment = reciever ? ++reciever.Increment : (byte)0 };
+                // The driver predicts its vehicle and sends the input, numbered, to the server.
+                var clientProcessor = GetComponentInChildren<VehicleClientStateProcessor>();
+                if (clientProcessor && clientProcessor.ControledClient != null && !ClientManager.IsServer)
+                {
+                    clientProcessor.GenerateVehicleState(LastInput);
+                    ClientManager.Instance.SendMessageToServer(clientProcessor.GetVehicleState(), Channel.Unreliable);
+                }
             }
 
             if (LastInput == null || !CurrentVehicle.IsHaveDriver)

@@ -64,6 +64,9 @@ namespace TelraRio.Vehicle
             var player = GetComponent<Player>();
             SetDriver(InitedVehicle, null);
             SetDriver(vehicle, player);
+            var clientProcessor = vehicle ? vehicle.GetComponentInChildren<VehicleClientStateProcessor>() : null;
+            if (clientProcessor)
+                clientProcessor.DefferedInit();
             InitedVehicle = vehicle;
             CurrentTransformerStatus = target;
             player.InteractVehicleStatus = vehicle ? PlayerInteractVehicleStatus.InVehicle : PlayerInteractVehicleStatus.OutVehicle;

@@ -31,6 +31,68 @@ namespace TelraRio.Vehicle
             Instance = this;
         }
 
+        private void Start()
+        {
+            if (ClientManager.IsNetworkActiv)
+            {
+                OnNetworkActive();
+            }
+            else
+            {
+                ClientManager.Instance.OnNetworkActiveEvent += OnNetworkActive;
+            }
+        }
+
+        private void OnNetworkActive()
+        {
+            if (!ClientManager.IsServer)
+            {
+                ClientManager.Instance.SubscribeToMessageActionFromServer(RecieveVehicleClientCallbackState, typeof(VehicleClientCallbackState));
+                return;
+            }
+
+            ConfirmManager.Instance.SubscribeToConfirmMessage(DataEncoder.Instance.GetEncoderIdByType(typeof(VehicleSpawnState)), RecieveSpawnConfirmState);
+            ClientManager.Instance.SubscribeToMessageActionFromAllClients(RecieveVehicleClientState, typeof(VehicleClientState));
+            ClientManager.Instance.OnClientConnectEvent += OnClientConnect;
+        }
+
+        private void OnClientConnect(ClientId client)
+        {
+            ClientManager.Instance.SubscribeToMessageAction(client, RecieveVehicleClientState, typeof(VehicleClientState));
+        }
+
+        private void RecieveSpawnConfirmState(ClientId client, ConfirmMessage confirmMessage)
+        {
+            var vehicle = GetVehicleById(confirmMessage.ObjectId);
+            if (vehicle)
+                vehicle.GetComponent<VehicleSpawnPriorityController>().OnConfirmRecievedAction(client);
+        }
+
+        /// <summary>
+        /// Server side: the driver's input for the vehicle it predicts.
+        /// </summary>
+        private void RecieveVehicleClientState(IEncodable state, ClientId client, bool fromServer)
+        {
+            var clientState = state as VehicleClientState;
+            VehicleClientStateProcessor processor;
+            if (clientState == null || !clientProcessors.TryGetValue(clientState.Id, out processor) || processor.ControledClient != client)
+                return;
+
+            processor.SetRemote();
+            processor.ApplyVehicleClientState(clientState);
+        }
+
+        /// <summary>
+        /// Client side: the server's result for the local driver's inputs.
+        /// </summary>
+        private void RecieveVehicleClientCallbackState(IEncodable state, ClientId client, bool fromServer)
+        {
+            var callbackState = state as VehicleClientCallbackState;
+            VehicleClientStateProcessor processor;
+            if (callbackState != null && clientProcessors.TryGetValue(callbackState.Id, out processor) && processor.ControledClient != null)
+                processor.ApplyEntity(callbackState);
+        }
+
         /// <summary>
         /// Gives a vehicle its network id until it goes back to the pool.
         /// </summary>

@@ -54,6 +54,11 @@ namespace TelraRio.Weapon
             var hit = new List<HitEntity>();
             foreach (var collider in Physics.OverlapSphere(transform.position, Radius))
             {
+                // A prop is static until the first blast throws it.
+                var prop = collider.GetComponentInParent<PseudoDynamicObject>();
+                if (prop && !prop.AlreadyDynamic)
+                    prop.ReplaceOnDynamic((prop.transform.position - transform.position).normalized * damage, transform.position);
+
                 var entity = collider.GetComponentInParent<HitEntity>();
                 if (!entity || hit.Contains(entity))
                     continue;

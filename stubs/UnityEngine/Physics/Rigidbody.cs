@@ -8,11 +8,17 @@ namespace UnityEngine
         // Radians per second about the world axes.
         public Vector3 angularVelocity { get; set; }
 
+        [field: SerializeField]
         public bool isKinematic { get; set; }
 
+        [field: SerializeField]
         public bool useGravity { get; set; } = true;
 
+        [field: SerializeField]
         public float mass { get; set; } = 1f;
+
+        [field: SerializeField]
+        public float drag { get; set; }
 
         public Vector3 position
         {
@@ -67,6 +73,10 @@ namespace UnityEngine
                 if (body.useGravity)
                 {
                     body.velocity += Physics.gravity * dt;
+                }
+                if (body.drag > 0f)
+                {
+                    body.velocity *= Mathf.Clamp01(1f - body.drag * dt);
                 }
                 Transform t = body.transform;
                 t.position += body.velocity * dt;

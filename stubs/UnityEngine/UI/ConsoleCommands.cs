@@ -24,6 +24,14 @@ namespace UnityEngine
                             Console.WriteLine(path + Describe(go));
                         }
                     });
+                    Walk((go, path) =>
+                    {
+                        // No renderer: a body in the world is shown by its position and its shown parts.
+                        if (go.GetComponent<Rigidbody>() != null)
+                        {
+                            Console.WriteLine(path + " " + go.transform.position + " [" + string.Join(", ", go.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)) + "]");
+                        }
+                    });
                     return true;
                 case "click":
                     Click(arg);
