@@ -34,7 +34,11 @@ namespace TelraRio.Enemy
             foreach (var collider in GetComponentsInChildren<Collider>())
                 collider.enabled = enable;
             if (enable)
+            {
+                // A revived NPC's old ragdoll has gone back to the pool.
+                CurrentRagdoll = null;
                 Initialization();
+            }
         }
 
         protected override void OnDie(HitEntity killer = null, TelraRio.Weapon.Weapon weapon = null)

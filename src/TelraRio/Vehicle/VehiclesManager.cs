@@ -106,6 +106,9 @@ namespace TelraRio.Vehicle
                 vehicleToId.Remove(vehicle);
             });
 
+            // A vehicle taken again from the pool comes back whole.
+            if (vehicle.GetVehicleStatus())
+                vehicle.GetVehicleStatus().Initialization();
             if (NetworkShootManager.Instance && vehicle.GetVehicleStatus())
                 vehicle.GetVehicleStatus().NetworkRegistration();
         }
