@@ -101,6 +101,16 @@ public class WorldTests : IDisposable
         Assert.Equal(0f, other.LastPickupSpawnerState.NormalizedTimerValue);
     }
 
+    // Job 25's rule: a pickup taken on the server's side (by the host's player) leaves the client's world too.
+    [Fact]
+    public void APickupTakenOnTheServerLeavesTheClientsWorld()
+    {
+        var a = ServerWithClient();
+        Assert.True(Lists(a, @"^Money\(Clone\) \(0\.0, 0\.0, 8\.0\)"));
+        PickUpManager.Instance.TakePickup(PickUpManager.Instance.GetPickupSpawnerByID(1).InitedPickup, null);
+        Assert.True(BackendFixture.StepUntil(() => Listed(a, @"^Money\(Clone\)(#2)? \(0\.0") == 0 && Listed(a, @"^Money\(Clone\)(#2)? \(4\.0") == 1));
+    }
+
     // Job 26: a blast makes the static crate dynamic on the server, and the client sees it thrown.
     [Fact]
     public void ABlastThrowsAPropAndTheClientSeesItMove()

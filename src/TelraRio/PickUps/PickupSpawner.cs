@@ -48,8 +48,19 @@ namespace TelraRio.PickUps
             return Controlled && Timer > 0;
         }
 
+        private PickupSpawnerState handledState;
+
         private void Update()
         {
+            // A client follows each state of the server's spawner once: when the server's pickup is gone, so is its own.
+            var state = StateProcessor ? StateProcessor.LastPickupSpawnerState : null;
+            if (state != handledState)
+            {
+                handledState = state;
+                if (InitedPickup && state.PickupSubType < 0 && !ClientManager.IsServer)
+                    PoolManager.Instance.ReturnToPool(InitedPickup);
+            }
+
             if (InitedPickup && !InitedPickup.gameObject.activeInHierarchy)
             {
                 InitedPickup = null;
