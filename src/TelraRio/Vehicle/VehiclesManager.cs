@@ -31,6 +31,8 @@ namespace TelraRio.Vehicle
             Instance = this;
         }
 
+        #region Network
+
         private void Start()
         {
             if (ClientManager.IsNetworkActiv)
@@ -92,6 +94,8 @@ namespace TelraRio.Vehicle
             if (callbackState != null && clientProcessors.TryGetValue(callbackState.Id, out processor) && processor.ControledClient != null)
                 processor.ApplyEntity(callbackState);
         }
+
+        #endregion
 
         /// <summary>
         /// Gives a vehicle its network id until it goes back to the pool.
