@@ -36,13 +36,13 @@ public partial class NetworkTests
         avatar.Player.OnHit(HitEntity.DamageType.Bullet, null, 150f, Vector3.zero, Vector3.forward);
         Assert.True(avatar.Player.IsDead);
         Assert.True(b.ShowsMatch("avatar " + avatar.Id + " .* hp 0 weapon 0 dead"));
-        Assert.True(b.Shows("Ragdoll(Clone) @"));
+        Assert.True(b.Shows("AvatarRagdoll(Clone) @"));
         Assert.True(a.Shows("Canvas/DeathPanel/Respawn"));
         a.Type("click Canvas/DeathPanel/Respawn");
         Assert.True(BackendFixture.StepUntil(() => !avatar.Player.IsDead));
         Assert.Contains(avatar.AvatarGameObject.transform.position, AvatarManager.Instance.AvatarRespawnPoints.Select(point => point.transform.position));
         Assert.Equal(100f, avatar.Player.Health.Current);
-        Assert.True(b.ShowsMatch("avatar " + avatar.Id + " .* hp 100 weapon 0$"));
+        Assert.True(b.ShowsMatch("avatar " + avatar.Id + " .* hp 100 weapon 0 \\["));
         Assert.False(a.Shows("Canvas/DeathPanel/Respawn", 1));
     }
 
