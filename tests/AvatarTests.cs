@@ -107,3 +107,31 @@ public class ReplicationRuleTests
         Assert.True(BaseNStateProcessor.CheckIncrement(8, 7));
     }
 }
+
+// Reconciliation of the local player's prediction, through the Game scene's avatar, with no server.
+[Collection("Backend")]
+public class ReconciliationTests
+{
+    // The server's answer for an input increment is compared with what was predicted for it: far off, the avatar takes
+    // the server's place at once; an answer for an increment never predicted moves nothing.
+    [Fact]
+    public void PredictionFarFromTheServersAnswerSnapsToIt()
+    {
+        BackendFixture.NewWorld(BackendFixture.DeadUrl);
+        ClientManager.IsServer = false;
+        ClientManager.IsNetworkActiv = false;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
+        EngineLoop.Step();
+        AvatarManager.Instance.SpawnAvatar(null, true, 5, 0, "me", 0);
+        var avatar = AvatarManager.Instance.AvatarList[5].AvatarGameObject;
+        var processor = avatar.GetComponent<TelraRio.Network.NState.CharacterStateProcessor>();
+
+        processor.ApplyEntity(new CallbackCharacterState { Id = 5, Increment = 9, Position = new Vector3(8f, 0f, 0f), Rotation = Quaternion.identity });
+        BackendFixture.StepUntil(() => false, 0.2f);
+        Assert.Equal(Vector3.zero, avatar.transform.position);
+
+        processor.InputSnapShot(new TelraRio.Character.CharacterInput());
+        processor.ApplyEntity(new CallbackCharacterState { Id = 5, Increment = processor.Increment, Position = new Vector3(8f, 0f, 0f), Rotation = Quaternion.identity });
+        Assert.True(BackendFixture.StepUntil(() => Vector3.Distance(avatar.transform.position, new Vector3(8f, 0f, 0f)) < 0.01f, 2f));
+    }
+}
