@@ -9,6 +9,6 @@ public static class Program
     {
         // ConfigReader reads -configFile, -title and -roundCount itself from Environment.GetCommandLineArgs.
         Scenes.SceneBuilders.RegisterAll();
-        EngineLoop.Run(args.FirstOrDefault(a => a == "Menu" || a == "Game") ?? "Menu");
+        EngineLoop.Run(args.FirstOrDefault(a => a == "Menu" || a == "Game" || a == "Training") ?? "Menu");
     }
 }

@@ -63,7 +63,11 @@ public class TrainingHitEntity : HitEntity
         // A random rotation makes each death effect look different.
         fx.rotation = Quaternion.Euler(UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(0f, 360f));
         if (null != markPointInWorld)
+        {
             UIMarkController.Instance.UnRegisterMark(markPointInWorld);
+            // The mark goes back too, so a respawned target carries only the one its Initialization takes.
+            PoolManager.Instance.ReturnToPool(markPointInWorld);
+        }
         // The target goes back to the pool straight away; the effect returns after 4 seconds so it
         // can finish playing.
         PoolManager.Instance.ReturnToPool(gameObject);

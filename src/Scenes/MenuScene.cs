@@ -54,6 +54,7 @@ namespace Scenes
             menu.ServerIsFullPanel = Popup(canvas, menu, "ServerIsFullPanel", "The server is full");
             menu.ServerNotFoundPanel = Popup(canvas, menu, "ServerNotFoundPanel", "No server found");
             menu.AllServersAreFullPanel = Popup(canvas, menu, "AllServersAreFullPanel", "All servers are full");
+            MenuSelector.Build(canvas, menu);
         }
 
         private static GameObject Ui(string name, GameObject parent)

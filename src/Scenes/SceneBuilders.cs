@@ -16,6 +16,7 @@ namespace Scenes
             EngineLoop.ExecutionOrder[typeof(Client)] = 100;
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Menu.ToString(), MenuScene.Build);
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Game.ToString(), GameScene.Build);
+            SceneManager.RegisterSceneBuilder(TrainingScene.Name, TrainingScene.Build);
             // Locations are loaded additively over the Game scene and hold nothing the network code looks up.
             foreach (Locations location in Enum.GetValues(typeof(Locations)))
             {

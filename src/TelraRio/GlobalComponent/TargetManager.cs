@@ -1,5 +1,6 @@
 using TelraRio.Character;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace TelraRio.GlobalComponent
 {
@@ -13,10 +14,20 @@ namespace TelraRio.GlobalComponent
         public LayerMask ShootingLayerMask;
         public Vector3 HumanoidWeaponHoldPosition = new Vector3(0, 1.4f, 0);
         public bool ColorCrosshair;
+        public Image Crosshair;
+        public Color CrosshairColor = Color.white;
+        public Color TargetCrosshairColor = Color.red;
 
         private void Awake()
         {
             Instance = this;
+        }
+
+        // The crosshair shows the colour the weapon controller chose this frame.
+        private void LateUpdate()
+        {
+            if (Crosshair)
+                Crosshair.color = ColorCrosshair ? TargetCrosshairColor : CrosshairColor;
         }
 
         /// <summary>

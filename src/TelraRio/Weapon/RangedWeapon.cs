@@ -73,6 +73,11 @@ namespace TelraRio.Weapon
 
         protected virtual void Shoot(HitEntity owner, Vector3 start, Vector3 direction)
         {
+            // A controller that aims from the camera ray sends the shot to the point under the crosshair.
+            var controller = owner ? owner.GetComponent<WeaponController>() : null;
+            if (controller && controller.RangedWeaponHitResult.IsHit)
+                direction = controller.RangedWeaponHitResult.HitPoint - start;
+
             if (ClientManager.IsNetworkActiv && NetworkShootManager.Instance)
             {
                 NetworkShootManager.Instance.ClientShooting(owner, start, direction, Damage, TracerType);

@@ -31,6 +31,9 @@ namespace UnityEngine
                 case "type":
                     TypeText(arg);
                     return true;
+                case "drag":
+                    Drag(arg);
+                    return true;
                 case "key":
                     if (Enum.TryParse(arg, true, out KeyCode key))
                     {
@@ -63,6 +66,17 @@ namespace UnityEngine
                         break;
                     case Slider s:
                         sb.Append(" [slider " + s.value + "/" + s.maxValue + "]");
+                        break;
+                    case Image i:
+                        // The picture by its sprite's name, and a tint other than white.
+                        if (i.sprite != null)
+                        {
+                            sb.Append(" [image " + i.sprite.name + "]");
+                        }
+                        if (i.color.r != 1f || i.color.g != 1f || i.color.b != 1f)
+                        {
+                            sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, " [color {0:0.##} {1:0.##} {2:0.##}]", i.color.r, i.color.g, i.color.b));
+                        }
                         break;
                     case Button b:
                         sb.Append(b.interactable ? " [button]" : " [button, disabled]");
@@ -120,6 +134,57 @@ namespace UnityEngine
             {
                 Console.WriteLine("nothing to click on " + path);
             }
+        }
+
+        // A swipe of dx, dy pixels from the object: pointer down and up on the UI, or a mouse press on an object with a
+        // collider that moves the mouse in this frame and is released at its end.
+        private static void Drag(string arg)
+        {
+            string[] parts = arg.Split(' ');
+            float dx = 0, dy = 0;
+            GameObject go = parts.Length >= 3 && float.TryParse(parts[parts.Length - 2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dx)
+                && float.TryParse(parts[parts.Length - 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dy)
+                ? FindActive(string.Join(" ", parts.Take(parts.Length - 2))) : null;
+            if (go == null)
+            {
+                Console.WriteLine("usage: drag <active object path> <dx> <dy>");
+                return;
+            }
+            var down = new Vector2(go.transform.position.x, go.transform.position.y);
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                var handlers = t.gameObject.GetComponents<Component>().Where(c => !(c is Behaviour b) || b.isActiveAndEnabled).ToArray();
+                if (!handlers.Any(c => c is IPointerDownHandler || c is IPointerUpHandler))
+                {
+                    continue;
+                }
+                foreach (var h in handlers.OfType<IPointerDownHandler>())
+                {
+                    h.OnPointerDown(new PointerEventData { position = down });
+                }
+                foreach (var h in handlers.OfType<IPointerUpHandler>())
+                {
+                    h.OnPointerUp(new PointerEventData { position = new Vector2(down.x + dx, down.y + dy) });
+                }
+                return;
+            }
+            if (go.GetComponent<Collider>() == null)
+            {
+                Console.WriteLine("nothing to drag on " + arg);
+                return;
+            }
+            go.SendMessage("OnMouseDown");
+            Input.mousePosition += new Vector3(dx, dy, 0);
+            Action up = null;
+            up = () =>
+            {
+                EngineLoop.EndOfFrameHooks.Remove(up);
+                if (go)
+                {
+                    go.SendMessage("OnMouseUp");
+                }
+            };
+            EngineLoop.EndOfFrameHooks.Add(up);
         }
 
         // The path may hold spaces: the first prefix naming an active input field is the path, the rest the text.

@@ -7,7 +7,8 @@ namespace UnityEngine
     {
         private static readonly Dictionary<KeyCode, int> downFrames = new Dictionary<KeyCode, int>();
 
-        public static Vector3 mousePosition { get; }
+        // Moved by the console "drag" command.
+        public static Vector3 mousePosition { get; internal set; }
 
         public static float GetAxis(string axisName)
         {
