@@ -72,7 +72,8 @@ public class SelectTests : IDisposable
     }
 
     // Job 43's rules: next and previous skip characters not owned; skins are grouped by character and sorted by the
-    // experience the data server gives; only owned choices are stored, and the select is announced either way.
+    // experience the data server gives; only owned choices are stored, and the select is announced either way; the next
+    // start shows what was stored.
     [Fact]
     public void OnlyOwnedCharactersAndSkinsAreBrowsedAndStored()
     {
@@ -105,6 +106,10 @@ public class SelectTests : IDisposable
         Assert.Equal(Color.green, Outline(3).color);
         Assert.Equal(Color.yellow, Outline(4).color);
         Assert.Equal(Color.white, Outline(1).color);
+
+        // A new start shows the stored character with its stored skin, in the catalogue's own order.
+        manager = Menu();
+        Assert.Equal(new[] { (int)CharacterType.Heavy, 2 }, new[] { manager.CurrentCharacterTypeIndex, manager.CurrentSkinIndex });
     }
 
     // Job 45: the swipe area hands its presses to the scroll control: a tap on an edge or a swipe steps the character
