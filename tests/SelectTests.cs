@@ -30,10 +30,11 @@ public class SelectTests : IDisposable
     public void CharacterAndSkinSelectedInTheMenuAreTheOnesTheAvatarSpawnsWith()
     {
         int port = GameProcess.FreePort();
-        server = new GameProcess(GameProcess.Config(port, true));
+        // A version of its own: a later test's Play must not pick this server while the backend still lists it.
+        server = new GameProcess(GameProcess.Config(port, true, "'7.7'"));
         BackendFixture.NewWorld(BackendFixture.FunctionsUrl);
         SceneManager.LoadScene("Menu");
-        Assert.True(BackendFixture.StepUntil(() => Stuff.Singletone.LockalStuffOnClient.PersonageStuffItems.Length > 0));
+        Assert.True(BackendFixture.StepUntil(() => Stuff.Singletone && Stuff.Singletone.LockalStuffOnClient.PersonageStuffItems.Length > 0));
         // The timed reward's experience unlocks the second skin of the first character, which every player owns.
         bool bought = false;
         ExternalThreadExecuter.Instance.Run(() => DataServerManager.GetTimedReward(0, reward =>
@@ -64,6 +65,7 @@ public class SelectTests : IDisposable
             return (listed = request.Result.result?.FirstOrDefault(info => info.port == port)) != null;
         }));
         EngineLoop.Command("click Canvas/CharacterPanel/Back");
+        ConnectManager.Instance.CurrentVersion = "7.7";
         ConnectManager.Instance.SetDirectServer(listed);
         ConnectManager.Instance.ProceedDirectConnectToServer();
         Assert.True(BackendFixture.StepUntil(() => AvatarManager.Instance && AvatarManager.Instance.IsLocal(AvatarManager.Instance.LocalId)));
@@ -132,8 +134,8 @@ public class SelectTests : IDisposable
         Assert.Equal(CharacterType.Scout, manager.CurrentCharacterType);
     }
 
-    // Job 44: offline, the local player follows the camera and its rifle shoots where the crosshair is; the target
-    // there dies after two hits and a new one stands on its point a while later.
+    // Job 44: offline, the local player follows the camera and, while the typed fire button is held, its rifle shoots
+    // where the crosshair is; the target there dies after two hits and a new one stands on its point a while later.
     [Fact]
     public void TrainingPlayerShootsThePracticeTargetUnderTheCrosshair()
     {
@@ -150,12 +152,17 @@ public class SelectTests : IDisposable
         Assert.Equal(Color.red, GameObject.Find("Canvas/Crosshair").GetComponent<Image>().color);
 
         var ammo = GameObject.Find("Canvas/Ammo").GetComponent<Text>();
-        controller.AddInput(new CharacterInput { Attack = true, LookPos = camera.forward });
-        Assert.True(BackendFixture.StepUntil(() => ammo.text == "29/90", 1));
-        Assert.False(target.IsDead);
-        BackendFixture.StepUntil(() => false, 0.25f);
-        controller.AddInput(new CharacterInput { Attack = true, LookPos = camera.forward });
-        Assert.True(BackendFixture.StepUntil(() => ammo.text == "28/90", 1));
+        EngineLoop.Command("axis Mouse0 1");
+        try
+        {
+            Assert.True(BackendFixture.StepUntil(() => ammo.text == "29/90", 1));
+            Assert.False(target.IsDead);
+            Assert.True(BackendFixture.StepUntil(() => ammo.text == "28/90", 1));
+        }
+        finally
+        {
+            EngineLoop.Command("axis Mouse0 0");
+        }
         Assert.True(target.IsDead);
         Assert.False(target.gameObject.activeSelf);
         Assert.True(BackendFixture.StepUntil(() => Targets().Count(t => t.transform.position.x == -4) == 1, 2));
