@@ -114,24 +114,29 @@ public class SelectTests : IDisposable
         Assert.Equal(new[] { (int)CharacterType.Heavy, 2 }, new[] { manager.CurrentCharacterTypeIndex, manager.CurrentSkinIndex });
     }
 
-    // Job 45: the swipe area hands its presses to the scroll control: a tap on an edge or a swipe steps the character
-    // buttons, a tap near the middle or a short swipe does nothing.
+    // Job 45: the store's swipe area hands its presses to the scroll control: a tap on an edge or a swipe steps the
+    // case carousel, a tap near the middle or a short swipe does nothing.
     [Fact]
-    public void SwipeAreaStepsTheCharacterScroll()
+    public void SwipeAreaStepsTheStoresCarousel()
     {
-        var manager = Menu();
+        Menu();
         UIMenu.Instance.ShowDefault();
-        EngineLoop.Command("click Canvas/DefaultPanel/Characters");
-        EngineLoop.Command("click Canvas/CharacterPanel/Swipe/Right");
-        Assert.Equal(CharacterType.Soldier, manager.CurrentCharacterType);
-        EngineLoop.Command("click Canvas/CharacterPanel/Swipe");
-        EngineLoop.Command("drag Canvas/CharacterPanel/Swipe 15 0");
-        Assert.Equal(CharacterType.Soldier, manager.CurrentCharacterType);
-        EngineLoop.Command("drag Canvas/CharacterPanel/Swipe -300 0");
-        Assert.Equal(CharacterType.Heavy, manager.CurrentCharacterType);
-        EngineLoop.Command("click Canvas/CharacterPanel/Swipe/Left");
-        EngineLoop.Command("drag Canvas/CharacterPanel/Swipe 300 0");
-        Assert.Equal(CharacterType.Scout, manager.CurrentCharacterType);
+        EngineLoop.Command("click Canvas/DefaultPanel/Store");
+        EngineLoop.Command("click Canvas/Store/View/Tabs/Case");
+        var scroll = GameObject.Find("Canvas/Store/View/Case/Scroll").GetComponent<InfiniteScroll>();
+        Func<int> centre = () => scroll.GetCenterItem().GetComponent<CaseScrollItem>().Id;
+        int first = centre();
+        EngineLoop.Command("click Canvas/Store/View/Case/Swipe/Right");
+        int second = centre();
+        Assert.NotEqual(first, second);
+        EngineLoop.Command("click Canvas/Store/View/Case/Swipe");
+        EngineLoop.Command("drag Canvas/Store/View/Case/Swipe 15 0");
+        Assert.Equal(second, centre());
+        EngineLoop.Command("drag Canvas/Store/View/Case/Swipe 300 0");
+        Assert.Equal(first, centre());
+        EngineLoop.Command("drag Canvas/Store/View/Case/Swipe -300 0");
+        EngineLoop.Command("click Canvas/Store/View/Case/Swipe/Left");
+        Assert.Equal(first, centre());
     }
 
     // Job 44: offline, the local player follows the camera and, while the typed fire button is held, its rifle shoots

@@ -39,8 +39,18 @@ namespace Scenes
             managers.AddComponent<PoolManager>();
             managers.AddComponent<SectorManager>();
             managers.AddComponent<TextUtils>();
-            managers.AddComponent<Stuff>();
-            new GameObject("Avatars").AddComponent<AvatarManager>().AvatarPrefab = AvatarPrefab();
+            // The respawn points are children of the avatar manager, which collects them in Awake.
+            var avatars = new GameObject("Avatars");
+            for (int i = 0; i < 4; i++)
+            {
+                var point = new GameObject("RespawnPoint" + i);
+                point.transform.SetParent(avatars.transform, false);
+                point.transform.position = new Vector3(i % 2 == 0 ? -10f : 10f, 0f, i < 2 ? -10f : 10f);
+                var sensor = point.AddComponent<SphereCollider>();
+                sensor.isTrigger = true;
+                point.AddComponent<AvatarRespawnPoint>();
+            }
+            avatars.AddComponent<AvatarManager>().AvatarPrefab = AvatarPrefab();
 
             var canvas = new GameObject("Canvas");
             canvas.AddComponent<RectTransform>();
@@ -59,6 +69,7 @@ namespace Scenes
 
             AddChat(canvas);
             AddNetworkStatus(canvas);
+            GameRounds.Build(managers, canvas);
 
             new GameObject("Input").AddComponent<InputManager>();
             var camera = new GameObject("Main Camera");
@@ -127,10 +138,25 @@ namespace Scenes
             chat.MessagePrefab = EngineLoop.NewPrefab("Message");
             chat.MessagePrefab.AddComponent<RectTransform>();
             chat.MessagePrefab.AddComponent<Text>();
+            AddLastMessages(chatPanel, chat);
         }
 
         /// <summary>
-        /// The network status panel: connected or not, server or client, players, ping, and its button.
+        /// The last messages of other players, on a panel that stretches open over the chat when one comes in.
+        /// </summary>
+        private static void AddLastMessages(GameObject chatPanel, ChatManager chat)
+        {
+            var area = (RectTransform)Ui("LastMessagesArea", chatPanel).transform;
+            area.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, 0, 300);
+            area.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Bottom, 0, 90);
+            var panel = Ui("LastMessages", area.gameObject);
+            chat.LastMessageContentTransform = panel.transform;
+            chat.LastMessageAniamtor = panel.AddComponent<PanelStretchAnimation>();
+            chat.LastMessageAniamtor.Parent = area;
+        }
+
+        /// <summary>
+        /// The network status panel: connected or not, server or client, players, ping, each connection's traffic, and its button.
         /// </summary>
         private static void AddNetworkStatus(GameObject canvas)
         {
@@ -141,6 +167,7 @@ namespace Scenes
             status.StatusTextTwo = Ui("Role", panel).AddComponent<Text>();
             status.PlayerCountText = Ui("Players", panel).AddComponent<Text>();
             status.PingValueText = Ui("Ping", panel).AddComponent<Text>();
+            status.TrafficText = Ui("Traffic", panel).AddComponent<Text>();
             status.IsLANToggle = Ui("LAN", panel).AddComponent<Toggle>();
             status.IsServerToggle = Ui("Server", panel).AddComponent<Toggle>();
             var button = Ui("Button", panel);
@@ -163,7 +190,8 @@ namespace Scenes
         public static EncodingHelperManager AddEncoding()
         {
             var encoding = new GameObject("Encoding");
-            encoding.AddComponent<NetworkStatsManager>();
+            // Messages are counted by type for the status panel, which only a debug build shows.
+            encoding.AddComponent<NetworkStatsManager>().GatherEntityTypeSats = Debug.isDebugBuild;
             var helper = encoding.AddComponent<EncodingHelperManager>();
             encoding.AddComponent<EncodingAdapterHelper>();
             encoding.AddComponent<DataEncoder>();

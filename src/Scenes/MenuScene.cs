@@ -54,10 +54,12 @@ namespace Scenes
             menu.ServerIsFullPanel = Popup(canvas, menu, "ServerIsFullPanel", "The server is full");
             menu.ServerNotFoundPanel = Popup(canvas, menu, "ServerNotFoundPanel", "No server found");
             menu.AllServersAreFullPanel = Popup(canvas, menu, "AllServersAreFullPanel", "All servers are full");
-            MenuSelector.Build(canvas, menu);
+            // The selector first: the store's character and skin tabs then use it rather than a selector of their own.
+            MenuSelector.Build(canvas, managers, menu);
+            MenuStore.AddStore(canvas, managers, menu);
         }
 
-        private static GameObject Ui(string name, GameObject parent)
+        internal static GameObject Ui(string name, GameObject parent)
         {
             var go = new GameObject(name);
             go.AddComponent<RectTransform>();
@@ -68,14 +70,14 @@ namespace Scenes
             return go;
         }
 
-        private static Text Label(GameObject parent, string name, string text)
+        internal static Text Label(GameObject parent, string name, string text)
         {
             var label = Ui(name, parent).AddComponent<Text>();
             label.text = text;
             return label;
         }
 
-        private static GameObject Panel(GameObject canvas, string name, string message, bool active)
+        internal static GameObject Panel(GameObject canvas, string name, string message, bool active)
         {
             var panel = Ui(name, canvas);
             if (message != null)
@@ -93,12 +95,13 @@ namespace Scenes
             return panel;
         }
 
-        private static void AddButton(GameObject panel, string name, UnityAction onClick)
+        internal static Button AddButton(GameObject panel, string name, UnityAction onClick)
         {
             var button = Ui(name, panel);
             button.AddComponent<Image>();
             button.AddComponent<Button>().onClick.AddListener(onClick);
             Label(button, "Text", name);
+            return button.GetComponent<Button>();
         }
     }
 }

@@ -5,32 +5,23 @@ using TelraRio.Network.CharacterSelectSystem;
 using TelraRio.Network.Shooting;
 using TelraRio.Weapon;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
+using static Scenes.MenuScene;
 
 namespace Scenes
 {
     /// <summary>
-    /// The Menu scene's character selection: the store catalogue and the owned items it reads, the selector with one
-    /// button per character, the info panel, a swipe area over the buttons, and the character model with its weapon.
+    /// The Menu scene's character selection: the selector with one button per character, the info panel, and the
+    /// character model with its weapon; the catalogue and the owned items it reads come with the store.
     /// </summary>
     public static class MenuSelector
     {
-        public static void Build(GameObject canvas, UIMenu menu)
+        public static void Build(GameObject canvas, GameObject managers, UIMenu menu)
         {
-            var managers = GameObject.Find("Managers");
-            var stuff = Object.FindObjectOfType<Stuff>() ?? managers.AddComponent<Stuff>();
-            Catalogue.AddCharactersAndSkins(stuff);
             if (!Object.FindObjectOfType<PoolManager>())
             {
                 managers.AddComponent<PoolManager>();
             }
-            // Loads the player's owned items after each data-server login.
-            if (!Object.FindObjectOfType<NetworkStoreManager>())
-            {
-                managers.AddComponent<NetworkStoreManager>();
-            }
-
             var panel = Ui("CharacterPanel", canvas);
             panel.SetActive(false);
             AddButton(menu.DefaultPanel, "Characters", () => { menu.DefaultPanel.SetActive(false); panel.SetActive(true); });
@@ -39,9 +30,8 @@ namespace Scenes
         }
 
         /// <summary>
-        /// The selector with its views in the panel: one button per character, the info panel, Prev, Next, Skin and Select,
-        /// and a swipe area over the buttons. The selector itself stays active while its views are hidden: the manager
-        /// takes it in Start.
+        /// The selector with its views in the panel: one button per character, the info panel, Prev, Next, Skin and Select.
+        /// The selector itself stays active while its views are hidden: the manager takes it in Start.
         /// </summary>
         public static T AddSelector<T>(GameObject panel, GameObject model) where T : CharacterSelectorManager
         {
@@ -63,11 +53,6 @@ namespace Scenes
             AddButton(panel, "Next", manager.NextCharacter);
             AddButton(panel, "Skin", manager.ChangeSkinButton);
             AddButton(panel, "Select", manager.SelectCurrentCharacter);
-
-            var scroll = selector.Content.gameObject.AddComponent<InfiniteScroll>();
-            scroll.content = selector.Content;
-            scroll.OnSelectItem = () => manager.ShowCharacter(scroll.GetCenterItem().GetComponent<SelectorButton>().ContainedCharacterType, true);
-            AddSwipeArea(panel, scroll);
             return manager;
         }
 
@@ -149,22 +134,6 @@ namespace Scenes
             weapon.AttackDelay = 0.2f;
             weapon.AmmoCartridgeCapacity = 30;
             return model;
-        }
-
-        public static GameObject Ui(string name, GameObject parent)
-        {
-            var go = new GameObject(name);
-            go.AddComponent<RectTransform>();
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        public static void AddButton(GameObject panel, string name, UnityAction onClick)
-        {
-            var button = Ui(name, panel);
-            button.AddComponent<Image>();
-            button.AddComponent<Button>().onClick.AddListener(onClick);
-            Ui("Text", button).AddComponent<Text>().text = name;
         }
     }
 }

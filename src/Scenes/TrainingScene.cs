@@ -22,7 +22,7 @@ namespace Scenes
         {
             var managers = new GameObject("Managers");
             managers.AddComponent<PoolManager>();
-            Catalogue.AddCharactersAndSkins(managers.AddComponent<Stuff>());
+            managers.AddComponent<Stuff>().AllStuff = MenuStore.Catalogue();
             managers.AddComponent<UIMarkController>();
             managers.AddComponent<TrainingSectorManager>();
             managers.AddComponent<HitSurfaceSFX>().HitPrefab = EngineLoop.NewPrefab("HitFx");
@@ -33,22 +33,21 @@ namespace Scenes
             camera.AddComponent<Camera>();
             camera.AddComponent<CameraManager>();
 
-            var canvas = new GameObject("Canvas");
-            canvas.AddComponent<RectTransform>();
+            var canvas = MenuScene.Ui("Canvas", null);
             var aim = managers.AddComponent<TargetManager>();
             aim.ShootingLayerMask = ~0;
-            aim.Crosshair = MenuSelector.Ui("Crosshair", canvas).AddComponent<Image>();
+            aim.Crosshair = MenuScene.Ui("Crosshair", canvas).AddComponent<Image>();
 
             var spawner = managers.AddComponent<TrainingSpawner>();
-            spawner.Player = Player(MenuSelector.Ui("Ammo", canvas).AddComponent<Text>());
+            spawner.Player = Player(MenuScene.Ui("Ammo", canvas).AddComponent<Text>());
             spawner.TargetPrefab = Target();
             spawner.TargetPoints = new[] { Point(0, 10), Point(-4, 12), Point(4, 12) };
 
-            var panel = MenuSelector.Ui("CharacterPanel", canvas);
+            var panel = MenuScene.Ui("CharacterPanel", canvas);
             panel.SetActive(false);
             var selector = MenuSelector.AddSelector<TrainingCharacterSelectorManager>(panel, null);
-            MenuSelector.AddButton(canvas, "Characters", () => { panel.SetActive(true); selector.InitCharacterSelector(); });
-            MenuSelector.AddButton(panel, "Back", () => { selector.DeInitCharacterSelector(); panel.SetActive(false); });
+            MenuScene.AddButton(canvas, "Characters", () => { panel.SetActive(true); selector.InitCharacterSelector(); });
+            MenuScene.AddButton(panel, "Back", () => { selector.DeInitCharacterSelector(); panel.SetActive(false); });
         }
 
         private static Player Player(Text ammo)
