@@ -140,7 +140,8 @@ public class SelectTests : IDisposable
     }
 
     // Job 44: offline, the local player follows the camera and, while the typed fire button is held, its rifle shoots
-    // where the crosshair is; the target there dies after two hits and a new one stands on its point a while later.
+    // where the crosshair is; the target there dies after two hits and a new one stands on its point a while later; the
+    // training's character selector is built when its button opens it.
     [Fact]
     public void TrainingPlayerShootsThePracticeTargetUnderTheCrosshair()
     {
@@ -171,6 +172,11 @@ public class SelectTests : IDisposable
         Assert.True(target.IsDead);
         Assert.False(target.gameObject.activeSelf);
         Assert.True(BackendFixture.StepUntil(() => Targets().Count(t => t.transform.position.x == -4) == 1, 2));
+
+        Assert.IsType<TrainingSectorManager>(SectorManager.Instance);
+        Assert.Equal(0, Object.FindObjectOfType<CharacterSelectorGame>().Content.childCount);
+        EngineLoop.Command("click Canvas/Characters");
+        Assert.Equal(4, Object.FindObjectOfType<CharacterSelectorGame>().Content.childCount);
     }
 
     // Job 44's rule: a practice target takes hits until its health reaches zero, then dies once, gives its mark back and
