@@ -37,7 +37,6 @@ namespace Scenes
             new GameObject("PackagePacker").AddComponent<NPackagePacker>().PriorityMultiplierParameter = 0.5f;
             managers.AddComponent<StashManager>();
             managers.AddComponent<PoolManager>();
-            managers.AddComponent<SectorManager>();
             managers.AddComponent<TextUtils>();
             // The respawn points are children of the avatar manager, which collects them in Awake.
             var avatars = new GameObject("Avatars");
@@ -51,6 +50,7 @@ namespace Scenes
                 point.AddComponent<AvatarRespawnPoint>();
             }
             avatars.AddComponent<AvatarManager>().AvatarPrefab = AvatarPrefab();
+            LocationScene.AddWorldManagers();
 
             var canvas = new GameObject("Canvas");
             canvas.AddComponent<RectTransform>();
@@ -99,7 +99,7 @@ namespace Scenes
             avatar.AddComponent<TelraRio.Vehicle.Transformer>();
             var player = avatar.AddComponent<Player>();
             // The body left on death: one rigid piece, which stays at the height it fell at.
-            player.RagdollPrefab = EngineLoop.NewPrefab("Ragdoll");
+            player.RagdollPrefab = EngineLoop.NewPrefab("AvatarRagdoll");
             player.RagdollPrefab.AddComponent<Rigidbody>().useGravity = false;
             avatar.AddComponent<CharacterSelector>();
             avatar.AddComponent<PlayerInitializer>();

@@ -18,6 +18,9 @@ namespace UnityEngine
         [field: SerializeField]
         public float mass { get; set; } = 1f;
 
+        [field: SerializeField]
+        public float drag { get; set; }
+
         public Vector3 position
         {
             get { return transform.position; }
@@ -71,6 +74,10 @@ namespace UnityEngine
                 if (body.useGravity)
                 {
                     body.velocity += Physics.gravity * dt;
+                }
+                if (body.drag > 0f)
+                {
+                    body.velocity *= Mathf.Clamp01(1f - body.drag * dt);
                 }
                 Transform t = body.transform;
                 t.position += body.velocity * dt;

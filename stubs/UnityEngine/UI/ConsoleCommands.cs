@@ -28,9 +28,11 @@ namespace UnityEngine
                         }
                         else if (go.GetComponent<Rigidbody>() != null)
                         {
-                            // No renderer: a moving body is shown by its place and what the game tells of it.
+                            // No renderer: a body in the world is shown by its place, what the game tells of it and its
+                            // shown parts.
                             Vector3 p = go.transform.position;
-                            Console.WriteLine(FormattableString.Invariant($"{path} @ ({p.x:0.0}, {p.y:0.0}, {p.z:0.0}){DescribeWorldObject?.Invoke(go)}"));
+                            Console.WriteLine(FormattableString.Invariant($"{path} @ ({p.x:0.0}, {p.y:0.0}, {p.z:0.0}){DescribeWorldObject?.Invoke(go)}")
+                                + " [" + string.Join(", ", go.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)) + "]");
                         }
                     });
                     return true;
