@@ -15,11 +15,13 @@ namespace Scenes
         {
             // Script Execution Order: a Client flushes its buffers after the priority controllers and the packer filled them.
             EngineLoop.ExecutionOrder[typeof(Client)] = 100;
-            // What "screen" tells of a moving body: an avatar's id, nick, health, weapon and death.
+            // What "screen" tells of a moving body: an avatar's id, nick, health, weapon and death; a practice target's health.
             ConsoleCommands.DescribeWorldObject = go =>
             {
                 var player = go.GetComponent<Player>();
-                return player ? string.Format(" avatar {0} {1} hp {2} weapon {3}{4}", player.GetEntityId(), player.NickName, player.Health.Current, player.weaponController ? player.weaponController.currentWeaponIndex : -1, player.IsDead ? " dead" : string.Empty) : string.Empty;
+                var target = go.GetComponent<TrainingHitEntity>();
+                return player ? string.Format(" avatar {0} {1} hp {2} weapon {3}{4}", player.GetEntityId(), player.NickName, player.Health.Current, player.weaponController ? player.weaponController.currentWeaponIndex : -1, player.IsDead ? " dead" : string.Empty)
+                    : target ? " target hp " + target.Health.Current : string.Empty;
             };
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Menu.ToString(), MenuScene.Build);
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Game.ToString(), GameScene.Build);

@@ -53,6 +53,9 @@ namespace Scenes
         private static Player Player(Text ammo)
         {
             var go = new GameObject("Player");
+            // No ground to stand on: the player keeps its height; it has no collider, so the camera ray behind it and its
+            // own shots pass it.
+            go.AddComponent<Rigidbody>().useGravity = false;
             var player = go.AddComponent<TrainingPlayer>();
             go.AddComponent<CharacterAnimationController>();
             var rifle = new GameObject("Rifle");
@@ -80,6 +83,7 @@ namespace Scenes
         {
             var prefab = EngineLoop.NewPrefab("Target");
             prefab.AddComponent<BoxCollider>().size = new Vector3(1, 2, 1);
+            prefab.AddComponent<Rigidbody>().isKinematic = true;
             var target = prefab.AddComponent<TrainingHitEntity>();
             target.Health.Max = 50f;
             target.OnDieFx = EngineLoop.NewPrefab("DieFx").AddComponent<ParticleSystem>();
