@@ -139,8 +139,8 @@ public class SelectTests : IDisposable
         Assert.Equal(first, centre());
     }
 
-    // Job 44: offline, the local player follows the camera and, while the typed fire button is held, its rifle shoots
-    // where the crosshair is; the target there dies after two hits and a new one stands on its point a while later; the
+    // Job 44: offline, the local player follows the camera, walks by the typed axis and, while the typed fire button is
+    // held, its rifle shoots where the crosshair is; the target there dies after two hits and a new one stands on its point a while later; the
     // training's character selector is built when its button opens it.
     [Fact]
     public void TrainingPlayerShootsThePracticeTargetUnderTheCrosshair()
@@ -172,6 +172,16 @@ public class SelectTests : IDisposable
         Assert.True(target.IsDead);
         Assert.False(target.gameObject.activeSelf);
         Assert.True(BackendFixture.StepUntil(() => Targets().Count(t => t.transform.position.x == -4) == 1, 2));
+
+        EngineLoop.Command("axis Vertical 1");
+        try
+        {
+            Assert.True(BackendFixture.StepUntil(() => player.transform.position.magnitude > 1, 2));
+        }
+        finally
+        {
+            EngineLoop.Command("axis Vertical 0");
+        }
 
         Assert.IsType<TrainingSectorManager>(SectorManager.Instance);
         Assert.Equal(0, Object.FindObjectOfType<CharacterSelectorGame>().Content.childCount);
