@@ -54,6 +54,8 @@ namespace Scenes
             menu.ServerIsFullPanel = Popup(canvas, menu, "ServerIsFullPanel", "The server is full");
             menu.ServerNotFoundPanel = Popup(canvas, menu, "ServerNotFoundPanel", "No server found");
             menu.AllServersAreFullPanel = Popup(canvas, menu, "AllServersAreFullPanel", "All servers are full");
+            // The selector first: the store's character and skin tabs then use it rather than a selector of their own.
+            MenuSelector.Build(canvas, managers, menu);
             MenuStore.AddStore(canvas, managers, menu);
         }
 

@@ -251,6 +251,7 @@ namespace Scenes
             scroll.content = Ui("Content", scroll.gameObject).GetComponent<RectTransform>();
             AddButton(panel, "Prev", () => scroll.Nextitem(false));
             AddButton(panel, "Next", () => scroll.Nextitem(true));
+            MenuSelector.AddSwipeArea(panel, scroll);
             return scroll;
         }
 
