@@ -49,11 +49,24 @@ public sealed class GameProcess : IDisposable
         return path;
     }
 
+    // A free port below the system's ephemeral range, so that no socket another process opens meanwhile takes it before
+    // the server binds it.
     public static int FreePort()
     {
-        using (var socket = new UdpClient(0))
+        var random = new Random();
+        while (true)
         {
-            return ((System.Net.IPEndPoint)socket.Client.LocalEndPoint).Port;
+            int port = random.Next(20000, 32000);
+            try
+            {
+                using (new UdpClient(port))
+                {
+                    return port;
+                }
+            }
+            catch (SocketException)
+            {
+            }
         }
     }
 
@@ -115,7 +128,8 @@ public sealed class GameProcess : IDisposable
     {
         lock (lines)
         {
-            return string.Join("\n", lines.TakeLast(30));
+            // Its last lines besides the screens it printed.
+            return string.Join("\n", lines.Where(line => !line.StartsWith("Canvas")).TakeLast(30));
         }
     }
 
