@@ -70,6 +70,7 @@ namespace Scenes
             AddChat(canvas);
             AddNetworkStatus(canvas);
             GameRounds.Build(managers, canvas);
+            GameCombat.Build(managers, avatars.GetComponent<AvatarManager>().AvatarPrefab);
 
             new GameObject("Input").AddComponent<InputManager>();
             var camera = new GameObject("Main Camera");

@@ -120,11 +120,9 @@ public class AbilityAreaDamage : Character.Ability
 
                 Enemy.BodyPartDamageReciever repairPart = opp as Enemy.BodyPartDamageReciever;
                 Vehicle.VehicleStatus oppVehicle = opp as Vehicle.VehicleStatus;
-                // Returning here, rather than skipping, stops the whole scan, so colliders later
-                // in the overlap list take no damage once the owner's own driven vehicle is found.
-                if(null != oppVehicle && oppVehicle.GetVehicleDriver().Equals(owner))
+                if(null != oppVehicle && owner.Equals(oppVehicle.GetVehicleDriver()))
                 {
-                    return;
+                    continue;
                 }
 
                 // Body parts are replaced by their reroute entity before the duplicate and owner
@@ -212,8 +210,7 @@ public class AbilityShield : Character.Ability
             instanceSFX = null;
         }
 
-        // currentOwner is not null-checked here, unlike the immortality reset above.
-        if (null != DeactivateSound)
+        if (null != DeactivateSound && null != currentOwner)
             GlobalComponent.PointSoundManager.Instance.Play3DSoundOnPoint(currentOwner.transform.position, DeactivateSound);
 
         base.EndUse();
@@ -560,20 +557,16 @@ public class SelfDestruction : AbilityAreaDamage
         if (!isUsing)
             return;
 
-        // Without a found character material the countdown never advances, so on the server
-        // nothing but the owner's death ends it.
-        if (!MainMaterial)
-            return;
-
         proceedTime += Time.deltaTime;
         soundTimer += Time.deltaTime;
 
         ProceedSound();
 
-        changedColor = colorBlinker.ProceedColor();
-
-        colorBlinker.ProceedColor();
-        MainMaterial.SetColor("_FXColor", changedColor);
+        if (MainMaterial)
+        {
+            changedColor = colorBlinker.ProceedColor();
+            MainMaterial.SetColor("_FXColor", changedColor);
+        }
 
         if (proceedTime >= Delay )
             EndUse();
@@ -658,6 +651,7 @@ public class SelfDestruction : AbilityAreaDamage
         if (null != MainMaterial)
             MainMaterial.SetColor("_FXColor", new Color(0, 0, 0, 0));
         additional = null;
+        areaFx = null;
     }
 
     void ProceedSound()

@@ -26,10 +26,24 @@ namespace TelraRio.Character
             return Ability && Ability.IsUsing();
         }
 
+        private void Start()
+        {
+            // An avatar that carries an ability holds it in its inventory's ability slot (4).
+            var inventory = GetComponent<TelraRio.GlobalComponent.InventoryController>();
+            if (Ability && inventory)
+                inventory.GetInfo(4).SlotIsEmpty = false;
+        }
+
         public void UseAbility()
         {
-            if (Ability)
-                Ability.Use(GetComponent<HitEntity>(), null);
+            if (!Ability)
+                return;
+
+            var owner = GetComponent<HitEntity>();
+            var wasUsing = Ability.IsUsing();
+            Ability.Use(owner, null);
+            if (!wasUsing && Ability.IsUsing())
+                Debug.Log("avatar " + owner.GetEntityId() + " uses " + Ability.GetAbilityName());
         }
 
         public void SetProceedTime(float normalizedTime)

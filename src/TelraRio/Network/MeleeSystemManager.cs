@@ -41,7 +41,15 @@ namespace TelraRio.Network
         private void Awake()
         {
             instance = this;
-            ClientManager.Instance.OnNetworkActiveEvent += this.OnNetworkActive;
+            if (ClientManager.IsNetworkActiv)
+            {
+                this.OnNetworkActive();
+            }
+            else
+            {
+                ClientManager.Instance.OnNetworkActiveEvent += this.OnNetworkActive;
+            }
+
             ClientManager.Instance.OnClientConnectEvent += this.OnClientConnect;
         }
 
@@ -78,7 +86,7 @@ namespace TelraRio.Network
             {
                 ClientManager.Instance.SendMessageToAllClientsWithException(
                     hitState,
-                    ClientManager.Instance.LocalClient,
+                    client,
                     Channel.Unreliable);
             }
         }

@@ -1,3 +1,7 @@
+using TelraRio.Character.CharacterController;
+using TelraRio.Network;
+using UnityEngine;
+
 namespace TelraRio.Weapon
 {
     public class MeleeWeapon : Weapon
@@ -10,6 +14,21 @@ namespace TelraRio.Weapon
             Hand,
             Regular,
             Sword
+        }
+
+        public MeleeWeaponType MeleeType;
+        public MeleeAttackState AttackState = MeleeAttackState.PunchLeft1;
+
+        /// <summary>
+        /// Swings: the owner plays it here, and while the network runs every other peer plays it too.
+        /// </summary>
+        public override void Attack(HitEntity owner, Vector3 direction)
+        {
+            var player = owner as Player;
+            if (player && player.animController)
+                player.animController.ProceedMeleeHit(AttackState, MeleeType);
+            if (ClientManager.IsNetworkActiv && MeleeSystemManager.Instance)
+                MeleeSystemManager.Instance.SendMeleeHit(owner, AttackState, MeleeType);
         }
     }
 }

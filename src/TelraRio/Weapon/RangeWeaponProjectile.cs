@@ -20,6 +20,11 @@ namespace TelraRio.Weapon
 
         protected override void Shoot(HitEntity owner, Vector3 start, Vector3 direction)
         {
+            // A client's own throw reaches the server as a ShootProjectileState (AttackByState), not by its input.
+            var player = owner as Player;
+            if (ClientManager.IsNetworkActiv && ClientManager.IsServer && player && !AvatarManager.Instance.IsLocal(player))
+                return;
+
             var projectile = Spawn(owner, start, direction);
             if (!ClientManager.IsNetworkActiv || ClientManager.IsServer)
                 return;

@@ -21,6 +21,8 @@ namespace TelraRio.Weapon
             if (!trace || direction == Vector3.zero)
                 return;
 
+            // No renderer: the tracer is told on the console.
+            Debug.Log("tracer " + trace.name + " from " + start);
             var instance = PoolManager.Instance.GetFromPool(trace);
             instance.transform.position = start;
             instance.transform.rotation = Quaternion.LookRotation(direction);

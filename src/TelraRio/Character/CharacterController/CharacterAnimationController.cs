@@ -10,6 +10,7 @@ namespace TelraRio.Character.CharacterController
     {
         public bool OnGround = true;
         public bool CanShootInCurrentState = true;
+        public MeleeAttackState LastMeleeAttackState;
 
         /// <summary>
         /// Plays the ability wind-up, which then fires the ability.
@@ -22,10 +23,13 @@ namespace TelraRio.Character.CharacterController
         }
 
         /// <summary>
-        /// Plays a melee swing seen on another peer; the hit itself is only an animation.
+        /// Plays a melee swing; the hit itself is only an animation.
         /// </summary>
         public void ProceedMeleeHit(MeleeAttackState attackState, MeleeWeapon.MeleeWeaponType weaponType)
         {
+            LastMeleeAttackState = attackState;
+            var player = GetComponent<Player>();
+            Debug.Log("avatar " + (player ? player.GetEntityId() : 0) + " swings " + weaponType + " " + attackState);
         }
     }
 }

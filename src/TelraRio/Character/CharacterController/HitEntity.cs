@@ -1,5 +1,6 @@
 using System;
 using TelraRio.GlobalComponent;
+using TelraRio.Network;
 using TelraRio.Network.Shooting;
 using UnityEngine;
 
@@ -33,6 +34,21 @@ namespace TelraRio.Character.CharacterController
             Initialization();
             if (NetworkShootManager.Instance && GetEntityId() != 0)
                 NetworkRegistration();
+        }
+
+        /// <summary>
+        /// The server keeps where each registered entity was, so a shot is tested where its shooter saw the target.
+        /// </summary>
+        protected virtual void FixedUpdate()
+        {
+            if (ClientManager.IsServer && NetworkShootManager.Instance && GetEntityId() != 0)
+                NetworkShootManager.Instance.ControllHitEntityPositons(this, transform.position);
+        }
+
+        protected virtual void OnDestroy()
+        {
+            if (NetworkShootManager.Instance)
+                NetworkShootManager.Instance.UnregisterHitEntity(this);
         }
 
         public virtual void Initialization()

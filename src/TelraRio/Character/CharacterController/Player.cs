@@ -37,6 +37,7 @@ namespace TelraRio.Character.CharacterController
         public NavMeshAgent agent;
 
         private GameObject currentRagdoll;
+        private bool lastHitIsHeadShot;
 
         private void Awake()
         {
@@ -84,9 +85,18 @@ namespace TelraRio.Character.CharacterController
             Initialization();
         }
 
+        public override void OnHit(DamageType type, HitEntity owner, float damage, Vector3 hitPos, Vector3 hitVector, bool isHeadShot = false, TelraRio.Weapon.Weapon weapon = null)
+        {
+            lastHitIsHeadShot = isHeadShot;
+            base.OnHit(type, owner, damage, hitPos, hitVector, isHeadShot, weapon);
+        }
+
         protected override void OnDie(HitEntity killer = null, TelraRio.Weapon.Weapon weapon = null)
         {
             base.OnDie(killer, weapon);
+            // The server counts the kill for the scoreboard and the round's rewards.
+            if (ClientManager.IsServer && global::Assets.Network.StatisticsManager.Instance && GetEntityId() != 0)
+                global::Assets.Network.StatisticsManager.Instance.Fragged(killer as Player, GetEntityId(), lastHitIsHeadShot, weapon);
             if (!RagdollPrefab || currentRagdoll)
                 return;
 

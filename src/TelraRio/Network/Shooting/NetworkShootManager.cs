@@ -365,7 +365,7 @@ namespace TelraRio.Network.Shooting
                 }
                 else
                 {
-                    returnedHitPosition = shootDirection * 100f;
+                    returnedHitPosition = shootPosition + shootDirection * 100f;
                 }
 
                 ShootTrace(owner, hitEntity, shootPosition, hitPosition, shootDirection, shootResult.TracerType);
@@ -447,7 +447,7 @@ namespace TelraRio.Network.Shooting
                 var rangedWeapon = AvatarManager.Instance.ServerOnlyAvatarList[client].Player.weaponController.CurrentWeapon as RangedWeapon;
                 if (rangedWeapon != null)
                 {
-                    var bulletsEnough = rangedWeapon.AmmoInCartridgeCount - bulletsAmount > 0;
+                    var bulletsEnough = rangedWeapon.AmmoInCartridgeCount - bulletsAmount >= 0;
                     if (bulletsEnough)
                     {
                         rangedWeapon.AmmoInCartridgeCount -= bulletsAmount;
@@ -782,7 +782,7 @@ namespace TelraRio.Network.Shooting
                         owner.transform.position + TargetManager.Instance.HumanoidWeaponHoldPosition;
 
                     // LocalPlayerShootTrace
-                    if (owner == this.localPlayer)
+                    if (owner == PlayerInteractionsManager.LocalPlayer)
                     {
 
                         var rangedWeapon = owner.GetCurrentWeapon() as RangedWeapon;
@@ -1021,19 +1021,19 @@ namespace TelraRio.Network.Shooting
 
             var returnPosition = new Vector3();
 
-            var minOffset = 100f;
+            // The shot's time is wrapped by PositionsLifeTime: it stands for the nearest moment with that remainder (a
+            // client's clock a little ahead of the server's means now), so a sample from one lifetime earlier is not
+            // taken for a newer one.
+            var now = Time.timeSinceLevelLoad;
+            var age = ((now % NetworkShootManager.PositionsLifeTime) - time + NetworkShootManager.PositionsLifeTime) % NetworkShootManager.PositionsLifeTime;
+            var shotTime = now - (age > NetworkShootManager.PositionsLifeTime / 2 ? 0 : age);
+            var closestTime = float.MinValue;
             foreach (var pair in entitiesPositions[hitEntity])
             {
-                var pairTimeValue = pair.Key % NetworkShootManager.PositionsLifeTime;
-
-                var currOffset = Mathf.Abs(pairTimeValue - time);
-                if (currOffset < minOffset)
+                if (pair.Key <= shotTime && pair.Key > closestTime)
                 {
-                    if (pairTimeValue <= time)
-                    {
-                        minOffset = currOffset;
-                        returnPosition = pair.Value;
-                    }
+                    closestTime = pair.Key;
+                    returnPosition = pair.Value;
                 }
             }
 
