@@ -44,8 +44,8 @@ namespace Scenes
             float side = location == Locations.Location2 ? -1f : 1f;
 
             var jeep = VehiclesManager.Instance.VehiclePrefabs[0];
-            Place(jeep, "PoliceJeep", new Vector3(10f, 0f, 10f * side));
-            Place(jeep, "PoliceJeep", new Vector3(-10f, 0f, 10f * side));
+            Place(jeep, "PoliceJeep", new Vector3(16f, 0f, 10f * side));
+            Place(jeep, "PoliceJeep", new Vector3(-16f, 0f, 10f * side));
             var npcs = NPCNetworkManager.Instance.NPCs;
             Place(npcs[0], "Pedestrian", new Vector3(6f, 0f, -6f * side));
             Place(npcs[1], "Soldier", new Vector3(-6f, 0f, -6f * side));

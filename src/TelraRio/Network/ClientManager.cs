@@ -724,6 +724,15 @@ namespace TelraRio.Network
         private void OnRecievePlayerRegister(Client client, PlayerRegisterState state)
         {
             Debug.Log("OnRecievePlayerRegister");
+            // Every register is checked, so a rejected client that sends again before its disconnect arrives is
+            // turned away again.
+            if (IsServer && !ConnectManager.Instance.IsClientVersionCompatible(state.Bundle, state.Version))
+            {
+                Debug.LogFormat("Client with incomparable version disconnected. Bundle={0}, Version={1}", state.Bundle, state.Version);
+                client.ClientInfo.Disconnect();
+                return;
+            }
+
             // A repeated register from the same connection, caused by the client's one-second
             // resend loop, only gets another accept and never starts a second profile lookup.
             if (client.RecievedPlayerRegister)
@@ -733,15 +742,7 @@ namespace TelraRio.Network
                 return;
             }
 
-            // The flag is set before the version check, so a rejected client that sends again is
-            // answered with an accept instead of being checked again.
             client.RecievedPlayerRegister = true;
-            if (IsServer && !ConnectManager.Instance.IsClientVersionCompatible(state.Bundle, state.Version))
-            {
-                Debug.LogFormat("Client with incomparable version disconnected. Bundle={0}, Version={1}", state.Bundle, state.Version);
-                client.ClientInfo.Disconnect();
-                return;
-            }
 
             // The profile lookup runs off the main thread, and its result is marshalled back to
             // the main thread because Unity objects are touched in OnPlayerInfoReceived.
