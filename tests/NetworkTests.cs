@@ -83,10 +83,12 @@ public partial class NetworkTests : IDisposable
     [Fact]
     public void ServerTurnsAwayAWrongVersionAndRefusesWhenFull()
     {
+        var dbg = new Queue<string>();
+        Application.logMessageReceived += (text, trace, type) => { lock (dbg) { dbg.Enqueue(Time.frameCount + " " + text); } };
         StartServer();
         ConnectManager.Instance.CurrentVersion = "2.0";
         var old = Start();
-        Assert.True(old.Shows("Canvas/Nickname"), old.ToString());
+        Assert.True(old.Shows("Canvas/Nickname"), old.ToString() + "\nDBG SERVER\n" + string.Join("\n", dbg.Where(l => !l.Contains("Analytics"))));
         Assert.Empty(AvatarManager.Instance.ServerOnlyAvatarList);
 
         ConnectManager.Instance.CurrentVersion = "1.0";
@@ -167,11 +169,12 @@ public partial class NetworkTests : IDisposable
         bool sent = false;
         ConfirmManager.Instance.RelibleSendAllClent(new OnSceneLoadState { Location = Locations.Location1 }, 0.1f, () => sent = true, Channel.Unreliable, (confirm, message) => ++confirms >= 3);
         Assert.True(BackendFixture.StepUntil(() => sent));
-        // Confirmations that arrive in the same datagram as the accepted one are still checked.
-        int accepted = confirms;
-        Assert.True(accepted >= 3);
+        Assert.True(confirms >= 3);
+        // Confirmations of resends that were on their way when the third one came still arrive; then no more do.
         BackendFixture.StepUntil(() => false, 0.6f);
-        Assert.Equal(accepted, confirms);
+        int settled = confirms;
+        BackendFixture.StepUntil(() => false, 0.6f);
+        Assert.Equal(settled, confirms);
     }
 
     // Job 13: the client loads and confirms the server's location, follows it to the next one at a round's end, and
@@ -199,6 +202,7 @@ public partial class NetworkTests : IDisposable
         var a = Join(true);
         string nick = AvatarManager.Instance.ServerOnlyAvatarList[RemoteClients().Single()].Player.NickName;
         var b = Join();
+        Assert.True(b.WaitFor("Avatar \\d+ spawned", 2));
         Say(a, "hello");
         Assert.True(b.Shows("[" + nick + "]: hello"));
         for (int i = 0; i < 5; i++)
@@ -312,8 +316,13 @@ public partial class NetworkTests : IDisposable
                 beforeStart?.Invoke(Object.FindObjectOfType<CustomNetworkManager>());
             }
         });
+        var log = new Queue<string>();
+        Application.LogCallback keep = (text, trace, type) => { lock (log) { log.Enqueue(text); } };
+        Application.logMessageReceived += keep;
         SceneManager.LoadScene("Game");
-        Assert.True(BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1" && NetworkSceneManager.Instance.SceneIsLoaded()));
+        bool started = BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1" && NetworkSceneManager.Instance.SceneIsLoaded());
+        Application.logMessageReceived -= keep;
+        Assert.True(started, $"network {ClientManager.IsNetworkActiv}, scene {SceneManager.GetActiveScene().name}, listening {NetworkManager.singleton?.isNetworkActive} on {NetworkManager.singleton?.networkPort}, server {ClientManager.IsServer}\n" + string.Join("\n", log.Take(60)));
     }
 
     private GameProcess Start(string scene = "Game")

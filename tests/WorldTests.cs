@@ -204,8 +204,13 @@ public class WorldTests : IDisposable
                 typeof(ConfigReader).GetField("args", Private).SetValue(Object.FindObjectOfType<ConfigReader>(), new[] { "host", "-configFile", config });
             }
         });
+        var log = new Queue<string>();
+        Application.LogCallback keep = (text, trace, type) => { lock (log) { log.Enqueue(text); } };
+        Application.logMessageReceived += keep;
         SceneManager.LoadScene("Game");
-        Assert.True(BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1" && NetworkSceneManager.Instance.SceneIsLoaded(), 40f));
+        bool started = BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1" && NetworkSceneManager.Instance.SceneIsLoaded(), 40f);
+        Application.logMessageReceived -= keep;
+        Assert.True(started, string.Join("\n", log.Take(60)) + "\n" + string.Join("\n", processes));
     }
 
     // A dedicated server here and a client process it accepted, which has loaded the location.

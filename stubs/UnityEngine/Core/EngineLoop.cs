@@ -89,7 +89,7 @@ namespace UnityEngine
             }
         }
 
-        // Destroys every object and forgets all scenes, so that the next load starts from nothing.
+        // Destroys every object, forgets all scenes and closes the network, so that the next load starts from nothing.
         public static void Reset()
         {
             foreach (var go in objects.Where(g => g.transform.parent == null).ToArray())
@@ -97,6 +97,7 @@ namespace UnityEngine
                 DestroyNow(go);
             }
             objects.Clear();
+            Networking.NetworkTransportLoop.Reset();
             coroutines.Clear();
             waits.Clear();
             invocations.Clear();

@@ -25,6 +25,19 @@ namespace UnityEngine.Networking
             }
         }
 
+        // A new world (EngineLoop.Reset) finds the network as a new process would: no server, no open host, nothing queued.
+        internal static void Reset()
+        {
+            NetworkServer.Shutdown();
+            foreach (NetManager host in hosts.ToArray())
+            {
+                StopHost(host);
+            }
+            localEvents.Clear();
+            NetworkTransport.connections.Clear();
+            ClientScene.objects.Clear();
+        }
+
         private static void Run(Action action)
         {
             try
