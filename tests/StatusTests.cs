@@ -40,6 +40,18 @@ public class StatusTests : IDisposable
         Assert.True(a.Shows("Traffic \"Client "));
     }
 
+    // Job 46 when a player leaves: the server destroys its Client on the others, whose panels count one player again.
+    [Fact]
+    public void StatusPanelCountsAPlayerNoMoreOnceItLeaves()
+    {
+        StartServer();
+        var a = Join();
+        var b = Join();
+        Assert.True(a.Shows("Players \"2\""), a.ToString());
+        b.Type("quit");
+        Assert.True(a.Shows("Players \"1\""), a.ToString());
+    }
+
     // Job 46's switch: a release build hides the panel and counts no messages by type; the server runs on.
     [Fact]
     public void ReleaseBuildHidesTheStatusPanel()
@@ -61,12 +73,13 @@ public class StatusTests : IDisposable
 
     // Job 47: watching a player, the server labels each object the packer sends to that player's client with the
     // states sent per send tick (one per processor the object holds) and its last priority; the status panel counts the
-    // messages by type.
+    // messages by type. A client of a debug build labels what its processors apply with the share of packets carrying it.
     [Fact]
     public void DebugOverlayLabelsWhatThePackerSendsToTheWatchedPlayer()
     {
         StartServer();
-        Join();
+        var a = Join();
+        Assert.True(a.ShowsMatch(@"^Debug object for \[Avatar\(Clone\)\] ""\d*\.\d\d""$"), a.ToString());
         var client = RemoteClients().Single();
         DebugManager.Instance.player = AvatarManager.Instance.ServerOnlyAvatarList[client].Player;
         Text label = null;

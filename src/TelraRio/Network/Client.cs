@@ -104,6 +104,10 @@ namespace TelraRio.Network
         {
             if (!ClientManager.IsServer)
             {
+                // A departed player's Client leaves a client's list, as the server's disconnect removes it there.
+                var client = ClientManager.Instance.NetworkClients.Find(item => item.UnityClient == this);
+                if (client != null)
+                    ClientManager.Instance.OnClientDisconnect(client);
             }
         }
 
