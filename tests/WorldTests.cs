@@ -45,6 +45,28 @@ public class WorldTests : IDisposable
         Assert.True(Lists(a, @"^PoliceJeep\(Clone\)(#2)? @ \(10\.0, -?0\.0, 70\.0\) \[Wreck, Seat"));
     }
 
+    // Job 23: a client's button turns its avatar into a jeep on the server, its Vertical axis drives the jeep there and
+    // on the other client, and the button again brings it out, the jeep gone from its world.
+    [Fact]
+    public void AClientGetsInDrivesItsVehicleAndGetsOut()
+    {
+        var a = ServerWithClient();
+        var b = new GameProcess(GameProcess.Config(port, false));
+        processes.Add(b);
+        Assert.True(BackendFixture.StepUntil(() => AvatarManager.Instance.ServerOnlyAvatarList.Count == 2 && AvatarManager.Instance.ServerOnlyAvatarList.Keys.All(NetworkSceneManager.Instance.ServerOnlyClientLoadLocation), 40f), b.ToString());
+        var player = AvatarManager.Instance.ServerOnlyAvatarList[client].Player;
+        a.Type("click Canvas/Vehicle");
+        Assert.True(BackendFixture.StepUntil(() => player.TransformerController.InitedVehicle), a.ToString());
+        var vehicle = player.TransformerController.InitedVehicle;
+        a.Type("axis Vertical 1");
+        Assert.True(BackendFixture.StepUntil(() => vehicle.transform.position.z > 40f), a.ToString());
+        Assert.True(Lists(b, @"^PoliceJeep\(Clone\)\S* @ \(-?[\d.]+, -?[\d.]+, [3-9]\d\."), b.ToString());
+        a.Type("axis Vertical 0");
+        a.Type("click Canvas/Vehicle");
+        Assert.True(BackendFixture.StepUntil(() => player.InteractVehicleStatus == PlayerInteractVehicleStatus.OutVehicle && !player.TransformerController.InitedVehicle), a.ToString());
+        Assert.True(BackendFixture.StepUntil(() => Listed(a, "^PoliceJeep") == 2), a.ToString());
+    }
+
     // Job 24: the server's NPCs (ids from IdManager) spawn on the client, walk where the server walks them, and a
     // killed smart NPC falls as a ragdoll there too.
     [Fact]

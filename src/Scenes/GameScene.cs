@@ -51,6 +51,8 @@ namespace Scenes
             }
             avatars.AddComponent<AvatarManager>().AvatarPrefab = AvatarPrefab();
             LocationScene.AddWorldManagers();
+            // The avatar's vehicle form is the location's jeep.
+            avatars.GetComponent<AvatarManager>().AvatarPrefab.GetComponent<TelraRio.Vehicle.Transformer>().VehiclePrefab = Object.FindObjectOfType<TelraRio.Vehicle.VehiclesManager>().VehiclePrefabs[0];
 
             var canvas = new GameObject("Canvas");
             canvas.AddComponent<RectTransform>();
@@ -66,6 +68,20 @@ namespace Scenes
             respawn.AddComponent<Button>().onClick.AddListener(() => AvatarManager.Instance.SendReadyToResurect());
             Ui("Text", respawn).AddComponent<Text>().text = "Respawn";
             ui.DeathPanel.SetActive(false);
+            // The local player asks the server to turn it into its vehicle, or back: it leaves the vehicle at once.
+            var vehicle = Ui("Vehicle", canvas);
+            vehicle.AddComponent<Button>().onClick.AddListener(() =>
+            {
+                var player = PlayerInteractionsManager.LocalPlayer;
+                if (!player)
+                    return;
+                var controller = player.GetComponent<RemoteControllerCharacter>();
+                controller.GetInVehicle = player.InteractVehicleStatus == PlayerInteractVehicleStatus.OutVehicle;
+                controller.GetOutVehicle = !controller.GetInVehicle;
+                if (controller.GetOutVehicle)
+                    PlayerInteractionsManager.Instance.GetOutFromVehicle(player, true, false);
+            });
+            Ui("Text", vehicle).AddComponent<Text>().text = "Vehicle";
 
             AddChat(canvas);
             AddNetworkStatus(canvas);

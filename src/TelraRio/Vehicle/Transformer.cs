@@ -54,7 +54,11 @@ namespace TelraRio.Vehicle
             if (target == TransformerStatus.Vehicle && !vehicle)
                 return;
 
+            var oldVehicle = InitedVehicle;
             Bind(target, vehicle);
+            // As on the server, the vehicle form leaves with the transformation back.
+            if (oldVehicle)
+                PoolManager.Instance.ReturnToPool(oldVehicle);
             if (onDone != null)
                 onDone();
         }

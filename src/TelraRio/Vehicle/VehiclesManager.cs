@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using TelraRio.Character;
+using TelraRio.Character.CharacterController;
 using TelraRio.GlobalComponent;
 using TelraRio.Network;
 using TelraRio.Network.Shooting;
@@ -189,6 +191,15 @@ namespace TelraRio.Vehicle
             var driver = NetworkShootManager.Instance ? NetworkShootManager.Instance.GetEntityById(driverId) : null;
             if (driverId == 0 || driver)
                 vehicle.CurrentDriver = driver;
+
+            // A player seated by the server has turned into this vehicle: its own client learns it here and binds the
+            // vehicle it predicts (the other clients also learn it from the avatar's state).
+            var player = driver as Player;
+            if (player && player.TransformerController)
+            {
+                player.TransformerController.ClientTransformation(TransformerStatus.Vehicle, null, GetVehicleId(vehicle));
+                player.GetComponent<RemoteControllerCharacter>().GetInVehicle = false;
+            }
         }
     }
 }
