@@ -82,7 +82,10 @@ namespace Scenes
             status.Health.Max = status.Health.Current = 300f;
             status.Smoke = Child(go, "Smoke", false);
             status.DestroyedObject = Child(go, "Wreck", false);
-            Child(go, "Seat", true).AddComponent<DriverVehicleStatus>();
+            // The seat's collider is where hits on the vehicle reach its driver.
+            var seat = Child(go, "Seat", true);
+            seat.AddComponent<BoxCollider>();
+            seat.AddComponent<DriverVehicleStatus>();
             var controller = go.AddComponent<RemoteControllerVehicle>();
             controller.CurrentVehicle = vehicle;
             go.AddComponent<RemoteRecieverVehicle>().RemoteController = controller;
