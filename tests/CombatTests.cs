@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Assets.Network;
@@ -33,7 +32,7 @@ public partial class NetworkTests
         BackendFixture.StepUntil(() => false, 0.5f);
         float then = PingChecker.ServerTimeIncrement;
         BackendFixture.StepUntil(() => false, 0.3f);
-        target.AvatarGameObject.transform.position += new Vector3(3f, 0f, 0f);
+        Place(target, target.AvatarGameObject.transform.position + new Vector3(3f, 0f, 0f));
         BackendFixture.StepUntil(() => false, 0.3f);
         var weapon = (RangedWeapon)shooter.Player.weaponController.CurrentWeapon;
         weapon.AmmoInCartridgeCount = 2;
@@ -66,7 +65,8 @@ public partial class NetworkTests
         Assert.Equal(70f, target.Player.Health.Current);
         Assert.True(b.ShowsMatch("avatar " + target.Id + " .* hp (69\\.\\d+|70(\\.\\d+)?) weapon"), b.ToString());
 
-        var aside = Place(target, target.AvatarGameObject.transform.position + new Vector3(5f, 0f, 0f));
+        var aside = target.AvatarGameObject.transform.position + new Vector3(5f, 0f, 0f);
+        Place(target, aside);
         Assert.True(a.ShowsMatch(At(aside) + " avatar " + target.Id + " "), a.ToString());
         int tracers = b.Count("tracer SimpleBulletTracer");
         a.Type("axis Mouse0 1");
@@ -119,12 +119,7 @@ public partial class NetworkTests
         shooter.Player.OnHit(HitEntity.DamageType.Bullet, target.Player, 150f, Vector3.zero, Vector3.forward);
         Assert.Equal(100f, shooter.Player.Health.Current);
 
-        // The target's client steers it on after a move (see Place), so the areas reach past where it comes to rest.
         Place(target, Ahead(shooter, 2f));
-        foreach (var area in shooter.AvatarGameObject.GetComponentsInChildren<AbilityAreaDamage>())
-        {
-            area.Radius = 10f;
-        }
         var abilities = shooter.Player.GetComponent<AbilityController>();
         abilities.Ability = shooter.AvatarGameObject.GetComponentInChildren<AbilityDamagePerSecond>();
         abilities.UseAbility();
@@ -158,8 +153,8 @@ public partial class NetworkTests
         Assert.True(b.ShowsMatch("avatar " + target.Id + " .* hp [1-9]\\d(\\.\\d+)? weapon"));
     }
 
-    // Two players: the shooter where it spawned, facing +z as every client looks, and the target about 6 m ahead of it;
-    // both clients show the target there.
+    // Two players: the shooter where it spawned, facing +z as every client looks, and the target 6 m ahead of it; both
+    // clients show the target there.
     private (GameProcess, NPlayer, GameProcess, NPlayer) Duel()
     {
         StartServer();
@@ -167,7 +162,13 @@ public partial class NetworkTests
         var shooter = AvatarManager.Instance.ServerOnlyAvatarList[RemoteClients().Single()];
         var b = Join();
         var target = AvatarManager.Instance.ServerOnlyAvatarList.Values.Single(player => player != shooter);
-        var place = Place(target, Ahead(shooter, 6f));
+        // The target's player holds Sprint without moving: an idle client steers its next inputs toward where the server
+        // has its avatar (CharacterStateProcessor.ModifyInputToСompensate), which would carry the moved target on.
+        b.Type("axis Sprint 1");
+        var controller = target.AvatarGameObject.GetComponent<RemoteControllerCharacter>();
+        Assert.True(BackendFixture.StepUntil(() => controller.LastInput != null && controller.LastInput.Sprint));
+        var place = Ahead(shooter, 6f);
+        Place(target, place);
         Assert.True(a.ShowsMatch(At(place) + " avatar " + target.Id + " "), a.ToString());
         Assert.True(b.ShowsMatch(At(place) + " avatar " + target.Id + " "), b.ToString());
         return (a, shooter, b, target);
@@ -190,26 +191,10 @@ public partial class NetworkTests
         return "\\(" + Axis(position.x) + ", " + Axis(position.y) + ", " + Axis(position.z) + "\\)";
     }
 
-    // Moves a player's avatar on the server. Its owner's client, finding its avatar away from where it predicted it,
-    // steers its next inputs toward the server's place (CharacterStateProcessor.ModifyInputToСompensate), which moves
-    // the avatar a little on the server too: the place returned is where it comes to rest.
-    private static Vector3 Place(NPlayer player, Vector3 position)
+    private static void Place(NPlayer player, Vector3 position)
     {
-        var avatar = player.AvatarGameObject.transform;
-        avatar.position = position;
-        avatar.rotation = Quaternion.identity;
-        var rest = position;
-        var still = Stopwatch.StartNew();
-        BackendFixture.StepUntil(() =>
-        {
-            if (Vector3.Distance(avatar.position, rest) > 0.01f)
-            {
-                rest = avatar.position;
-                still.Restart();
-            }
-            return still.Elapsed.TotalSeconds > 1.5;
-        }, 10f);
-        return rest;
+        player.AvatarGameObject.transform.position = position;
+        player.AvatarGameObject.transform.rotation = Quaternion.identity;
     }
 
     private static ClientId Client(NPlayer player)
