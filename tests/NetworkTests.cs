@@ -83,12 +83,10 @@ public partial class NetworkTests : IDisposable
     [Fact]
     public void ServerTurnsAwayAWrongVersionAndRefusesWhenFull()
     {
-        var dbg = new Queue<string>();
-        Application.logMessageReceived += (text, trace, type) => { lock (dbg) { dbg.Enqueue(Time.frameCount + " " + text); } };
         StartServer();
         ConnectManager.Instance.CurrentVersion = "2.0";
         var old = Start();
-        Assert.True(old.Shows("Canvas/Nickname"), old.ToString() + "\nDBG SERVER\n" + string.Join("\n", dbg.Where(l => !l.Contains("Analytics"))));
+        Assert.True(old.Shows("Canvas/Nickname"), old.ToString());
         Assert.Empty(AvatarManager.Instance.ServerOnlyAvatarList);
 
         ConnectManager.Instance.CurrentVersion = "1.0";
