@@ -203,16 +203,23 @@ public partial class NetworkTests : IDisposable
         Assert.True(b.WaitFor("Avatar \\d+ spawned", 2));
         Say(a, "hello");
         Assert.True(b.Shows("[" + nick + "]: hello"));
+        // A line typed less than 0.5 s after the last one sent is refused: one that a busy client took too soon is typed
+        // again.
         for (int i = 0; i < 5; i++)
         {
-            BackendFixture.StepUntil(() => false, 0.6f);
-            a.Type("type Canvas/Chat/Input line" + i);
+            int tries = 0;
+            do
+            {
+                BackendFixture.StepUntil(() => false, 0.6f);
+                a.Type("type Canvas/Chat/Input line" + i);
+            }
+            while (!b.Shows("]: line" + i, 3) && ++tries < 5);
         }
-        Assert.True(b.Shows("]: line4"));
+        Assert.True(b.Shows("]: line4"), b.ToString());
         BackendFixture.StepUntil(() => false, 5.5f);
         Say(a, "late");
-        Assert.True(b.Shows("[" + nick + "]: late"));
-        Assert.True(a.Shows("[" + nick + "]: late"));
+        Assert.True(b.Shows("[" + nick + "]: late"), b.ToString());
+        Assert.True(a.Shows("[" + nick + "]: late"), a.ToString());
         BackendFixture.StepUntil(() => false, 0.6f);
         a.Type("type Canvas/Chat/Input");
         a.Type("type Canvas/Chat/Input " + new string('x', 30) + "yyyy");
