@@ -55,9 +55,9 @@ public partial class NetworkTests
         Assert.Equal(5, weapon.AmmoInCartridgeCount);
     }
 
-    // Jobs 29 and 31: a shot by the server's own shooter takes the same path and reaches the clients; a client's miss
-    // is relayed to the others, which draw its tracer. A swing on the server plays on every client; a client's swing
-    // goes to the others, not back to it.
+    // Jobs 29 and 31: a shot by the server's own shooter takes the same path and its hit reaches the clients; a
+    // client's miss is relayed to the others, which draw its tracer. A swing on the server plays on every client; a
+    // client's swing goes to the others, not back to it.
     [Fact]
     public void ServerShotsMissesAndSwingsReachTheOtherPeers()
     {
@@ -65,6 +65,7 @@ public partial class NetworkTests
         NetworkShootManager.Instance.ClientShooting(shooter.Player, shooter.AvatarGameObject.transform.position, Vector3.forward, 30f, TracerType.SimpleBullet);
         Assert.Equal(70f, target.Player.Health.Current);
         Assert.True(b.ShowsMatch("avatar " + target.Id + " .* hp (69\\.\\d+|70(\\.\\d+)?) weapon"), b.ToString());
+        Assert.True(b.WaitFor("tracer SimpleBulletTracer"));
 
         var aside = Place(target, target.AvatarGameObject.transform.position + new Vector3(5f, 0f, 0f));
         Assert.True(a.ShowsMatch(At(aside) + " avatar " + target.Id + " "), a.ToString());
@@ -83,27 +84,16 @@ public partial class NetworkTests
         Assert.Equal(0, b.Count("swings Sword"));
     }
 
-    // Jobs 30 and 33: a client's grenade is thrown once, by the server, which replicates it to the other client; a
-    // turret built by a player's ability aims at the nearest enemy and shoots it through the server's shots, whose
-    // damage the clients see.
+    // Job 30: a client's grenade is thrown once, by the server, which replicates it to the other client.
     [Fact]
-    public void GrenadesAndTurretsShootThroughTheServer()
+    public void GrenadeIsThrownOnceByTheServer()
     {
-        var (a, shooter, b, target) = Duel();
+        var (a, _, b, _) = Duel();
         a.Type("axis Grenade 1");
         Assert.True(BackendFixture.StepUntil(() => Grenades().Length > 0));
         a.Type("axis Grenade 0");
         Assert.True(b.Shows("Grenade(Clone) @"));
         Assert.NotEqual(0, Grenades().Single().GetComponent<ProjectileStateProcessor>().InitialId);
-
-        var abilities = shooter.Player.GetComponent<AbilityController>();
-        abilities.Ability = shooter.AvatarGameObject.GetComponentInChildren<AbilityTurret>();
-        abilities.UseAbility();
-        var turret = Object.FindObjectsOfType<Turret>().Single();
-        Assert.True(BackendFixture.StepUntil(() => turret.GetTarget() == target.Player));
-        Assert.Equal(target.Id, turret.StateProcessor.GetEntity().TargetId);
-        Assert.True(BackendFixture.StepUntil(() => target.Player.Health.Current < 100f, 5f));
-        Assert.True(b.ShowsMatch("avatar " + target.Id + " .* hp [1-9]\\d(\\.\\d+)? weapon"));
     }
 
     // Job 32: a player's shield makes its avatar immortal on the server while it lasts and plays on the other client;
@@ -143,7 +133,7 @@ public partial class NetworkTests
     }
 
     // Job 33: a turret built by a player's ability aims at the nearest enemy and shoots it through the server's shots,
-    // whose damage the clients see.
+    // whose damage the clients see; the clients show the turret, where it aims and its target.
     [Fact]
     public void TurretAimsAtTheNearestEnemyAndShootsIt()
     {
@@ -156,6 +146,21 @@ public partial class NetworkTests
         Assert.Equal(target.Id, turret.StateProcessor.GetEntity().TargetId);
         Assert.True(BackendFixture.StepUntil(() => target.Player.Health.Current < 100f, 5f));
         Assert.True(b.ShowsMatch("avatar " + target.Id + " .* hp [1-9]\\d(\\.\\d+)? weapon"));
+        var aim = turret.transform.Find("Base/Head").forward;
+        Assert.True(b.ShowsMatch("Turret\\(Clone\\) @ " + At(turret.transform.position) + " turret of avatar " + shooter.Id + " aims " + At(aim) + " at avatar " + target.Id + " "), b.ToString());
+    }
+
+    // A client firing until its cartridge is empty reloads it on the server too, where its next shots are counted.
+    [Fact]
+    public void ClientsOwnReloadReachesTheServer()
+    {
+        StartServer();
+        var a = Join();
+        var weapon = (RangedWeapon)AvatarManager.Instance.ServerOnlyAvatarList[RemoteClients().Single()].Player.weaponController.CurrentWeapon;
+        int spare = weapon.AmmoOutOfCartridgeCount;
+        a.Type("axis Mouse0 1");
+        Assert.True(BackendFixture.StepUntil(() => weapon.AmmoOutOfCartridgeCount < spare), a.ToString());
+        a.Type("axis Mouse0 0");
     }
 
     // Two players: the shooter where it spawned, facing +z as every client looks, and the target about 6 m ahead of it;

@@ -144,6 +144,8 @@ namespace Scenes
         private static Turret TurretPrefab()
         {
             var go = EngineLoop.NewPrefab("Turret");
+            // A body standing where it is built, so that "screen" lists it.
+            go.AddComponent<Rigidbody>().isKinematic = true;
             var turret = go.AddComponent<Turret>();
             turret.Radius = 20f;
             turret.AimOffset = new Vector3(0f, 0.5f, 0f);

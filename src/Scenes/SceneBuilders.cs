@@ -20,8 +20,10 @@ namespace Scenes
             {
                 var player = go.GetComponent<Player>();
                 var target = go.GetComponent<TrainingHitEntity>();
+                var turret = go.GetComponent<Turret>();
                 return player ? string.Format(" avatar {0} {1} hp {2} weapon {3}{4}", player.GetEntityId(), player.NickName, player.Health.Current, player.weaponController ? player.weaponController.currentWeaponIndex : -1, player.IsDead ? " dead" : string.Empty)
-                    : target ? " target hp " + target.Health.Current : string.Empty;
+                    : target ? " target hp " + target.Health.Current
+                    : turret ? FormattableString.Invariant($" turret of avatar {turret.OwnerId()} aims {turret.transform.Find("Base/Head").forward} at avatar {turret.TargetId()}") : string.Empty;
             };
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Menu.ToString(), MenuScene.Build);
             SceneManager.RegisterSceneBuilder(Constants.Scenes.Game.ToString(), GameScene.Build);

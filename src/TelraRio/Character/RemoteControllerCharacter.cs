@@ -123,7 +123,9 @@ namespace TelraRio.Character
             };
             UseAbility |= inputManager.GetInput<bool>(InputType.DoAbility);
             currentInput.DoAbility = UseAbility;
-            WeaponNeedRecharge = currentInput.Recharge;
+            // A reload the weapon started by itself, on an empty cartridge, reaches the server as well.
+            var ranged = Player.GetCurrentWeapon() as TelraRio.Weapon.RangedWeapon;
+            WeaponNeedRecharge = currentInput.Recharge || ranged && ranged.IsRecharging;
 
             AddInput(currentInput);
             switchWeapon = 0;

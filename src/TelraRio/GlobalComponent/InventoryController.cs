@@ -1,3 +1,4 @@
+using System.Linq;
 using TelraRio.Character;
 using UnityEngine;
 
@@ -31,11 +32,14 @@ namespace TelraRio.GlobalComponent
         }
 
         /// <summary>
-        /// True when the ability slot is filled and holds the given ability.
+        /// True when the ability slot is filled and holds the given ability; a copy whose ability is idle takes up the
+        /// one named, if the character carries it.
         /// </summary>
         public bool ActualInfoOfAbility(AbilityList ability)
         {
             var abilityController = GetComponent<AbilityController>();
+            if (abilityController && !abilityController.IsUsig())
+                abilityController.Ability = GetComponentsInChildren<Ability>().FirstOrDefault(carried => carried.GetAbilityName() == ability) ?? abilityController.Ability;
             return !slots[AbilitySlot].SlotIsEmpty && abilityController && abilityController.GetAbilityName() == ability;
         }
     }
