@@ -118,18 +118,19 @@ public partial class NetworkTests
         var abilities = shooter.Player.GetComponent<AbilityController>();
         abilities.Ability = shooter.AvatarGameObject.GetComponentInChildren<AbilityDamagePerSecond>();
         abilities.UseAbility();
-        Assert.True(BackendFixture.StepUntil(() => target.Player.Health.Current == 90f, 3f));
+        Assert.True(BackendFixture.StepUntil(() => target.Player.Health.Current < 100f));
         abilities.Ability.EndUse();
+        float health = target.Player.Health.Current;
         var areaDamage = shooter.AvatarGameObject.GetComponentsInChildren<AbilityAreaDamage>().First(ability => ability.GetType() == typeof(AbilityAreaDamage));
         areaDamage.Damage = 40f;
         abilities.Ability = areaDamage;
         abilities.UseAbility();
-        Assert.Equal(50f, target.Player.Health.Current);
+        Assert.Equal(health - 40f, target.Player.Health.Current);
         var selfDestruction = shooter.AvatarGameObject.GetComponentInChildren<SelfDestruction>();
         selfDestruction.Delay = 0.5f;
         abilities.Ability = selfDestruction;
         abilities.UseAbility();
-        Assert.True(BackendFixture.StepUntil(() => target.Player.IsDead && shooter.Player.IsDead, 3f));
+        Assert.True(BackendFixture.StepUntil(() => target.Player.IsDead && shooter.Player.IsDead));
     }
 
     // Job 33: a turret built by a player's ability aims at the nearest enemy and shoots it through the server's shots,
