@@ -140,7 +140,7 @@ public partial class NetworkTests
         var turret = Object.FindObjectsOfType<Turret>().Single();
         Assert.True(BackendFixture.StepUntil(() => turret.GetTarget() == target.Player));
         Assert.Equal(target.Id, turret.StateProcessor.GetEntity().TargetId);
-        Assert.True(BackendFixture.StepUntil(() => target.Player.Health.Current < 100f, 5f));
+        Assert.True(BackendFixture.StepUntil(() => target.Player.Health.Current < 100f));
         Assert.True(b.ShowsMatch("avatar " + target.Id + " .* hp [1-9]\\d(\\.\\d+)? weapon"));
         var aim = turret.transform.Find("Base/Head").forward;
         Assert.True(b.ShowsMatch("Turret\\(Clone\\) @ " + At(turret.transform.position) + " turret of avatar " + shooter.Id + " aims " + At(aim) + " at avatar " + target.Id + " "), b.ToString());
