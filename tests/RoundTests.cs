@@ -162,7 +162,7 @@ public class RoundTests : IDisposable
         Assert.Equal(10, rewards[RewardType.PickUp].Money);
         // No avatar, so not first.
         Assert.Equal(0, rewards[RewardType.FirstPlace].Money + rewards[RewardType.FirstPlace].Exp);
-        Assert.Empty(handlers[idle].Select(handler => handler.GetReward()).SelectMany(reward => reward.CaseList.Append(reward.Money + reward.Exp)).Where(value => value != 0));
+        Assert.DoesNotContain(handlers[idle].Select(handler => handler.GetReward()).SelectMany(reward => reward.CaseList.Append(reward.Money + reward.Exp)), value => value != 0);
 
         // Exp boosts 1.5 and 2 give x2.5, money 1.5 gives x1.5; the truncation is per reward (15 x 0.5 = 7). The idle
         // player, unknown to the store on the server like one who left, is left out.

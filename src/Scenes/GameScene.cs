@@ -11,7 +11,6 @@ using TelraRio.GlobalComponent;
 using TelraRio.Network.Shooting;
 using TelraRio.Network.NState;
 using TelraRio.Weapon;
-using TelraRio.GlobalComponent;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
