@@ -17,12 +17,8 @@ using Object = UnityEngine.Object;
 // The network issue's jobs: the test process is a dedicated server (or a client, or a host for matches) through the
 // project's own classes, and the other peers are the program started as separate processes on 127.0.0.1.
 [Collection("Backend")]
-public partial class NetworkTests : IDisposable
+public partial class NetworkTests : ProgramTest
 {
-    private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-    private readonly List<GameProcess> processes = new List<GameProcess>();
-    private readonly int port = GameProcess.FreePort();
-
     // Job 7: the stored port is taken, the next one is busy, so the one after is used; Game and the first location
     // load, and the server lists itself on the backend.
     [Fact]
@@ -30,7 +26,7 @@ public partial class NetworkTests : IDisposable
     {
         using (var busy = new UdpClient(port + 1))
         {
-            StartServer(manager => BaseProfile.StoreValue(port, "last-used-port"), 2);
+            StartGame(true, manager => BaseProfile.StoreValue(port, "last-used-port"), 2);
         }
         Assert.Equal(port + 2, NetworkManager.singleton.networkPort);
         Assert.Equal(port + 2, BaseProfile.GetValue<int>("last-used-port"));
@@ -101,7 +97,7 @@ public partial class NetworkTests : IDisposable
     [Fact]
     public void ReturningPlayerReconnectsToItsPlace()
     {
-        StartServer(manager => manager.connectionConfig.DisconnectTimeout = 60000);
+        StartGame(true, manager => manager.connectionConfig.DisconnectTimeout = 60000);
         var first = Join();
         var player = RemoteClients().Single();
         ClientId reconnected = null;
@@ -273,87 +269,6 @@ public partial class NetworkTests : IDisposable
         Assert.Empty(found);
     }
 
-    public void Dispose()
-    {
-        if (ClientManager.IsNetworkActiv && ConnectManager.Instance)
-        {
-            ConnectManager.Instance.Disconnect();
-        }
-        foreach (var process in processes)
-        {
-            process.Dispose();
-        }
-        if (ConnectManager.Instance)
-        {
-            BackendFixture.Settle();
-        }
-        BackendFixture.NewWorld(BackendFixture.DeadUrl);
-    }
-
-    // What one program keeps for its life in statics is cleared, as a new program would find it: also scene handlers
-    // of destroyed objects (NetworkSceneManager subscribes once per program).
-    public NetworkTests()
-    {
-        BackendFixture.NewWorld(BackendFixture.DeadUrl);
-        var field = typeof(SceneManager).GetField("sceneLoaded", Private);
-        var handlers = (Action<Scene, LoadSceneMode>)field.GetValue(null);
-        field.SetValue(null, handlers?.GetInvocationList().Where(handler => !(handler.Target is Object target) || target).Aggregate((Delegate)null, Delegate.Combine));
-        ClientManager.IsServer = false;
-        ClientManager.IsNetworkActiv = false;
-        typeof(ConfigReader).GetField("inited", Private).SetValue(null, false);
-        typeof(NetworkSceneManager).GetField("IsInit", Private).SetValue(null, false);
-        typeof(NetworkSceneManager).GetField("currentLocation", Private).SetValue(null, Locations.None);
-    }
-
-    // A dedicated server in this process, from a server config for this test's port.
-    private void StartServer(Action<CustomNetworkManager> beforeStart = null, int morePorts = 0)
-    {
-        string config = GameProcess.Config(port, true);
-        System.IO.File.WriteAllText(config, System.IO.File.ReadAllText(config).Replace("'portMax': " + port, "'portMax': " + (port + morePorts)));
-        BackendFixture.NewWorld(BackendFixture.FunctionsUrl);
-        SceneManager.RegisterSceneBuilder("Game", () =>
-        {
-            bool first = !NetworkManager.singleton;
-            Scenes.GameScene.Build();
-            if (first)
-            {
-                typeof(ConfigReader).GetField("args", Private).SetValue(Object.FindObjectOfType<ConfigReader>(), new[] { "host", "-configFile", config });
-                beforeStart?.Invoke(Object.FindObjectOfType<CustomNetworkManager>());
-            }
-        });
-        var log = new Queue<string>();
-        Application.LogCallback keep = (text, trace, type) => { lock (log) { log.Enqueue(text); } };
-        Application.logMessageReceived += keep;
-        SceneManager.LoadScene("Game");
-        bool started = BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1" && NetworkSceneManager.Instance.SceneIsLoaded());
-        Application.logMessageReceived -= keep;
-        Assert.True(started, $"network {ClientManager.IsNetworkActiv}, scene {SceneManager.GetActiveScene().name}, listening {NetworkManager.singleton?.isNetworkActive} on {NetworkManager.singleton?.networkPort}, server {ClientManager.IsServer}\n" + string.Join("\n", log.Take(60)));
-    }
-
-    private GameProcess Start(string scene = "Game")
-    {
-        var process = new GameProcess(GameProcess.Config(port, false), null, scene);
-        processes.Add(process);
-        return process;
-    }
-
-    // A client process (through the menu's Play, or straight in the Game scene), once the server has spawned its avatar,
-    // the client has confirmed the location and set up its game.
-    private GameProcess Join(bool fromMenu = false)
-    {
-        int accepted = AvatarManager.Instance.ServerOnlyAvatarList.Count;
-        var process = Start(fromMenu ? "Menu" : "Game");
-        if (fromMenu)
-        {
-            Assert.True(process.Shows("Canvas/FirstPanel/Continue"));
-            process.Type("click Canvas/FirstPanel/Continue");
-            process.Type("click Canvas/DefaultPanel/Play");
-        }
-        Assert.True(BackendFixture.StepUntil(() => AvatarManager.Instance.ServerOnlyAvatarList.Count > accepted && RemoteClients().All(NetworkSceneManager.Instance.ServerOnlyClientLoadLocation), 40f));
-        Assert.True(process.WaitFor("OnClientConnectEvent"));
-        return process;
-    }
-
     // The backend's game server matching the filter, once it is listed.
     private static FirebaseManager.ServerInfo Listed(Func<FirebaseManager.ServerInfo, bool> match)
     {
@@ -366,24 +281,4 @@ public partial class NetworkTests : IDisposable
         });
         return found;
     }
-
-    // Types a chat line until the chat takes it (it ignores lines until the player's own avatar is listed).
-    private static void Say(GameProcess process, string text)
-    {
-        for (int i = 0; i < 20; i++)
-        {
-            process.Type("type Canvas/Chat/Input " + text);
-            if (process.Shows("Input [input \"\"]", 1))
-            {
-                return;
-            }
-        }
-        Assert.Fail("chat never took " + text);
-    }
-
-    private static List<ClientId> RemoteClients()
-    {
-        return ClientManager.Instance.NetworkClients.Where(client => !client.isLocalPlayer).ToList();
-    }
 }
-

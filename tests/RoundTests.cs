@@ -17,12 +17,8 @@ using Object = UnityEngine.Object;
 // The rounds issue's jobs: the test process is the dedicated server, the players are the program started as client
 // processes. Kills come from combat, which reports them to StatisticsManager.Fragged; the tests call it as it does.
 [Collection("Backend")]
-public class RoundTests : IDisposable
+public class RoundTests : ProgramTest
 {
-    private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-    private readonly List<GameProcess> processes = new List<GameProcess>();
-    private readonly int port = GameProcess.FreePort();
-
     // Job 34: -roundCount sets the rounds to play; a round starts on its location, the client mirrors the state the
     // server sends, the end moves everyone to the next location, and after the last round the server quits.
     [Fact]
@@ -184,66 +180,6 @@ public class RoundTests : IDisposable
         Assert.Equal((40 + 5) + (60 + 7), (int)totals[0]["exp"]);
     }
 
-    public void Dispose()
-    {
-        if (ClientManager.IsNetworkActiv && ConnectManager.Instance)
-        {
-            ConnectManager.Instance.Disconnect();
-        }
-        foreach (var process in processes)
-        {
-            process.Dispose();
-        }
-        if (ConnectManager.Instance)
-        {
-            BackendFixture.Settle();
-        }
-        BackendFixture.NewWorld(BackendFixture.DeadUrl);
-    }
-
-    // What one program keeps in statics is cleared, as a new program would find it.
-    public RoundTests()
-    {
-        BackendFixture.NewWorld(BackendFixture.DeadUrl);
-        var field = typeof(SceneManager).GetField("sceneLoaded", Private);
-        var handlers = (Action<Scene, LoadSceneMode>)field.GetValue(null);
-        field.SetValue(null, handlers?.GetInvocationList().Where(handler => !(handler.Target is Object target) || target).Aggregate((Delegate)null, Delegate.Combine));
-        ClientManager.IsServer = false;
-        ClientManager.IsNetworkActiv = false;
-        typeof(ConfigReader).GetField("inited", Private).SetValue(null, false);
-        typeof(NetworkSceneManager).GetField("IsInit", Private).SetValue(null, false);
-        typeof(NetworkSceneManager).GetField("currentLocation", Private).SetValue(null, Locations.None);
-    }
-
-    // A dedicated server in this process, from a server config for this test's port and the given arguments.
-    private void StartServer(params string[] args)
-    {
-        string config = GameProcess.Config(port, true);
-        BackendFixture.NewWorld(BackendFixture.FunctionsUrl);
-        SceneManager.RegisterSceneBuilder("Game", () =>
-        {
-            bool first = !NetworkManager.singleton;
-            Scenes.GameScene.Build();
-            if (first)
-            {
-                typeof(ConfigReader).GetField("args", Private).SetValue(Object.FindObjectOfType<ConfigReader>(), new[] { "host", "-configFile", config }.Concat(args).ToArray());
-            }
-        });
-        SceneManager.LoadScene("Game");
-        Assert.True(BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1" && NetworkSceneManager.Instance.SceneIsLoaded()));
-    }
-
-    // A client process, once the server has spawned its avatar and every client has confirmed the location.
-    private GameProcess Join()
-    {
-        int accepted = AvatarManager.Instance.ServerOnlyAvatarList.Count;
-        var process = new GameProcess(GameProcess.Config(port, false));
-        processes.Add(process);
-        Assert.True(BackendFixture.StepUntil(() => AvatarManager.Instance.ServerOnlyAvatarList.Count > accepted && RemoteClients().All(NetworkSceneManager.Instance.ServerOnlyClientLoadLocation)));
-        Assert.True(process.WaitFor("OnClientConnectEvent"));
-        return process;
-    }
-
     // The round's time runs out on the next frame.
     private static void EndRound()
     {
@@ -286,10 +222,5 @@ public class RoundTests : IDisposable
         var go = new GameObject(id);
         go.AddComponent<NetworkIdentity>();
         return new ClientId(go.AddComponent<Client>(), id, id);
-    }
-
-    private static List<ClientId> RemoteClients()
-    {
-        return ClientManager.Instance.NetworkClients.Where(client => !client.isLocalPlayer).ToList();
     }
 }

@@ -19,19 +19,15 @@ using Object = UnityEngine.Object;
 // The selection issue's jobs: the menu's character selector, the training run, and the swipe control, through the
 // scenes the program builds; a match is joined on a dedicated server started as a separate process.
 [Collection("Backend")]
-public class SelectTests : IDisposable
+public class SelectTests : ProgramTest
 {
-    private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-    private GameProcess server;
-
     // Job 43: the profile's character is shown; after buying a skin, the player picks it, the model turns and shows its
     // weapon's stats, and the avatar the server spawns in the match carries the character and the skin.
     [Fact]
     public void CharacterAndSkinSelectedInTheMenuAreTheOnesTheAvatarSpawnsWith()
     {
-        int port = GameProcess.FreePort();
         // A version of its own: a later test's Play must not pick this server while the backend still lists it.
-        server = new GameProcess(GameProcess.Config(port, true, "'7.7'"));
+        processes.Add(new GameProcess(GameProcess.Config(port, true, "'7.7'")));
         BackendFixture.NewWorld(BackendFixture.FunctionsUrl);
         SceneManager.LoadScene("Menu");
         Assert.True(BackendFixture.StepUntil(() => Stuff.Singletone && Stuff.Singletone.LockalStuffOnClient.PersonageStuffItems.Length > 0));
@@ -211,33 +207,6 @@ public class SelectTests : IDisposable
         Assert.True(BackendFixture.StepUntil(() => target.gameObject.activeSelf, 2));
         Assert.Single(target.GetComponentsInChildren<UIMarkPointInWorld>(true));
         Assert.Equal(3, UIMarkController.Instance.Marks.Count);
-    }
-
-    public void Dispose()
-    {
-        if (ClientManager.IsNetworkActiv && ConnectManager.Instance)
-        {
-            ConnectManager.Instance.Disconnect();
-        }
-        server?.Dispose();
-        if (ConnectManager.Instance)
-        {
-            BackendFixture.Settle();
-        }
-        BackendFixture.NewWorld(BackendFixture.DeadUrl);
-    }
-
-    // As NetworkTests: what the program keeps in statics is cleared, as a new program would find it.
-    public SelectTests()
-    {
-        BackendFixture.NewWorld(BackendFixture.DeadUrl);
-        var field = typeof(SceneManager).GetField("sceneLoaded", Private);
-        var handlers = (Action<Scene, LoadSceneMode>)field.GetValue(null);
-        field.SetValue(null, handlers?.GetInvocationList().Where(handler => !(handler.Target is Object target) || target).Aggregate((Delegate)null, Delegate.Combine));
-        ClientManager.IsServer = false;
-        ClientManager.IsNetworkActiv = false;
-        typeof(ConfigReader).GetField("inited", Private).SetValue(null, false);
-        typeof(NetworkSceneManager).GetField("IsInit", Private).SetValue(null, false);
     }
 
     // The Menu scene without a data server: the selector shows the profile's character.

@@ -18,12 +18,8 @@ using Object = UnityEngine.Object;
 // The status issue's jobs: the test process is a dedicated server through the project's own classes, the players are
 // the program started as separate processes on 127.0.0.1.
 [Collection("Backend")]
-public class StatusTests : IDisposable
+public class StatusTests : ProgramTest
 {
-    private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-    private readonly List<GameProcess> processes = new List<GameProcess>();
-    private readonly int port = GameProcess.FreePort();
-
     // Job 46: with two players the server's panel counts 2 and shows each one's ping, traffic per channel and bit
     // quota; a client counts 2 too and shows its own connection.
     [Fact]
@@ -131,92 +127,8 @@ public class StatusTests : IDisposable
         Assert.True(BackendFixture.StepUntil(() => Math.Abs(local.UnityClient.InputLossFactor - 0.2f) < 0.001f, 3f));
     }
 
-    public void Dispose()
-    {
-        if (ClientManager.IsNetworkActiv && ConnectManager.Instance)
-        {
-            ConnectManager.Instance.Disconnect();
-        }
-        foreach (var process in processes)
-        {
-            process.Dispose();
-        }
-        if (ConnectManager.Instance)
-        {
-            BackendFixture.Settle();
-        }
-        FreshProgram();
-    }
-
-    public StatusTests()
-    {
-        FreshProgram();
-    }
-
-    // What one program keeps for its life in statics is cleared, as a new program would find it, before and after.
-    private static void FreshProgram()
-    {
-        BackendFixture.NewWorld(BackendFixture.DeadUrl);
-        var field = typeof(SceneManager).GetField("sceneLoaded", Private);
-        var handlers = (Action<Scene, LoadSceneMode>)field.GetValue(null);
-        field.SetValue(null, handlers?.GetInvocationList().Where(handler => !(handler.Target is Object target) || target).Aggregate((Delegate)null, Delegate.Combine));
-        ClientManager.IsServer = false;
-        ClientManager.IsNetworkActiv = false;
-        typeof(ConfigReader).GetField("inited", Private).SetValue(null, false);
-        typeof(NetworkSceneManager).GetField("IsInit", Private).SetValue(null, false);
-        typeof(NetworkSceneManager).GetField("currentLocation", Private).SetValue(null, Locations.None);
-    }
-
-    // A dedicated server in this process, from a server config for this test's port.
-    private void StartServer()
-    {
-        string config = GameProcess.Config(port, true);
-        BackendFixture.NewWorld(BackendFixture.FunctionsUrl);
-        SceneManager.RegisterSceneBuilder("Game", () =>
-        {
-            bool first = !NetworkManager.singleton;
-            Scenes.GameScene.Build();
-            if (first)
-            {
-                typeof(ConfigReader).GetField("args", Private).SetValue(Object.FindObjectOfType<ConfigReader>(), new[] { "host", "-configFile", config });
-            }
-        });
-        SceneManager.LoadScene("Game");
-        Assert.True(BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1" && NetworkSceneManager.Instance.SceneIsLoaded()));
-    }
-
-    // A client process, once the server has spawned its avatar and the client has confirmed the location.
-    private GameProcess Join()
-    {
-        int accepted = AvatarManager.Instance.ServerOnlyAvatarList.Count;
-        var process = new GameProcess(GameProcess.Config(port, false));
-        processes.Add(process);
-        Assert.True(BackendFixture.StepUntil(() => AvatarManager.Instance.ServerOnlyAvatarList.Count > accepted && RemoteClients().All(NetworkSceneManager.Instance.ServerOnlyClientLoadLocation)));
-        Assert.True(process.WaitFor("OnClientConnectEvent"));
-        return process;
-    }
-
-    // Types a chat line until the chat takes it (it ignores lines until the player's own avatar is listed).
-    private static void Say(GameProcess process, string text)
-    {
-        for (int i = 0; i < 20; i++)
-        {
-            process.Type("type Canvas/Chat/Input " + text);
-            if (process.Shows("Input [input \"\"]", 1))
-            {
-                return;
-            }
-        }
-        Assert.Fail("chat never took " + text);
-    }
-
     private static Text Text(string name)
     {
         return GameObject.Find("Canvas/NetworkStatus/" + name).GetComponent<Text>();
-    }
-
-    private static List<ClientId> RemoteClients()
-    {
-        return ClientManager.Instance.NetworkClients.Where(client => !client.isLocalPlayer).ToList();
     }
 }

@@ -23,11 +23,8 @@ using Object = UnityEngine.Object;
 // and props, and a client process shows what reaches it (its `screen` lists the bodies of its world by position). For
 // the pickups the test process is the client of a server process.
 [Collection("Backend")]
-public class WorldTests : IDisposable
+public class WorldTests : ProgramTest
 {
-    private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-    private readonly List<GameProcess> processes = new List<GameProcess>();
-    private readonly int port = GameProcess.FreePort();
     private ClientId client;
 
     // Job 22: the server's vehicles spawn on the client, which shows the pose, the smoke and the wreck the server gives.
@@ -173,66 +170,6 @@ public class WorldTests : IDisposable
         Fire(new Vector3(-20f, 0f, 0f), 5f);
         Assert.True(BackendFixture.StepUntil(() => Position(a, @"^Rocket\(Clone\)").z > 1f));
         Assert.True(BackendFixture.StepUntil(() => Listed(a, "^Rocket") == 0));
-    }
-
-    public void Dispose()
-    {
-        if (ClientManager.IsNetworkActiv && ConnectManager.Instance)
-        {
-            ConnectManager.Instance.Disconnect();
-        }
-        foreach (var process in processes)
-        {
-            process.Dispose();
-        }
-        if (ConnectManager.Instance)
-        {
-            BackendFixture.Settle();
-        }
-        Reset();
-    }
-
-    public WorldTests()
-    {
-        Reset();
-    }
-
-    // As NetworkTests: what one program keeps in statics is cleared, as a new program would find it (also for the
-    // tests after these).
-    private static void Reset()
-    {
-        BackendFixture.NewWorld(BackendFixture.DeadUrl);
-        var field = typeof(SceneManager).GetField("sceneLoaded", Private);
-        var handlers = (Action<Scene, LoadSceneMode>)field.GetValue(null);
-        field.SetValue(null, handlers?.GetInvocationList().Where(handler => !(handler.Target is Object target) || target).Aggregate((Delegate)null, Delegate.Combine));
-        ClientManager.IsServer = false;
-        ClientManager.IsNetworkActiv = false;
-        typeof(ConfigReader).GetField("inited", Private).SetValue(null, false);
-        typeof(NetworkSceneManager).GetField("IsInit", Private).SetValue(null, false);
-        typeof(NetworkSceneManager).GetField("currentLocation", Private).SetValue(null, Locations.None);
-    }
-
-    // This process started in the Game scene from a config for this test's port, up to its first location.
-    private void StartGame(bool isServer)
-    {
-        string config = GameProcess.Config(port, isServer);
-        BackendFixture.NewWorld(BackendFixture.FunctionsUrl);
-        SceneManager.RegisterSceneBuilder("Game", () =>
-        {
-            bool first = !NetworkManager.singleton;
-            Scenes.GameScene.Build();
-            if (first)
-            {
-                typeof(ConfigReader).GetField("args", Private).SetValue(Object.FindObjectOfType<ConfigReader>(), new[] { "host", "-configFile", config });
-            }
-        });
-        var log = new Queue<string>();
-        Application.LogCallback keep = (text, trace, type) => { lock (log) { log.Enqueue(text); } };
-        Application.logMessageReceived += keep;
-        SceneManager.LoadScene("Game");
-        bool started = BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1" && NetworkSceneManager.Instance.SceneIsLoaded(), 40f);
-        Application.logMessageReceived -= keep;
-        Assert.True(started, string.Join("\n", log.Take(60)) + "\n" + string.Join("\n", processes));
     }
 
     // A dedicated server here and a client process it accepted, which has loaded the location.
