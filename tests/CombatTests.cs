@@ -56,7 +56,7 @@ public partial class NetworkTests
 
     // Jobs 29 and 31: a shot by the server's own shooter takes the same path and its hit reaches the clients; a
     // client's miss is relayed to the others, which draw its tracer. A swing on the server plays on every client; a
-    // client's swing goes to the others, not back to it.
+    // player who switches to its hand swings it, and the swing goes to the others, not back to it.
     [Fact]
     public void ServerShotsMissesAndSwingsReachTheOtherPeers()
     {
@@ -78,10 +78,24 @@ public partial class NetworkTests
         MeleeSystemManager.Instance.SendMeleeHit(shooter.Player, MeleeAttackState.PunchLeft1, MeleeWeapon.MeleeWeaponType.Hand);
         Assert.True(a.WaitFor("avatar " + shooter.Id + " swings Hand PunchLeft1"));
         Assert.True(b.WaitFor("avatar " + shooter.Id + " swings Hand PunchLeft1"));
-        var swing = new MeleeHitState { OwnerId = target.Id, MeleeAttackState = MeleeAttackState.DoubleArmHit1, MeleeWeaponType = MeleeWeapon.MeleeWeaponType.Sword };
-        typeof(MeleeSystemManager).GetMethod("ReceiveMeleeHitEvent", Private).Invoke(MeleeSystemManager.Instance, new object[] { swing, Client(target), false });
-        Assert.True(a.WaitFor("avatar " + target.Id + " swings Sword DoubleArmHit1"));
-        Assert.Equal(0, b.Count("swings Sword"));
+
+        // The target's player takes its hand, the third weapon, and holds the fire button. A switch is asked for until
+        // the server's confirmation reaches the client, so the next one waits for it.
+        foreach (int weapon in new[] { 1, 2 })
+        {
+            b.Type("axis SwitchWeapon 1");
+            Assert.True(BackendFixture.StepUntil(() => target.Player.weaponController.currentWeaponIndex == weapon));
+            b.Type("axis SwitchWeapon 0");
+            BackendFixture.StepUntil(() => false, 0.5f);
+        }
+        Assert.IsType<MeleeWeapon>(target.Player.weaponController.CurrentWeapon);
+        b.Type("axis Mouse0 1");
+        Assert.True(a.WaitFor("avatar " + target.Id + " swings Hand PunchLeft1", 2), a.ToString());
+        b.Type("axis Mouse0 0");
+        BackendFixture.StepUntil(() => false, 0.5f);
+        int swings = b.Count("avatar " + target.Id + " swings Hand");
+        Assert.True(a.WaitFor("avatar " + target.Id + " swings Hand", swings));
+        Assert.Equal(swings, b.Count("avatar " + target.Id + " swings Hand"));
     }
 
     // Job 30: a client's grenade is thrown once, by the server, which replicates it to the other client.

@@ -104,9 +104,9 @@ namespace Scenes
             var model = new GameObject("Model");
             model.transform.SetParent(avatar.transform, false);
             avatar.GetComponent<Player>().rootModel = model;
-            foreach (var weapon in avatar.GetComponent<WeaponController>().Weapons)
+            foreach (var weapon in avatar.GetComponent<WeaponController>().Weapons.OfType<RangedWeapon>())
             {
-                ((RangedWeapon)weapon).TracerType = TracerType.SimpleBullet;
+                weapon.TracerType = TracerType.SimpleBullet;
             }
 
             var abilities = new GameObject("Abilities");

@@ -109,7 +109,11 @@ namespace Scenes
             avatar.AddComponent<NavMeshAgent>().enabled = false;
             avatar.AddComponent<CharacterAnimationController>();
             var weapons = avatar.AddComponent<WeaponController>();
-            weapons.Weapons = new TelraRio.Weapon.Weapon[] { AvatarWeapon(avatar, "Pistol"), AvatarWeapon(avatar, "Rifle") };
+            var hand = new GameObject("Hand");
+            hand.transform.SetParent(avatar.transform, false);
+            var melee = hand.AddComponent<MeleeWeapon>();
+            melee.WeaponType = WeaponType.Melee;
+            weapons.Weapons = new TelraRio.Weapon.Weapon[] { AvatarWeapon(avatar, "Pistol"), AvatarWeapon(avatar, "Rifle"), melee };
             avatar.AddComponent<InventoryController>();
             avatar.AddComponent<AbilityController>();
             avatar.AddComponent<TelraRio.Vehicle.Transformer>();

@@ -105,6 +105,9 @@ namespace TelraRio.Character
             if (!inputManager)
                 return;
 
+            if ((int)Controls.GetAxis("SwitchWeapon") != 0)
+                switchWeapon = (int)Controls.GetAxis("SwitchWeapon");
+
             currentInput = new CharacterInput
             {
                 SwitchWeapon = switchWeapon,
@@ -128,7 +131,10 @@ namespace TelraRio.Character
             WeaponNeedRecharge = currentInput.Recharge || ranged && ranged.IsRecharging;
 
             AddInput(currentInput);
-            switchWeapon = 0;
+            // A client repeats a switch until the server's callback confirms it (SetSwitchWeapon(0)): only the last
+            // input of each send goes out.
+            if (ClientManager.IsServer || !ClientManager.IsNetworkActiv)
+                switchWeapon = 0;
         }
 
         protected bool GetShootInput()

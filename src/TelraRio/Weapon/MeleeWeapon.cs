@@ -18,12 +18,18 @@ namespace TelraRio.Weapon
 
         public MeleeWeaponType MeleeType;
         public MeleeAttackState AttackState = MeleeAttackState.PunchLeft1;
+        public float AttackDelay = 0.5f;
+
+        private float nextAttackTime;
 
         /// <summary>
-        /// Swings: the owner plays it here, and while the network runs every other peer plays it too.
+        /// Swings, once per AttackDelay: the owner plays it here, and while the network runs every other peer plays it too.
         /// </summary>
         public override void Attack(HitEntity owner, Vector3 direction)
         {
+            if (Time.time < nextAttackTime)
+                return;
+            nextAttackTime = Time.time + AttackDelay;
             var player = owner as Player;
             if (player && player.animController)
                 player.animController.ProceedMeleeHit(AttackState, MeleeType);

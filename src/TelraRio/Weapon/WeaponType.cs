@@ -3,6 +3,7 @@ namespace TelraRio.Weapon
     public enum WeaponType
     {
         Ranged,
-        Grenade
+        Grenade,
+        Melee
     }
 }

@@ -38,6 +38,7 @@ namespace TelraRio.Character.CharacterController
 
         private GameObject currentRagdoll;
         private bool lastHitIsHeadShot;
+        private int lastSwitchWeapon;
 
         private void Awake()
         {
@@ -150,8 +151,10 @@ namespace TelraRio.Character.CharacterController
 
             if (!weaponController)
                 return;
-            if (input.SwitchWeapon != 0 && weaponController.Weapons.Length > 0)
+            // A switch repeated until it is confirmed is taken once, in the first input that asks for it.
+            if (input.SwitchWeapon != 0 && lastSwitchWeapon == 0 && weaponController.Weapons.Length > 0)
                 weaponController.InitWeapon((weaponController.currentWeaponIndex + input.SwitchWeapon + weaponController.Weapons.Length) % weaponController.Weapons.Length);
+            lastSwitchWeapon = input.SwitchWeapon;
 
             var ranged = weaponController.CurrentWeapon as RangedWeapon;
             if (input.Recharge && ranged)
