@@ -48,9 +48,7 @@ public class WorldTests : ProgramTest
     public void AClientGetsInDrivesItsVehicleAndGetsOut()
     {
         var a = ServerWithClient();
-        var b = new GameProcess(GameProcess.Config(port, false));
-        processes.Add(b);
-        Assert.True(BackendFixture.StepUntil(() => AvatarManager.Instance.ServerOnlyAvatarList.Count == 2 && AvatarManager.Instance.ServerOnlyAvatarList.Keys.All(NetworkSceneManager.Instance.ServerOnlyClientLoadLocation), 40f), b.ToString());
+        var b = Join();
         var player = AvatarManager.Instance.ServerOnlyAvatarList[client].Player;
         a.Type("click Canvas/Vehicle");
         Assert.True(BackendFixture.StepUntil(() => player.TransformerController.InitedVehicle), a.ToString());
@@ -175,10 +173,9 @@ public class WorldTests : ProgramTest
     // A dedicated server here and a client process it accepted, which has loaded the location.
     private GameProcess ServerWithClient()
     {
-        StartGame(true);
-        var process = new GameProcess(GameProcess.Config(port, false));
-        processes.Add(process);
-        Assert.True(BackendFixture.StepUntil(() => (client = AvatarManager.Instance.ServerOnlyAvatarList.Keys.FirstOrDefault()) != null && NetworkSceneManager.Instance.ServerOnlyClientLoadLocation(client), 40f), process.ToString());
+        StartServer();
+        var process = Join();
+        client = RemoteClients().Single();
         return process;
     }
 

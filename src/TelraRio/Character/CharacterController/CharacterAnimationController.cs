@@ -10,7 +10,6 @@ namespace TelraRio.Character.CharacterController
     {
         public bool OnGround = true;
         public bool CanShootInCurrentState = true;
-        public MeleeAttackState LastMeleeAttackState;
 
         /// <summary>
         /// Plays the ability wind-up, which then fires the ability.
@@ -27,7 +26,6 @@ namespace TelraRio.Character.CharacterController
         /// </summary>
         public void ProceedMeleeHit(MeleeAttackState attackState, MeleeWeapon.MeleeWeaponType weaponType)
         {
-            LastMeleeAttackState = attackState;
             var player = GetComponent<Player>();
             Debug.Log("avatar " + (player ? player.GetEntityId() : 0) + " swings " + weaponType + " " + attackState);
         }
