@@ -113,14 +113,15 @@ public class NetworkStoreManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Round rewards waiting in the player's messages are shown once and then deleted.
+    /// Round rewards waiting in the player's messages are shown once and then deleted; a scene
+    /// without a reward panel leaves them for the menu's.
     /// </summary>
     private void SetPlayerData(PlayerData data)
     {
         Money = data.money;
         AccountXp = data.exp;
         Stuff.Singletone.SetLocalPlayerItems(data.stuffs);
-        if (data.deserializeMessages != null && data.deserializeMessages.Count > 0)
+        if (RewardPanel && data.deserializeMessages != null && data.deserializeMessages.Count > 0)
         {
             ShowRewardPanel(data.deserializeMessages);
             ExternalThreadExecuter.Instance.Run(() => DataServerManager.DeleteAllMessages(null));

@@ -78,12 +78,13 @@ public class RoundTests : ProgramTest
     }
 
     // Job 36: at the round's end each player's reward, raised by its boosts, is uploaded: the totals with updateAll, the
-    // messages with addAll; a player who earned nothing is skipped. The player's next player/get carries both.
+    // messages with addAll; a player who earned nothing is skipped. The player's next player/get carries both, and the
+    // messages stay until the menu's reward panel has shown them.
     [Fact]
     public void RoundEndUploadsRewardsTheKillerFindsOnTheDataServer()
     {
         StartServer();
-        Join();
+        var killerProcess = Join();
         Join();
         var players = AvatarManager.Instance.ServerOnlyAvatarList;
         var killer = players.Keys.First();
@@ -109,6 +110,11 @@ public class RoundTests : ProgramTest
         Assert.Equal(1000, victimData.money);
         Assert.Null(victimData.messages);
         Assert.True(BackendFixture.StepUntil(() => (bool)typeof(RoundManager).GetField("rewardsLoaded", Private).GetValue(RoundManager.Instance)));
+
+        // The Game scene reads the player again, then the player leaves for the menu.
+        Assert.True(killerProcess.Shows("Canvas/RoundEnd/Money/Text \"1 225\""));
+        killerProcess.Type("click Canvas/NetworkStatus/Button");
+        Assert.True(killerProcess.Shows("Canvas/RewardPanel/Items/Reward(Clone)/Name \"2 Kills\""));
     }
 
     // Job 37: while the round is about to restart, each client shows its money and level, read again once the server
