@@ -477,7 +477,8 @@ public class ReplicationManager : MonoBehaviour
 
         CacheSpawnMessage(spawnState);
 
-        AvatarManager.Instance.SpawnAvatar(client, spawnState.IslocalAvatar, spawnState.Id, spawnState.ChracterItemId, spawnState.NickName, spawnState.SkinItemId);
+        AvatarManager.Instance.SpawnAvatar(client, spawnState.IslocalAvatar, spawnState.Id, spawnState.ChracterItemId, spawnState.NickName, spawnState.SkinItemId, spawnState.ConnectionId);
+        ConfirmManager.Instance.SendConfirmMessageToServer(TelraRio.Network.DataEncoder.Instance.GetEncoderIdByType(typeof(SpawnAvatarState)), spawnState.Id);
     }
 
     public void RecieveRagdollAvatarState(IEncodable state, ClientId client, bool fromServer)

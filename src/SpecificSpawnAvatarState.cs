@@ -35,7 +35,8 @@ public class SpawnAvatarStateProcessor : SpawnMessageProcessor<SpawnAvatarState>
             NickName = player.NickName,
             IslocalAvatar = false,
             ChracterItemId = characterSelector.CurrentCharacterItemId,
-            SkinItemId = characterSelector.CurrentSkinItemId
+            SkinItemId = characterSelector.CurrentSkinItemId,
+            ConnectionId = (ushort)ControledClient.UnityClient.ConnectionId
         };
 
         return state;

@@ -45,7 +45,7 @@ public class RoundTests : ProgramTest
 
     // Job 35: a kill counts a frag and a death, shows in the kill feed of the server and the clients (at most 3 lines,
     // gone after 5 s) and on the scoreboard sorted by frags, then fewest deaths; a late client gets the counts from
-    // the statistics sent every 3 s; the leader is first; a leaving player's row goes.
+    // the statistics sent every 3 s; the leader is first; a leaving player's row goes, on the other client too.
     [Fact]
     public void KillsUpdateTheFeedTheScoreboardAndFirstPlace()
     {
@@ -73,8 +73,10 @@ public class RoundTests : ProgramTest
         Assert.True(statistics.IsOnFirstPlace(clientB) && !statistics.IsOnFirstPlace(clientA));
         Assert.True(BackendFixture.StepUntil(() => Lines("Canvas/KillFeed").Length == 0, 6f));
 
+        Assert.True(b.Shows("Canvas/Score/FragLine(Clone)#2/"));
         a.Type("quit");
         Assert.True(BackendFixture.StepUntil(() => Lines("Canvas/Score").Length == 1, 10f));
+        Assert.True(BackendFixture.StepUntil(() => !b.Shows("Canvas/Score/FragLine(Clone)#2/", 1f), 10f));
     }
 
     // Job 36: at the round's end each player's reward, raised by its boosts, is uploaded: the totals with updateAll, the

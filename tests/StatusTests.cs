@@ -21,7 +21,7 @@ using Object = UnityEngine.Object;
 public class StatusTests : ProgramTest
 {
     // Job 46: with two players the server's panel counts 2 and shows each one's ping, traffic per channel and bit
-    // quota; a client counts 2 too and shows its own connection.
+    // quota; a client counts 2 too and shows its own connection. The avatars' spawns stop once the clients confirm them.
     [Fact]
     public void StatusPanelCountsThePlayersAndShowsEachClientsTrafficAndQuota()
     {
@@ -31,6 +31,7 @@ public class StatusTests : ProgramTest
         var traffic = Text("Traffic");
         var line = new Regex(@"^Client \d+: ping \d+ ms, reliable \d+/\d+ B/s, unreliable [1-9]\d*/\d+ B/s, input loss \d+%, quota [1-9]\d* bits");
         Assert.True(BackendFixture.StepUntil(() => traffic.text.Split('\n').Count(line.IsMatch) == 2), traffic.text);
+        Assert.True(BackendFixture.StepUntil(() => traffic.text.Split('\n').Count(text => line.IsMatch(text) && text.Contains(" AvatarState ") && !text.Contains("SpawnAvatarState")) == 2), traffic.text);
         Assert.Equal("2", Text("Players").text);
         Assert.True(a.Shows("Players \"2\""));
         Assert.True(a.Shows("Traffic \"Client "));

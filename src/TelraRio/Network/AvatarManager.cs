@@ -97,7 +97,7 @@ namespace TelraRio.Network
         /// <summary>
         /// Client: creates the avatar announced by the server, or refreshes it when it exists.
         /// </summary>
-        public void SpawnAvatar(ClientId client, bool isLocal, ushort id, int characterItemId, string nickName, int skinItemId)
+        public void SpawnAvatar(ClientId client, bool isLocal, ushort id, int characterItemId, string nickName, int skinItemId, ushort connectionId = 0)
         {
             NPlayer nPlayer;
             if (!AvatarList.TryGetValue(id, out nPlayer))
@@ -108,6 +108,8 @@ namespace TelraRio.Network
             {
                 InitAvatar(nPlayer, characterItemId, nickName, skinItemId);
             }
+
+            nPlayer.ConnectionId = connectionId;
 
             if (isLocal)
             {
@@ -207,6 +209,21 @@ namespace TelraRio.Network
 
             ServerOnlyAvatarList.Remove(client);
             ServerOnlyClientByAvatarId.Remove(nPlayer.Id);
+            RemoveAvatar(nPlayer);
+        }
+
+        /// <summary>
+        /// Client: the server destroyed a departed player's Client, so its avatar goes as on the server.
+        /// </summary>
+        private void RemoveDepartedAvatar(ClientId client)
+        {
+            var nPlayer = AvatarList.Values.FirstOrDefault(item => item.ConnectionId == client.UnityClient.ConnectionId);
+            if (nPlayer != null)
+                RemoveAvatar(nPlayer);
+        }
+
+        private void RemoveAvatar(NPlayer nPlayer)
+        {
             AvatarList.Remove(nPlayer.Id);
             NPlayers.Remove(nPlayer.Player);
             IdToPlayer.Remove(nPlayer.Id);
@@ -244,8 +261,12 @@ namespace TelraRio.Network
         private void OnNetworkActive()
         {
             if (!ClientManager.IsServer)
+            {
+                ClientManager.Instance.OnClientDisconnectEvent += RemoveDepartedAvatar;
                 return;
+            }
 
+            ConfirmManager.Instance.SubscribeToConfirmMessage(DataEncoder.Instance.GetEncoderIdByType(typeof(SpawnAvatarState)), RecieveSpawnConfirmState);
             ClientManager.Instance.OnClientConnectEvent += OnClientConnect;
             ClientManager.Instance.OnClientDisconnectEvent += RemoveAvatar;
             foreach (var client in ClientManager.Instance.NetworkClients)
@@ -259,6 +280,13 @@ namespace TelraRio.Network
             ClientManager.Instance.SubscribeToMessageAction(client, ReceiveAvatarRegisterState, typeof(AvatarRegisterState));
             ClientManager.Instance.SubscribeToMessageAction(client, ReceiveAvatarReadyToResurectState, typeof(AvatarReadyToResurectState));
             ClientManager.Instance.SubscribeToMessageAction(client, ReceiveCharacterState, typeof(CharacterState));
+        }
+
+        private void RecieveSpawnConfirmState(ClientId client, ConfirmMessage confirmMessage)
+        {
+            NPlayer nPlayer;
+            if (AvatarList.TryGetValue(confirmMessage.ObjectId, out nPlayer))
+                nPlayer.SpawnAvatarPriorityController.OnConfirmRecievedAction(client);
         }
 
         /// <summary>
@@ -304,7 +332,11 @@ namespace TelraRio.Network
                 return;
 
             if (nPlayer.CharacterItemId != state.CharacterItemId || nPlayer.SkinItemId != state.SkinItemId)
+            {
                 InitAvatar(nPlayer, state.CharacterItemId, nPlayer.Player.NickName, state.SkinItemId);
+                // The new character and skin reach the clients in a spawn they confirm again.
+                nPlayer.SpawnAvatarPriorityController.ClearConfirm();
+            }
 
             var point = GetRespawnPoint(state.SpawnPointId);
             nPlayer.AvatarGameObject.transform.position = point.position;

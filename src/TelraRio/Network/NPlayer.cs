@@ -25,6 +25,10 @@ namespace TelraRio.Network
         /// Only filled in on the server, where the player must be matched to a client connection.
         /// </summary>
         public ClientId ServerOnlyClient;
+        /// <summary>
+        /// On a client, the owner's Client (its ConnectionId) as the server's spawn names it.
+        /// </summary>
+        public ushort ConnectionId;
 
         public int CharacterItemId;
         public int SkinItemId;

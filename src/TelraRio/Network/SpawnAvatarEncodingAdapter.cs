@@ -21,6 +21,7 @@ namespace TelraRio.Network
             // Item ids have to fit 0..63 in 6 bits.
             buffer.WriteInt(state.ChracterItemId, 6, 0, 63);
             buffer.WriteInt(state.SkinItemId, 6, 0, 63);
+            buffer.WriteUShort(state.ConnectionId);
         }
 
         public override IEncodable ReadFrom(BitBuffer buffer)
@@ -32,6 +33,7 @@ namespace TelraRio.Network
             state.IslocalAvatar = buffer.ReadBool();
             state.ChracterItemId = buffer.ReadInt(6, 0, 63);
             state.SkinItemId = buffer.ReadInt(6, 0, 63);
+            state.ConnectionId = buffer.ReadUShort();
 
             return state;
         }

@@ -9,5 +9,9 @@ namespace TelraRio.Network
         public bool IslocalAvatar;
         public int ChracterItemId;
         public int SkinItemId;
+        /// <summary>
+        /// The owner's Client (its ConnectionId), so a client drops the avatar when that Client goes.
+        /// </summary>
+        public ushort ConnectionId;
     }
 }
