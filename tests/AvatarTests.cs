@@ -46,13 +46,18 @@ public partial class NetworkTests
         Assert.False(a.Shows("Canvas/DeathPanel/Respawn", 1));
     }
 
-    // Job 20: the owner's client receives its avatar's inventory (the status panel counts the messages it got by type).
+    // Job 20: the owner's client receives its avatar's inventory (the status panel counts the messages it got by type),
+    // which holds the ammo of the avatar's guns on the server.
     [Fact]
     public void OwnersInventoryReachesItsClient()
     {
         StartServer();
         var a = Join();
         Assert.True(a.ShowsMatch("Traffic .*InventoryState \\d+/[1-9]"));
+        var avatar = AvatarManager.Instance.ServerOnlyAvatarList[RemoteClients().Single()];
+        Assert.True(a.ShowsMatch("avatar " + avatar.Id + " .* weapon 0 ammo 12 \\["));
+        ((TelraRio.Weapon.RangedWeapon)avatar.Player.weaponController.Weapons[0]).AmmoInCartridgeCount = 5;
+        Assert.True(a.ShowsMatch("avatar " + avatar.Id + " .* weapon 0 ammo 5 \\[", 4f));
     }
 
     // Job 21: states of an avatar outside a client's active sector are not sent, so that client stops showing it; back

@@ -22,7 +22,7 @@ using Object = UnityEngine.Object;
 public class SelectTests : ProgramTest
 {
     // Job 43: the profile's character is shown; after buying a skin, the player picks it, the model turns and shows its
-    // weapon's stats, and the avatar the server spawns in the match carries the character and the skin.
+    // weapon's stats, and the avatar the server spawns in the match carries and wears the character and the skin.
     [Fact]
     public void CharacterAndSkinSelectedInTheMenuAreTheOnesTheAvatarSpawnsWith()
     {
@@ -67,6 +67,9 @@ public class SelectTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => AvatarManager.Instance && AvatarManager.Instance.IsLocal(AvatarManager.Instance.LocalId)));
         var avatar = AvatarManager.Instance.AvatarList[AvatarManager.Instance.LocalId].AvatarGameObject.GetComponent<CharacterSelector>();
         Assert.Equal(new[] { 1, 6 }, new[] { avatar.CurrentCharacterItemId, avatar.CurrentSkinItemId });
+        // It wears that character's model with that skin, here and on the server.
+        Assert.NotNull(avatar.transform.Find("Scout (Skin 1-2)"));
+        Assert.True(processes[0].Shows("Scout (Skin 1-2)"));
     }
 
     // Job 43's rules: next and previous skip characters not owned; skins are grouped by character and sorted by the

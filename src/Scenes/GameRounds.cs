@@ -1,5 +1,4 @@
 using Assets.Network;
-using Assets.Network.DataServer;
 using Network.RoundReward;
 using TelraRio.GlobalComponent;
 using UnityEngine;
@@ -40,22 +39,13 @@ namespace Scenes
 
         /// <summary>
         /// The store's items kept with the network root, so a game server keeps what each player owns across the
-        /// rounds' scene loads; the boosts carry their multipliers (ids as in the data server's catalogue).
+        /// rounds' scene loads; the catalogue names the avatars' characters and skins, and its boosts carry their multipliers.
         /// </summary>
         public static Stuff AddStuff(GameObject root)
         {
             var stuff = root.AddComponent<Stuff>();
-            stuff.AllStuff.BoostStuffItems = new[]
-            {
-                Boost(21, 1.5f, 1), Boost(22, 1.5f, 1), Boost(23, 1, 1.5f), Boost(24, 1, 1.5f),
-                Boost(25, 1.5f, 1.5f), Boost(26, 1.5f, 1.5f), Boost(27, 2, 1), Boost(28, 1, 2)
-            };
+            stuff.AllStuff = MenuStore.Catalogue();
             return stuff;
-        }
-
-        private static BoostStuffItem Boost(int id, float exp, float money)
-        {
-            return new BoostStuffItem { MainInfo = new StuffType { id = id, stackable = true }, ExpBoost = exp, MoneyBoost = money };
         }
 
         /// <summary>
