@@ -98,7 +98,8 @@ public partial class NetworkTests
         Assert.Equal(swings, b.Count("avatar " + target.Id + " swings Hand"));
     }
 
-    // Job 30: a client's grenade is thrown once, by the server, which replicates it to the other client.
+    // Job 30: a client's grenade is thrown once, by the server, which replicates it to the other client; that client's
+    // copy of the thrower throws none of its own.
     [Fact]
     public void GrenadeIsThrownOnceByTheServer()
     {
@@ -107,11 +108,13 @@ public partial class NetworkTests
         Assert.True(BackendFixture.StepUntil(() => Grenades().Length > 0));
         a.Type("axis Grenade 0");
         Assert.True(b.Shows("Grenade(Clone) @"));
+        Assert.False(b.Shows("Grenade(Clone)#2 @", 2f), b.ToString());
         Assert.NotEqual(0, Grenades().Single().GetComponent<ProjectileStateProcessor>().InitialId);
     }
 
     // Job 32: a player's shield makes its avatar immortal on the server while it lasts and plays on the other client;
-    // area damage, damage over time and self-destruction hurt those around the owner.
+    // its owner's client ends it after the server's last state, not before (which would take that state up anew).
+    // Area damage, damage over time and self-destruction hurt those around the owner.
     [Fact]
     public void AbilitiesTakeEffectOnTheServerAndPlayOnTheOtherClient()
     {
@@ -122,6 +125,9 @@ public partial class NetworkTests
         Assert.True(b.WaitFor("avatar " + shooter.Id + " uses Shield"));
         shooter.Player.OnHit(HitEntity.DamageType.Bullet, target.Player, 150f, Vector3.zero, Vector3.forward);
         Assert.Equal(100f, shooter.Player.Health.Current);
+        Assert.True(BackendFixture.StepUntil(() => !shooter.Player.Immortal, 12f));
+        BackendFixture.StepUntil(() => false, 1f);
+        Assert.Equal(1, a.Count("avatar " + shooter.Id + " uses Shield"));
 
         Place(target, Ahead(shooter, 2f));
         var abilities = shooter.Player.GetComponent<AbilityController>();

@@ -6,6 +6,7 @@ using Assets.Network;
 using Assets.Network.DataServer;
 using Network.RoundReward;
 using Newtonsoft.Json;
+using TelraRio.GlobalComponent;
 using TelraRio.Network;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -78,7 +79,8 @@ public class RoundTests : ProgramTest
     }
 
     // Job 36: at the round's end each player's reward, raised by its boosts, is uploaded: the totals with updateAll, the
-    // messages with addAll; a player who earned nothing is skipped. The player's next player/get carries both.
+    // messages with addAll; a player who earned nothing is skipped. The player's next player/get carries both. A pickup
+    // counts once, to the first who reports it.
     [Fact]
     public void RoundEndUploadsRewardsTheKillerFindsOnTheDataServer()
     {
@@ -92,15 +94,21 @@ public class RoundTests : ProgramTest
         Stuff.Singletone.SetPlayerItemsByClientIdOnServer(killer, new[] { new PlayerStuff { typeId = 25, count = 1, remain = 60000 }, new PlayerStuff { typeId = 27, count = 1 } });
         StatisticsManager.Instance.Fragged(players[killer].Player, players[victim].Id, true);
         StatisticsManager.Instance.Fragged(players[killer].Player, players[victim].Id, false);
+        // Both players' clients report the same pickup, the killer's first.
+        foreach (var picker in new[] { killer, victim })
+        {
+            var taken = new PickupTakedState { TakedPickupID = 1, PickerID = players[picker].Id };
+            typeof(PickUpManager).GetMethod("RecievePickupTakedState", Private).Invoke(PickUpManager.Instance, new object[] { taken, picker, false });
+        }
 
         // Read after both uploads on the data-server worker, before the server steps on to tell the players.
         EndRound();
         var killerData = PlayerOnDataServer(killer);
         var victimData = PlayerOnDataServer(victim);
 
-        // Frags 2 x 10 exp, headshot 5 exp, kdr 20 x 2 + 10 money, first place 100 money, 50 exp and case 38; the
-        // boost adds half of each, truncated per reward.
-        Assert.Equal(150 + 75 + 1000, killerData.money);
+        // Frags 2 x 10 exp, headshot 5 exp, kdr 20 x 2 + 10 money, first place 100 money, 50 exp and case 38, a pickup 5
+        // money; the boost adds half of each, truncated per reward.
+        Assert.Equal(155 + 77 + 1000, killerData.money);
         Assert.Equal(75 + 37, killerData.exp);
         Assert.Contains(killerData.stuffs, stuff => stuff.typeId == 38 && stuff.count == 1);
         var messages = JsonConvert.DeserializeObject<List<RewardMessage>>(killerData.messages.Single().content);

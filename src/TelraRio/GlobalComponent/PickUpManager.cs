@@ -1,3 +1,4 @@
+using Network.RoundReward;
 using TelraRio.Character.CharacterController;
 using TelraRio.Network;
 using TelraRio.PickUps;
@@ -50,7 +51,8 @@ namespace TelraRio.GlobalComponent
         }
 
         /// <summary>
-        /// The player took the pickup: it leaves the world, and a client tells the server.
+        /// The player took the pickup: it leaves the world, and a client tells the server; the server counts it to the
+        /// picker's reward.
         /// </summary>
         public void TakePickup(Pickup pickup, Player picker)
         {
@@ -61,6 +63,9 @@ namespace TelraRio.GlobalComponent
                     spawner = candidate;
             }
             PoolManager.Instance.ReturnToPool(pickup);
+            ClientId client;
+            if (ClientManager.IsServer && picker && AvatarManager.Instance.ServerOnlyClientByAvatarId.TryGetValue(picker.GetEntityId(), out client))
+                RoundRewardManager.Instance.RaiseEvent(client, RewardEvent.PickUp);
             if (!spawner || !ClientManager.IsNetworkActiv || ClientManager.IsServer)
                 return;
 
@@ -92,8 +97,9 @@ namespace TelraRio.GlobalComponent
         {
             var takedState = state as PickupTakedState;
             var spawner = takedState == null ? null : GetPickupSpawnerByID(takedState.TakedPickupID);
-            if (spawner && spawner.InitedPickup)
-                PoolManager.Instance.ReturnToPool(spawner.InitedPickup);
+            Player picker;
+            if (spawner && spawner.InitedPickup && spawner.InitedPickup.gameObject.activeInHierarchy)
+                TakePickup(spawner.InitedPickup, AvatarManager.Instance.IdToPlayer.TryGetValue(takedState.PickerID, out picker) ? picker : null);
         }
 
         #endregion

@@ -20,9 +20,10 @@ namespace TelraRio.Weapon
 
         protected override void Shoot(HitEntity owner, Vector3 start, Vector3 direction)
         {
-            // A client's own throw reaches the server as a ShootProjectileState (AttackByState), not by its input.
+            // A client's own throw reaches the server as a ShootProjectileState (AttackByState), not by its input; another
+            // player's throw reaches a client as the server's projectile.
             var player = owner as Player;
-            if (ClientManager.IsNetworkActiv && ClientManager.IsServer && player && !AvatarManager.Instance.IsLocal(player))
+            if (ClientManager.IsNetworkActiv && player && !AvatarManager.Instance.IsLocal(player))
                 return;
 
             var projectile = Spawn(owner, start, direction);

@@ -164,8 +164,10 @@ namespace TelraRio.Character.CharacterController
             if (input.Grenade && GrenadeIsAvaible())
                 weaponController.Grenades.Attack(this, input.LookPos);
 
+            // A client's ability starts with the server's AbilityState (AbilityStateProcessor), not with its input, so it
+            // ends no sooner than the server's.
             var abilityController = GetComponent<AbilityController>();
-            if (input.DoAbility && abilityController && abilityController.CanUse())
+            if (input.DoAbility && abilityController && abilityController.CanUse() && (!ClientManager.IsNetworkActiv || ClientManager.IsServer))
                 abilityController.UseAbility();
         }
     }
