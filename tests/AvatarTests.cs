@@ -44,6 +44,12 @@ public partial class NetworkTests
         Assert.Equal(100f, avatar.Player.Health.Current);
         Assert.True(b.ShowsMatch("avatar " + avatar.Id + " .* hp 100 weapon 0 \\["));
         Assert.False(a.Shows("Canvas/DeathPanel/Respawn", 1));
+
+        // Back as another character and skin, after the clients confirmed its spawn: every client shows the new model.
+        avatar.Player.OnHit(HitEntity.DamageType.Bullet, null, 150f, Vector3.zero, Vector3.forward);
+        var resurrect = new AvatarReadyToResurectState { Id = avatar.Id, CharacterItemId = 3, SkinItemId = 14 };
+        typeof(AvatarManager).GetMethod("ReceiveAvatarReadyToResurectState", Private).Invoke(AvatarManager.Instance, new object[] { resurrect, avatar.ServerOnlyClient, false });
+        Assert.True(b.ShowsMatch("avatar " + avatar.Id + " .* hp 100 .*Heavy \\(Skin 3-2\\)"));
     }
 
     // Job 20: the owner's client receives its avatar's inventory (the status panel counts the messages it got by type),
