@@ -132,6 +132,23 @@ public class StartTests
         BackendFixture.Settle();
     }
 
+    // Job 6: a list holding no usable data server, or none at all, fails the connection without naming a server, and
+    // the data server is found again.
+    [Fact]
+    public void AListWithNoUsableDataServerFailsAndTheDataServerIsFoundAgain()
+    {
+        StartMenu(BackendFixture.FunctionsUrl);
+        BackendFixture.Settle();
+        var incompatible = new FirebaseManager.DataServerInfo { ip = BackendFixture.Host, port = 1, version = "0-9" };
+        foreach (var list in new[] { new List<FirebaseManager.DataServerInfo> { incompatible }, new List<FirebaseManager.DataServerInfo>() })
+        {
+            DataServerManager.SetDSList(list);
+            Assert.Equal(0, DataServerManager.Port);
+            Assert.True(BackendFixture.StepUntil(() => DataServerManager.DataSereverConnected && DataServerManager.Port == BackendFixture.DataPort));
+        }
+        BackendFixture.Settle();
+    }
+
     private static UIMenu StartMenu(string functionsUrl, bool freshPrefs = true)
     {
         BackendFixture.NewWorld(functionsUrl, freshPrefs);

@@ -38,19 +38,20 @@ namespace Assets.Network.DataServer
         public static void SwitchToNextDataServer()
         {
             Log("SwitchToNextDataServer");
-            do
-            {
-                curDataServer = dataServerList.Dequeue();
-            } while (dataServerList.Count > 0 && !isDSInfoOk(curDataServer));
-
-            if (dataServerList.Count <= 0 && !isDSInfoOk(curDataServer))
-            {
-                DataServerConnectionFailed();
-            }
-
-            dataServerList.Enqueue(curDataServer);
             lock (syncRoot)
             {
+                do
+                {
+                    curDataServer = dataServerList.Count > 0 ? dataServerList.Dequeue() : null;
+                } while (dataServerList.Count > 0 && !isDSInfoOk(curDataServer));
+
+                if (dataServerList.Count <= 0 && !isDSInfoOk(curDataServer))
+                {
+                    DataServerConnectionFailed();
+                    return;
+                }
+
+                dataServerList.Enqueue(curDataServer);
                 Ip = curDataServer.ip;
                 Port = curDataServer.port;
             }
@@ -124,10 +125,13 @@ namespace Assets.Network.DataServer
         public static void RestartCachedTasks()
         {
             Debug.Log("RestartCachedTasks");
-            while (cachedDSRequests.Count > 0)
+            lock (syncRoot)
             {
-                var request = cachedDSRequests.Dequeue();
-                ExternalThreadExecuter.Instance.Run(() => { request.RetryReliableRequest(); } );
+                while (cachedDSRequests.Count > 0)
+                {
+                    var request = cachedDSRequests.Dequeue();
+                    ExternalThreadExecuter.Instance.Run(() => { request.RetryReliableRequest(); } );
+                }
             }
         }
 
