@@ -80,6 +80,23 @@ public class RoundTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => !b.Shows("Canvas/Score/FragLine(Clone)#2/", 1f), 10f));
     }
 
+    // Job 35 when the scoreboard wakes with the network already active and two players in: it numbers both rows.
+    [Fact]
+    public void ScoreboardWokenInARunningGameNumbersEveryRow()
+    {
+        StartServer();
+        Join();
+        Join();
+        var place = new GameObject("Score2");
+        place.SetActive(false);
+        var statistics = place.AddComponent<StatisticsManager>();
+        statistics.FragLinePrefab = StatisticsManager.Instance.FragLinePrefab;
+        statistics.FragMessagePrefab = StatisticsManager.Instance.FragMessagePrefab;
+        statistics.FragTablePlace = place.transform;
+        place.SetActive(true);
+        Assert.Equal(new[] { "1", "2" }, place.GetComponentsInChildren<FragLine>().Select(line => line.Index.text).OrderBy(text => text));
+    }
+
     // Job 36: at the round's end each player's reward, raised by its boosts, is uploaded: the totals with updateAll, the
     // messages with addAll; a player who earned nothing is skipped. The player's next player/get carries both, and the
     // messages stay until the menu's reward panel has shown them. A pickup counts once, to the first who reports it.

@@ -430,6 +430,7 @@ namespace Assets.Network
 
 			fragMessagePool = new LocalPool(FragMessagePrefab, MaxFragMessageCount, FragMessagePlace);
 
+			statComparer = new StatisticComparer();
 
 			if (ClientManager.IsNetworkActiv)
 			{
@@ -440,9 +441,6 @@ namespace Assets.Network
 				ClientManager.Instance.OnNetworkActiveEvent += this.OnNetworkActive;
 
 			}
-
-
-			statComparer = new StatisticComparer();
 		}
 
 		void OnNetworkActive()
