@@ -85,6 +85,19 @@ public class StatusTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => Regex.IsMatch(Text("Traffic").text, @"messages .*NStatePing [1-9]\d*/[1-9]")));
     }
 
+    // Job 47 when a labelled object is destroyed, as a leaving player's avatar is: its label goes with it.
+    [Fact]
+    public void DebugOverlayDropsTheLabelOfADestroyedObject()
+    {
+        StartServer();
+        var target = new GameObject("Crate");
+        DebugManager.Instance.ServerUpdate(target);
+        EngineLoop.Step();
+        Assert.True(GameObject.Find("Debug object for [Crate]"));
+        Object.Destroy(target);
+        Assert.True(BackendFixture.StepUntil(() => !GameObject.Find("Debug object for [Crate]"), 2f));
+    }
+
     // Job 47's rule: replicated positions are marked by at most ten cubes without colliders, the oldest reused.
     [Fact]
     public void DebugCubesKeepTheLastTenPositions()

@@ -1,3 +1,4 @@
+using System.Linq;
 using TelraRio.Character.CharacterController;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -40,7 +41,7 @@ namespace Assets.Network
                 // Trims extras if maxCount was lowered between calls.
                 if (DebugObjects.Count > maxCount)
                 {
-                    for (int i = 0; i < DebugObjects.Count - maxCount; i++)
+                    while (DebugObjects.Count > maxCount)
                     {
                         Destroy(DebugObjects.Dequeue());
                     }
@@ -188,8 +189,16 @@ namespace Assets.Network
 
         private void UpdatePosition()
         {
-            foreach (var value in debugObjects)
+            foreach (var value in debugObjects.ToList())
             {
+                // A destroyed object's entry and label are dropped.
+                if (value.Key == null)
+                {
+                    Destroy(value.Value.gameObject);
+                    debugObjects.Remove(value.Key);
+                    continue;
+                }
+
                 // Objects behind the camera give a mirrored screen point, so their label is moved
                 // off-screen instead.
                 if (Vector3.Dot(Camera.transform.forward, value.Key.transform.position - Camera.transform.position) <= 0)
