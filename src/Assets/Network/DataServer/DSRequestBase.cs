@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Text.RegularExpressions;
 using Assets.Code.Common.Firebase;
 using TelraRio.GlobalComponent;
 using TelraRio.Network;
@@ -84,7 +85,9 @@ namespace Assets.Network.DataServer
             {
                 try
                 {
-                    result = DataServerManager.jsonSerializer.Deserialize(new JsonTextReader(new StringReader(json.Replace("[]","null"))), typeof (T2)) as T2;
+                    // Empty arrays are read as null; string values, skipped whole by the pattern, are kept as sent.
+                    string text = Regex.Replace(json, @"""(?:[^""\\]|\\.)*""|\[\]", match => match.Value == "[]" ? "null" : match.Value);
+                    result = DataServerManager.jsonSerializer.Deserialize(new JsonTextReader(new StringReader(text)), typeof (T2)) as T2;
                 }
                 catch (Exception ex)
                 {
