@@ -132,7 +132,7 @@ namespace TelraRio.Network
             {
                 foreach (var type in EncodingAdapterHelper.Instance.GetEncodableTypes())
                 {
-                    entityTypeStats.Add(type, 0);
+                    entityTypeStats[type] = 0;
                 }
             }
         }
@@ -529,8 +529,9 @@ namespace TelraRio.Network
                 OnClientDisconnectEvent(client);
 
             // The disconnect event runs before removal, so handlers can still find the client in
-            // NetworkClients. ClientToId keeps its entry.
+            // NetworkClients.
             NetworkClients.Remove(client);
+            ClientToId.Remove((ushort)client.UnityClient.ConnectionId);
             receiveMessageActions.Remove(client);
         }
 
@@ -734,11 +735,13 @@ namespace TelraRio.Network
             }
 
             // A repeated register from the same connection, caused by the client's one-second
-            // resend loop, only gets another accept and never starts a second profile lookup.
+            // resend loop, never starts a second profile lookup; it gets another accept only once
+            // the client is registered, not while its lookup runs.
             if (client.RecievedPlayerRegister)
             {
                 var accepted = new PlayerAcceptedState();
-                client.SendMessageToClient(accepted, Channel.Unreliable);
+                if (!pendingClients.Contains(client))
+                    client.SendMessageToClient(accepted, Channel.Unreliable);
                 return;
             }
 

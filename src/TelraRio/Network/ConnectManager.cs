@@ -514,6 +514,7 @@ namespace TelraRio.Network
 		// but we not use wait engin
 		private void OnApplicationFocus(bool hasFocus)
 		{	
+			isFocus = hasFocus;
 			StartCoroutine(CheckGooglePlay(hasFocus));
 		}
 		
@@ -627,8 +628,10 @@ namespace TelraRio.Network
 			{
                 Debug.Log("GooglePlayAuthenticated: fail");
 
-                // fallback to token
+                // fallback to token; the stored state is set too, so the reconnect's
+                // ProceedLoginType keeps the token on mobile
                 LoginType = DataServerLoginType.Token;
+                StatsProfile.LoginState = LoginState.StaticToken;
                 ConnectToDataserver();
                 return;
 			}

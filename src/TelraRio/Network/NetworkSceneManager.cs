@@ -350,6 +350,9 @@ namespace TelraRio.Network
       if (ClientManager.IsServer)
       {
         ClientManager.Instance.OnClientConnectEvent += OnClientConnect;
+        // The reconnect event keeps its handlers when the Game scene is reloaded each round, so
+        // the handler is removed before being added.
+        ClientManager.Instance.OnClientReconnectEvent -= OnClientConnect;
         ClientManager.Instance.OnClientReconnectEvent += OnClientConnect;
         ClientManager.Instance.OnClientDisconnectEvent += OnClientDisconnect;
         ConfirmManager.Instance.SubscribeToConfirmMessage(DataEncoder.Instance.GetEncoderIdByType(typeof(OnSceneLoadState)),ReceiveOnSceneLoadStateConfirm);
