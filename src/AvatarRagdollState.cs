@@ -1,7 +1,7 @@
 using TelraRio.Network;
 
 /// <summary>
-/// Ragdoll wake-up request; newer only for the same Id with a higher Increment.
+/// Ragdoll wake-up request; newer only for the same Id with a newer Increment, across the byte's wrap.
 /// </summary>
 public class AvatarRagdollState : NStateEntity, IActualizable
 {
@@ -26,6 +26,6 @@ public class AvatarRagdollState : NStateEntity, IActualizable
         AvatarRagdollState syncInfo = other as AvatarRagdollState;
 
         return syncInfo != null
-            && this.Increment > syncInfo.Increment;
+            && BaseNStateProcessor.CheckIncrement(this.Increment, syncInfo.Increment);
     }
 }

@@ -29,7 +29,7 @@ public class NPCState : NStateEntity, IActualizable
 	}
 
 	/// <summary>
-	/// Newer only for the same exact type and Id with a strictly larger Increment.
+	/// Newer only for the same exact type and Id with a newer Increment, across the byte's wrap.
 	/// </summary>
 	public bool IsMoreActualThan(IActualizable other) 
 	{
@@ -43,7 +43,7 @@ public class NPCState : NStateEntity, IActualizable
 			return false;
 		}
 			
-		return Increment > otherEntity.Increment;
+		return BaseNStateProcessor.CheckIncrement(Increment, otherEntity.Increment);
 	}
 
 }

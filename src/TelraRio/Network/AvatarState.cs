@@ -6,8 +6,8 @@ using UnityEngine;
 namespace TelraRio.Network
 {
     /// <summary>
-    /// Full character state; only states with the same Id are compared, and a higher Increment
-    /// wins.
+    /// Full character state; only states with the same Id are compared, and a newer Increment,
+    /// across the byte's wrap, wins.
     /// </summary>
     public class AvatarState : NStateEntity, IActualizable
     {
@@ -46,7 +46,7 @@ namespace TelraRio.Network
             AvatarState syncInfo = other as AvatarState;
 
             return syncInfo != null
-                && Increment > syncInfo.Increment;
+                && BaseNStateProcessor.CheckIncrement(Increment, syncInfo.Increment);
         }
     }
 }

@@ -23,8 +23,8 @@ namespace TelraRio.Network
         }
 
         /// <summary>
-        /// Only a state for the same Id with a strictly higher Increment counts as newer; equal
-        /// increments are not newer.
+        /// Only a state for the same Id with a newer Increment, across the byte's wrap, counts as
+        /// newer; equal increments are not newer.
         /// </summary>
         public bool IsMoreActualThan(IActualizable other)
         {
@@ -35,7 +35,7 @@ namespace TelraRio.Network
 
             AvatarVehicleState syncInfo = other as AvatarVehicleState;
 
-            return syncInfo != null && Increment > syncInfo.Increment;
+            return syncInfo != null && BaseNStateProcessor.CheckIncrement(Increment, syncInfo.Increment);
         }
 
         public override string ToString()

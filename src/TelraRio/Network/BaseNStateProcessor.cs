@@ -22,8 +22,8 @@ namespace TelraRio.Network
         }
 
         /// <summary>
-        /// Wrapped distance between counters; past 127 it counts across the wrap as 255 - a + b,
-        /// e.g. 250 and 2 give 7.
+        /// Wrapped distance between counters; past 127 it counts across the wrap as 256 - a + b,
+        /// e.g. 250 and 2 give 8.
         /// </summary>
         public static int DifferenceIncrement(byte aInc, byte bInc)
         {
@@ -38,7 +38,7 @@ namespace TelraRio.Network
                 return aInc - bInc;
 
             else if ((aInc - bInc) > 127)
-                return 255 - aInc + bInc;
+                return 256 - aInc + bInc;
 
             return 0;
         }

@@ -24,7 +24,7 @@ namespace TelraRio.Network
         }
 
         /// <summary>
-        /// Newer only for the same Id with a strictly higher Increment.
+        /// Newer only for the same Id with a newer Increment, across the byte's wrap.
         /// </summary>
         public bool IsMoreActualThan(IActualizable other)
         {
@@ -36,7 +36,7 @@ namespace TelraRio.Network
             CallbackCharacterState syncInfo = other as CallbackCharacterState;
 
             return syncInfo != null
-                && this.Increment > syncInfo.Increment;
+                && BaseNStateProcessor.CheckIncrement(this.Increment, syncInfo.Increment);
         }
     }
 }

@@ -36,7 +36,7 @@ namespace TelraRio.Network
       }
       CharacterState otherEntity = other as CharacterState;
       
-      return otherEntity != null && Increment > otherEntity.Increment;
+      return otherEntity != null && BaseNStateProcessor.CheckIncrement(Increment, otherEntity.Increment);
     }	  
   }
 }

@@ -40,7 +40,7 @@ namespace TelraRio.Network
 
       var pBInput = b as T;
 
-      return pBInput != null && (a.Increment > pBInput.Increment);
+      return pBInput != null && BaseNStateProcessor.CheckIncrement(a.Increment, pBInput.Increment);
     }
   }
 }

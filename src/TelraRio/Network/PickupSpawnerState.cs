@@ -18,7 +18,7 @@ namespace TelraRio.Network
     }
 
     /// <summary>
-    /// Same Id and type required; ranked by a strictly larger Increment.
+    /// Same Id and type required; ranked by Increment across the byte's wrap.
     /// </summary>
     public bool IsMoreActualThan(IActualizable other)
     {
@@ -28,7 +28,7 @@ namespace TelraRio.Network
       }
       PickupSpawnerState otherEntity = other as PickupSpawnerState;
 
-      return otherEntity != null && Increment > otherEntity.Increment;
+      return otherEntity != null && BaseNStateProcessor.CheckIncrement(Increment, otherEntity.Increment);
     }
   }
 }

@@ -15,7 +15,7 @@ namespace TelraRio.Network
     }
 
     /// <summary>
-    /// Newer only for another ragdoll state with the same Id and a larger Increment.
+    /// Newer only for another ragdoll state with the same Id and a newer Increment, across the byte's wrap.
     /// </summary>
     public bool IsMoreActualThan(IActualizable other)
     {
@@ -25,7 +25,7 @@ namespace TelraRio.Network
       }
       RagdollNpcState otherEntity = other as RagdollNpcState;
 
-      return otherEntity != null && Increment > otherEntity.Increment;
+      return otherEntity != null && BaseNStateProcessor.CheckIncrement(Increment, otherEntity.Increment);
     }
   }
 }

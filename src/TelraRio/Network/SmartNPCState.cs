@@ -21,7 +21,7 @@ namespace TelraRio.Network
       }
       SmartNPCState otherEntity = other as SmartNPCState;
       
-      return otherEntity != null && Increment > otherEntity.Increment;
+      return otherEntity != null && BaseNStateProcessor.CheckIncrement(Increment, otherEntity.Increment);
     }
   }
 }

@@ -32,7 +32,7 @@ namespace TelraRio.Network
 			}
 			VehicleClientCallbackState otherEntity = other as VehicleClientCallbackState;
 			
-			return otherEntity != null && LastStateIncrement > otherEntity.LastStateIncrement;
+			return otherEntity != null && BaseNStateProcessor.CheckIncrement(LastStateIncrement, otherEntity.LastStateIncrement);
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace TelraRio.Network
 			}
 			VehicleClientState otherEntity = other as VehicleClientState;
 			
-			return otherEntity != null && Increment > otherEntity.Increment;
+			return otherEntity != null && BaseNStateProcessor.CheckIncrement(Increment, otherEntity.Increment);
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace TelraRio.Network
     }
 
     /// <summary>
-    /// Strictly larger Increment for the same Id and type counts as newer.
+    /// A newer Increment, across the byte's wrap, for the same Id and type counts as newer.
     /// </summary>
     public bool IsMoreActualThan(IActualizable other)
     {
@@ -32,7 +32,7 @@ namespace TelraRio.Network
       }
       VehicleState otherEntity = other as VehicleState;
 
-      return otherEntity != null && Increment > otherEntity.Increment;
+      return otherEntity != null && BaseNStateProcessor.CheckIncrement(Increment, otherEntity.Increment);
     }
 
   }

@@ -27,7 +27,7 @@ namespace TelraRio.Network.NState
       }
       PdoState otherEntity = other as PdoState;
 
-      return otherEntity != null && Increment > otherEntity.Increment;
+      return otherEntity != null && BaseNStateProcessor.CheckIncrement(Increment, otherEntity.Increment);
     }
   }
 }
