@@ -79,7 +79,6 @@ namespace TelraRio.Network
             // Look position travels relative to the NPC position and is rebuilt by adding Position
             // back on read.
             var lookDir = state.Input.SmartInput.LookPos - state.Position;
-            lookDir = default(Vector3);
             lookDir.x = UnityEngine.Mathf.Clamp(lookDir.x, -10, 10);
             lookDir.y = UnityEngine.Mathf.Clamp(lookDir.y, -10, 10);
             lookDir.z = UnityEngine.Mathf.Clamp(lookDir.z, -10, 10);
