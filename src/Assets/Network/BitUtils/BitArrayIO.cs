@@ -116,7 +116,7 @@ namespace Assets.Network.BitUtils
             CheckMinMax(min, max);
             // Computed in long so a full int range does not overflow; the count includes both
             // ends.
-            long valuesCount = max - min + 1;
+            long valuesCount = (long)max - min + 1;
 
             if (valuesCount > int.MaxValue + 1L) throw new BitDataException("To big range");
 
@@ -126,7 +126,7 @@ namespace Assets.Network.BitUtils
             do
             {
                 i++;
-            } while (valuesCount > 1 << i);
+            } while (valuesCount > 1L << i);
             return i;
         }
 
@@ -275,11 +275,10 @@ namespace Assets.Network.BitUtils
         /// </summary>
         public static void WriteInt(ExpandableBitArray src, ref int offset, int value, int minValue, int valueCount)
         {
-            // The range is minValue..minValue+valueCount, one more value than valueCount, so at a
-            // power of two that upper value cannot be fitted in the bits. Example: valueCount 4
-            // gives 2 bits but 5 values.
+            // The range is minValue..minValue+valueCount, one more value than valueCount, so the
+            // bits cover valueCount + 1 values. Example: valueCount 4 gives 3 bits for 5 values.
             WriteInt(src, ref offset, value,
-                     Mathf.CeilToInt(Mathf.Log(valueCount, 2)), minValue, minValue + valueCount);
+                     GetIntBitPrecision(valueCount), minValue, minValue + valueCount);
         }
 
         /// <summary>
@@ -289,9 +288,11 @@ namespace Assets.Network.BitUtils
         public static void WriteInt(ExpandableBitArray src, ref int offset, int value, int precisionBits)
         {
             CheckMax(precisionBits, 31);
-            // An identity mapping: with range 2^bits - 1 the scale is 1, so the value is stored
-            // as-is.
-            WriteInt(src, ref offset, value, precisionBits, 0, (1 << (precisionBits)) - 1);
+            if (precisionBits <= 0) throw new BitDataException("Percision bits should be > 0");
+            CheckBounds(value, 0, (1 << (precisionBits)) - 1);
+            // An identity mapping: the value is stored as-is, bit for bit, since a float scale
+            // would drop the low bits of values above 2^24.
+            EncodeLong(src, ref offset, value, precisionBits);
         }
 
         /// <summary>
@@ -311,14 +312,18 @@ namespace Assets.Network.BitUtils
         public static int ReadInt(ExpandableBitArray src, ref int offset, int precisionBits)
         {
             CheckMax(precisionBits, 31);
-            return Mathf.RoundToInt(ReadFloat(src, ref offset, precisionBits, 0, (1 << (precisionBits)) - 1));
+            // Bit for bit, high bit first as EncodeLong writes it; a float would drop the low bits
+            // of values above 2^24.
+            int value = 0;
+            for (int i = precisionBits; i-- > 0;) value |= src[offset++] ? 1 << i : 0;
+            return value;
         }
 
         public static int ReadInt(ExpandableBitArray src, ref int offset, int minValue, int valueCount)
         {
             // Must use the same bit count and range as the matching five-argument WriteInt.
             return Mathf.RoundToInt(ReadFloat(src, ref offset,
-                Mathf.CeilToInt(Mathf.Log(valueCount, 2)), minValue, minValue + valueCount));
+                GetIntBitPrecision(valueCount), minValue, minValue + valueCount));
         }
 
         public static void WriteBool(ExpandableBitArray src, ref int offset, bool value)
