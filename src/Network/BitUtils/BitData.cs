@@ -113,13 +113,13 @@ namespace Network.BitUtils
         }
 
         /// <summary>
-        /// Example: 0..7 gives ceil(log2 7) = 3 bits. When min equals max, the log of zero goes to
-        /// negative infinity, so the result is not a usable bit count.
+        /// Bits for the max - min + 1 values of the range. Example: 0..7 gives ceil(log2 8) = 3
+        /// bits and 0..8 gives 4. When min equals max it gives 0 bits.
         /// </summary>
         public static int GetIntBitPrecision(int min, int max)
         {
             CheckMinMax(min, max);
-            var diff = max - min;
+            var diff = max - min + 1;
             var bitsToSend = Mathf.Log(diff, 2);
             return Mathf.CeilToInt(bitsToSend);
         }
@@ -222,7 +222,7 @@ namespace Network.BitUtils
         }
 
         /// <summary>
-        /// Sends value - min unscaled using ceil(log2(max - min)) bits.
+        /// Sends value - min unscaled using ceil(log2(max - min + 1)) bits.
         /// </summary>
         public static BitData FromInt(int data, int minValue, int maxValue)
         {
@@ -268,7 +268,7 @@ namespace Network.BitUtils
         public string GetString()
         {
             string str = Encoding.UTF8.GetString(rawData);
-            var strData = new byte[str.LastIndexOf("\n")];
+            var strData = new byte[Encoding.UTF8.GetByteCount(str.Substring(0, str.LastIndexOf("\n")))];
             for (var i = 0; i < strData.Length; i++)
             {
                 strData[i] = rawData[i];
