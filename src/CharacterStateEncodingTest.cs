@@ -13,7 +13,11 @@ public class CharacterStateEncodingTest : MonoBehaviour
     /// and y are only ever -1 or 0.
     /// </summary>
     private const float MoveInputMaxError = 0.01f;
-    private const float LookPosMaxError = 5f;
+    /// <summary>
+    /// LookPos is sent in 6 bits per axis over -1..1, steps of 2/63, so each axis comes back within
+    /// half a step and the vector within sqrt(3) / 63, about 0.03.
+    /// </summary>
+    private const float LookPosMaxError = 0.03f;
 
     public void Start()
     {

@@ -174,8 +174,8 @@ namespace UnitTest.BitUtils
 			entity = BitData.FromInt(120,3,1,200);
 			intRecovered = entity.GetInt(1,200);
 			// 3 bits give 8 levels over 1..200, steps of about 28, so 120 may only come back
-			// roughly, within 25 of 100.
-			IntegrationTest.Assert(Mathf.Abs(intRecovered - 100) < 25,"Int low precision test");
+			// roughly, within half a step of 120.
+			IntegrationTest.Assert(Mathf.Abs(intRecovered - 120) < 15,"Int low precision test");
 
 			// ExtractBool test
 			BitData entity2 = new BitData(new byte[] {0x80, 0xC0});
