@@ -495,6 +495,7 @@ public class AbilityTurret : Character.Ability
     {
         if (currentTurret)
             GlobalComponent.PoolManager.Instance.ReturnToPool(currentTurret);
+        currentTurret = null;
 
         base.EndUse();
     }
