@@ -129,20 +129,23 @@ public class Turret : MonoBehaviour, IInitable
             }
         }
 
+        RaycastHit hit;
         foreach (HitEntity entity in entityList)
         {
             if(target == null)
             {
-                // A candidate counts only if a ray toward its aim point hits something on the
-                // shooting mask within Radius; the hit itself is not checked against the
-                // candidate.
-                if (Physics.Raycast(transform.position, (entity.transform.position + AimOffset) - transform.position, Radius, TargetManager.Instance.ShootingLayerMask))
+                // A candidate counts only if a ray toward its aim point first hits one of the
+                // candidate's own colliders on the shooting mask within Radius, so one behind cover
+                // is not chosen.
+                if (Physics.Raycast(transform.position, (entity.transform.position + AimOffset) - transform.position, out hit, Radius, TargetManager.Instance.ShootingLayerMask)
+                    && hit.collider.transform.IsChildOf(entity.transform))
                 {
                     target = entity;
                 }
             }
             else if (Vector3.Distance(entity.transform.position, transform.position) < Vector3.Distance(target.transform.position, transform.position) 
-                && Physics.Raycast(transform.position, (entity.transform.position + AimOffset) - transform.position, Radius, TargetManager.Instance.ShootingLayerMask))
+                && Physics.Raycast(transform.position, (entity.transform.position + AimOffset) - transform.position, out hit, Radius, TargetManager.Instance.ShootingLayerMask)
+                && hit.collider.transform.IsChildOf(entity.transform))
             {
                 target = entity;
             }                      

@@ -149,7 +149,8 @@ public partial class NetworkTests
     }
 
     // Job 33: a turret built by a player's ability aims at the nearest enemy and shoots it through the server's shots,
-    // whose damage the clients see; the clients show the turret, where it aims and its target.
+    // whose damage the clients see; the clients show the turret, where it aims and its target. An enemy behind a wall
+    // is not taken.
     [Fact]
     public void TurretAimsAtTheNearestEnemyAndShootsIt()
     {
@@ -157,7 +158,12 @@ public partial class NetworkTests
         var abilities = shooter.Player.GetComponent<AbilityController>();
         abilities.Ability = shooter.AvatarGameObject.GetComponentInChildren<AbilityTurret>();
         abilities.UseAbility();
+        var wall = new GameObject("Wall");
+        wall.transform.position = Ahead(shooter, 4f) + Vector3.up;
+        wall.AddComponent<BoxCollider>().size = new Vector3(4f, 4f, 0.2f);
         var turret = Object.FindObjectsOfType<Turret>().Single();
+        Assert.False(BackendFixture.StepUntil(() => turret.GetTarget() != null, 1.5f));
+        Object.Destroy(wall);
         Assert.True(BackendFixture.StepUntil(() => turret.GetTarget() == target.Player));
         Assert.Equal(target.Id, turret.StateProcessor.GetEntity().TargetId);
         Assert.True(BackendFixture.StepUntil(() => target.Player.Health.Current < 100f));
