@@ -321,15 +321,17 @@ public class ReplicationManager : MonoBehaviour
             else
             {
                 // With no processor yet, the cached spawn is replayed and this state is applied
-                // again; the second call stops after applying if the spawn worked, or ends quietly
-                // when the cache lookup fails.
+                // again only if the respawn yielded a processor.
                 var cachedSpasnMessageState = GetSpawnMessageFromCache<VehicleSpawnState>(vehicleState.Id);
                 if (cachedSpasnMessageState != null)
                 {
                     //try spawn car once again.
                     RecieveVehicleSpawnState(cachedSpasnMessageState, client, true);
                     //try apply state
-                    RecieveVehicleState(state, client, true);
+                    if (VehiclesManager.Instance.GetVehicleStateProcessorById(vehicleState.Id) != null)
+                    {
+                        RecieveVehicleState(state, client, true);
+                    }
                 }
             }
         }
@@ -358,14 +360,16 @@ public class ReplicationManager : MonoBehaviour
         }
         else
         {
-            // If the respawn does not produce a processor, the retry finds the same cached message
-            // and recurses again without limit.
+            // If the respawn does not produce a processor, the state is dropped.
             var cachedSpawnMessageState = GetSpawnMessageFromCache<NPCSpawnState>(npcState.Id);
 
             if (cachedSpawnMessageState != null)
             {
                 RecieveNPCSpawnState(cachedSpawnMessageState, client, true);
-                RecieveNPCState(state, client, true);
+                if (NPCNetworkManager.Instance.GetNPCStateProcessorById(npcState.Id) != null)
+                {
+                    RecieveNPCState(state, client, true);
+                }
             }
         }
     }
@@ -396,7 +400,10 @@ public class ReplicationManager : MonoBehaviour
             if (cachedSpawnMessageState != null)
             {
                 RecieveNPCSpawnState(cachedSpawnMessageState, client, true);
-                RecieveSmartNPCState(state, client, true);
+                if (NPCNetworkManager.Instance.GetSmartNpcStateProcessor(npcState.Id) != null)
+                {
+                    RecieveSmartNPCState(state, client, true);
+                }
             }
         }
     }
@@ -450,7 +457,10 @@ public class ReplicationManager : MonoBehaviour
             if (cachedSpawnMessageState != null)
             {
                 RecieveNPCSpawnState(cachedSpawnMessageState, client, true);
-                RecieveRagollNPCState(state, client, true);
+                if (NPCNetworkManager.Instance.GetNpcRagdollStateProcesor(npcState.Id) != null)
+                {
+                    RecieveRagollNPCState(state, client, true);
+                }
             }
 
         }
@@ -494,8 +504,11 @@ public class ReplicationManager : MonoBehaviour
             return;
         }
 
-        // The id is read without a lookup check, so a ragdoll state for an unknown avatar throws
-        // KeyNotFoundException.
+        // A ragdoll state for an avatar not spawned yet or already removed is dropped.
+        if (!AvatarManager.Instance.IdToPlayer.ContainsKey(ragdollState.Id))
+        {
+            return;
+        }
         var avatar = AvatarManager.Instance.NPlayers[AvatarManager.Instance.IdToPlayer[ragdollState.Id]];
 
         var proc = avatar.RagdollStateProcessor;

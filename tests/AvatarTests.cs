@@ -119,7 +119,8 @@ public class ReplicationRuleTests
     }
 }
 
-// Reconciliation of the local player's prediction, through the Game scene's avatar, with no server.
+// A client's handling of the server's avatar states (the local player's prediction, a ragdoll), through the Game
+// scene, with no server.
 [Collection("Backend")]
 public class ReconciliationTests
 {
@@ -144,5 +145,17 @@ public class ReconciliationTests
         processor.InputSnapShot(new TelraRio.Character.CharacterInput());
         processor.ApplyEntity(new CallbackCharacterState { Id = 5, Increment = processor.Increment, Position = new Vector3(8f, 0f, 0f), Rotation = Quaternion.identity });
         Assert.True(BackendFixture.StepUntil(() => Vector3.Distance(avatar.transform.position, new Vector3(8f, 0f, 0f)) < 0.01f, 2f));
+    }
+
+    // A ragdoll state for an avatar the client has not spawned (or has removed) is dropped.
+    [Fact]
+    public void RagdollStateOfAnUnknownAvatarIsDropped()
+    {
+        BackendFixture.NewWorld(BackendFixture.DeadUrl);
+        ClientManager.IsServer = false;
+        ClientManager.IsNetworkActiv = false;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
+        EngineLoop.Step();
+        Object.FindObjectOfType<ReplicationManager>().RecieveRagdollAvatarState(new AvatarRagdollState { Id = 6 }, null, true);
     }
 }
