@@ -160,6 +160,27 @@ public class WorldTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => harness.From.transform.position.z > 3f && Vector3.Distance(harness.To.transform.position, harness.From.transform.position + harness.Shift) < 0.2f, 10f));
     }
 
+    // Job 26's correction on a client: a host state repeated before the prop has moved keeps the whole gap, which closes
+    // by the same part at each physics step however many frames are drawn.
+    [Fact]
+    public void APropClosesTheGapToARepeatedHostStateAtThePhysicsRate()
+    {
+        BackendFixture.NewWorld(BackendFixture.DeadUrl);
+        PdoStateProcessor crate = null;
+        SceneManager.RegisterSceneBuilder("PdoGap", () => crate = Crate("Crate"));
+        SceneManager.LoadScene("PdoGap");
+        EngineLoop.Step();
+        crate.ApplyEntity(new PdoState { Increment = 1, Position = new Vector3(0f, 0f, 1f), Rotation = Quaternion.identity });
+        crate.ApplyEntity(new PdoState { Increment = 2, Position = new Vector3(0f, 0f, 1f), Rotation = Quaternion.identity });
+        float start = Time.fixedTime;
+        while (Time.fixedTime < start + 5 * Time.fixedDeltaTime)
+        {
+            EngineLoop.Step();
+        }
+        int steps = Mathf.RoundToInt((Time.fixedTime - start) / Time.fixedDeltaTime);
+        Assert.Equal(1f - Mathf.Pow(1f - 5f * Time.fixedDeltaTime, steps), crate.transform.position.z, 3);
+    }
+
     // Job 27: a projectile fired on the server flies on the client until it detonates, then leaves the client's world.
     [Fact]
     public void AProjectileFliesOnTheClientUntilItDetonates()

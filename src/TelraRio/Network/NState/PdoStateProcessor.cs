@@ -75,10 +75,10 @@ namespace TelraRio.Network.NState
 
             LastState = entity;
 
-            // Adds the still-unapplied shift, so the new shift is measured from where the prop
-            // will end up rather than where it is now.
-            SyncShift = entity.Position - (transform.position + SyncShift);
-            SyncTurn = NormalizeQuaternion(Quaternion.Inverse(transform.rotation * SyncTurn) * entity.Rotation);
+            // The still-unapplied shift is kept and only the gap between where the prop will end up
+            // and the host pose is added to it.
+            SyncShift += entity.Position - (transform.position + SyncShift);
+            SyncTurn = NormalizeQuaternion(SyncTurn * Quaternion.Inverse(transform.rotation * SyncTurn) * entity.Rotation);
 
             GetRigidbody().velocity = entity.Velocity;
         }
@@ -138,8 +138,9 @@ namespace TelraRio.Network.NState
             SyncTurn *= Quaternion.Inverse(rotation);
         }
 
-        void Update()
+        protected override void FixedUpdate()
         {
+            base.FixedUpdate();
             if (ClientManager.IsServer)
             {
                 return;
