@@ -40,7 +40,7 @@ namespace TelraRio.Network
             float minError = 10000;
             foreach (var ie in this.HistoryMap)
             {
-                var error = Mathf.Abs(ie.Key - Time.time - ping / 1000f);
+                var error = Mathf.Abs(ie.Key - Time.time + ping / 1000f);
                 if (error >= this.maxTError || !(error < minError)) { continue; }
                 foundTime = ie.Key;
                 minError = error;
