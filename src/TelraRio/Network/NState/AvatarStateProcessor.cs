@@ -188,7 +188,7 @@ namespace TelraRio.Network.NState
                 return;
             // A timeout during a transformation is postponed by 0.75 s instead of hiding the
             // avatar mid-transformation.
-            if (avatarPlayer.TransformerController.TransformationInProgress)
+            if (avatarPlayer.TransformerController && avatarPlayer.TransformerController.TransformationInProgress)
             {
                 ActionTimer = 0.75f;
                 return;
