@@ -129,6 +129,7 @@ namespace TelraRio.Network
 			if(remoteController.LastInput == null || remoteController.LastInput.ControllerType != BaseNPC.NPCControllerType.Ragdoll)
 				return;
 			myRigidbody =  null;
+			hips        =  null;
 			var go       = currentNpc.StatusNpc.CurrentRagdoll;
 			if ( go != null ) {
 				PoolManager.Instance.ReturnToPool( go ) ;
