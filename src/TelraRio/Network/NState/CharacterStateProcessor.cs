@@ -37,7 +37,7 @@ namespace TelraRio.Network.NState
 		/// Минимальное соотействие угла, при котором проиходит компенсация
 		/// синхронизации
 		/// </summary>
-		private      const float            RotationMinError              = 270.0f;
+		private      const float            RotationMinError              = 5.0f;
 		private      const float            SpeedToSlowLerp               = 0.3f ;
 		private      const float            PositionErrorToСompensate     = 0.1f ;
 		/// <summary>
