@@ -123,6 +123,7 @@ namespace TelraRio.Network
             syncShift = Vector3.zero;
             syncTurn = Quaternion.identity;
             syncVelocity = Vector3.zero;
+            syncAngVelocity = Vector3.zero;
             Increment = 0;
         }
 
