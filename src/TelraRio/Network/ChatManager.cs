@@ -262,13 +262,13 @@ namespace TelraRio.Network
             }
 
             this.increment++;
-            ClientManager.Instance.SendMessageToServer(CreateMessageState(message), Channel.Unreliable);
+            ClientManager.Instance.SendMessageToServer(CreateMessageState(message), Channel.Reliable);
             lastSendTime = Time.time;
         }
 
         private void SendMessageToAllClients(ChatMessageState message)
         {
-            ClientManager.Instance.SendMessageToAllClients(message, Channel.Unreliable);
+            ClientManager.Instance.SendMessageToAllClients(message, Channel.Reliable);
         }
 
         private void ReceiveChatMessageState(IEncodable stateEntity, ClientId client, bool fromServer)
@@ -287,6 +287,13 @@ namespace TelraRio.Network
 
             if (ClientManager.IsServer)
             {
+                // A client speaks only under its own avatar's id.
+                NPlayer sender;
+                if (!AvatarManager.Instance.ServerOnlyAvatarList.TryGetValue(client, out sender) || sender.Id != msg.PlayerId)
+                {
+                    return;
+                }
+
                 SendMessageToAllClients(msg);
             }
 
