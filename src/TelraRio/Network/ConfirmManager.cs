@@ -153,6 +153,9 @@ namespace TelraRio.Network
             {
                 if (null != action) action();
                 SendEnd = true;
+                // A finished sender leaves its adapter's subscribers; one for a null target never joined them.
+                if (null != message)
+                    Instance.subscribers[DataEncoder.Instance.GetEncoderIdByType(message.GetType())] -= RecieveConfirmState;
             }
         }
 
@@ -169,7 +172,7 @@ namespace TelraRio.Network
             {
                 // Skips the send when an equal message is already queued; Equals is the message's
                 // own equality.
-                if (sender.Message.Equals(message))
+                if (sender.Message != null && sender.Message.Equals(message))
                     return;
             }
             RelibleSendAllClent(message, sendDeltaTime, () => { }, channel, checker);
@@ -241,7 +244,7 @@ namespace TelraRio.Network
 
             if (subscribers.ContainsKey(message.TargetAdapterId))
             {
-                subscribers[message.TargetAdapterId](client, message);
+                subscribers[message.TargetAdapterId]?.Invoke(client, message);
             }
         }
 
