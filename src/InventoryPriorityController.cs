@@ -63,8 +63,9 @@ public class InventoryPriorityController : NPriorityController
 
     protected override bool IsAvaibleToSend(ClientId client)
     {
-        // Because the check resets the timer, a second call within Timeout returns 0.
-        return GetPriorityForPlayer(client) > 0;
+        // Checked without taking the send slot, so the score that follows still gets it.
+        InvetoryPriority priority;
+        return !InvetoryPriorities.TryGetValue(client, out priority) || priority.isRaisePriority || Time.time - priority.lastTime >= Timeout;
     }
 
     public void SpecificInit()

@@ -113,6 +113,8 @@ public abstract class NPriorityController : MonoBehaviour, IInitable
         enabled = true;
         awatarList = AvatarManager.Instance.ServerOnlyAvatarList;
         clientList = ClientManager.Instance.NetworkClients;
+        // Removing first keeps a second Init (SpecificInit) from adding the handler twice.
+        ClientManager.Instance.OnClientDisconnectEvent -= OnClientDisconnect;
         ClientManager.Instance.OnClientDisconnectEvent += OnClientDisconnect;
     }
 
@@ -217,11 +219,16 @@ public abstract class NPriorityController : MonoBehaviour, IInitable
 
     void OnDestroy()
     {
-        // Only unsubscribes if the network never became active, since the handler is only added in
-        // that case.
+        // The network-active handler is only removed if the network never became active, since it
+        // is only added in that case.
         if (ClientManager.Instance && !ClientManager.IsNetworkActiv)
         {
             ClientManager.Instance.OnNetworkActiveEvent -= OnNetworkActive;
+        }
+
+        if (ClientManager.Instance)
+        {
+            ClientManager.Instance.OnClientDisconnectEvent -= OnClientDisconnect;
         }
     }
 }
