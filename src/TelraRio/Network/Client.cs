@@ -187,12 +187,10 @@ namespace TelraRio.Network
             CurrentLatency = value;
             latencyList.Add(value);
 
-            if (latencyList.Count <= LatencyValueCount)
+            if (latencyList.Count > LatencyValueCount)
             {
-                return;
+                latencyList.RemoveAt(0);
             }
-
-            latencyList.RemoveAt(0);
 
             Latency = latencyList.Sum() / latencyList.Count;
         }
