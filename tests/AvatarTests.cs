@@ -61,6 +61,9 @@ public partial class NetworkTests
         var a = Join();
         Assert.True(a.ShowsMatch("Traffic .*InventoryState \\d+/[1-9]"));
         var avatar = AvatarManager.Instance.ServerOnlyAvatarList[RemoteClients().Single()];
+        // The inventory is offered with its score, not with the zero of a send slot its own check took.
+        var offers = (System.Collections.IDictionary)typeof(NPriorityController).GetField("prioritiesDictionary", Private).GetValue(avatar.AvatarGameObject.GetComponent<InventoryPriorityController>());
+        Assert.True(offers.Values.Cast<NSendableObject>().Single().LastPriority > 0);
         Assert.True(a.ShowsMatch("avatar " + avatar.Id + " .* weapon 0 ammo 12 \\["));
         ((TelraRio.Weapon.RangedWeapon)avatar.Player.weaponController.Weapons[0]).AmmoInCartridgeCount = 5;
         Assert.True(a.ShowsMatch("avatar " + avatar.Id + " .* weapon 0 ammo 5 \\[", 4f));

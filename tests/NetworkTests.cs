@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
+using Assets.Network.BitUtils;
 using Assets.Code.Common.Firebase;
 using Network.NetworkStats;
 using TelraRio.Character.Stats;
@@ -169,6 +170,21 @@ public partial class NetworkTests : ProgramTest
         int settled = confirms;
         BackendFixture.StepUntil(() => false, 0.6f);
         Assert.Equal(settled, confirms);
+        // The finished send takes no confirmation of a later send of its type.
+        sent = false;
+        ConfirmManager.Instance.RelibleSendAllClent(new OnSceneLoadState { Location = Locations.Location1 }, 0.1f, () => sent = true, Channel.Unreliable);
+        Assert.True(BackendFixture.StepUntil(() => sent));
+        Assert.Equal(settled, confirms);
+    }
+
+    // A reliable send to no client, then a single send before the next step: the single send is queued.
+    [Fact]
+    public void SingleReliableSendAfterASendToNoClientIsQueued()
+    {
+        StartServer();
+        ConfirmManager.Instance.ReliableSendToClient(new OnSceneLoadState { Location = Locations.Location1 }, null, 0.1f, Channel.Unreliable, (confirm, message) => true);
+        ConfirmManager.Instance.RelibleSendAllClentSingle(new OnSceneLoadState { Location = Locations.Location2 }, 0.1f, Channel.Unreliable);
+        Assert.Equal(2, ((System.Collections.IList)typeof(ConfirmManager).GetField("RelibleSenders", Private).GetValue(ConfirmManager.Instance)).Count);
     }
 
     // Job 13: the client loads and confirms the server's location, follows it to the next one at a round's end, and
@@ -224,6 +240,25 @@ public partial class NetworkTests : ProgramTest
         Assert.True(a.Shows("0.5"));
         Assert.False(b.Shows("tooSoon", 2));
         Assert.Equal(0, b.Count("\\]: \"$"));
+    }
+
+    // Job 14's sender: a client's chat line is taken under its own avatar's id only, not under another player's.
+    [Fact]
+    public void ChatTakesAClientsLineOnlyUnderItsOwnId()
+    {
+        StartServer();
+        Join();
+        Join();
+        var clients = RemoteClients();
+        foreach (var (from, text) in new[] { (clients[1], "theirs"), (clients[0], "mine") })
+        {
+            var buffer = new BitBuffer();
+            DataEncoder.Instance.WriteTo(buffer, new ChatMessageState { PlayerId = AvatarManager.Instance.ServerOnlyAvatarList[from].Id, MessageText = text });
+            ClientManager.Instance.ProceedReceiveBufferActions(clients[0], 0, buffer);
+        }
+        var lines = ChatManager.Instance.ContentTransform.GetComponentsInChildren<UnityEngine.UI.Text>().Select(line => line.text).ToList();
+        Assert.Contains(lines, line => line.Contains("mine"));
+        Assert.DoesNotContain(lines, line => line.Contains("theirs"));
     }
 
     // Job 15: the bytes sent to a client count against its traffic per second and shrink the bit quota of its next send.
