@@ -32,8 +32,14 @@ public class PanelStretchAnimation : MonoBehaviour
             return;
         }
 
+        if (isClosing)
+        {
+            return;
+        }
+
         mySize = new Vector2(Parent.rect.width, Parent.rect.height);
 
+        isClosing = true;
         closeCoroutine = StartCoroutine(Close());
     }
 
@@ -74,6 +80,7 @@ public class PanelStretchAnimation : MonoBehaviour
 
                 if(needClose)
                 {
+                    needClose = false;
                     InvokeClose();
                 }
 

@@ -128,6 +128,42 @@ public class StatusTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => Math.Abs(local.UnityClient.InputLossFactor - 0.2f) < 0.001f, 3f));
     }
 
+    // Job 48's panel: a close asked for while one runs, or in the frame of an open, no longer shrinks the panel against
+    // the opening; a close asked for while it opens closes it once, and the next open stays open.
+    [Fact]
+    public void LastMessagesPanelOpensAfterAnyCloseAndStaysOpen()
+    {
+        BackendFixture.NewWorld(BackendFixture.DeadUrl);
+        var area = new GameObject("LastMessagesArea").AddComponent<RectTransform>();
+        area.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, 0, 300);
+        area.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Bottom, 0, 90);
+        var panel = new GameObject("LastMessages").AddComponent<RectTransform>();
+        var animator = panel.gameObject.AddComponent<PanelStretchAnimation>();
+        animator.Parent = area;
+        Func<bool> open = () => panel.rect.width == 300 && panel.rect.height == 90;
+        Assert.True(BackendFixture.StepUntil(() => panel.rect.width == 0, 5f));
+        animator.InvokeOpen();
+        Assert.True(BackendFixture.StepUntil(open, 5f));
+        animator.InvokeClose();
+        Assert.True(BackendFixture.StepUntil(() => panel.rect.width < 300, 5f));
+        animator.InvokeClose();
+        animator.InvokeOpen();
+        Assert.True(BackendFixture.StepUntil(open, 5f), "width " + panel.rect.width);
+        animator.InvokeClose();
+        animator.InvokeOpen();
+        Assert.False(BackendFixture.StepUntil(() => !open(), 0.5f), "width " + panel.rect.width);
+
+        animator.InvokeClose();
+        Assert.True(BackendFixture.StepUntil(() => panel.rect.width == 0, 5f));
+        animator.InvokeOpen();
+        Assert.True(BackendFixture.StepUntil(() => panel.rect.width > 0, 5f));
+        animator.InvokeClose();
+        Assert.True(BackendFixture.StepUntil(() => panel.rect.width == 0, 5f));
+        animator.InvokeOpen();
+        Assert.True(BackendFixture.StepUntil(open, 5f));
+        Assert.False(BackendFixture.StepUntil(() => !open(), 0.5f), "width " + panel.rect.width);
+    }
+
     private static Text Text(string name)
     {
         return GameObject.Find("Canvas/NetworkStatus/" + name).GetComponent<Text>();
