@@ -60,6 +60,8 @@ public class AdRewarder
         if (!IsReady)
             return;
 
+        // An earlier request's postUpdateCallback is not told of this ad.
+        postUpdateCallback = null;
         AdsManager.ShowRewardAd(GetReward);
         // callback is cleared after the ad request, so this overload grants without any extra
         // callback.

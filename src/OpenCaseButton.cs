@@ -63,6 +63,9 @@ public class OpenCaseButton : MonoBehaviour
 
     public void OnClick()
     {
+        if (null == Stuff.Singletone)
+            return;
+
         CaseStuffItem[] cases = Stuff.Singletone.LockalStuffOnClient.CaseStuffItems;
         MoneyStuffItem[] moneys = Stuff.Singletone.LockalStuffOnClient.MoneyStuffItems;
 
@@ -84,6 +87,10 @@ public class OpenCaseButton : MonoBehaviour
 
     private void EnableDisableButton()
     {
+        // The slow update and a click can come before Stuff exists, as update events can.
+        if (null == Stuff.Singletone)
+            return;
+
         CaseStuffItem[] cases = Stuff.Singletone.LockalStuffOnClient.CaseStuffItems;
         MoneyStuffItem[] moneys = Stuff.Singletone.LockalStuffOnClient.MoneyStuffItems;
 

@@ -1186,8 +1186,8 @@ public class UINetworkStoreManager : MonoBehaviour
 					foreach (CaseStuffItem caseStuffItem in array)
 					{
 						// Each prefab item starts as a mismatch and is cleared only when some case
-						// item equals it on every field. Because the outer loop keeps running, the
-						// last prefab item checked decides the final value of the flag.
+						// item equals it on every field. The first prefab item left a mismatch
+						// stops the check, so the scroll is rebuilt.
 						flag = true;
 						bool flag2 = component.Description.text.Equals(caseStuffItem.Description);
 						flag2 = flag2 && component.Description.text.Equals(caseStuffItem.Description);
@@ -1199,6 +1199,10 @@ public class UINetworkStoreManager : MonoBehaviour
 							flag = false;
 							break;
 						}
+					}
+					if (flag)
+					{
+						break;
 					}
 				}
 			}

@@ -50,6 +50,7 @@ public class UIRewardItem : MonoBehaviour {
         
         Count.text = count.ToString();
         Icon.sprite = icon;
+        Icon.enabled = true;
     }
     /// <summary>
     /// Money/experience reward. Each amount's place is shown only when above zero, so a zero or
@@ -68,11 +69,11 @@ public class UIRewardItem : MonoBehaviour {
         Exp.text = exp.ToString();
         RewardDescription.text = description;
 
-        // Without an icon the Image is disabled rather than cleared; nothing here re-enables it,
-        // so a reused row stays hidden for later icons.
+        // Without an icon the Image is disabled rather than cleared; a later icon enables it again.
         if (icon != null)
         {
            Icon.sprite = icon; 
+           Icon.enabled = true;
         } else
         {
             Icon.enabled = false;
