@@ -141,6 +141,7 @@ public class StatusTests : ProgramTest
         var animator = panel.gameObject.AddComponent<PanelStretchAnimation>();
         animator.Parent = area;
         Func<bool> open = () => panel.rect.width == 300 && panel.rect.height == 90;
+        EngineLoop.Step();
         Assert.True(BackendFixture.StepUntil(() => panel.rect.width == 0, 5f));
         animator.InvokeOpen();
         Assert.True(BackendFixture.StepUntil(open, 5f));
