@@ -80,11 +80,11 @@ public class EncodingTests
     }
 
     [Fact]
-    public void IntRangeOfMoreThanTwoToThe30ValuesTakes31Bits()
+    public async Task IntRangeOfMoreThanTwoToThe30ValuesTakes31Bits()
     {
         var bits = Task.Run(() => BitArrayIO.GetIntBitPrecision(0, 1 << 30));
-        Assert.True(bits.Wait(10000));
-        Assert.Equal(31, bits.Result);
+        Assert.Same(bits, await Task.WhenAny(bits, Task.Delay(10000)));
+        Assert.Equal(31, await bits);
     }
 
     private enum Three { A, B, C }
