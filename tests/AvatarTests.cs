@@ -132,11 +132,7 @@ public class ReconciliationTests
     [Fact]
     public void PredictionFarFromTheServersAnswerSnapsToIt()
     {
-        BackendFixture.NewWorld(BackendFixture.DeadUrl);
-        ClientManager.IsServer = false;
-        ClientManager.IsNetworkActiv = false;
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
-        EngineLoop.Step();
+        LoadClientGameScene();
         AvatarManager.Instance.SpawnAvatar(null, true, 5, 0, "me", 0);
         var avatar = AvatarManager.Instance.AvatarList[5].AvatarGameObject;
         var processor = avatar.GetComponent<TelraRio.Network.NState.CharacterStateProcessor>();
@@ -154,11 +150,16 @@ public class ReconciliationTests
     [Fact]
     public void RagdollStateOfAnUnknownAvatarIsDropped()
     {
+        LoadClientGameScene();
+        Object.FindObjectOfType<ReplicationManager>().RecieveRagdollAvatarState(new AvatarRagdollState { Id = 6 }, null, true);
+    }
+
+    private static void LoadClientGameScene()
+    {
         BackendFixture.NewWorld(BackendFixture.DeadUrl);
         ClientManager.IsServer = false;
         ClientManager.IsNetworkActiv = false;
         UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
         EngineLoop.Step();
-        Object.FindObjectOfType<ReplicationManager>().RecieveRagdollAvatarState(new AvatarRagdollState { Id = 6 }, null, true);
     }
 }

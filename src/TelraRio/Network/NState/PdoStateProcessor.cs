@@ -75,10 +75,10 @@ namespace TelraRio.Network.NState
 
             LastState = entity;
 
-            // The still-unapplied shift is kept and only the gap between where the prop will end up
-            // and the host pose is added to it.
-            SyncShift += entity.Position - (transform.position + SyncShift);
-            SyncTurn = NormalizeQuaternion(SyncTurn * Quaternion.Inverse(transform.rotation * SyncTurn) * entity.Rotation);
+            // Measured from the prop's current pose, so a shift still pending is replaced by the whole
+            // gap to the host pose rather than reduced by it.
+            SyncShift = entity.Position - transform.position;
+            SyncTurn = NormalizeQuaternion(Quaternion.Inverse(transform.rotation) * entity.Rotation);
 
             GetRigidbody().velocity = entity.Velocity;
         }
