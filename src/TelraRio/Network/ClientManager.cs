@@ -212,54 +212,54 @@ namespace TelraRio.Network
             if (OnClientConnectEvent != null)
             {
                 var events = OnClientConnectEvent.GetInvocationList();
-                foreach (var eventm in events)
+                foreach (var handler in events)
                 {
-                    OnClientConnectEvent -= (OnClientConnectAction)eventm; ;
+                    OnClientConnectEvent -= (OnClientConnectAction)handler;
                 }
             }
 
             if (OnClientDisconnectEvent != null)
             {
                 var events = OnClientDisconnectEvent.GetInvocationList();
-                foreach (var eventm in events)
+                foreach (var handler in events)
                 {
-                    OnClientDisconnectEvent -= (OnClientConnectAction)eventm; ;
+                    OnClientDisconnectEvent -= (OnClientConnectAction)handler;
                 }
             }
 
             if (OnNetworkActiveEvent != null)
             {
                 var events = OnNetworkActiveEvent.GetInvocationList();
-                foreach (var eventm in events)
+                foreach (var handler in events)
                 {
-                    OnNetworkActiveEvent -= (OnNetworkAction)eventm; ;
+                    OnNetworkActiveEvent -= (OnNetworkAction)handler;
                 }
             }
 
             if (OnNetworkDisconnectEvent != null)
             {
                 var events = OnNetworkDisconnectEvent.GetInvocationList();
-                foreach (var eventm in events)
+                foreach (var handler in events)
                 {
-                    OnNetworkDisconnectEvent -= (OnNetworkAction)eventm; ;
+                    OnNetworkDisconnectEvent -= (OnNetworkAction)handler;
                 }
             }
 
             if (RecievedBufferStatsEvent != null)
             {
                 var events = RecievedBufferStatsEvent.GetInvocationList();
-                foreach (var eventm in events)
+                foreach (var handler in events)
                 {
-                    RecievedBufferStatsEvent -= (BufferStatsAction)eventm; ;
+                    RecievedBufferStatsEvent -= (BufferStatsAction)handler;
                 }
             }
 
             if (SendBufferStatsEvent != null)
             {
                 var events = SendBufferStatsEvent.GetInvocationList();
-                foreach (var eventm in events)
+                foreach (var handler in events)
                 {
-                    SendBufferStatsEvent -= (BufferStatsAction)eventm; ;
+                    SendBufferStatsEvent -= (BufferStatsAction)handler;
                 }
             }
 
@@ -752,9 +752,9 @@ namespace TelraRio.Network
             ExternalThreadExecuter.Instance.Run
             (() =>
             {
-                DataServerManager.GetPlayerInfo(state.Token, x => 
+                DataServerManager.GetPlayerInfo(state.Token, playerInfo => 
                 {
-                    MainThreadExecuter.Instance.Run(() => { OnPlayerInfoReceived(x, client, state); });
+                    MainThreadExecuter.Instance.Run(() => { OnPlayerInfoReceived(playerInfo, client, state); });
                 });
             });
         }
@@ -886,9 +886,9 @@ namespace TelraRio.Network
 
                 // Client ids are matched against the server connection on a client and against the
                 // client connection on the server.
-                var clientId = IsServer == false ? netClient.UnityClient.connectionToServer.connectionId : netClient.UnityClient.connectionToClient.connectionId;
+                var connectionId = IsServer == false ? netClient.UnityClient.connectionToServer.connectionId : netClient.UnityClient.connectionToClient.connectionId;
 
-                if (clientId == msg.conn.connectionId)
+                if (connectionId == msg.conn.connectionId)
                 {
                     client = netClient;
                     break;
@@ -897,11 +897,11 @@ namespace TelraRio.Network
 
             if (IsServer)
             {
-                int connectionId;
-                ulong connectionIdNumber;
-                ushort output;
+                int port;
+                ulong network;
+                ushort dstNode;
                 byte error;
-                NetworkTransport.GetConnectionInfo(msg.conn.hostId, msg.conn.connectionId, out connectionId, out connectionIdNumber, out output, out error);
+                NetworkTransport.GetConnectionInfo(msg.conn.hostId, msg.conn.connectionId, out port, out network, out dstNode, out error);
                 if (error != (int)NetworkError.Ok)
                     Debug.LogErrorFormat("Connection error {0}, {1}. See ARENA-208 for details", error, (NetworkError)error);
             }
