@@ -567,7 +567,7 @@ namespace TelraRio.Network
             // over the unreliable channel.
             while (!IsNetworkActiv && NetworkManager.singleton.client != null)
             {
-                NetworkManager.singleton.client.SendByChannel(ClientRegisterMessagesCode, message, 0);
+                NetworkManager.singleton.client.SendByChannel(ClientRegisterMessagesCode, message, (int)Channel.Reliable);
                 yield return new WaitForSeconds(1);
             }
         }
