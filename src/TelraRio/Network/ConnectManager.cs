@@ -463,9 +463,9 @@ namespace TelraRio.Network
 				DataServerManager.SetPlayerId(info.UserId);
                 // A name taken from an earlier Google Play login wins over the stored static-login
                 // name.
-                string gName = StatsProfile.GooglePlayName;
-                if (string.IsNullOrEmpty(gName)) PlayerAccountInfoManager.SetName(info.PlayerName);
-                else PlayerAccountInfoManager.SetName(gName);
+                string googlePlayName = StatsProfile.GooglePlayName;
+                if (string.IsNullOrEmpty(googlePlayName)) PlayerAccountInfoManager.SetName(info.PlayerName);
+                else PlayerAccountInfoManager.SetName(googlePlayName);
 
                 PerformLoginToDataServer(null, info.Token);
 			}
@@ -687,16 +687,14 @@ namespace TelraRio.Network
 				// authToken is read inside the worker thread, so the login uses whatever token is
 				// present when the thread runs. It holds the data server token from the last
 				// successful Token login.
-				string authTokenTmp = authToken;
-				
 				// The timeout argument is 10 000, ten seconds if it is in milliseconds.
 				DataServerManager.LogInDataServer(
-					token, LoginType, dsUserId, 1000 * 10, authTokenTmp, 
-					(LoginResponse lr) =>
+					token, LoginType, dsUserId, 1000 * 10, authToken, 
+					(LoginResponse response) =>
 					{
 						MainThreadExecuter.Instance.Run(() => 
 						{
-							OnDataServerLogin(lr);
+							OnDataServerLogin(response);
 						});
 					}
 				);
@@ -715,7 +713,7 @@ namespace TelraRio.Network
 			// These Android Java calls are only reached when PlatformUtils.Supported is true.
 			AndroidJavaClass playerClas = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 			AndroidJavaObject activity = playerClas.GetStatic<AndroidJavaObject>("currentActivity");
-			AndroidJavaObject pm = activity.Call<AndroidJavaObject>("getPackageManager");
+			AndroidJavaObject packageManager = activity.Call<AndroidJavaObject>("getPackageManager");
 
 			int version = 0;
 			
@@ -723,7 +721,7 @@ namespace TelraRio.Network
 			{
 				// getPackageInfo throws when the Play Games package is not installed; that counts
 				// as unavailable.
-				version = pm.Call<AndroidJavaObject>("getPackageInfo", "com.google.android.play.games", 0).Get<int>("versionCode");
+				version = packageManager.Call<AndroidJavaObject>("getPackageInfo", "com.google.android.play.games", 0).Get<int>("versionCode");
 			}
 			catch (System.Exception)
 			{
@@ -936,7 +934,7 @@ namespace TelraRio.Network
 		*/
 		private int FindFreeServerPort()
 		{
-			CustomNetworkManager ntwm = FindObjectOfType<CustomNetworkManager>();
+			CustomNetworkManager networkManager = FindObjectOfType<CustomNetworkManager>();
 			int port;
 
 			try
@@ -946,9 +944,9 @@ namespace TelraRio.Network
 				// the range is advanced by one so each launch tries the next port. Example: range
 				// 7000..7010, stored 7004 gives 7005; stored 7010 gives 7011, which the check
 				// below wraps to 7000.
-				if (ntwm.PortMin > port || port > ntwm.PortMax)
+				if (networkManager.PortMin > port || port > networkManager.PortMax)
 				{
-					port = ntwm.PortMin;
+					port = networkManager.PortMin;
 				}
 				else
 				{
@@ -957,19 +955,19 @@ namespace TelraRio.Network
 			}
 			catch (BaseProfile.NullValueStoredExeption)
 			{
-				port = ntwm.PortMin;
+				port = networkManager.PortMin;
 			}
 			
-			if (port > ntwm.PortMax)
+			if (port > networkManager.PortMax)
 			{
-				port = ntwm.PortMin;
+				port = networkManager.PortMin;
 			}
 			
 			// The chosen port is saved before it is known to bind, so a failed Listen still moves
 			// the next launch on to the following port.
 			BaseProfile.StoreValue(port, PlayerPrefsPort);
 			
-			ntwm.networkPort = port;
+			networkManager.networkPort = port;
 			Debug.LogFormat("Take port {0}", port);
 			return port;
 		}
@@ -1241,7 +1239,7 @@ namespace TelraRio.Network
 				// Game servers are chosen by CurrentVersion against each server's
 				// compatible_versions list, not by CompatibleVersions.
 				var compatibleServers = infoList
-					.Where(info1 => info1.compatible_versions.Contains(CurrentVersion))
+					.Where(server => server.compatible_versions.Contains(CurrentVersion))
 					.ToList();
 
 				var hasRunningCompatibleServers = compatibleServers.Any();
