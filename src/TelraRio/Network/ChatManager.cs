@@ -198,8 +198,8 @@ namespace TelraRio.Network
 
         private void ShowSpeedLimitError()
         {
-            string sizeError = TextUtils.SetTextColorTag(TextUtils.Instance.ErrorTextColor, $"Ты куда разагнался дядя, помедленее пиши, не чаще чем раз в {SendTimeout} сек.");
-            InsertMessage(sizeError, true);
+            string speedError = TextUtils.SetTextColorTag(TextUtils.Instance.ErrorTextColor, $"Ты куда разагнался дядя, помедленее пиши, не чаще чем раз в {SendTimeout} сек.");
+            InsertMessage(speedError, true);
         }
 
         public void SendChatMessage()
@@ -221,14 +221,14 @@ namespace TelraRio.Network
                 ChatInputAnimator.SetTrigger("Toggle");
             }
 
-            string text = msg != null ? msg : TextField.text;
+            string messageText = msg != null ? msg : TextField.text;
 
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(messageText))
             {
                 return;
             }
 
-            if (text.Length > ChatManager.MaxCountLetters)
+            if (messageText.Length > ChatManager.MaxCountLetters)
             {
                 ShowTextSizeError();
                 return;
@@ -238,13 +238,13 @@ namespace TelraRio.Network
 
             if (ClientManager.IsServer)
             {
-                SendMessageToAllClients(CreateMessageState(text));
+                SendMessageToAllClients(CreateMessageState(messageText));
 
-                ShowMessage(localPlayer.NickName, text, true);
+                ShowMessage(localPlayer.NickName, messageText, true);
             }
             else
             {
-                SendMessageToServer(text);
+                SendMessageToServer(messageText);
             }
         }
 
