@@ -38,11 +38,11 @@ namespace TelraRio.Network
             float foundTime = 0;
             float ping = ClientManager.Instance.LocalClient.UnityClient.Latency;
             float minError = 10000;
-            foreach (var ie in this.HistoryMap)
+            foreach (var entry in this.HistoryMap)
             {
-                var error = Mathf.Abs(ie.Key - Time.time + ping / 1000f);
+                var error = Mathf.Abs(entry.Key - Time.time + ping / 1000f);
                 if (error >= this.maxTError || !(error < minError)) { continue; }
-                foundTime = ie.Key;
+                foundTime = entry.Key;
                 minError = error;
             }
 
@@ -142,10 +142,10 @@ namespace TelraRio.Network
             this.syncShift -= compensatePosition;
             this.syncTurn = Quaternion.identity;
 
-            foreach (var ie in this.HistoryMap)
+            foreach (var entry in this.HistoryMap)
             {
-                ie.Value.Position += compensatePosition;
-                ie.Value.Rotation *= compensateRotation;
+                entry.Value.Position += compensatePosition;
+                entry.Value.Rotation *= compensateRotation;
             }
         }
 
