@@ -28,21 +28,21 @@ namespace TelraRio.Network
     {
         public override void WriteTo(BitBuffer buffer, IEncodable encodable)
         {
-            var specialEntity = encodable as ConfirmMessage;
-            if (specialEntity == null) return;
+            var confirmMessage = encodable as ConfirmMessage;
+            if (confirmMessage == null) return;
 
             // Adapter id takes 5 bits (0..31) and ObjectId 8 bits (0..255); values outside these
             // ranges cannot travel intact.
-            buffer.WriteInt(specialEntity.TargetAdapterId, 5, 0, 31);
-            buffer.WriteInt(specialEntity.ObjectId, 8, 0, 255);
+            buffer.WriteInt(confirmMessage.TargetAdapterId, 5, 0, 31);
+            buffer.WriteInt(confirmMessage.ObjectId, 8, 0, 255);
         }
 
         public override IEncodable ReadFrom(BitBuffer buffer)
         {
-            var specialEntity = new ConfirmMessage();
-            specialEntity.TargetAdapterId = (byte)buffer.ReadInt(5, 0, 31);
-            specialEntity.ObjectId = (ushort)buffer.ReadInt(8, 0, 255);
-            return specialEntity;
+            var confirmMessage = new ConfirmMessage();
+            confirmMessage.TargetAdapterId = (byte)buffer.ReadInt(5, 0, 31);
+            confirmMessage.ObjectId = (ushort)buffer.ReadInt(8, 0, 255);
+            return confirmMessage;
         }
 
         public override byte GetAdapterId()
