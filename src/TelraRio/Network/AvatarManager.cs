@@ -150,7 +150,7 @@ namespace TelraRio.Network
         private NPlayer CreateAvatar(ushort id, int characterItemId, string nickName, int skinItemId, Vector3 position, Quaternion rotation)
         {
             Debug.LogFormat("Avatar {0} spawned: {1}", id, nickName);
-            var avatar = (GameObject)Instantiate(AvatarPrefab, position, rotation);
+            var avatar = Instantiate(AvatarPrefab, position, rotation);
             var nPlayer = new NPlayer
             {
                 Id = id,
