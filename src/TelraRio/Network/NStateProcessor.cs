@@ -35,11 +35,11 @@ namespace TelraRio.Network
         /// Tuning for SimpleSync: rotation rate, position and velocity ease rates, snap scale and
         /// minimum position error.
         /// </summary>
-        protected float bdk = 5f;
-        protected float bdl = 0.33f;
-        protected float bdm = 0.33f;
-        protected float bdn = 15f;
-        protected float bdo = 0.05f;
+        protected float SyncRotationRate = 5f;
+        protected float SyncPositionRate = 0.33f;
+        protected float SyncVelocityRate = 0.33f;
+        protected float SyncSnapDistance = 15f;
+        protected float SyncMinPositionError = 0.05f;
         protected float RotationMinErrorAngle = 1f;
 
         public virtual TEntity GetEntity()
@@ -120,47 +120,47 @@ namespace TelraRio.Network
 
         protected void SimpleSync()
         {
-            Vector3 TranslationProperty = Vector3.zero;
-            Vector3 VelocityProperty = Vector3.zero;
-            Quaternion rotationProperty = Quaternion.identity;
+            Vector3 translationStep = Vector3.zero;
+            Vector3 velocityStep = Vector3.zero;
+            Quaternion rotationStep = Quaternion.identity;
 
             // Rotation errors of 1 degree or less are left uncorrected to avoid jitter.
             float rotationErrorAngle = Quaternion.Angle(RotationError, Quaternion.identity);
             if (rotationErrorAngle > RotationMinErrorAngle)
             {
-                rotationProperty = Quaternion.Slerp(Quaternion.identity, RotationError, Time.deltaTime * bdk);
+                rotationStep = Quaternion.Slerp(Quaternion.identity, RotationError, Time.deltaTime * SyncRotationRate);
             }
 
             float posErrorMagnitude = PositionError.magnitude;
-            // Without a rigidbody a speed of 1 is used, so the snap threshold is just bdn (15
-            // units).
+            // Without a rigidbody a speed of 1 is used, so the snap threshold is just
+            // SyncSnapDistance (15 units).
             float currVelocity = GetRigidbody() == null ? 1f : GetRigidbody().velocity.magnitude;
 
             // Snap threshold grows with speed: at 4 m/s an error over 60 units is applied at once,
             // and a smaller one eases in.
-            if (posErrorMagnitude > Mathf.Max(bdn, bdn * currVelocity))
+            if (posErrorMagnitude > Mathf.Max(SyncSnapDistance, SyncSnapDistance * currVelocity))
             {
-                TranslationProperty = PositionError;
+                translationStep = PositionError;
             }
-            else if (posErrorMagnitude > bdo)
+            else if (posErrorMagnitude > SyncMinPositionError)
             {
-                TranslationProperty = Vector3.Lerp(Vector3.zero, PositionError, Time.deltaTime * bdl);
+                translationStep = Vector3.Lerp(Vector3.zero, PositionError, Time.deltaTime * SyncPositionRate);
             }
 
-            transform.rotation = transform.rotation * rotationProperty;
-            transform.position += TranslationProperty;
+            transform.rotation = transform.rotation * rotationStep;
+            transform.position += translationStep;
 
             if (GetRigidbody() != null)
             {
-                VelocityProperty = Vector3.Lerp(Vector3.zero, VelocityError, Time.deltaTime * bdm);
-                GetRigidbody().AddForce(VelocityProperty, ForceMode.VelocityChange);
+                velocityStep = Vector3.Lerp(Vector3.zero, VelocityError, Time.deltaTime * SyncVelocityRate);
+                GetRigidbody().AddForce(velocityStep, ForceMode.VelocityChange);
             }
 
             // Subtracting what was applied keeps the remaining error in step, so the total
             // correction never exceeds the received error.
-            PositionError -= TranslationProperty;
-            RotationError *= Quaternion.Inverse(rotationProperty);
-            VelocityError -= VelocityProperty;
+            PositionError -= translationStep;
+            RotationError *= Quaternion.Inverse(rotationStep);
+            VelocityError -= velocityStep;
         }
 
         protected virtual void FixedUpdate()
