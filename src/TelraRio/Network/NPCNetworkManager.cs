@@ -151,7 +151,7 @@ namespace TelraRio.Network
 
             var npc = this.NPCToName[npcName];
             npc = PoolManager.Instance.GetFromPool(npc);
-            ((HumanoidStatusNPC)npc.StatusNpc).DisableEnableComponets(true);
+            npc.StatusNpc.DisableEnableComponets(true);
             this.NPCRegistration(npc, id);
 
             this.usedNPCs.Add(npc);

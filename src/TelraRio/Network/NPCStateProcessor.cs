@@ -90,7 +90,7 @@ namespace TelraRio.Network
 
 
             // The ragdoll is pooled separately, since it is not returned along with this object.
-            GameObject currentRagdoll = (currentNpc.StatusNpc as HumanoidStatusNPC).CurrentRagdoll;
+            GameObject currentRagdoll = currentNpc.StatusNpc.CurrentRagdoll;
             if (currentRagdoll != null)
             {
                 PoolManager.Instance.ReturnToPool(currentRagdoll);

@@ -410,7 +410,7 @@ namespace TelraRio.Network
     }
     void ReceiveOnSceneLoadStateConfirm(ClientId client, ConfirmMessage confirmMessage)
     {
-      ConfirmList[client] = (int)confirmMessage.ObjectId;
+      ConfirmList[client] = confirmMessage.ObjectId;
     }
   }
 }

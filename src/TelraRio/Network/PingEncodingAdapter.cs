@@ -43,7 +43,7 @@ namespace TelraRio.Network
         {
             var state = new NStatePing();
             state.IncrementalIndicator = 0;
-            state.ServerTimeIncrement = (float)0.0f;
+            state.ServerTimeIncrement = 0.0f;
             return state;
         }
     }

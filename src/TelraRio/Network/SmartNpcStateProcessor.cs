@@ -82,7 +82,7 @@ namespace TelraRio.Network
                 return;
             }
 
-            GameObject currentRagdoll = (currentNpc.StatusNpc as HumanoidStatusNPC).CurrentRagdoll;
+            GameObject currentRagdoll = currentNpc.StatusNpc.CurrentRagdoll;
             if (currentRagdoll != null)
             {
                 PoolManager.Instance.ReturnToPool(currentRagdoll);

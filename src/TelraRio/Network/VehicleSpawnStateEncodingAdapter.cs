@@ -21,7 +21,7 @@ namespace TelraRio.Network
             // Material index covers -1..6 in 3 bits, so it allows one negative value.
             buffer.WriteInt(state.VehicleMaterialIndex, 3, -1, 6);
             // The dummy driver index is narrowed to ushort on read and has to fit 0..31.
-            buffer.WriteInt((int)state.DummyDriverIndex, 5, 0, 31);
+            buffer.WriteInt(state.DummyDriverIndex, 5, 0, 31);
             IdManager.WriteId(buffer, state.DriverId);
         }
 

@@ -44,8 +44,7 @@ namespace TelraRio.Network
             vehicleSpawnState.DummyDriverIndex = (ushort)(!currentVehicle.DummyDriver ? 0 : currentVehicle.DummyDriver.DummyDriverIndex + 1);
 
             // Driver id 0 stands for no driver.
-            ushort driverId = !currentVehicle.IsHaveDriver ? (ushort)0 : currentVehicle.CurrentDriver.GetEntityId();
-            vehicleSpawnState.DriverId = driverId;
+            vehicleSpawnState.DriverId = !currentVehicle.IsHaveDriver ? (ushort)0 : currentVehicle.CurrentDriver.GetEntityId();
 
             return vehicleSpawnState;
         }
