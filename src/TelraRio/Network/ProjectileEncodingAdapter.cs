@@ -24,8 +24,7 @@ namespace TelraRio.Network
             EncodingHelperManager.Instance.WritePosition(buffer, state.Position, precision: PositionPrecision);
             buffer.WriteQuaternionWithAngle(state.Rotation, precision: 2f, 
                  axis : global::Network.BitUtils.EncodeAngleAxis.XYZ);
-            // Velocity takes 12 bits per axis. The write side bounds it by MaxProjectileVelocity,
-            // while the read side hard-codes ±150, so the two must stay equal.
+            // Velocity takes 12 bits per axis, bounded by MaxProjectileVelocity on both sides.
             buffer.WriteVector3(state.Velocity, bits: 12, 
                 min: -BallisticProjectile.MaxProjectileVelocity, max: BallisticProjectile.MaxProjectileVelocity,
                 axis : global::Network.BitUtils.EncodeAngleAxis.XYZ);
@@ -50,7 +49,7 @@ namespace TelraRio.Network
             state.Rotation = buffer.ReadQuaternionWithAngle(precision: 2f, 
                 axis : global::Network.BitUtils.EncodeAngleAxis.XYZ);
             state.Velocity = 
-                buffer.ReadVector3(bits: 12, min: -150f, max: 150f, 
+                buffer.ReadVector3(bits: 12, min: -BallisticProjectile.MaxProjectileVelocity, max: BallisticProjectile.MaxProjectileVelocity, 
                 axis : global::Network.BitUtils.EncodeAngleAxis.XYZ, relative: true);
             state.Kind =buffer.ReadEnum<Projectile.Kind>();
             // The temporary id is cast to byte on read, so only ids 0..255 keep their value.
