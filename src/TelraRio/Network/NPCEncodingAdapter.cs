@@ -114,28 +114,28 @@ namespace TelraRio.Network
 
         private NPCInput SimpleDecode(BitData data, NPCState state)
         {
-            var architectInput = new NPCInput(NPCControllerType.Simple);
-            architectInput.SimpleInput = architectInput.SimpleInput ?? new SimpleHumanoidController.Input();
+            var npcInput = new NPCInput(NPCControllerType.Simple);
+            npcInput.SimpleInput = npcInput.SimpleInput ?? new SimpleHumanoidController.Input();
 
 
-            architectInput.SimpleInput.Move = data.ExtractBool(out data);
-            architectInput.SimpleInput.RotationForward = state.Rotation * Vector3.forward;
+            npcInput.SimpleInput.Move = data.ExtractBool(out data);
+            npcInput.SimpleInput.RotationForward = state.Rotation * Vector3.forward;
              
-            return architectInput;
+            return npcInput;
         }
 
         private NPCInput SimpleRead(BitBuffer buffer, NPCState state)
         {
-            var architectInput = new NPCInput(NPCControllerType.Simple);
-            architectInput.SimpleInput = architectInput.SimpleInput ?? new SimpleHumanoidController.Input();
+            var npcInput = new NPCInput(NPCControllerType.Simple);
+            npcInput.SimpleInput = npcInput.SimpleInput ?? new SimpleHumanoidController.Input();
 
 
-            architectInput.SimpleInput.Move = buffer.ReadBool();
+            npcInput.SimpleInput.Move = buffer.ReadBool();
             // Facing is not sent. It is rebuilt from the decoded rotation, so Rotation must be
             // read before this method runs.
-            architectInput.SimpleInput.RotationForward = state.Rotation * Vector3.forward;
+            npcInput.SimpleInput.RotationForward = state.Rotation * Vector3.forward;
              
-            return architectInput;
+            return npcInput;
         }
 
         #endregion

@@ -19,7 +19,7 @@ namespace TelraRio.Network
 
         private readonly Dictionary<ushort, HumanoidNPC> idToNPC = new Dictionary<ushort, HumanoidNPC>();
 
-        private readonly Dictionary<NPCList, HumanoidNPC> NPCToName = new Dictionary<NPCList, HumanoidNPC>();
+        private readonly Dictionary<NPCList, HumanoidNPC> nameToNPC = new Dictionary<NPCList, HumanoidNPC>();
 
         private readonly List<HumanoidNPC> usedNPCs = new List<HumanoidNPC>();
 
@@ -149,7 +149,7 @@ namespace TelraRio.Network
                 this.UnregisterNPC(id);
             }
 
-            var npc = this.NPCToName[npcName];
+            var npc = this.nameToNPC[npcName];
             npc = PoolManager.Instance.GetFromPool(npc);
             npc.StatusNpc.DisableEnableComponets(true);
             this.NPCRegistration(npc, id);
@@ -173,7 +173,7 @@ namespace TelraRio.Network
         {
             foreach (var npc in this.NPCs)
             {
-                this.NPCToName.Add(npc.NPCName, npc);
+                this.nameToNPC.Add(npc.NPCName, npc);
             }
         }
 

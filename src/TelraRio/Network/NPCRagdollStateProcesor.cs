@@ -130,9 +130,9 @@ namespace TelraRio.Network
 				return;
 			myRigidbody =  null;
 			hips        =  null;
-			var go       = currentNpc.StatusNpc.CurrentRagdoll;
-			if ( go != null ) {
-				PoolManager.Instance.ReturnToPool( go ) ;
+			var ragdoll  = currentNpc.StatusNpc.CurrentRagdoll;
+			if ( ragdoll != null ) {
+				PoolManager.Instance.ReturnToPool( ragdoll ) ;
 			}
 			PoolManager.Instance.ReturnToPool( gameObject ) ;
 		}

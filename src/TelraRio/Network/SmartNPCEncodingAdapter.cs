@@ -107,7 +107,7 @@ namespace TelraRio.Network
 
             state.Rotation = buffer.ReadQuaternionWithAngle(0.04f, EncodeAngleAxis.XYZ);
             state.Increment = (byte)buffer.ReadInt(8, 0, 255);
-            var presetType = (BaseNPC.NPCControllerType)buffer.ReadInt(3, -1, 4);
+            var controllerType = (BaseNPC.NPCControllerType)buffer.ReadInt(3, -1, 4);
             state.Input.SmartInput.InputMove = buffer.ReadVector3(5, -1, 1, EncodeAngleAxis.XYZ, false);
             state.Input.SmartInput.CamMove = buffer.ReadVector3(5, -1, 1, EncodeAngleAxis.XYZ, false);
             state.Input.SmartInput.SmoothAimRotation = buffer.ReadBool();

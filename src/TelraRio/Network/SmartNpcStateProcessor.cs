@@ -60,11 +60,11 @@ namespace TelraRio.Network
             // taken out and the left door opened.
             if (!isActiveAndEnabled)
             {
-                DummyDriverVehicle driverVehicleStmt = GetComponentInParent<DummyDriverVehicle>();
-                if (driverVehicleStmt)
+                DummyDriverVehicle dummyDriver = GetComponentInParent<DummyDriverVehicle>();
+                if (dummyDriver)
                 {
-                    driverVehicleStmt.InitOutOfVehicle(false, null, false);
-                    driverVehicleStmt.GetComponentInParent<DrivableVehicle>().OpenVehicleDoor(VehicleDoor.LeftDoor, false);
+                    dummyDriver.InitOutOfVehicle(false, null, false);
+                    dummyDriver.GetComponentInParent<DrivableVehicle>().OpenVehicleDoor(VehicleDoor.LeftDoor, false);
                 }
             }
 
@@ -108,7 +108,7 @@ namespace TelraRio.Network
 
             // Forward speed scales the extra ease below; when moving backwards it pulls the NPC
             // away from the target.
-            float velocity = Vector3.Dot(GetRigidbody().velocity, transform.forward);
+            float forwardSpeed = Vector3.Dot(GetRigidbody().velocity, transform.forward);
 
             // FixedUpdate reads LastSyncEntity with no null check, so a state must have arrived
             // first.
@@ -126,7 +126,7 @@ namespace TelraRio.Network
             }
 
             transform.position = Vector3.Lerp(transform.position, LastSyncEntity.Position,
-                Time.deltaTime * velocity * PositionLerpRate);
+                Time.deltaTime * forwardSpeed * PositionLerpRate);
 
             transform.rotation = Quaternion.Slerp(transform.rotation, LastSyncEntity.Rotation, 
                 Time.deltaTime * RotationLerpRate);
