@@ -565,12 +565,12 @@ namespace TelraRio.Network
                 return q;
             }
 
-            float magnitude = 1.0f / Mathf.Sqrt(sqrMagnitude);
+            float inverseMagnitude = 1.0f / Mathf.Sqrt(sqrMagnitude);
 
-            result.x = q.x * magnitude;
-            result.y = q.y * magnitude;
-            result.z = q.z * magnitude;
-            result.w = q.w * magnitude;
+            result.x = q.x * inverseMagnitude;
+            result.y = q.y * inverseMagnitude;
+            result.z = q.z * inverseMagnitude;
+            result.w = q.w * inverseMagnitude;
 
             return result;
         }

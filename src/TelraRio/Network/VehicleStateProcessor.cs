@@ -222,25 +222,25 @@ namespace TelraRio.Network
 
             Vector3 dir = lastState.Rotation * Vector3.forward;
 
-            float vel = Vector3.Dot(lastState.Velocity, dir);
+            float forwardSpeed = Vector3.Dot(lastState.Velocity, dir);
 
-            // Despite the name this is a plain distance; over 50 m the pose snaps.
-            float sqrDist = Vector3.Distance(syncTransform.position, lastState.Position);
+            // Over 50 m the pose snaps.
+            float distance = Vector3.Distance(syncTransform.position, lastState.Position);
 
-            if (sqrDist > 50f)
+            if (distance > 50f)
             {
                 syncTransform.position = lastState.Position;
                 syncTransform.rotation = lastState.Rotation;
             }
 
-            if (sqrDist > 1f)
+            if (distance > 1f)
             {
-                syncTransform.position = Vector3.Lerp(syncTransform.position, lastState.Position, Time.deltaTime * sqrDist * 8.5f);
+                syncTransform.position = Vector3.Lerp(syncTransform.position, lastState.Position, Time.deltaTime * distance * 8.5f);
             }
 
             // Blend rate is proportional to forward speed, so a stopped or reversing vehicle gets
             // no or a negative blend here.
-            syncTransform.position = Vector3.Lerp(syncTransform.position, lastState.Position, Time.deltaTime * vel * 8.5f);
+            syncTransform.position = Vector3.Lerp(syncTransform.position, lastState.Position, Time.deltaTime * forwardSpeed * 8.5f);
             syncTransform.rotation = Quaternion.Slerp(syncTransform.rotation, lastState.Rotation, Time.deltaTime * 13f);
 
             if (GetRigidbody())
