@@ -24,8 +24,8 @@ namespace TelraRio.Network
         return false;
       }
 
-      T pBInput = b as T;
-      return pBInput != null && a.Id == pBInput.Id;
+      T bEntity = b as T;
+      return bEntity != null && a.Id == bEntity.Id;
     }
 
     /// <summary>
@@ -38,9 +38,9 @@ namespace TelraRio.Network
         return false;
       }
 
-      var pBInput = b as T;
+      var bEntity = b as T;
 
-      return pBInput != null && BaseNStateProcessor.CheckIncrement(a.Increment, pBInput.Increment);
+      return bEntity != null && BaseNStateProcessor.CheckIncrement(a.Increment, bEntity.Increment);
     }
   }
 }

@@ -18,10 +18,10 @@ namespace TelraRio.Network
       if (!IsComparableWith(other))
         return false;
 
-      NStatePing _other = (NStatePing)other;
+      NStatePing otherPing = (NStatePing)other;
 
       // Int counter, so ordering holds far longer than the byte Increment used by entity states.
-      return IncrementalIndicator > _other.IncrementalIndicator;
+      return IncrementalIndicator > otherPing.IncrementalIndicator;
     }
   }
 }

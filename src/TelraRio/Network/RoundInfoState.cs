@@ -11,8 +11,8 @@ namespace TelraRio.Network
 
     public bool IsComparableWith(IActualizable other)
     {
-      RoundInfoState _o = other as RoundInfoState;
-      return (_o != null);
+      RoundInfoState otherState = other as RoundInfoState;
+      return (otherState != null);
     }
     /// <summary>
     /// Any RoundInfoState counts as newer than another, so the last one received always wins.
