@@ -64,11 +64,11 @@ namespace TelraRio.Network.CharacterSelectSystem
 		/// </summary>
 		public void SortSkinForExp()
 		{
-			bool flag = true;
+			bool swapped = true;
 			CharacterSkinsToId = new Dictionary<int, int>();
-			for (int i = 1; i <= this.CharacterSkins.Length - 1 && flag; i++)
+			for (int i = 1; i <= this.CharacterSkins.Length - 1 && swapped; i++)
 			{
-				flag = false;
+				swapped = false;
 				for (int j = 0; j < this.CharacterSkins.Length - 1; j++)
 				{
 					if (this.CharacterSkins[j + 1].MainInfo.exp < this.CharacterSkins[j].MainInfo.exp)
@@ -76,7 +76,7 @@ namespace TelraRio.Network.CharacterSelectSystem
 						SkinStuffItem skinStuffItem = this.CharacterSkins[j];
 						this.CharacterSkins[j] = this.CharacterSkins[j + 1];
 						this.CharacterSkins[j + 1] = skinStuffItem;
-						flag = true;
+						swapped = true;
 					}
 				}
 			}
@@ -158,10 +158,10 @@ namespace TelraRio.Network.CharacterSelectSystem
 		{
 			// The selector is set up before the skin index and model are pushed to it.
 			currentCharacterSelector.InitCharacterSelector();
-			CharacterType characterTypeById = GetCharacterTypeById(StatsProfile.CharacterItemId);
-			currentSkinIndex = TypeToStuff[characterTypeById].GetSkinId(StatsProfile.SkinItemId);
+			CharacterType characterType = GetCharacterTypeById(StatsProfile.CharacterItemId);
+			currentSkinIndex = TypeToStuff[characterType].GetSkinId(StatsProfile.SkinItemId);
 			currentCharacterSelector.SetSkinIndex(currentSkinIndex);
-			ShowCharacter(characterTypeById, true);
+			ShowCharacter(characterType, true);
 		}
 
 		public void DeInitCharacterSelector()
@@ -175,18 +175,18 @@ namespace TelraRio.Network.CharacterSelectSystem
 			// saved or announced on a repeat select.
 			if ((int)GetCharacterTypeById(StatsProfile.CharacterItemId) != CurrentCharacterTypeIndex || GetSkinId(GetCharacterTypeById(StatsProfile.CharacterItemId)) != currentSkinIndex)
 			{
-				int id = Stuff.Singletone.AllStuff.GetPersonageByType((CharacterType)CurrentCharacterTypeIndex).Id;
-				int id2 = (currentCharacterStuff.CharacterSkins.Length > 0) ? currentCharacterStuff.CharacterSkins[currentSkinIndex].MainInfo.id : 0;
+				int characterItemId = Stuff.Singletone.AllStuff.GetPersonageByType((CharacterType)CurrentCharacterTypeIndex).Id;
+				int skinItemId = (currentCharacterStuff.CharacterSkins.Length > 0) ? currentCharacterStuff.CharacterSkins[currentSkinIndex].MainInfo.id : 0;
 				// The character and skin are each saved only if the client owns that item, so one
 				// can be saved without the other.
-				if (Stuff.Singletone.LockalStuffOnClient.Exist(id))
+				if (Stuff.Singletone.LockalStuffOnClient.Exist(characterItemId))
 				{
 					StatsProfile.CharacterItemId = Stuff.Singletone.AllStuff.GetPersonageByType((CharacterType)CurrentCharacterTypeIndex).Id;
 				}
-				if (currentCharacterStuff.CharacterSkins.Length > 0 && Stuff.Singletone.LockalStuffOnClient.Exist(id2))
+				if (currentCharacterStuff.CharacterSkins.Length > 0 && Stuff.Singletone.LockalStuffOnClient.Exist(skinItemId))
 				{
-					StatsProfile.SetChracterSkinIndex(CurrentCharacterTypeIndex, id2);
-					StatsProfile.SkinItemId = id2;
+					StatsProfile.SetChracterSkinIndex(CurrentCharacterTypeIndex, skinItemId);
+					StatsProfile.SkinItemId = skinItemId;
 				}
 				if (OnCharacterTypeSelect != null)
 				{
@@ -238,16 +238,16 @@ namespace TelraRio.Network.CharacterSelectSystem
 		{
 			// Groups store skins by the character they belong to; characters with no store skins
 			// keep their existing array.
-			Dictionary<CharacterType, List<SkinStuffItem>> dictionary = new Index<CharacterType, List<SkinStuffItem>>();
-			foreach (SkinStuffItem itemsForStoreView in Stuff.Singletone.GetItemsForStoreView<SkinStuffItem>())
+			Dictionary<CharacterType, List<SkinStuffItem>> skinsByCharacter = new Index<CharacterType, List<SkinStuffItem>>();
+			foreach (SkinStuffItem skin in Stuff.Singletone.GetItemsForStoreView<SkinStuffItem>())
 			{
-				if (!dictionary.ContainsKey(itemsForStoreView.ForCharacter))
+				if (!skinsByCharacter.ContainsKey(skin.ForCharacter))
 				{
-					dictionary.Add(itemsForStoreView.ForCharacter, new List<SkinStuffItem>());
+					skinsByCharacter.Add(skin.ForCharacter, new List<SkinStuffItem>());
 				}
-				dictionary[itemsForStoreView.ForCharacter].Add(itemsForStoreView);
+				skinsByCharacter[skin.ForCharacter].Add(skin);
 			}
-			using (Dictionary<CharacterType, List<SkinStuffItem>>.Enumerator enumerator = dictionary.GetEnumerator())
+			using (Dictionary<CharacterType, List<SkinStuffItem>>.Enumerator enumerator = skinsByCharacter.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -258,8 +258,7 @@ namespace TelraRio.Network.CharacterSelectSystem
 					}
 				}
 			}
-			CharacterStuff[] charactersInfos = CharactersInfos;
-			foreach (CharacterStuff characterStuff in charactersInfos)
+			foreach (CharacterStuff characterStuff in CharactersInfos)
 			{
 				characterStuff.SortSkinForExp();
 			}
@@ -290,12 +289,12 @@ namespace TelraRio.Network.CharacterSelectSystem
 		{
 			// Tries at most count+1 types so a client owning no character cannot loop forever; it
 			// then returns whatever type it reached.
-			int num = 0;
+			int triedTypes = 0;
 			while (true)
 			{
-				if (num <= Enum.GetValues(typeof(CharacterType)).Length)
+				if (triedTypes <= Enum.GetValues(typeof(CharacterType)).Length)
 				{
-					num++;
+					triedTypes++;
 					if (Stuff.Singletone.PersonageExistForClient(type))
 					{
 						break;
@@ -320,8 +319,7 @@ namespace TelraRio.Network.CharacterSelectSystem
 			// Awake must fill TypeToStuff before InitCharacterSkins, which only writes skins into
 			// characters already in the map.
 			Instance = this;
-			CharacterStuff[] charactersInfos = CharactersInfos;
-			foreach (CharacterStuff characterStuff in charactersInfos)
+			foreach (CharacterStuff characterStuff in CharactersInfos)
 			{
 				// Add throws if two entries share a CharacterType.
 				TypeToStuff.Add(characterStuff.CharacterType, characterStuff);
