@@ -1337,7 +1337,7 @@ public class UINetworkStoreManager : MonoBehaviour
 		/// </summary>
 		private void OnContentUpdate()
 		{
-			scrollItems = new Index<int, List<UIBoostScrollItem>>();
+			scrollItems = new Dictionary<int, List<UIBoostScrollItem>>();
 			foreach (Transform content in Scroll.content)
 			{
 				UIBoostScrollItem component = content.GetComponent<UIBoostScrollItem>();

@@ -44,7 +44,7 @@ namespace Network.RoundReward
         /// Having an entry here marks a client as initialized. Nothing in this class removes
         /// entries, so disconnected clients are still rewarded.
         /// </summary>
-        readonly Dictionary<ClientId, List<RewardHandler>> handlers = new Index<ClientId, List<RewardHandler>>();
+        readonly Dictionary<ClientId, List<RewardHandler>> handlers = new Dictionary<ClientId, List<RewardHandler>>();
 
         private void Awake()
         {            

@@ -238,7 +238,7 @@ namespace TelraRio.Network.CharacterSelectSystem
 		{
 			// Groups store skins by the character they belong to; characters with no store skins
 			// keep their existing array.
-			Dictionary<CharacterType, List<SkinStuffItem>> skinsByCharacter = new Index<CharacterType, List<SkinStuffItem>>();
+			Dictionary<CharacterType, List<SkinStuffItem>> skinsByCharacter = new Dictionary<CharacterType, List<SkinStuffItem>>();
 			foreach (SkinStuffItem skin in Stuff.Singletone.GetItemsForStoreView<SkinStuffItem>())
 			{
 				if (!skinsByCharacter.ContainsKey(skin.ForCharacter))
