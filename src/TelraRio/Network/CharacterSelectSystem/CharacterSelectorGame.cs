@@ -83,7 +83,7 @@ namespace TelraRio.Network.CharacterSelectSystem
         private void UpdateSelectorButtons()
         {
             var myCharacterType = (CharacterType)StatsProfile.CharacterType;
-            var characterCharacterType = CurrentCharacterStuff.CharacterType;
+            var shownCharacterType = CurrentCharacterStuff.CharacterType;
 
             foreach (var button in initedButtons)
             {
@@ -93,7 +93,7 @@ namespace TelraRio.Network.CharacterSelectSystem
                     continue;
                 }
 
-                if (button.ContainedCharacterType == characterCharacterType)
+                if (button.ContainedCharacterType == shownCharacterType)
                 {
                     button.UpdateButtonState(SelectorButtonState.Pointer);
                     continue;
