@@ -22,19 +22,19 @@ namespace TelraRio.Network.CharacterSelectSystem
 				{
 					// Character stats are shown on a fixed 0..10 scale.
 					FieldName = "Health",
-					CurrentValue = (float)characterStats.Health,
+					CurrentValue = characterStats.Health,
 					MaxValue = 10f
 				},
 				new InfoFieldParametrs
 				{
 					FieldName = "Damage",
-					CurrentValue = (float)characterStats.Damage,
+					CurrentValue = characterStats.Damage,
 					MaxValue = 10f
 				},
 				new InfoFieldParametrs
 				{
 					FieldName = "Speed",
-					CurrentValue = (float)characterStats.Speed,
+					CurrentValue = characterStats.Speed,
 					MaxValue = 10f
 				}
 			}.ToArray();
@@ -60,7 +60,7 @@ namespace TelraRio.Network.CharacterSelectSystem
 				new InfoFieldParametrs
 				{
 					FieldName = "Ammo Capacity",
-					CurrentValue = (float)rangedWeapon.AmmoCartridgeCapacity,
+					CurrentValue = rangedWeapon.AmmoCartridgeCapacity,
 					MaxValue = 50f
 				}
 			}.ToArray();

@@ -25,11 +25,11 @@ namespace TelraRio.Network.CharacterSelectSystem
 			ClearInfoPanel();
 			// Name and portrait are optional; the Unity bool check skips them when unassigned or
 			// destroyed.
-			if ((bool)PanelName)
+			if (PanelName)
 			{
 				PanelName.text = infoName;
 			}
-			if ((bool)PortraitImage)
+			if (PortraitImage)
 			{
 				PortraitImage.sprite = portrait;
 			}
@@ -45,11 +45,11 @@ namespace TelraRio.Network.CharacterSelectSystem
 
 		public void ClearInfoPanel()
 		{
-			if ((bool)PanelName)
+			if (PanelName)
 			{
 				PanelName.text = string.Empty;
 			}
-			if ((bool)PortraitImage)
+			if (PortraitImage)
 			{
 				PortraitImage.sprite = null;
 			}

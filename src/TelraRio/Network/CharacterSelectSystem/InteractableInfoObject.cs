@@ -10,7 +10,7 @@ namespace TelraRio.Network.CharacterSelectSystem
 		private void OnMouseDown()
 		{
 			// Drops a cached weapon that has been moved off this object, then looks it up again.
-			if ((bool)childWeapon && !childWeapon.transform.IsChildOf(base.transform))
+			if (childWeapon && !childWeapon.transform.IsChildOf(base.transform))
 			{
 				childWeapon = null;
 			}
@@ -23,7 +23,7 @@ namespace TelraRio.Network.CharacterSelectSystem
 			{
 				CharacterSelectorBase.Instance.UpdateInfoPanel();
 			}
-			else if ((bool)CharacterSelectorBase.Instance.CharacterInfoPanel)
+			else if (CharacterSelectorBase.Instance.CharacterInfoPanel)
 			{
 				CharacterSelectorBase.Instance.CharacterInfoPanel.UpdateInfoPanel(childWeapon.Name, childWeapon.image, InfoFieldParametrs.RangedWeaponToInfoFieldParametrs(childWeapon));
 			}
