@@ -274,9 +274,9 @@ namespace TelraRio.Network.NState
 				}
 				// A health gap over 5 is recorded as the last damage. For example, local 100 and
 				// server 80 give LastDamage 20, while 100 and 97 leave it unchanged.
-				float entityHealth = Math.Abs( remoteControllerCharacter.Player.Health.Current - entity.Hp ) ;
-				if ( entityHealth > MinHPDifferenceToLastDamage ) {
-					remoteControllerCharacter.Player.LastDamage = entityHealth ;
+				float healthDifference = Math.Abs( remoteControllerCharacter.Player.Health.Current - entity.Hp ) ;
+				if ( healthDifference > MinHPDifferenceToLastDamage ) {
+					remoteControllerCharacter.Player.LastDamage = healthDifference ;
 				}
 				// A dead player's health is not overwritten by the server.
 				if ( !remoteControllerCharacter.Player.IsDead ) {
