@@ -153,24 +153,24 @@ namespace TelraRio.Network.NState
         {
             Quaternion result;
 
-            float qm = q.x * q.x;
-            qm += q.y * q.y;
-            qm += q.z * q.z;
-            qm += q.w * q.w;
+            float sqrMagnitude = q.x * q.x;
+            sqrMagnitude += q.y * q.y;
+            sqrMagnitude += q.z * q.z;
+            sqrMagnitude += q.w * q.w;
 
             // Near-zero quaternions are returned unchanged to avoid dividing by a tiny magnitude;
             // the rotation lerp rate (0.1) is reused as the threshold.
-            if (qm < RotationLerpRate)
+            if (sqrMagnitude < RotationLerpRate)
             {
                 return q;
             }
 
-            float quu = 1f / Mathf.Sqrt(qm);
+            float inverseMagnitude = 1f / Mathf.Sqrt(sqrMagnitude);
 
-            result.x = q.x * quu;
-            result.y = q.y * quu;
-            result.z = q.z * quu;
-            result.w = q.w * quu;
+            result.x = q.x * inverseMagnitude;
+            result.y = q.y * inverseMagnitude;
+            result.z = q.z * inverseMagnitude;
+            result.w = q.w * inverseMagnitude;
 
             return result;
         }
