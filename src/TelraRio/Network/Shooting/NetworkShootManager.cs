@@ -576,11 +576,11 @@ namespace TelraRio.Network.Shooting
 
                     HitEntity hitEntity = null;
                     var hitPosition = Vector3.zero;
-                    var shootTargetState2 = shootState as ShootTargetState;
-                    if (shootTargetState2 != null)
+                    var resultTargetState = shootState as ShootTargetState;
+                    if (resultTargetState != null)
                     {
-                        hitEntity = GetEntityById(unchecked((ushort)shootTargetState2.TargetId));
-                        hitPosition = shootTargetState2.HitPosition;
+                        hitEntity = GetEntityById(unchecked((ushort)resultTargetState.TargetId));
+                        hitPosition = resultTargetState.HitPosition;
                     }
 
                     ShootTrace(ownerShootTarget, hitEntity, shootState.ShootPosition, hitPosition, shootState.ShootDirection, shootState.TracerType);
@@ -854,8 +854,8 @@ namespace TelraRio.Network.Shooting
             var hits = Physics.RaycastAll(shootPosition, shootDirection, 100f, ShootingLayerMask).OrderBy(h => h.distance).ToArray();
             for (var i = 0; i < hits.Length; i++)
             {
-                var hit1 = hits[i];
-                var raycastHitBox = hit1.collider.GetComponent<NetworkHitBox>();
+                var raycastHit = hits[i];
+                var raycastHitBox = raycastHit.collider.GetComponent<NetworkHitBox>();
                 if (raycastHitBox == null)
                 {
                     break;
@@ -869,11 +869,11 @@ namespace TelraRio.Network.Shooting
 
                 if (DebugShowShootRays)
                 {
-                    var p1 = hit1.point;
-                    var p2 = i + 1 < hits.Length ? hits[i + 1].point - hit1.point : shootDirection;
+                    var rayStart = raycastHit.point;
+                    var rayDirection = i + 1 < hits.Length ? hits[i + 1].point - raycastHit.point : shootDirection;
                     var color = raycastHitBox.IsHitCollider ? Color.green : Color.yellow;
 
-                    Debug.DrawRay(p1, p2, color, 5);
+                    Debug.DrawRay(rayStart, rayDirection, color, 5);
                 }
 
                 // Server
@@ -894,7 +894,7 @@ namespace TelraRio.Network.Shooting
                     }
                 }
 
-                var hitPosition = raycastHitBox.HitEntity.transform.InverseTransformPoint(hit1.point - (raycastHitBox.transform.position - raycastHitBox.HitEntity.transform.position)) + hitOffset;
+                var hitPosition = raycastHitBox.HitEntity.transform.InverseTransformPoint(raycastHit.point - (raycastHitBox.transform.position - raycastHitBox.HitEntity.transform.position)) + hitOffset;
 
                 var currTarget = new ShootTargetState(shootResult)
                 {
