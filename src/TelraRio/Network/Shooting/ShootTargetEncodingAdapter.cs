@@ -32,10 +32,9 @@ namespace TelraRio.Network.Shooting
             // Shot time is clamped to the window of stored positions, so older shots are sent at
             // the upper bound.
             buffer.WriteFloat(UnityEngine.Mathf.Clamp(shootTarget.ShootTime, 0, NetworkShootManager.PositionsLifeTime), ShootTimeBitPrecision, 0, NetworkShootManager.PositionsLifeTime);
-            UnityEngine.Vector3 hitPos = shootTarget.HitPosition;
             // Each hit position axis uses 11 bits over -10 to 10, and values outside that range
             // cannot be represented.
-            buffer.WriteVector3(hitPos, 11, -10, 10, global::Network.BitUtils.EncodeAngleAxis.XYZ);
+            buffer.WriteVector3(shootTarget.HitPosition, 11, -10, 10, global::Network.BitUtils.EncodeAngleAxis.XYZ);
             buffer.WriteBool(shootTarget.IsHeadShot);
         }
         public static ShootTargetState ReadShootTarget(BitBuffer buffer)
