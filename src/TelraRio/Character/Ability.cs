@@ -107,7 +107,7 @@ public class AbilityAreaDamage : Character.Ability
     {
         // Each target is hit once per call even if several of its colliders overlap, because hits
         // are tracked in opps after body parts are rerouted to their parent entity.
-        Collider[] colliders = Physics.OverlapSphere(owner.transform.position, radius, (int)TargetManager.Instance.ShootingLayerMask );
+        Collider[] colliders = Physics.OverlapSphere(owner.transform.position, radius, TargetManager.Instance.ShootingLayerMask );
 
         List<HitEntity> opps = new List<HitEntity>();
         foreach (var collider in colliders)
@@ -118,7 +118,7 @@ public class AbilityAreaDamage : Character.Ability
                 if (!opp.enabled)
                     continue;
 
-                Enemy.BodyPartDamageReciever repairPart = opp as Enemy.BodyPartDamageReciever;
+                Enemy.BodyPartDamageReciever bodyPart = opp as Enemy.BodyPartDamageReciever;
                 Vehicle.VehicleStatus oppVehicle = opp as Vehicle.VehicleStatus;
                 if(null != oppVehicle && owner.Equals(oppVehicle.GetVehicleDriver()))
                 {
@@ -127,8 +127,8 @@ public class AbilityAreaDamage : Character.Ability
 
                 // Body parts are replaced by their reroute entity before the duplicate and owner
                 // checks, so a character hit on several parts is damaged once.
-                if (null != repairPart)
-                    opp = repairPart.RerouteEntity;
+                if (null != bodyPart)
+                    opp = bodyPart.RerouteEntity;
 
 
                 if (!opp.Equals(owner) && !opps.Contains(opp))
@@ -458,9 +458,9 @@ public class AbilityTurret : Character.Ability
         // at half height, and ground found by casting down 2 * YOffset from a point ZOffset ahead
         // and YOffset up.
         if (owner as CharacterController.Player 
-            && !Physics.Raycast(owner.transform.position + Vector3.up * (YOffset / 2), owner.transform.forward, ZOffset * 2, (int)TurretPlaceLayerMask) 
+            && !Physics.Raycast(owner.transform.position + Vector3.up * (YOffset / 2), owner.transform.forward, ZOffset * 2, TurretPlaceLayerMask) 
             && Physics.Raycast(owner.transform.position + owner.transform.forward * ZOffset + Vector3.up * YOffset, Vector3.down, out hit, YOffset * 2,
-            (int)TurretPlaceLayerMask) && Vector3.Angle(hit.normal, Vector3.up) < MaxBildAngle && AvatarManager.Instance.NPlayers.ContainsKey(owner as CharacterController.Player))
+            TurretPlaceLayerMask) && Vector3.Angle(hit.normal, Vector3.up) < MaxBildAngle && AvatarManager.Instance.NPlayers.ContainsKey(owner as CharacterController.Player))
         {
             currentTurret = GlobalComponent.PoolManager.Instance.GetFromPool(TurretPrefab);
             currentTurret.SetOwner(owner as CharacterController.Player);
