@@ -39,8 +39,8 @@ public class TrainingRemoteControllerCharacter : RemoteControllerCharacter
     {
         // Keeps the last non-zero scroll value until the input is sent; it is cleared to 0 after
         // AddInput.
-        if ((int)Controls.GetAxis("SwitchWeapon") != 0)
-            switchWeapon = (int)Controls.GetAxis("SwitchWeapon");
+        if ((int)Input.GetAxis("SwitchWeapon") != 0)
+            switchWeapon = (int)Input.GetAxis("SwitchWeapon");
 
         currentInput = new CharacterInput();
         currentInput.SwitchWeapon = (int)switchWeapon;

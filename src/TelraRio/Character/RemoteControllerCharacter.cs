@@ -105,8 +105,8 @@ namespace TelraRio.Character
             if (!inputManager)
                 return;
 
-            if ((int)Controls.GetAxis("SwitchWeapon") != 0)
-                switchWeapon = (int)Controls.GetAxis("SwitchWeapon");
+            if ((int)UnityEngine.Input.GetAxis("SwitchWeapon") != 0)
+                switchWeapon = (int)UnityEngine.Input.GetAxis("SwitchWeapon");
 
             currentInput = new CharacterInput
             {

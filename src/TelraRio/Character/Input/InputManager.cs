@@ -25,9 +25,9 @@ namespace TelraRio.Character.Input
             if (simulator && ConnectManager.Instance && ConnectManager.Instance.AutoControlledClient)
                 value = simulator.GetInput(type);
             else if (type == InputType.Move)
-                value = new Vector2(Controls.GetAxis("Horizontal"), Controls.GetAxis("Vertical"));
+                value = new Vector2(UnityEngine.Input.GetAxis("Horizontal"), UnityEngine.Input.GetAxis("Vertical"));
             else
-                value = Controls.GetAxis(type.ToString()) != 0;
+                value = UnityEngine.Input.GetAxis(type.ToString()) != 0;
             return value is T ? (T)value : defaultValue;
         }
     }
