@@ -41,12 +41,12 @@ namespace TelraRio.Network
             state.Increment = (byte)buffer.ReadInt(bits: 8, min: 0, max: 255);
 
             state.Position = buffer.ReadVector3(bits: 16, min: -5000f, max: 5000f,
-                axis : global::Network.BitUtils.EncodeAngleAxis.XYZ, relative: false);
+                axis : global::Network.BitUtils.EncodeAngleAxis.XYZ, isRoundNull: false);
             state.Rotation =
                 buffer.ReadQuaternionWithAngle(precision: 1.0f,
                     axis : global::Network.BitUtils.EncodeAngleAxis.XYZ);
             Vector3 velocity = buffer.ReadVector3(bits: 16, min: -150f, max: 150f,
-                axis : global::Network.BitUtils.EncodeAngleAxis.XYZ, relative: false);
+                axis : global::Network.BitUtils.EncodeAngleAxis.XYZ, isRoundNull: false);
 
             // Velocity components below 0.05 are treated as zero. This removes quantisation noise,
             // so a body at rest does not appear to drift.

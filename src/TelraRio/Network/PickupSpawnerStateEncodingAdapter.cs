@@ -42,7 +42,7 @@ namespace TelraRio.Network
             state.Increment = buffer.ReadByte();
             state.PickupType = buffer.ReadEnum<PickupType>();
             state.PickupSubType = buffer.ReadInt(bits: 6, min: -1, max: 60);
-            state.NormalizedTimerValue = buffer.ReadFloat(bits: 4, min: 0f, max: 1f, relative: true);
+            state.NormalizedTimerValue = buffer.ReadFloat(bits: 4, min: 0f, max: 1f, isRoundNull: true);
 
             return state;
         }

@@ -30,7 +30,7 @@ namespace TelraRio.Network
         {
             var state = new NStatePing();
             state.IncrementalIndicator = buffer.ReadByte();
-			state.ServerTimeIncrement = buffer.ReadFloat(bits: Shooting.ShootTargetEncodingAdapter.ShootTimeBitPrecision, min: 0.0f, max: Shooting.NetworkShootManager.PositionsLifeTime, relative : false);
+			state.ServerTimeIncrement = buffer.ReadFloat(bits: Shooting.ShootTargetEncodingAdapter.ShootTimeBitPrecision, min: 0.0f, max: Shooting.NetworkShootManager.PositionsLifeTime, isRoundNull : false);
             return state;
         }
 

@@ -51,13 +51,13 @@ namespace TelraRio.Network
                 axis : global::Network.BitUtils.EncodeAngleAxis.XYZ);
             state.Velocity = 
                 buffer.ReadVector3(bits: 12, min: -150f, max: 150f, 
-                axis : global::Network.BitUtils.EncodeAngleAxis.XYZ, relative: true);
+                axis : global::Network.BitUtils.EncodeAngleAxis.XYZ, isRoundNull: true);
             state.Kind =buffer.ReadEnum<Projectile.Kind>();
             // The temporary id is cast to byte on read, so only ids 0..255 keep their value.
             state.TempId = (byte)IdManager.ReadId(buffer);
             state.DetonateTime = 
                 buffer.ReadFloat(bits : 4, min : 0.0f, max : 1.0f, 
-                    relative : true);
+                    isRoundNull : true);
             return state;
         }
         #endregion

@@ -317,7 +317,7 @@ namespace UnitTest.BitUtils
                 var bArr = new ExpandableBitArray(bitCount);
                 BitArrayIO.WriteFloat(bArr, ref offset, value, bitCount, min, max);
                 offset = 0;
-                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, clamped: false);
+                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, isRoundNull: false);
 
                 // The minimum of the range encodes as all zeros.
                 IntegrationTest.Assert(BitArrayToString(bArr) == "00000000", "Float Floor Test");
@@ -331,7 +331,7 @@ namespace UnitTest.BitUtils
                 var bArr = new ExpandableBitArray(bitCount);
                 BitArrayIO.WriteFloat(bArr, ref offset, value, bitCount, min, max);
                 offset = 0;
-                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, clamped: false);
+                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, isRoundNull: false);
 
                 // 0 in [-10, 10] is exactly halfway, and rounds to 32768 of 65535 steps, i.e. a
                 // single leading one.
@@ -346,7 +346,7 @@ namespace UnitTest.BitUtils
                 var bArr = new ExpandableBitArray(bitCount);
                 BitArrayIO.WriteFloat(bArr, ref offset, value, bitCount, min, max);
                 offset = 0;
-                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, clamped: false);
+                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, isRoundNull: false);
 
                 // The maximum of the range encodes as all ones.
                 IntegrationTest.Assert(BitArrayToString(bArr) == "111111111111", "Float Top Test");
@@ -362,7 +362,7 @@ namespace UnitTest.BitUtils
                 var bArr = new ExpandableBitArray(bitCount + 4);
                 BitArrayIO.WriteFloat(bArr, ref offset, value, bitCount, min, max);
                 offset = 0;
-                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, clamped: false);
+                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, isRoundNull: false);
 
                 IntegrationTest.Assert(BitArrayToString(bArr) == "1111111111110000", "Float Top Test with 4 idle bits");
             }
@@ -375,7 +375,7 @@ namespace UnitTest.BitUtils
                 var bArr = new ExpandableBitArray(bitCount);
                 BitArrayIO.WriteFloat(bArr, ref offset, value, bitCount, min, max);
                 offset = 0;
-                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, clamped: false);
+                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, isRoundNull: false);
 
                 // 12 bits over a 15-wide range gives a step of 15/4095, about 0.0037, so an error
                 // under 0.01 is expected.
@@ -390,7 +390,7 @@ namespace UnitTest.BitUtils
                 var bArr = new ExpandableBitArray(bitCount);
                 BitArrayIO.WriteFloat(bArr, ref offset, value, bitCount, min, max);
                 offset = 0;
-                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, clamped: false);
+                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, isRoundNull: false);
 
                 // 8 bits over a width of 1 gives a step of 1/255, about 0.004; the 0.04 tolerance
                 // is looser than this step.
@@ -405,7 +405,7 @@ namespace UnitTest.BitUtils
                 var bArr = new ExpandableBitArray(bitCount);
                 BitArrayIO.WriteFloat(bArr, ref offset, value, bitCount, min, max);
                 offset = 0;
-                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, clamped: false);
+                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, isRoundNull: false);
 
                 // Both endpoints must decode exactly to within float rounding, not just to the
                 // nearest step.
@@ -421,7 +421,7 @@ namespace UnitTest.BitUtils
                 var bArr = new ExpandableBitArray(bitCount);
                 BitArrayIO.WriteFloat(bArr, ref offset, value, bitCount, min, max);
                 offset = 0;
-                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, clamped: false);
+                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, isRoundNull: false);
 
                 IntegrationTest.Assert(UnityEngine.Mathf.Abs(0f - actual) < 0.001f, "Decode minValue");
 
@@ -435,7 +435,7 @@ namespace UnitTest.BitUtils
                 var bArr = new ExpandableBitArray(bitCount);
                 BitArrayIO.WriteFloat(bArr, ref offset, value, bitCount, min, max);
                 offset = 0;
-                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, clamped: false);
+                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, isRoundNull: false);
 
                 // With one bit the only codes are min and max, so 1 must decode to exactly max.
                 IntegrationTest.Assert(actual == 1f, "Float with 1 bit precision True");
@@ -450,7 +450,7 @@ namespace UnitTest.BitUtils
                 var bArr = new ExpandableBitArray(bitCount);
                 BitArrayIO.WriteFloat(bArr, ref offset, value, bitCount, min, max);
                 offset = 0;
-                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, clamped: false);
+                var actual = BitArrayIO.ReadFloat(bArr, ref offset, bitCount, min, max, isRoundNull: false);
 
                 IntegrationTest.Assert(actual == 0f, "Float with 1 bit precision False");
 

@@ -363,7 +363,7 @@ namespace Assets.Network.BitUtils
         }
 
         public static float ReadFloat(ExpandableBitArray src, ref int offset, int precisionBits,
-                            float minValue, float maxValue, bool clamped = false)
+                            float minValue, float maxValue, bool isRoundNull = false)
         {
             long decoded = 0;
 
@@ -385,7 +385,7 @@ namespace Assets.Network.BitUtils
             // it.
             float result = valuePrecision + Mathf.Min(minValue, maxValue);
 
-            if (clamped)
+            if (isRoundNull)
             {
                 // Snaps values closer to zero than one step to exactly 0, hiding quantization
                 // noise around zero.

@@ -185,9 +185,9 @@ namespace Assets.Network.BitUtils
             BitArrayIO.WriteFloat(buff, ref offset, value, bits, min, max);
         }
 
-        public float ReadFloat(int bits, float min, float max, bool relative = false)
+        public float ReadFloat(int bits, float min, float max, bool isRoundNull = false)
         {
-            return BitArrayIO.ReadFloat(buff, ref offset, bits, min, max, relative);
+            return BitArrayIO.ReadFloat(buff, ref offset, bits, min, max, isRoundNull);
         }
 
         public void WriteVector3(Vector3 value, int bits, float min, float max,
@@ -197,15 +197,15 @@ namespace Assets.Network.BitUtils
         }
 
         public Vector3 ReadVector3(int bits, float min, float max,
-            EncodeAngleAxis axis = EncodeAngleAxis.XYZ, bool relative = false)
+            EncodeAngleAxis axis = EncodeAngleAxis.XYZ, bool isRoundNull = false)
         {
-            return BitArrayIO.ReadVector3(buff, ref offset, bits, min, max, axis, relative);
+            return BitArrayIO.ReadVector3(buff, ref offset, bits, min, max, axis, isRoundNull);
         }
 
         public Vector2 ReadVector2(int bits, float min, float max,
-            EncodeAngleAxis axis = EncodeAngleAxis.XY, bool relative = false)
+            EncodeAngleAxis axis = EncodeAngleAxis.XY, bool isRoundNull = false)
         {
-            return BitArrayIO.ReadVector2(buff, ref offset, bits, min, max, axis, relative);
+            return BitArrayIO.ReadVector2(buff, ref offset, bits, min, max, axis, isRoundNull);
         }
 
         public void WriteVector2(Vector2 value, int bits, float min, float max,
