@@ -29,7 +29,7 @@ namespace UnitTest
 				var newState = ( SpawnAvatarState ) DataEncoder.Instance.ReadFrom( b );
 
 				IntegrationTest.Assert( state.Id == newState.Id, "id not decod" );
-				UnitTestHelper.DecodeAssert( ( float ) state.ChracterItemId, ( float ) newState.ChracterItemId, 1f, "ChracterItemId" );
+				UnitTestHelper.DecodeAssert( state.ChracterItemId, newState.ChracterItemId, 1f, "ChracterItemId" );
 			}
 
 			IntegrationTest.Pass( gameObject );

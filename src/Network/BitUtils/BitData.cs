@@ -456,7 +456,7 @@ namespace Network.BitUtils
 
             // Maps the index back through GetNames, which is in the same order as GetValues used
             // when encoding.
-            return (T) Enum.Parse(enumType, Enum.GetNames(enumType)[(int) enumIndex]);
+            return (T) Enum.Parse(enumType, Enum.GetNames(enumType)[enumIndex]);
         }
 
         /// <summary>
@@ -473,7 +473,7 @@ namespace Network.BitUtils
 
             for (var i = 0; i < rawData.Length; i++)
             {
-                long x = (int) rawData[i];
+                long x = rawData[i];
                 x = BitShiftR(x, BitInByte - bits);
                 result = x | result;
                 bits -= 8;

@@ -58,9 +58,9 @@ namespace Network.NetworkStats
                     sendEntityTypeStats[types[i]] += stats.EntityTypeStats[types[i]];
                 }
             }
-            byteSend += (int)stats.BytesCount;
+            byteSend += stats.BytesCount;
             // Example: a 100-byte buffer counts 100 toward byteSend and 149 toward trueByteSend.
-            trueByteSend += (int)stats.BytesCount + 49; // заголовок и таймстэмп на буфер 49 байт
+            trueByteSend += stats.BytesCount + 49; // заголовок и таймстэмп на буфер 49 байт
             // Multiplied by zero, so the message count never changes the total.
             trueByteSend += (stats.MessageCount - 1) * 0;
         }
@@ -73,8 +73,8 @@ namespace Network.NetworkStats
                     recievedEntityTypeStats[types[i]] += stats.EntityTypeStats[types[i]];
                 }
             }
-            byteRecieved += (int)stats.BytesCount;
-            trueByteRecieved += (int)stats.BytesCount + 49;// заголовок и таймстэмп на буфер
+            byteRecieved += stats.BytesCount;
+            trueByteRecieved += stats.BytesCount + 49;// заголовок и таймстэмп на буфер
             trueByteRecieved += (stats.MessageCount - 1) * 0;
         }
 

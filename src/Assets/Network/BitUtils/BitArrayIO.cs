@@ -569,11 +569,11 @@ namespace Assets.Network.BitUtils
             if (!enumType.IsEnum) throw new BitDataException("Trying to extract non-enum type");
 
             var values = Enum.GetValues(enumType);
-            float value = ReadInt(src, ref offset, GetIntBitPrecision(0, values.Length - 1),
+            int value = ReadInt(src, ref offset, GetIntBitPrecision(0, values.Length - 1),
                 0, values.Length - 1);
 
             // A position outside the declared values makes GetValue throw.
-            return (T)values.GetValue((int)value);
+            return (T)values.GetValue(value);
         }
 
         public static string ByteArrayToString(byte[] ba)

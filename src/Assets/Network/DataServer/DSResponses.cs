@@ -24,7 +24,7 @@ namespace Assets.Network.DataServer
         /// <summary>
         /// Both must hold: HTTP 200 and a server code of Ok. A 200 with an error code is not OK.
         /// </summary>
-        public bool IsOk => (int)httpCode == 200 && code == DSResponseCode.Ok;
+        public bool IsOk => httpCode == HttpStatusCode.OK && code == DSResponseCode.Ok;
 
         public string GetErrorMessage()
         {
