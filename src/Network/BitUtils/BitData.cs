@@ -33,7 +33,7 @@ namespace Network.BitUtils
         public BitData(byte[] rawData)
         {
             this.rawData = rawData;
-            length = rawData.Length * 8;
+            length = rawData.Length * BitInByte;
         }
 
         public BitData(byte[] rawData, int length)
@@ -186,7 +186,7 @@ namespace Network.BitUtils
         /// </summary>
         private static BitData EncodeLong(long encoded, int precisionBits, int offset)
         {
-            var neededBytesCount = precisionBits/8 + Math.Sign(precisionBits%8);
+            var neededBytesCount = precisionBits/BitInByte + Math.Sign(precisionBits%BitInByte);
             var result = new BitData(new byte[neededBytesCount], precisionBits);
 
             var bits = precisionBits;
@@ -197,7 +197,7 @@ namespace Network.BitUtils
                 long bx = mask & encoded;
                 bx = BitShiftR(bx, bits - BitInByte);
                 result.rawData[offset + i] = (byte) bx;
-                bits -= 8;
+                bits -= BitInByte;
             }
             return result;
         }
@@ -279,7 +279,7 @@ namespace Network.BitUtils
         public string ExtractString(int stringLength, out BitData restBits)
         {
             BitData currentBits;
-            Split((stringLength + 1)*8, out currentBits, out restBits);
+            Split((stringLength + 1)*BitInByte, out currentBits, out restBits);
             return currentBits.GetString();
         }
 
@@ -476,7 +476,7 @@ namespace Network.BitUtils
                 long x = rawData[i];
                 x = BitShiftR(x, BitInByte - bits);
                 result = x | result;
-                bits -= 8;
+                bits -= BitInByte;
             }
 
             float diff = Mathf.Abs(maxValue - minValue);
@@ -511,8 +511,8 @@ namespace Network.BitUtils
         public BitData Add(BitData data)
         {
             var overallLength = length + (data != null ? data.length : 0);
-            var rem = overallLength%8;
-            var neededBytesCount = overallLength/8 + (rem > 0 ? 1 : 0);
+            var rem = overallLength%BitInByte;
+            var neededBytesCount = overallLength/BitInByte + (rem > 0 ? 1 : 0);
 
             var result = new BitData {length = overallLength, rawData = new byte[neededBytesCount]};
 
@@ -530,14 +530,14 @@ namespace Network.BitUtils
 
             // A full last byte (shift 8) makes every incoming byte land entirely in the following
             // byte.
-            var shift = length%8;
+            var shift = length%BitInByte;
             if (shift == 0)
-                shift = 8;
+                shift = BitInByte;
 
             for (var i = 0; i < dataRawData.Length; i++)
             {
                 byte bitsOfCurrentByte = BitShiftR(dataRawData[i], shift);
-                byte bitsOfNextByte = BitShiftR(dataRawData[i], shift - 8);
+                byte bitsOfNextByte = BitShiftR(dataRawData[i], shift - BitInByte);
 
                 result.rawData[bitsOfLastByteUsed] = (byte) (result.rawData[bitsOfLastByteUsed] | (bitsOfCurrentByte));
                 if (bitsOfLastByteUsed < result.rawData.Length - 1)
@@ -572,25 +572,25 @@ namespace Network.BitUtils
                 throw new BitDataException("Inconsistent data: Trying to get more data then BitData contains.");
 
             dataLeft = new BitData {length = splitBitCount};
-            var rem = splitBitCount%8;
-            dataLeft.rawData = new byte[splitBitCount/8 + (rem > 0 ? 1 : 0)];
+            var rem = splitBitCount%BitInByte;
+            dataLeft.rawData = new byte[splitBitCount/BitInByte + (rem > 0 ? 1 : 0)];
 
             Array.Copy(rawData, dataLeft.rawData, dataLeft.rawData.Length);
 
             if (rem > 0)
             {
                 byte bits = dataLeft.rawData[dataLeft.rawData.Length - 1];
-                bits = BitShiftR(bits, 8 - rem);
-                dataLeft.rawData[dataLeft.rawData.Length - 1] = BitShiftR(bits, -(8 - rem));
+                bits = BitShiftR(bits, BitInByte - rem);
+                dataLeft.rawData[dataLeft.rawData.Length - 1] = BitShiftR(bits, -(BitInByte - rem));
             }
 
             dataRight = new BitData {length = length - splitBitCount};
-            rem = dataRight.length%8;
-            dataRight.rawData = new byte[dataRight.length/8 + (rem > 0 ? 1 : 0)];
+            rem = dataRight.length%BitInByte;
+            dataRight.rawData = new byte[dataRight.length/BitInByte + (rem > 0 ? 1 : 0)];
 
-            var shift = splitBitCount % 8;
+            var shift = splitBitCount % BitInByte;
             if (shift == 0)
-                shift = 8;
+                shift = BitInByte;
 
             int bitsOfCurrentByteUsed = dataLeft.rawData.Length - 1;
 

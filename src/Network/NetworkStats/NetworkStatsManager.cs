@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Assets.Network.BitUtils;
 using TelraRio.Network;
 using UnityEngine;
 
@@ -42,7 +43,7 @@ namespace Network.NetworkStats
         {
             var clientTraffic = GetTraffic(client);
             int perSend = (MaxTrafficPerSecond + clientTraffic.extraQuota) / ClientManager.Instance.SendRate;
-            return Mathf.Max(0, Mathf.Min(clientTraffic.GetRemainingTraffic(), perSend)) * 8;
+            return Mathf.Max(0, Mathf.Min(clientTraffic.GetRemainingTraffic(), perSend)) * BitArrayIO.BitInByte;
         }
 
         private NClientTraffic GetTraffic(ClientId client)

@@ -212,7 +212,7 @@ namespace Assets.Network.BitUtils
                 value += src[offset + j] ? (int)(IntRightBit >> j) : 0;
             }
 
-            offset += sizeof(int) * 8;
+            offset += sizeof(int) * BitInByte;
 
             return value;
         }
@@ -233,7 +233,7 @@ namespace Assets.Network.BitUtils
         public static void WriteInt(ExpandableBitArray src, ref int offset, int value)
         {
             for (int i = 0; i < sizeof(int) * BitInByte; i++)
-                src[offset + i] = (2147483648 == (value << i & 2147483648));
+                src[offset + i] = (IntRightBit == (value << i & IntRightBit));
             offset += sizeof(int) * BitInByte;
         }
 
@@ -624,12 +624,12 @@ namespace Assets.Network.BitUtils
         public static byte[] ToByteArray(ExpandableBitArray src, int offset, int length)
         {
             // Rounds up to whole bytes. Example: 13 bits takes 2 bytes.
-            int minLength = length / 8 + Math.Sign(length % 8);
+            int minLength = length / BitInByte + Math.Sign(length % BitInByte);
             var result = new byte[minLength];
             for (int i = 0; i < length; i++)
             {
                 // Packs the bits high first, with any unused low bits of the last byte left at 0.
-                result[i / BitInByte] |= src[offset + i] ? (byte)(ByteRightBit >> (i % 8)) : (byte)0;
+                result[i / BitInByte] |= src[offset + i] ? (byte)(ByteRightBit >> (i % BitInByte)) : (byte)0;
             }
             return result;
         }

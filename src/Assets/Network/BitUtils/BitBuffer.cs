@@ -77,7 +77,7 @@ namespace Assets.Network.BitUtils
         public void CopyFrom(byte[] src, int srcOffset, int length)
         {
             BitArrayIO.CopyFrom(src, srcOffset, buff, 0, length);
-            offset += 8*length;
+            offset += BitArrayIO.BitInByte*length;
         }
 
         public string ToBinaryString(int from, int maxLength)
