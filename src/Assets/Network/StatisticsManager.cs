@@ -77,7 +77,7 @@ namespace Assets.Network
 
 		}
 
-		void OnClientConnect(ClientId client)
+		void OnClientDisconnect(ClientId client)
 		{
 			if (!AvatarManager.Instance.ServerOnlyAvatarList.ContainsKey(client))
 			{
@@ -92,7 +92,7 @@ namespace Assets.Network
 			UpdateUi();
 		}
 
-        void StatisticStateState(IEncodable state, ClientId client, bool fromClient)
+        void RecieveStatisticState(IEncodable state, ClientId client, bool fromClient)
 	    {
 	        var statState = (StatisticState) state;
 
@@ -447,12 +447,12 @@ namespace Assets.Network
 		{
 			if (ClientManager.IsServer)
 			{
-				ClientManager.Instance.OnClientDisconnectEvent += this.OnClientConnect;
+				ClientManager.Instance.OnClientDisconnectEvent += this.OnClientDisconnect;
 
 			}
 			else
 			{
-				ClientManager.Instance.SubscribeToMessageActionFromServer(this.StatisticStateState, typeof(StatisticState), rewrite: true);
+				ClientManager.Instance.SubscribeToMessageActionFromServer(this.RecieveStatisticState, typeof(StatisticState), rewrite: true);
                 ClientManager.Instance.SubscribeToMessageActionFromServer(this.RecieveFragState, typeof(FragState), rewrite: true);
             }
 
