@@ -44,7 +44,7 @@ namespace Network.RoundReward
         /// Having an entry here marks a client as initialized. Nothing in this class removes
         /// entries, so disconnected clients are still rewarded.
         /// </summary>
-        readonly Dictionary<ClientId, List<RewardHandler>> handlers = new Index<ClientId, List<RewardHandler>>();
+        readonly Dictionary<ClientId, List<RewardHandler>> handlers = new Dictionary<ClientId, List<RewardHandler>>();
 
         private void Awake()
         {            
@@ -153,23 +153,23 @@ namespace Network.RoundReward
         private void OnRoundAboutToRestart()
         {
             List<RewardDto> rewards = new List<RewardDto>();
-            List<RewardMessageDto> rewardMessage = new List<RewardMessageDto>();
+            List<RewardMessageDto> rewardMessages = new List<RewardMessageDto>();
             var serializer = new JsonSerializer();
             foreach (var p in handlers)
             {
                 var boosters = getTotalMultipliers(p.Key);
-                var message = p.Value.ConvertAll(input => {
+                var playerRewards = p.Value.ConvertAll(input => {
                                  return input.GetReward();
                             });
                 // Boosters must be applied before RewardDto reads the totals.
-                message.ForEach(item => {
+                playerRewards.ForEach(item => {
                                     item.ApplyBoosters(boosters.ExpMult, boosters.MoneyMult);
                                 });
-                var messages = message.ConvertAll(input => {
+                var messages = playerRewards.ConvertAll(input => {
                                     return input.GetRewardMessage();
                                });
                 // Add booster message
-                var boosterMessage = message.ConvertAll(item => {
+                var boosterMessage = playerRewards.ConvertAll(item => {
                                          return item.GetBoosterMessage();
                                     }).Aggregate(new RewardMessage(), (m1, m2) => {
                                                      m1.money += m2.money;
@@ -182,7 +182,7 @@ namespace Network.RoundReward
                                            + (int)((boosters.MoneyMult - 1) * 100) + "% money";
 
                 // Add to data server
-                var reward = new RewardDto(p.Key.Id, message);
+                var reward = new RewardDto(p.Key.Id, playerRewards);
 
                 // A player who earned nothing gets neither a totals entry nor messages.
                 if (reward.IsEmpty())
@@ -195,7 +195,7 @@ namespace Network.RoundReward
                 // JSON.
                 serializer.Serialize(new JsonTextWriter(rewardMessageText), messages);
                 var rewardMessageJson = rewardMessageText.ToString();
-                rewardMessage.Add(new RewardMessageDto
+                rewardMessages.Add(new RewardMessageDto
                 {
                     userId  = p.Key.Id,
                     message = rewardMessageJson,
@@ -209,7 +209,7 @@ namespace Network.RoundReward
             var rewardsJson = writer.ToString();
 
             writer = new StringWriter();            
-            serializer.Serialize(new JsonTextWriter(writer), rewardMessage);
+            serializer.Serialize(new JsonTextWriter(writer), rewardMessages);
             var rewardMessagesJson = writer.ToString();
             Debug.Log(rewardsJson);
             Debug.Log(rewardMessagesJson);
