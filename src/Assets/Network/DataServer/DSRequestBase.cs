@@ -86,8 +86,8 @@ namespace Assets.Network.DataServer
                 try
                 {
                     // Empty arrays are read as null; string values, skipped whole by the pattern, are kept as sent.
-                    string text = Regex.Replace(json, @"""(?:[^""\\]|\\.)*""|\[\]", match => match.Value == "[]" ? "null" : match.Value);
-                    result = DataServerManager.jsonSerializer.Deserialize(new JsonTextReader(new StringReader(text)), typeof (T2)) as T2;
+                    string jsonWithNullArrays = Regex.Replace(json, @"""(?:[^""\\]|\\.)*""|\[\]", match => match.Value == "[]" ? "null" : match.Value);
+                    result = DataServerManager.jsonSerializer.Deserialize(new JsonTextReader(new StringReader(jsonWithNullArrays)), typeof (T2)) as T2;
                 }
                 catch (Exception ex)
                 {

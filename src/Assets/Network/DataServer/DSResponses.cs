@@ -275,9 +275,9 @@ namespace Assets.Network.DataServer
         /// </summary>
         public static explicit operator OpenCaseData(TimedRewardData reward)
         {
-            OpenCaseData roundReward = new OpenCaseData();
-            roundReward.exp = reward.exp;
-            roundReward.money = reward.money;
+            OpenCaseData openCaseData = new OpenCaseData();
+            openCaseData.exp = reward.exp;
+            openCaseData.money = reward.money;
             List<CaseStuff> stuff = new List<CaseStuff>();
             if (reward.stuffs != null)
             {
@@ -286,8 +286,8 @@ namespace Assets.Network.DataServer
                     stuff.Add((CaseStuff)item);
                 }
             }
-            roundReward.stuff = stuff.ToArray();
-            return roundReward;
+            openCaseData.stuff = stuff.ToArray();
+            return openCaseData;
         }
     }
 
