@@ -32,15 +32,15 @@ namespace UnitTest
 
                 // Bits written. After ResetOffset the read has to consume exactly this many bits,
                 // or the fields that follow in a packet would be misaligned.
-                int bitBufferOffs = bitBuffer.GetOffset();
+                int writtenBits = bitBuffer.GetOffset();
 
                 bitBuffer.ResetOffset();
                 newState = (AbilityState)DataEncoder.Instance.ReadFrom(bitBuffer);
 
-                int bitBufferOffs2 = bitBuffer.GetOffset();
+                int readBits = bitBuffer.GetOffset();
 
-                IntegrationTest.Assert(bitBufferOffs == bitBufferOffs2,
-                    string.Format("writed({0}) and read({1}) size not equal!", bitBufferOffs, bitBufferOffs2));
+                IntegrationTest.Assert(writtenBits == readBits,
+                    string.Format("writed({0}) and read({1}) size not equal!", writtenBits, readBits));
 
                 IntegrationTest.Assert(state.Id == newState.Id, string.Format("Id not decoded"));
                 IntegrationTest.Assert(state.Increment == newState.Increment, string.Format("Increment not decoded"));

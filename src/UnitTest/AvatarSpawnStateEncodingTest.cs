@@ -37,14 +37,14 @@ namespace UnitTest
                 var bitBuffer = new BitBuffer();
                 DataEncoder.Instance.WriteTo(bitBuffer, state);
 
-                int bitBufferOffs = bitBuffer.GetOffset();
+                int writtenBits = bitBuffer.GetOffset();
 
                 bitBuffer.ResetOffset();
                 newState = (SpawnAvatarState)DataEncoder.Instance.ReadFrom(bitBuffer);
 
-                int bitBufferOffs2 = bitBuffer.GetOffset();
+                int readBits = bitBuffer.GetOffset();
 
-                IntegrationTest.Assert(bitBufferOffs == bitBufferOffs2, string.Format("writed({0}) and read({1}) size not equal!", bitBufferOffs, bitBufferOffs2));
+                IntegrationTest.Assert(writtenBits == readBits, string.Format("writed({0}) and read({1}) size not equal!", writtenBits, readBits));
 
                 IntegrationTest.Assert(state.Id == newState.Id, string.Format("Id not decoded"));
                 IntegrationTest.Assert(state.ChracterItemId == newState.ChracterItemId, string.Format("ChracterItemId not decoded"));

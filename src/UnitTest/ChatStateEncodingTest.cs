@@ -25,15 +25,15 @@ namespace UnitTest
                 var bitBuffer = new BitBuffer();
                 DataEncoder.Instance.WriteTo(bitBuffer, state);
 
-                int bitBufferOffs = bitBuffer.GetOffset();
+                int writtenBits = bitBuffer.GetOffset();
 
                 bitBuffer.ResetOffset();
                 newState = (ChatMessageState)DataEncoder.Instance.ReadFrom(bitBuffer);
 
-                int bitBufferOffs2 = bitBuffer.GetOffset();
+                int readBits = bitBuffer.GetOffset();
 
-                IntegrationTest.Assert(bitBufferOffs == bitBufferOffs2,
-                    string.Format("writed({0}) and read({1}) size not equal!", bitBufferOffs, bitBufferOffs2));
+                IntegrationTest.Assert(writtenBits == readBits,
+                    string.Format("writed({0}) and read({1}) size not equal!", writtenBits, readBits));
 
                 IntegrationTest.Assert(state.MessageText == newState.MessageText, string.Format("NickName not decoded: {0}", state.MessageText));
                 IntegrationTest.Assert(state.PlayerId == newState.PlayerId, string.Format("PlayerId not decoded"));

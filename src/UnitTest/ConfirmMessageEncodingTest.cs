@@ -54,22 +54,21 @@ namespace UnitTest
 
         private void Test(ConfirmMessage state)
         {
-            var state1 = state;
             var bitBuffer = new BitBuffer();
 
-            encodingAdapter.WriteTo(bitBuffer, state1);
-            int offset = bitBuffer.GetOffset();
+            encodingAdapter.WriteTo(bitBuffer, state);
+            int writtenBits = bitBuffer.GetOffset();
             bitBuffer.ResetOffset();
-            var state2 = encodingAdapter.ReadFrom(bitBuffer) as ConfirmMessage;
-            int offset2 = bitBuffer.GetOffset();
+            var decoded = encodingAdapter.ReadFrom(bitBuffer) as ConfirmMessage;
+            int readBits = bitBuffer.GetOffset();
 
-            UnitTestHelper.AssertFormat(offset == offset2 , string.Format("read({0}) and writed({1}) not equal", offset2, offset));
+            UnitTestHelper.AssertFormat(writtenBits == readBits , string.Format("read({0}) and writed({1}) not equal", readBits, writtenBits));
 
             // Both IDs are integers, so a tolerance of 1 is passed to the helper. How it compares
             // against that tolerance is decided inside the helper.
-            UnitTestHelper.DecodeAssert(state1.TargetAdapterId, state2.TargetAdapterId, 1, "Target Adapter ID");
+            UnitTestHelper.DecodeAssert(state.TargetAdapterId, decoded.TargetAdapterId, 1, "Target Adapter ID");
 
-            UnitTestHelper.DecodeAssert(state1.ObjectId, state2.ObjectId, 1, "Object ID");
+            UnitTestHelper.DecodeAssert(state.ObjectId, decoded.ObjectId, 1, "Object ID");
         }
     }
 }

@@ -30,22 +30,22 @@ namespace UnitTest
             bool result = false;
             // This type was already seeded by the loop, yet a second default instance is expected
             // to be added as well, growing the buffer.
-            var newObj = (ShootMissState)dict[typeof(ShootMissState)].GetDefaultStateEntity();
-            result = buffer.Add(newObj);
+            var missState = (ShootMissState)dict[typeof(ShootMissState)].GetDefaultStateEntity();
+            result = buffer.Add(missState);
             sizeInBits += DataEncoder.Instance.GetEncodedSize(typeof(ShootMissState));
             IntegrationTest.Assert(buffer.BitesCount == sizeInBits, "Size error while addind ShootMissState");
             IntegrationTest.Assert(result, "ShootMissState didn't add");
 
             //Adding new type
-            var newObj1 = (ShootTargetState)dict[typeof(ShootTargetState)].GetDefaultStateEntity();
-            result = buffer.Add(newObj1);
+            var targetState = (ShootTargetState)dict[typeof(ShootTargetState)].GetDefaultStateEntity();
+            result = buffer.Add(targetState);
             sizeInBits += DataEncoder.Instance.GetEncodedSize(typeof(ShootTargetState));
             IntegrationTest.Assert(buffer.BitesCount == sizeInBits, "Size error while addind ShootTargetState");
             IntegrationTest.Assert(result, "ShootTargetState didn't add");
 
             //Adding new type
-            var newObj2 = dict[typeof(ShootHitState)].GetDefaultStateEntity();
-            result = buffer.Add(newObj2);
+            var hitState = dict[typeof(ShootHitState)].GetDefaultStateEntity();
+            result = buffer.Add(hitState);
             sizeInBits += DataEncoder.Instance.GetEncodedSize(typeof(ShootHitState));
             IntegrationTest.Assert(buffer.BitesCount == sizeInBits, "Size error while addind ShootHitState");
             IntegrationTest.Assert(result, "ShootHitState didn't add");
