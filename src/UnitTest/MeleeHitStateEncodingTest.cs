@@ -70,8 +70,7 @@ namespace UnitTest
 		/// Encodes one state, decodes it, and checks that the bit counts and all three fields
 		/// agree.
 		/// </summary>
-		private void Test(TelraRio.Network.MeleeHitState state) {
-			TelraRio.Network.MeleeHitState original = state;
+		private void Test(TelraRio.Network.MeleeHitState original) {
 
 			Assets.Network.BitUtils.BitBuffer buffer = new Assets.Network.BitUtils.BitBuffer();
 			encodingAdapter.WriteTo(buffer, original);

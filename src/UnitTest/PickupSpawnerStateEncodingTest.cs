@@ -54,10 +54,8 @@ namespace UnitTest
 			IntegrationTest.Pass( gameObject );
 		}
 
-		private void Test( PickupSpawnerState state )
+		private void Test( PickupSpawnerState orig )
 		{
-			// orig and state refer to the same object; the original is only read, never changed.
-			var orig = state;
 			Assets.Network.BitUtils.BitBuffer b = new Assets.Network.BitUtils.BitBuffer();
 			encodingAdapter.WriteTo( b, orig );
 			int writed = b.GetOffset();

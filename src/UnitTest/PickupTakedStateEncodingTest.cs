@@ -45,9 +45,8 @@ namespace UnitTest
 			IntegrationTest.Pass( gameObject );
 		}
 
-		private void Test( PickupTakedState state )
+		private void Test( PickupTakedState orig )
 		{
-			var orig = state;
 			Assets.Network.BitUtils.BitBuffer b = new Assets.Network.BitUtils.BitBuffer();
 			encodingAdapter.WriteTo( b, orig );
 			// Bit offset after writing, compared against the offset after reading.

@@ -61,9 +61,8 @@ namespace UnitTest
 			IntegrationTest.Pass( gameObject );
 		}
 
-		private void Test( ShootHitState state )
+		private void Test( ShootHitState orig )
 		{
-			var orig = state;
 			Assets.Network.BitUtils.BitBuffer b = new Assets.Network.BitUtils.BitBuffer();
 			hitEncodingAdapter.WriteTo( b, orig );
 			int writed = b.GetOffset();

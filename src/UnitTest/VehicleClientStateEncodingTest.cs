@@ -72,9 +72,8 @@ namespace UnitTest
 			IntegrationTest.Pass(gameObject);
 		}
 
-		private void Test(VehicleClientState state)
+		private void Test(VehicleClientState testedState)
 		{
-			var testedState = state;
 			var writeBuffer = new Assets.Network.BitUtils.BitBuffer();
 			encodingAdapter.WriteTo(writeBuffer, testedState);
 

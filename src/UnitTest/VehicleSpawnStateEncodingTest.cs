@@ -64,9 +64,8 @@ namespace UnitTest
 			IntegrationTest.Pass(gameObject);
 		}
 
-		private void Test(VehicleSpawnState state)
+		private void Test(VehicleSpawnState testedState)
 		{
-			var testedState = state;
 			var writeBuffer = new Assets.Network.BitUtils.BitBuffer();
 			encodingAdapter.WriteTo(writeBuffer, testedState);
 			// Unlike the other vehicle tests, no bit-count comparison is made here, so only the
