@@ -261,11 +261,11 @@ namespace Assets.Network.BitUtils
             float maxPrecisionScale = (1L << precisionBits) - 1;
             float precisionScale = valueRange / maxPrecisionScale;
 
-            int valuePrecision = value - minValue;
+            int valueWithoutMin = value - minValue;
 
             // Example: value 7 in 0..10 with 4 bits: the scale is 10 / 15, so the encoded value is
             // round(10.5) = 10; rounding in RoundToInt can produce this value or the next one.
-            long encoded = Mathf.RoundToInt(valuePrecision / precisionScale);
+            long encoded = Mathf.RoundToInt(valueWithoutMin / precisionScale);
             EncodeLong(src, ref offset, encoded, precisionBits);
         }
 
@@ -348,9 +348,9 @@ namespace Assets.Network.BitUtils
             float maxPrecisionScale = (1L << precisionBits) - 1;
             float precisionScale = valueRange / maxPrecisionScale;
 
-            float valuePrecision = value - minValue;
+            float valueWithoutMin = value - minValue;
 
-            long encoded = Mathf.RoundToInt(valuePrecision / precisionScale);
+            long encoded = Mathf.RoundToInt(valueWithoutMin / precisionScale);
             EncodeLong(src, ref offset, encoded, precisionBits);
         }
 
@@ -379,11 +379,11 @@ namespace Assets.Network.BitUtils
             float maxPrecisionScale = (1L << precisionBits) - 1;
             float precisionScale = valueRange / maxPrecisionScale;
 
-            float valuePrecision = decoded * precisionScale;
+            float valueWithoutMin = decoded * precisionScale;
 
             // Min and Abs let a reversed range decode without an error, though WriteFloat rejects
             // it.
-            float result = valuePrecision + Mathf.Min(minValue, maxValue);
+            float result = valueWithoutMin + Mathf.Min(minValue, maxValue);
 
             if (isRoundNull)
             {
@@ -522,8 +522,8 @@ namespace Assets.Network.BitUtils
         private static float FixAngle(float angle)
         {
             // C# % keeps the sign, so -30 becomes -30 and then 330.
-            angle %= 360;
-            if (angle < 0) angle += 360;
+            angle %= QuaternionMax;
+            if (angle < 0) angle += QuaternionMax;
             return angle;
         }
 
