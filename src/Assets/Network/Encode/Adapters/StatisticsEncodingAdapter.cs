@@ -25,7 +25,7 @@ namespace Assets.Network.Encode.Adapters
             // The union covers players who have frags only, deaths only, or both. A missing count
             // is sent as 0.
             var ids = state.Frags.Keys.ToList().Union(state.Deaths.Keys.ToList()).ToList();
-            var countFrags = 1;
+            var writtenCount = 1;
             foreach (var id in ids)
             {
                 IdManager.WriteId(buffer, (ushort)id);
@@ -33,7 +33,7 @@ namespace Assets.Network.Encode.Adapters
                 buffer.WriteInt(state.Deaths.ContainsKey(id) ? state.Deaths[id] : 0, FragBitsCount);
                 // The counter starts at 1, so the loop stops after writing MaxPlayerPerRoomEver
                 // entries.
-                if (++countFrags > GetMaxPlayer())
+                if (++writtenCount > GetMaxPlayer())
                 {
                     break;
                 }
