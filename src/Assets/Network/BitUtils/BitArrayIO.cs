@@ -212,7 +212,7 @@ namespace Assets.Network.BitUtils
                 value += src[offset + j] ? (int)(IntRightBit >> j) : 0;
             }
 
-            offset += sizeof(int) * 8;
+            offset += sizeof(int) * BitInByte;
 
             return value;
         }
@@ -233,7 +233,7 @@ namespace Assets.Network.BitUtils
         public static void WriteInt(ExpandableBitArray src, ref int offset, int value)
         {
             for (int i = 0; i < sizeof(int) * BitInByte; i++)
-                src[offset + i] = (2147483648 == (value << i & 2147483648));
+                src[offset + i] = (IntRightBit == (value << i & IntRightBit));
             offset += sizeof(int) * BitInByte;
         }
 
@@ -261,11 +261,11 @@ namespace Assets.Network.BitUtils
             float maxPrecisionScale = (1L << precisionBits) - 1;
             float precisionScale = valueRange / maxPrecisionScale;
 
-            int valuePrecision = value - minValue;
+            int valueWithoutMin = value - minValue;
 
             // Example: value 7 in 0..10 with 4 bits: the scale is 10 / 15, so the encoded value is
             // round(10.5) = 10; rounding in RoundToInt can produce this value or the next one.
-            long encoded = Mathf.RoundToInt(valuePrecision / precisionScale);
+            long encoded = Mathf.RoundToInt(valueWithoutMin / precisionScale);
             EncodeLong(src, ref offset, encoded, precisionBits);
         }
 
@@ -348,9 +348,9 @@ namespace Assets.Network.BitUtils
             float maxPrecisionScale = (1L << precisionBits) - 1;
             float precisionScale = valueRange / maxPrecisionScale;
 
-            float valuePrecision = value - minValue;
+            float valueWithoutMin = value - minValue;
 
-            long encoded = Mathf.RoundToInt(valuePrecision / precisionScale);
+            long encoded = Mathf.RoundToInt(valueWithoutMin / precisionScale);
             EncodeLong(src, ref offset, encoded, precisionBits);
         }
 
@@ -363,7 +363,7 @@ namespace Assets.Network.BitUtils
         }
 
         public static float ReadFloat(ExpandableBitArray src, ref int offset, int precisionBits,
-                            float minValue, float maxValue, bool clamped = false)
+                            float minValue, float maxValue, bool isRoundNull = false)
         {
             long decoded = 0;
 
@@ -379,13 +379,13 @@ namespace Assets.Network.BitUtils
             float maxPrecisionScale = (1L << precisionBits) - 1;
             float precisionScale = valueRange / maxPrecisionScale;
 
-            float valuePrecision = decoded * precisionScale;
+            float valueWithoutMin = decoded * precisionScale;
 
             // Min and Abs let a reversed range decode without an error, though WriteFloat rejects
             // it.
-            float result = valuePrecision + Mathf.Min(minValue, maxValue);
+            float result = valueWithoutMin + Mathf.Min(minValue, maxValue);
 
-            if (clamped)
+            if (isRoundNull)
             {
                 // Snaps values closer to zero than one step to exactly 0, hiding quantization
                 // noise around zero.
@@ -522,8 +522,8 @@ namespace Assets.Network.BitUtils
         private static float FixAngle(float angle)
         {
             // C# % keeps the sign, so -30 becomes -30 and then 330.
-            angle %= 360;
-            if (angle < 0) angle += 360;
+            angle %= QuaternionMax;
+            if (angle < 0) angle += QuaternionMax;
             return angle;
         }
 
@@ -569,11 +569,11 @@ namespace Assets.Network.BitUtils
             if (!enumType.IsEnum) throw new BitDataException("Trying to extract non-enum type");
 
             var values = Enum.GetValues(enumType);
-            float value = ReadInt(src, ref offset, GetIntBitPrecision(0, values.Length - 1),
+            int value = ReadInt(src, ref offset, GetIntBitPrecision(0, values.Length - 1),
                 0, values.Length - 1);
 
             // A position outside the declared values makes GetValue throw.
-            return (T)values.GetValue((int)value);
+            return (T)values.GetValue(value);
         }
 
         public static string ByteArrayToString(byte[] ba)
@@ -624,12 +624,12 @@ namespace Assets.Network.BitUtils
         public static byte[] ToByteArray(ExpandableBitArray src, int offset, int length)
         {
             // Rounds up to whole bytes. Example: 13 bits takes 2 bytes.
-            int minLength = length / 8 + Math.Sign(length % 8);
+            int minLength = length / BitInByte + Math.Sign(length % BitInByte);
             var result = new byte[minLength];
             for (int i = 0; i < length; i++)
             {
                 // Packs the bits high first, with any unused low bits of the last byte left at 0.
-                result[i / BitInByte] |= src[offset + i] ? (byte)(ByteRightBit >> (i % 8)) : (byte)0;
+                result[i / BitInByte] |= src[offset + i] ? (byte)(ByteRightBit >> (i % BitInByte)) : (byte)0;
             }
             return result;
         }

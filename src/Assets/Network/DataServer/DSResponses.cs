@@ -24,7 +24,7 @@ namespace Assets.Network.DataServer
         /// <summary>
         /// Both must hold: HTTP 200 and a server code of Ok. A 200 with an error code is not OK.
         /// </summary>
-        public bool IsOk => (int)httpCode == 200 && code == DSResponseCode.Ok;
+        public bool IsOk => httpCode == HttpStatusCode.OK && code == DSResponseCode.Ok;
 
         public string GetErrorMessage()
         {
@@ -275,9 +275,9 @@ namespace Assets.Network.DataServer
         /// </summary>
         public static explicit operator OpenCaseData(TimedRewardData reward)
         {
-            OpenCaseData roundReward = new OpenCaseData();
-            roundReward.exp = reward.exp;
-            roundReward.money = reward.money;
+            OpenCaseData openCaseData = new OpenCaseData();
+            openCaseData.exp = reward.exp;
+            openCaseData.money = reward.money;
             List<CaseStuff> stuff = new List<CaseStuff>();
             if (reward.stuffs != null)
             {
@@ -286,8 +286,8 @@ namespace Assets.Network.DataServer
                     stuff.Add((CaseStuff)item);
                 }
             }
-            roundReward.stuff = stuff.ToArray();
-            return roundReward;
+            openCaseData.stuff = stuff.ToArray();
+            return openCaseData;
         }
     }
 
