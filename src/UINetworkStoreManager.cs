@@ -604,53 +604,53 @@ public class UINetworkStoreManager : MonoBehaviour
 
 		public void UpdatePanel(CharacterType characterType)
 		{
-			CharacterStuffItem personageByType = Stuff.Singletone.AllStuff.GetPersonageByType(characterType);
-			bool flag = Stuff.Singletone.LockalStuffOnClient.Exist(personageByType.Id);
-			bool flag2 = personageByType.Id == StatsProfile.CharacterItemId;
+			CharacterStuffItem characterItem = Stuff.Singletone.AllStuff.GetPersonageByType(characterType);
+			bool isOwned = Stuff.Singletone.LockalStuffOnClient.Exist(characterItem.Id);
+			bool isSelected = characterItem.Id == StatsProfile.CharacterItemId;
 			// The character is available once account xp reaches its required xp, and expensive
 			// when its cost exceeds the current money.
-			bool flag3 = personageByType.MainInfo.exp <= NetworkStoreManager.Instance.AccountXp;
-			bool flag4 = personageByType.MainInfo.cost > NetworkStoreManager.Instance.Money;
+			bool isLevelReached = characterItem.MainInfo.exp <= NetworkStoreManager.Instance.AccountXp;
+			bool isExpensive = characterItem.MainInfo.cost > NetworkStoreManager.Instance.Money;
 			if (null != CharacterNameLable)
 			{
-				CharacterNameLable.text = personageByType.MainInfo.name.ToUpper();
+				CharacterNameLable.text = characterItem.MainInfo.name.ToUpper();
 			}
 			if (null != PriceLable)
 			{
-				PriceLable.text = personageByType.PriceString;
-				PriceLable.color = ((!flag4) ? UINetworkStoreManager.Singletone.NormalPriceTextColor : UINetworkStoreManager.Singletone.ExpensivePriceTextColor);
+				PriceLable.text = characterItem.PriceString;
+				PriceLable.color = ((!isExpensive) ? UINetworkStoreManager.Singletone.NormalPriceTextColor : UINetworkStoreManager.Singletone.ExpensivePriceTextColor);
 			}
 			if (null != DescriptionLable)
 			{
-				DescriptionLable.text = personageByType.Description;
+				DescriptionLable.text = characterItem.Description;
 			}
 			if (null != StateImage)
 			{
-				if (flag2)
+				if (isSelected)
 				{
 					StateImage.sprite = UnlockSprite;
 				}
-				else if (!flag3)
+				else if (!isLevelReached)
 				{
 					StateImage.sprite = LockSprite;
 				}
 				// The status icon shows for the selected character, or for one that is both
 				// level-locked and not owned.
-				StatusIconPlace.gameObject.SetActive(flag2 || (!flag3 && !flag));
+				StatusIconPlace.gameObject.SetActive(isSelected || (!isLevelReached && !isOwned));
 			}
 			if (null != StateLable)
 			{
-				StateLable.text = (flag2 ? "Is selected" : (Stuff.Singletone.LockalStuffOnClient.Exist(personageByType.Id) ? "Available" : "Not purchased"));
+				StateLable.text = (isSelected ? "Is selected" : (Stuff.Singletone.LockalStuffOnClient.Exist(characterItem.Id) ? "Available" : "Not purchased"));
 			}
 			if (null != PricePlace)
 			{
-				PricePlace.gameObject.SetActive(!flag);
+				PricePlace.gameObject.SetActive(!isOwned);
 			}
 			if (null != LevelLable)
 			{
-				LevelLable.gameObject.SetActive(!flag);
-				LevelLable.text = "Level " + NetworkStoreManager.Instance.GetLevelValue(personageByType.MainInfo.exp);
-				LevelLable.color = (flag3 ? AvaolableLevelColor : NotavaolableLevelColor);
+				LevelLable.gameObject.SetActive(!isOwned);
+				LevelLable.text = "Level " + NetworkStoreManager.Instance.GetLevelValue(characterItem.MainInfo.exp);
+				LevelLable.color = (isLevelReached ? AvaolableLevelColor : NotavaolableLevelColor);
 			}
 			UpdateBuyButton();
 		}
@@ -671,9 +671,9 @@ public class UINetworkStoreManager : MonoBehaviour
 		public void Buy()
 		{
 			waitPanel.gameObject.SetActive(true);
-			CharacterStuffItem personageByType = Stuff.Singletone.AllStuff.GetPersonageByType(CharacterSelectorManager.Instance.CurrentCharacterType);
-			int id = personageByType.MainInfo.id;
-			bool isInApp = personageByType.IsInApp;
+			CharacterStuffItem characterItem = Stuff.Singletone.AllStuff.GetPersonageByType(CharacterSelectorManager.Instance.CurrentCharacterType);
+			int id = characterItem.MainInfo.id;
+			bool isInApp = characterItem.IsInApp;
 			NetworkStoreManager.Instance.BuyItem(id, isInApp, delegate(bool isRespos)
 			{
 				UpdateBuyButton();
