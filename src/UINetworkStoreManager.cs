@@ -522,7 +522,7 @@ public class UINetworkStoreManager : MonoBehaviour
 		public void Buy()
 		{
 			MoneyScrollItem centerItem = Scroll.GetCenterItem().GetComponent<MoneyScrollItem>();
-			ShowAdButton centerItem2 = Scroll.GetCenterItem().GetComponent<ShowAdButton>();
+			ShowAdButton centerAdButton = Scroll.GetCenterItem().GetComponent<ShowAdButton>();
 			if (null != centerItem)
 			{
 				int id = centerItem.CurrentItem.Id;
@@ -537,10 +537,10 @@ public class UINetworkStoreManager : MonoBehaviour
 					}
 				}, false, 1);
 			}
-			else if (null != centerItem2)
+			else if (null != centerAdButton)
 			{
 				waitPanel.gameObject.SetActive(true);
-				centerItem2.ShowAd(delegate(bool data)
+				centerAdButton.ShowAd(delegate(bool data)
 				{
 					MainThreadExecuter.Instance.Run(delegate
 					{
@@ -554,9 +554,9 @@ public class UINetworkStoreManager : MonoBehaviour
 		{
 			List<GameObject> list = new List<GameObject>();
 			MoneyStuffItem[] itemsForStoreView = Stuff.Singletone.GetItemsForStoreView<MoneyStuffItem>();
-			for (int num = itemsForStoreView.Length - 1; num >= 0; num--)
+			for (int i = itemsForStoreView.Length - 1; i >= 0; i--)
 			{
-				list.Add(CreateItem(itemsForStoreView[num]));
+				list.Add(CreateItem(itemsForStoreView[i]));
 			}
 			// The special scroll item, the ad reward, is always appended after the money items.
 			list.Add(UnityEngine.Object.Instantiate(SpecificScrollItemPrefab));
@@ -843,11 +843,11 @@ public class UINetworkStoreManager : MonoBehaviour
 			{
 				int skinId = currentSlectorStuff.GetSkinId(StatsProfile.GetCharacterSkinIndex(characterType));
 				buyButton.ActivateDeactivate(true);
-				bool flag = Stuff.Singletone.LockalStuffOnClient.Exist(skinItems[id].StuffItem.MainInfo.id);
+				bool isOwned = Stuff.Singletone.LockalStuffOnClient.Exist(skinItems[id].StuffItem.MainInfo.id);
 				// The buy sprite is shown when the skin is not owned. The button is blocked when
 				// the owned skin is already equipped, or when a skin that is not owned is
 				// unavailable for purchase.
-				buyButton.UpdateButton(!flag, (skinId == id && flag) || (!flag && !NetworkStoreManager.Instance.ItemIsAvailable(skinItems[id].StuffItem)));
+				buyButton.UpdateButton(!isOwned, (skinId == id && isOwned) || (!isOwned && !NetworkStoreManager.Instance.ItemIsAvailable(skinItems[id].StuffItem)));
 			}
 			else
 			{
@@ -859,10 +859,10 @@ public class UINetworkStoreManager : MonoBehaviour
 		{
 			item.Init(UiStuffForItem, stuffItem, currentSlectorStuff);
 			item.UpdateItem(i);
-			Button component = item.GetComponent<Button>();
-			component.onClick.RemoveAllListeners();
+			Button button = item.GetComponent<Button>();
+			button.onClick.RemoveAllListeners();
 			// The index is captured per item, so each button reports its own position in the list.
-			component.onClick.AddListener(delegate
+			button.onClick.AddListener(delegate
 			{
 				OnClik(i);
 			});
@@ -870,17 +870,17 @@ public class UINetworkStoreManager : MonoBehaviour
 
 		private SkinItem CreateItem(SkinStuffItem stuffItem, int i)
 		{
-			SkinItem component = UnityEngine.Object.Instantiate(SkinItemPrefab).GetComponent<SkinItem>();
-			component.Init(UiStuffForItem, stuffItem, currentSlectorStuff);
-			component.transform.parent = ContentPlace;
-			component.transform.localScale = Vector3.one;
-			component.transform.localPosition = Vector3.zero;
-			component.UpdateItem(i);
-			component.GetComponent<Button>().onClick.AddListener(delegate
+			SkinItem skinItem = UnityEngine.Object.Instantiate(SkinItemPrefab).GetComponent<SkinItem>();
+			skinItem.Init(UiStuffForItem, stuffItem, currentSlectorStuff);
+			skinItem.transform.parent = ContentPlace;
+			skinItem.transform.localScale = Vector3.one;
+			skinItem.transform.localPosition = Vector3.zero;
+			skinItem.UpdateItem(i);
+			skinItem.GetComponent<Button>().onClick.AddListener(delegate
 			{
 				OnClik(i);
 			});
-			return component;
+			return skinItem;
 		}
 
 		private void ClearItems(int count)
@@ -1103,9 +1103,9 @@ public class UINetworkStoreManager : MonoBehaviour
 			// The previous results are cleared before the new rewards are shown. Children are
 			// destroyed in reverse index order.
 			int childCount = OpenCaseItemPlace.childCount;
-			for (int num = childCount - 1; num >= 0; num--)
+			for (int i = childCount - 1; i >= 0; i--)
 			{
-				UnityEngine.Object.Destroy(OpenCaseItemPlace.GetChild(num).gameObject);
+				UnityEngine.Object.Destroy(OpenCaseItemPlace.GetChild(i).gameObject);
 			}
 			// Money and experience rows appear only for positive amounts. The stuff list may be
 			// null.
@@ -1151,13 +1151,13 @@ public class UINetworkStoreManager : MonoBehaviour
 
 		private void CreateItem(string title, string description, Sprite logo)
 		{
-			CaseItem component = UnityEngine.Object.Instantiate(CaseOpenItemPrefab.gameObject).GetComponent<CaseItem>();
-			component.TitleLable.text = title;
-			component.Logo.sprite = logo;
-			component.transform.parent = OpenCaseItemPlace;
-			component.transform.localScale = Vector3.one;
-			component.transform.localPosition = Vector3.zero;
-			component.Description.text = description;
+			CaseItem caseItem = UnityEngine.Object.Instantiate(CaseOpenItemPrefab.gameObject).GetComponent<CaseItem>();
+			caseItem.TitleLable.text = title;
+			caseItem.Logo.sprite = logo;
+			caseItem.transform.parent = OpenCaseItemPlace;
+			caseItem.transform.localScale = Vector3.one;
+			caseItem.transform.localPosition = Vector3.zero;
+			caseItem.Description.text = description;
 		}
 		
 		/// <summary>
@@ -1168,39 +1168,37 @@ public class UINetworkStoreManager : MonoBehaviour
 		{
 			List<GameObject> list = new List<GameObject>();
 			CaseStuffItem[] itemsForStoreView = Stuff.Singletone.GetItemsForStoreView<CaseStuffItem>();
-			bool flag = false;
+			bool needsRebuild = false;
 			if (Scroll.PrefabItems != null)
 			{
-				RectTransform[] prefabItems = Scroll.PrefabItems;
-				foreach (RectTransform rectTransform in prefabItems)
+				foreach (RectTransform rectTransform in Scroll.PrefabItems)
 				{
-					CaseScrollItem component = rectTransform.GetComponent<CaseScrollItem>();
+					CaseScrollItem scrollItem = rectTransform.GetComponent<CaseScrollItem>();
 					// A scroll item without a CaseScrollItem component cannot be compared, so the
 					// whole scroll is rebuilt.
-					if (null == component)
+					if (null == scrollItem)
 					{
-						flag = true;
+						needsRebuild = true;
 						break;
 					}
-					CaseStuffItem[] array = itemsForStoreView;
-					foreach (CaseStuffItem caseStuffItem in array)
+					foreach (CaseStuffItem caseStuffItem in itemsForStoreView)
 					{
 						// Each prefab item starts as a mismatch and is cleared only when some case
 						// item equals it on every field. The first prefab item left a mismatch
 						// stops the check, so the scroll is rebuilt.
-						flag = true;
-						bool flag2 = component.Description.text.Equals(caseStuffItem.Description);
-						flag2 = flag2 && component.Description.text.Equals(caseStuffItem.Description);
-						flag2 = flag2 && component.Lable.text.Equals(caseStuffItem.MainInfo.name.ToUpper());
-						flag2 = flag2 && component.Price.text.Equals(caseStuffItem.PriceString);
-						flag2 = flag2 && component.Id == caseStuffItem.Id;
-						if (flag2)
+						needsRebuild = true;
+						bool isMatch = scrollItem.Description.text.Equals(caseStuffItem.Description);
+						isMatch = isMatch && scrollItem.Description.text.Equals(caseStuffItem.Description);
+						isMatch = isMatch && scrollItem.Lable.text.Equals(caseStuffItem.MainInfo.name.ToUpper());
+						isMatch = isMatch && scrollItem.Price.text.Equals(caseStuffItem.PriceString);
+						isMatch = isMatch && scrollItem.Id == caseStuffItem.Id;
+						if (isMatch)
 						{
-							flag = false;
+							needsRebuild = false;
 							break;
 						}
 					}
-					if (flag)
+					if (needsRebuild)
 					{
 						break;
 					}
@@ -1208,24 +1206,24 @@ public class UINetworkStoreManager : MonoBehaviour
 			}
 			else
 			{
-				flag = true;
+				needsRebuild = true;
 			}
-			if (flag)
+			if (needsRebuild)
 			{
 				// Items are added in reverse store order, so the last store case comes first in
 				// the scroll. The money scroll uses the same order.
-				for (int num = itemsForStoreView.Length - 1; num >= 0; num--)
+				for (int i = itemsForStoreView.Length - 1; i >= 0; i--)
 				{
-					CaseScrollItem component2 = UnityEngine.Object.Instantiate(BuyCaseIetm).GetComponent<CaseScrollItem>();
-					CaseStuffItem caseStuffItem2 = itemsForStoreView[num];
-					list.Add(component2.gameObject);
-					component2.Lable.text = caseStuffItem2.MainInfo.name.ToUpper();
-					component2.Lable.color = caseStuffItem2.NameColor;
-					component2.MainImage.sprite = caseStuffItem2.LogoImage;
-					component2.FxImage.sprite = caseStuffItem2.LogoImage;
-					component2.Description.text = caseStuffItem2.Description;
-					component2.Price.text = caseStuffItem2.PriceString;
-					component2.Id = caseStuffItem2.MainInfo.id;
+					CaseScrollItem newScrollItem = UnityEngine.Object.Instantiate(BuyCaseIetm).GetComponent<CaseScrollItem>();
+					CaseStuffItem newCaseItem = itemsForStoreView[i];
+					list.Add(newScrollItem.gameObject);
+					newScrollItem.Lable.text = newCaseItem.MainInfo.name.ToUpper();
+					newScrollItem.Lable.color = newCaseItem.NameColor;
+					newScrollItem.MainImage.sprite = newCaseItem.LogoImage;
+					newScrollItem.FxImage.sprite = newCaseItem.LogoImage;
+					newScrollItem.Description.text = newCaseItem.Description;
+					newScrollItem.Price.text = newCaseItem.PriceString;
+					newScrollItem.Id = newCaseItem.MainInfo.id;
 				}
 				Scroll.UpdateContent(list.ToArray());
 				scrollInited = true;
@@ -1287,11 +1285,11 @@ public class UINetworkStoreManager : MonoBehaviour
 
 		private GameObject CreateItem(BoostStuffItem stuffItem)
 		{
-			UIBoostScrollItem component = UnityEngine.Object.Instantiate(ScrollItemPrefab).GetComponent<UIBoostScrollItem>();
-			component.UpdateDisplay(stuffItem);
-			component.transform.localPosition = Vector3.zero;
-			component.transform.localScale = Vector3.one;
-			return component.gameObject;
+			UIBoostScrollItem scrollItem = UnityEngine.Object.Instantiate(ScrollItemPrefab).GetComponent<UIBoostScrollItem>();
+			scrollItem.UpdateDisplay(stuffItem);
+			scrollItem.transform.localPosition = Vector3.zero;
+			scrollItem.transform.localScale = Vector3.one;
+			return scrollItem.gameObject;
 		}
 
 		public void UpdateBuyButton()
@@ -1317,16 +1315,16 @@ public class UINetworkStoreManager : MonoBehaviour
 			BoostStuffItem itemById = Stuff.Singletone.LockalStuffOnClient.GetItemById<BoostStuffItem>(cenetrItemId);
 			// The buy button is blocked while an owned copy still has Remain above zero, or when
 			// the price is above the player's money.
-			bool flag = itemById != null && itemById.Remain > 0;
+			bool isActive = itemById != null && itemById.Remain > 0;
 			itemById = Stuff.Singletone.AllStuff.GetItemById<BoostStuffItem>(cenetrItemId);
-			bool flag2 = itemById != null && itemById.Price <= NetworkStoreManager.Instance.Money;
+			bool isAffordable = itemById != null && itemById.Price <= NetworkStoreManager.Instance.Money;
 			// The highlight cursor for a boost is removed only after the item has stayed centred
 			// for more than one second, and only if it has a false entry in CursoredItems.
 			if (removeTimer > 1f && (StatsProfile.CursoredItems.ContainsKey(cenetrItemId) && !StatsProfile.CursoredItems[cenetrItemId]))
 			{
 				NetworkStoreCursorManager.Singletone.RemoveItem(cenetrItemId);
 			}
-			buyButton.SetBuySprites(flag || !flag2);
+			buyButton.SetBuySprites(isActive || !isAffordable);
 			buyButton.ActivateDeactivate(true);
 			buyButton.UpdateListener(Buy);
 		}
@@ -1340,12 +1338,12 @@ public class UINetworkStoreManager : MonoBehaviour
 			scrollItems = new Index<int, List<UIBoostScrollItem>>();
 			foreach (Transform content in Scroll.content)
 			{
-				UIBoostScrollItem component = content.GetComponent<UIBoostScrollItem>();
-				if (!scrollItems.ContainsKey(component.Id))
+				UIBoostScrollItem scrollItem = content.GetComponent<UIBoostScrollItem>();
+				if (!scrollItems.ContainsKey(scrollItem.Id))
 				{
-					scrollItems.Add(component.Id, new List<UIBoostScrollItem>());
+					scrollItems.Add(scrollItem.Id, new List<UIBoostScrollItem>());
 				}
-				scrollItems[component.Id].Add(component);
+				scrollItems[scrollItem.Id].Add(scrollItem);
 			}
 			UpdatePanel();
 		}
@@ -1372,8 +1370,7 @@ public class UINetworkStoreManager : MonoBehaviour
 			// The boost scroll is rebuilt only when the item count differs from the store list.
 			// Changes in content alone do not trigger a rebuild here; UpdatePanel refreshes
 			// existing items in place instead.
-			bool flag = Scroll.PrefabItems == null || Scroll.PrefabItems.Length != Stuff.Singletone.GetItemsForStoreView<BoostStuffItem>().Length;
-			if (flag)
+			if (Scroll.PrefabItems == null || Scroll.PrefabItems.Length != Stuff.Singletone.GetItemsForStoreView<BoostStuffItem>().Length)
 			{
 				BoostStuffItem[] itemsForStoreView = Stuff.Singletone.GetItemsForStoreView<BoostStuffItem>();
 				foreach (BoostStuffItem stuffItem in itemsForStoreView)
