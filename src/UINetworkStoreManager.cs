@@ -188,12 +188,11 @@ public class UINetworkStoreManager : MonoBehaviour
 
 	public void UpdateMoneyDisplay()
 	{
-		MoneyDisplay[] array = FindObjectsOfType<MoneyDisplay>();
-		foreach (MoneyDisplay item in array)
+		foreach (MoneyDisplay moneyDisplay in FindObjectsOfType<MoneyDisplay>())
 		{
-			if (!MoneyDisplays.Contains(item))
+			if (!MoneyDisplays.Contains(moneyDisplay))
 			{
-				MoneyDisplays.Add(item);
+				MoneyDisplays.Add(moneyDisplay);
 			}
 		}
 		// Destroyed displays compare equal to null under Unity's overloaded equality, so they are
@@ -239,12 +238,11 @@ public class UINetworkStoreManager : MonoBehaviour
 
 	public void UpdateLevelDisplay()
 	{
-		LevelDisplay[] array = FindObjectsOfType<LevelDisplay>();
-		foreach (LevelDisplay item in array)
+		foreach (LevelDisplay levelDisplay in FindObjectsOfType<LevelDisplay>())
 		{
-			if (!LevelDisplays.Contains(item))
+			if (!LevelDisplays.Contains(levelDisplay))
 			{
-				LevelDisplays.Add(item);
+				LevelDisplays.Add(levelDisplay);
 			}
 		}
 		// The loop iterates backwards so that RemoveAt does not skip the element that shifts into
@@ -272,13 +270,12 @@ public class UINetworkStoreManager : MonoBehaviour
 		// These are defaults. GetNormalizeXpToNextLevel fills them by ref together with the
 		// normalised progress it returns. For example, 30 of 120 xp shows as "30 / 120".
 		int currentLevel = 1;
-		int extXp = 0;
+		int nextLevelXp = 0;
 		int currentXp = 0;
-		float xp = NetworkStoreManager.Instance.GetNormalizeXpToNextLevel(ref extXp, ref currentXp, ref currentLevel);
-		LevelDisplay[] array = levelDisplays;
-		foreach (LevelDisplay obj in array)
+		float normalizedXp = NetworkStoreManager.Instance.GetNormalizeXpToNextLevel(ref nextLevelXp, ref currentXp, ref currentLevel);
+		foreach (LevelDisplay levelDisplay in levelDisplays)
 		{
-			obj.UpdateDisplay(currentLevel, xp, currentXp + " / " + extXp);
+			levelDisplay.UpdateDisplay(currentLevel, normalizedXp, currentXp + " / " + nextLevelXp);
 		}
 	}
 
