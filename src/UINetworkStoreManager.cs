@@ -1118,21 +1118,21 @@ public class UINetworkStoreManager : MonoBehaviour
 			{
 				foreach (CaseStuff stuff in openCaseData.stuff)
 				{
-					StuffItemBase itemById = Stuff.Singletone.AllStuff.GetItemById(stuff.typeId);
-					SkinStuffItem skinStuffItem = itemById as SkinStuffItem;
-					BoostStuffItem boostStuffItem = itemById as BoostStuffItem;
-					CharacterStuffItem characterStuffItem = itemById as CharacterStuffItem;						
-					string dec = itemById.Description;
+					StuffItemBase wonItem = Stuff.Singletone.AllStuff.GetItemById(stuff.typeId);
+					SkinStuffItem skinStuffItem = wonItem as SkinStuffItem;
+					BoostStuffItem boostStuffItem = wonItem as BoostStuffItem;
+					CharacterStuffItem characterStuffItem = wonItem as CharacterStuffItem;						
+					string description = wonItem.Description;
 					// Each won skin, boost or character is queued as a cursor in its category, so
 					// that the shop can later highlight it.
 					if (skinStuffItem != null)
 					{
-						dec = skinStuffItem.GetPreNameStrig();
+						description = skinStuffItem.GetPreNameStrig();
 						NetworkStoreCursorManager.Singletone.TryAddItem(stuff.typeId, StufCategory.Skin);
 					}
 					else if (boostStuffItem != null)
 					{
-						dec = boostStuffItem.GetBoostersStringAndDuration();
+						description = boostStuffItem.GetBoostersStringAndDuration();
 						NetworkStoreCursorManager.Singletone.TryAddItem(stuff.typeId, StufCategory.Boost);
 					}
 					else if(characterStuffItem != null)
@@ -1140,7 +1140,7 @@ public class UINetworkStoreManager : MonoBehaviour
 						NetworkStoreCursorManager.Singletone.TryAddItem(stuff.typeId, StufCategory.Character);
 					}
 					NetworkStoreManager.Instance.CheckEnoughMoney();
-					CreateItem(itemById.MainInfo.name.ToUpper(), dec, Icons.GetIcon(itemById));
+					CreateItem(wonItem.MainInfo.name.ToUpper(), description, Icons.GetIcon(wonItem));
 				}
 			}
 			OpenCasePpanel.gameObject.SetActive(true);
@@ -1309,12 +1309,12 @@ public class UINetworkStoreManager : MonoBehaviour
 			lastItem = cenetrItemId;
 			// Ownership comes from the client's local stuff. The price comes from the full
 			// catalogue, because an item that is not owned is absent from local stuff.
-			BoostStuffItem itemById = Stuff.Singletone.LockalStuffOnClient.GetItemById<BoostStuffItem>(cenetrItemId);
+			BoostStuffItem boostItem = Stuff.Singletone.LockalStuffOnClient.GetItemById<BoostStuffItem>(cenetrItemId);
 			// The buy button is blocked while an owned copy still has Remain above zero, or when
 			// the price is above the player's money.
-			bool isActive = itemById != null && itemById.Remain > 0;
-			itemById = Stuff.Singletone.AllStuff.GetItemById<BoostStuffItem>(cenetrItemId);
-			bool isAffordable = itemById != null && itemById.Price <= NetworkStoreManager.Instance.Money;
+			bool isActive = boostItem != null && boostItem.Remain > 0;
+			boostItem = Stuff.Singletone.AllStuff.GetItemById<BoostStuffItem>(cenetrItemId);
+			bool isAffordable = boostItem != null && boostItem.Price <= NetworkStoreManager.Instance.Money;
 			// The highlight cursor for a boost is removed only after the item has stayed centred
 			// for more than one second, and only if it has a false entry in CursoredItems.
 			if (removeTimer > 1f && (StatsProfile.CursoredItems.ContainsKey(cenetrItemId) && !StatsProfile.CursoredItems[cenetrItemId]))
