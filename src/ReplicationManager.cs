@@ -103,7 +103,7 @@ public class ReplicationManager : MonoBehaviour
         Init();
     }
 
-    public void RecieveTurretState(IEncodable state, ClientId client, bool fromClient)
+    public void RecieveTurretState(IEncodable state, ClientId client, bool fromServer)
     {
         var turretState = state as TurretSate;
         if (turretState == null)
@@ -131,7 +131,7 @@ public class ReplicationManager : MonoBehaviour
        
     }
 
-    public void RecieveAbilityState(IEncodable state, ClientId client, bool fromClient)
+    public void RecieveAbilityState(IEncodable state, ClientId client, bool fromServer)
     {
         var myState = state as AbilityState;
         if (myState == null)
@@ -151,7 +151,7 @@ public class ReplicationManager : MonoBehaviour
         AvatarManager.Instance.NPlayers[AvatarManager.Instance.IdToPlayer[myState.Id]].AbilityStateProcessor.ApplyEntity(myState);
     }
 
-    public void RecieveInventoryState(IEncodable state, ClientId client, bool fromClient)
+    public void RecieveInventoryState(IEncodable state, ClientId client, bool fromServer)
     {
         var myState = state as InventoryState;
         if (myState == null)
@@ -169,7 +169,7 @@ public class ReplicationManager : MonoBehaviour
         AvatarManager.Instance.NPlayers[AvatarManager.Instance.IdToPlayer[myState.Id]].InventoryStateProcessor.ApplyEntity(myState);
     }
 
-    public void RecievePdoState(IEncodable state, ClientId client, bool fromClient)
+    public void RecievePdoState(IEncodable state, ClientId client, bool fromServer)
     {
         // Pdo states are ignored until a location has loaded and filled the table.
         if (pdoDictionary == null)
@@ -208,7 +208,7 @@ public class ReplicationManager : MonoBehaviour
         }
     }
 
-    public void RecieveAvatarState(IEncodable state, ClientId client, bool fromClient)
+    public void RecieveAvatarState(IEncodable state, ClientId client, bool fromServer)
     {
         var avatarState = state as AvatarState;
         if (avatarState == null)
@@ -232,7 +232,7 @@ public class ReplicationManager : MonoBehaviour
         avatarProcessor.BaseApplyEntity(avatarState);
     }
 
-    public void RecieveCharacterState(IEncodable state, ClientId client, bool fromClient)
+    public void RecieveCharacterState(IEncodable state, ClientId client, bool fromServer)
     {
         var avatarState = state as CallbackCharacterState;
         if (avatarState == null)
