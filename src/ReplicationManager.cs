@@ -275,7 +275,7 @@ public class ReplicationManager : MonoBehaviour
 
                 // A failed spawn leaves the flag false, so nothing is cached or confirmed and the
                 // server will send the spawn again.
-                isSpawnOrUpdated = (bool)procesor;
+                isSpawnOrUpdated = procesor;
 
                 if (procesor)
                 {

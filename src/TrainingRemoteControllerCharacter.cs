@@ -43,7 +43,7 @@ public class TrainingRemoteControllerCharacter : RemoteControllerCharacter
             switchWeapon = (int)Controls.GetAxis("SwitchWeapon");
 
         currentInput = new CharacterInput();
-        currentInput.SwitchWeapon = (int)switchWeapon;
+        currentInput.SwitchWeapon = switchWeapon;
         currentInput.Crouch = inputManager.GetInput<bool>(InputType.Crouch);
         currentInput.MoveInput = inputManager.GetInput<Vector2>(InputType.Move);
         currentInput.Sprint = inputManager.GetInput<bool>(InputType.Sprint);

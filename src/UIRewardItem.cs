@@ -22,7 +22,7 @@ public class UIRewardItem : MonoBehaviour {
     public Text Exp;
 
     public void UpdateDisplay(RewardMessageStuff messageStuff, Sprite icon, string rName, string description){
-        UpdateDisplay(icon, messageStuff.typeId, (int)messageStuff.count, rName, description);
+        UpdateDisplay(icon, messageStuff.typeId, messageStuff.count, rName, description);
     }
 
     /// <summary>
