@@ -27,7 +27,7 @@ public class ChatMessageStateEncodingAdapter : BaseEncodingAdapter<ChatMessageSt
         var state = new ChatMessageState()
         {
             PlayerId = IdManager.ReadId(buffer),
-            Increment = (byte)buffer.ReadInt(8, 0, 255),
+            Increment = (byte)buffer.ReadInt(8, 0, byte.MaxValue),
             MessageText = buffer.ReadString(ChatManager.MaxCountLetters),
         }
         ;
@@ -41,7 +41,7 @@ public class ChatMessageStateEncodingAdapter : BaseEncodingAdapter<ChatMessageSt
 
         // The write order must stay aligned with the initializer in ReadFrom.
         IdManager.WriteId(buffer, state.PlayerId);
-        buffer.WriteInt(state.Increment, 8, 0, 255);
+        buffer.WriteInt(state.Increment, 8, 0, byte.MaxValue);
         // The text is limited to ChatManager.MaxCountLetters.
         buffer.WriteString(state.MessageText, ChatManager.MaxCountLetters);
     }

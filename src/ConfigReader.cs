@@ -17,7 +17,7 @@ public class ConfigReader : MonoBehaviour
     /// Used when -roundCount is absent or unparsable; int.MaxValue, so rounds effectively never
     /// force a restart.
     /// </summary>
-    private const int DefaultRoundCount = 2147483647;
+    private const int DefaultRoundCount = int.MaxValue;
     /// <summary>
     /// Static so a second ConfigReader (e.g. after a scene reload) does not apply the config again.
     /// </summary>

@@ -34,7 +34,7 @@ public class RagdollNPCEncodingAdapter : BaseEncodingAdapter<RagdollNpcState>
         buffer.WriteFloat(state.Position.z, bits: 16, min: -1000f, max: 1000f);
         buffer.WriteQuaternionWithAngle(state.Rotation, precision: 0.04f,
             axis : Network.BitUtils.EncodeAngleAxis.XYZ);
-        buffer.WriteInt(state.Increment, bits: 8, min: 0, max: 255);
+        buffer.WriteInt(state.Increment, bits: 8, min: 0, max: byte.MaxValue);
         buffer.WriteBool(state.Input.RagdollIsUp);
         // Velocity uses 8 bits per axis across ±40, a step of about 0.31.
         buffer.WriteVector3(state.Velocity ,bits : 8,  min: -40f, max: 40f, 
@@ -60,7 +60,7 @@ public class RagdollNPCEncodingAdapter : BaseEncodingAdapter<RagdollNpcState>
         state.Rotation =
             buffer.ReadQuaternionWithAngle(precision: 0.04f,
                 axis : Network.BitUtils.EncodeAngleAxis.XYZ);
-        state.Increment = (byte) buffer.ReadInt(bits: 8, min: 0, max: 255);
+        state.Increment = (byte) buffer.ReadInt(bits: 8, min: 0, max: byte.MaxValue);
 
         // The input is always rebuilt as a Ragdoll controller, since the controller type is not
         // sent in this message.
