@@ -25,11 +25,11 @@ public class AvatarPriorityController : NPriorityController
 
         Player player = networkPlayer.Player;
 
-        float maxTimeCoef, rotationTimeCoef;
-        GetStateOffset(out maxTimeCoef, out rotationTimeCoef);
+        float positionOffset, rotationOffset;
+        GetStateOffset(out positionOffset, out rotationOffset);
 
-        float maxTimePriority = Math.NormalizeValueInRange(0, 2, 0, 1, 70f * maxTimeCoef);
-        float rotationTimePriority = Math.NormalizeValueInRange(0, 90, 0, 1, 20f * rotationTimeCoef);
+        float positionOffsetPriority = Math.NormalizeValueInRange(0, 2, 0, 1, 70f * positionOffset);
+        float rotationOffsetPriority = Math.NormalizeValueInRange(0, 90, 0, 1, 20f * rotationOffset);
 
 
         float velocityPriority = Math.NormalizeValueInRange(0, 8, 0, 1, stateProcessor.GetRigidbody().velocity.magnitude);
@@ -42,9 +42,9 @@ public class AvatarPriorityController : NPriorityController
 
        
 
-        priority += Mathf.Max(maxTimePriority, velocityPriority);
+        priority += Mathf.Max(positionOffsetPriority, velocityPriority);
 
-        priority += rotationTimePriority;
+        priority += rotationOffsetPriority;
 
         priority += Time.time - hitEntity.LastShootTime < 0.5f ? 0.5f : 0;
 

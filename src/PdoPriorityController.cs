@@ -33,7 +33,7 @@ public class PdoPriorityController : NPriorityController
             return 0;
         }
 
-        TelraRio.Character.CharacterController.Player charControler = avatar.Player;
+        TelraRio.Character.CharacterController.Player player = avatar.Player;
         
         float positionOffset, rotationOffset;
         GetStateOffset(out positionOffset, out rotationOffset);
@@ -44,18 +44,18 @@ public class PdoPriorityController : NPriorityController
         rotationOffsetPriority = Math.NormalizeValueInRange(0, 90, 0, 1, rotationOffset * 20f);
         velocityPriority = Math.NormalizeValueInRange(0, 8, 0, 1, stateProcessor.GetRigidbody().velocity.magnitude);
 
-        float playerDistance = Vector3.Distance(transform.position, charControler.transform.position);
+        float playerDistance = Vector3.Distance(transform.position, player.transform.position);
         // Distance factor is 1 up to about 3·e^5 ≈ 445 units; beyond that 5/ln(d/3), never below
         // MinPriority.
-        float mult = Mathf.Max(MinPriority, Mathf.Min(1, 5/Mathf.Log(Mathf.Max(Mathf.Exp(1), playerDistance/3))));
-        float ret = 0;
-        ret += Mathf.Max(positionOffsetPriority, velocityPriority);
-        ret += rotationOffsetPriority;
-        ret /= 2;
-        ret *= mult;
+        float distancePriority = Mathf.Max(MinPriority, Mathf.Min(1, 5/Mathf.Log(Mathf.Max(Mathf.Exp(1), playerDistance/3))));
+        float priority = 0;
+        priority += Mathf.Max(positionOffsetPriority, velocityPriority);
+        priority += rotationOffsetPriority;
+        priority /= 2;
+        priority *= distancePriority;
         // Floor of MinPriority keeps the object eligible, since IsAvaibleToSend requires a score
         // above zero.
-        return Mathf.Max(Mathf.Clamp01(ret), MinPriority);
+        return Mathf.Max(Mathf.Clamp01(priority), MinPriority);
     }
 
     protected override void FixedUpdate()
