@@ -61,9 +61,9 @@ public class TrainingWeaponController : WeaponController
                 }
 
                 // True for any other player, whatever their team.
-                bool sameTeam = hittedPlayer != null && hittedPlayer != player;
+                bool isOtherPlayer = hittedPlayer != null && hittedPlayer != player;
 
-                if (sameTeam)
+                if (isOtherPlayer)
                     hittedPlayer.AvatarHighlighted();
 
                 // Aiming at oneself is treated as a miss so the shot does not land on the shooter.
@@ -77,7 +77,7 @@ public class TrainingWeaponController : WeaponController
 
                 // This runs after the self-hit branch and sets the final crosshair colour:
                 // highlighted for other players and training targets.
-                TargetManager.Instance.ColorCrosshair = sameTeam || hitable as TrainingHitEntity != null;
+                TargetManager.Instance.ColorCrosshair = isOtherPlayer || hitable as TrainingHitEntity != null;
             }
             else
             {
