@@ -70,9 +70,9 @@ public class NPackagePacker : MonoBehaviour
             PrioritiesDictionary.Remove(client);
             // Objects controlled by the disconnected client are also removed from every other
             // client's list, releasing their quota.
-            foreach (var pr in PrioritiesDictionary.Values)
+            foreach (var priorityList in PrioritiesDictionary.Values)
             {
-                pr.Clean(client);
+                priorityList.Clean(client);
             }
         }
     }
@@ -116,14 +116,14 @@ public class NPackagePacker : MonoBehaviour
                 PrioritiesDictionary[client].Sort();
             }
 
-            foreach (var sObj in PrioritiesDictionary[client])
+            foreach (var sendable in PrioritiesDictionary[client])
             {
-                if (sObj.Processor.IsActual())
+                if (sendable.Processor.IsActual())
                 {
-                    var entity = sObj.Processor.BaseGetEntity();
-                    DebugManager.Instance.ClientUpdate(client, sObj);
+                    var entity = sendable.Processor.BaseGetEntity();
+                    DebugManager.Instance.ClientUpdate(client, sendable);
                     if (entity == null)
-                        Debug.LogWarning(string.Format("Attemd to send null entity of type {0}. GameObject name: {1}", sObj.Processor.GetEntityType(), sObj.Processor.gameObject.name));
+                        Debug.LogWarning(string.Format("Attemd to send null entity of type {0}. GameObject name: {1}", sendable.Processor.GetEntityType(), sendable.Processor.gameObject.name));
                     else
                         SendEntityToClient(client, entity);
                 }
@@ -139,7 +139,7 @@ public class NPackagePacker : MonoBehaviour
         ClientManager.Instance.SendMessageToClient(client, entity, Channel.Unreliable);
     }
 
-    public void AttemptToSend(ClientId client, NSendableObject obj)
+    public void AttemptToSend(ClientId client, NSendableObject sendable)
     {
         // Only clients that have a server-side avatar get a list; others never receive updates.
         if (client == null || client.isLocalPlayer || !AvatarManager.Instance.ServerOnlyAvatarList.ContainsKey(client))
@@ -153,6 +153,6 @@ public class NPackagePacker : MonoBehaviour
                 new PriorityList(Network.NetworkStats.NetworkStatsManager.Instance.GetCurrentQuotaForClient(client)));
         }
 
-        PrioritiesDictionary[client].Add(obj);
+        PrioritiesDictionary[client].Add(sendable);
     }
 }

@@ -90,12 +90,12 @@ public class PriorityList : IEnumerable, IEnumerable<NSendableObject>
         }
     }
 
-    public void Remove(NSendableObject obj)
+    public void Remove(NSendableObject sendable)
     {
-        if (priorityList.Contains(obj))
+        if (priorityList.Contains(sendable))
         {
-            CurrentSize -= obj.Size;
-            priorityList.Remove(obj);
+            CurrentSize -= sendable.Size;
+            priorityList.Remove(sendable);
         }
     }
 
@@ -146,8 +146,8 @@ public class PriorityList : IEnumerable, IEnumerable<NSendableObject>
         priorityList.Sort();
     }
 
-    public bool Contains(NSendableObject obj)
+    public bool Contains(NSendableObject sendable)
     {
-        return priorityList.Contains(obj);
+        return priorityList.Contains(sendable);
     }
 }
