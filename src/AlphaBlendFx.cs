@@ -14,10 +14,10 @@ public class AlphaBlendFx
     private Transform scaled;
     private bool isInit;
 
-    public void Init(Image blend, Color n, float scaleRange, Transform scaledElement)
+    public void Init(Image blend, Color normalColor, float scaleRange, Transform scaledElement)
     {
-        alpha = new Color(n.r, n.g, n.b, 0);
-        normal = n;
+        alpha = new Color(normalColor.r, normalColor.g, normalColor.b, 0);
+        normal = normalColor;
         range = scaleRange;
         this.blandImage = blend;
         this.scaled = scaledElement;
