@@ -28,11 +28,11 @@ public class ConfigReader : MonoBehaviour
 
     private string[] args = Environment.GetCommandLineArgs();
 
-    private void RunHandlers(JObject obj)
+    private void RunHandlers(JObject config)
     {
         // Each section is optional; a missing key skips its handler entirely.
-        if (obj["network-params"] != null) NetworkParamsHandler(obj["network-params"]);
-        if (obj["firebase-params"] != null) FirebaseParamsHandler(obj["firebase-params"]);
+        if (config["network-params"] != null) NetworkParamsHandler(config["network-params"]);
+        if (config["firebase-params"] != null) FirebaseParamsHandler(config["firebase-params"]);
     }
 
     private void Awake()
@@ -61,25 +61,25 @@ public class ConfigReader : MonoBehaviour
         inited = true;
     }
 
-    private void TestConfigHandler(JToken obj)
+    private void TestConfigHandler(JToken parameters)
     {
         Debug.Log("Start reading test-config");
         string s;
-        if (TryRead(obj, "some-string", out s)) Debug.Log("Got string: " + s);
+        if (TryRead(parameters, "some-string", out s)) Debug.Log("Got string: " + s);
         int i;
-        if (TryRead(obj, "some-int", out i)) Debug.Log("Got int: " + i);
+        if (TryRead(parameters, "some-int", out i)) Debug.Log("Got int: " + i);
         float f;
-        if (TryRead(obj, "some-float", out f)) Debug.Log("Got float: " + f);
+        if (TryRead(parameters, "some-float", out f)) Debug.Log("Got float: " + f);
         bool b;
-        if (TryRead(obj, "some-bool", out b)) Debug.Log("Got bool: " + b);
+        if (TryRead(parameters, "some-bool", out b)) Debug.Log("Got bool: " + b);
         List<int> l;
-        if (TryReadList(obj, "some-list", out l)) Debug.Log("Got list: " + string.Join(",", l.Select(i1 => i1.ToString()).ToArray()));
+        if (TryReadList(parameters, "some-list", out l)) Debug.Log("Got list: " + string.Join(",", l.Select(i1 => i1.ToString()).ToArray()));
         string s1;
-        if (TryRead(obj["some-object"], "string-from-child", out s1)) Debug.Log("Got string from child object: " + s1);
+        if (TryRead(parameters["some-object"], "string-from-child", out s1)) Debug.Log("Got string from child object: " + s1);
         Debug.Log("Finish reading test-config");
     }
 
-    private void NetworkParamsHandler(JToken obj)
+    private void NetworkParamsHandler(JToken parameters)
     {
         // Requires CustomNetworkManager on this same GameObject; throwing here aborts the rest of
         // Awake.
@@ -90,14 +90,14 @@ public class ConfigReader : MonoBehaviour
         }
 
         string ip;
-        if (TryRead(obj, "ip", out ip))
+        if (TryRead(parameters, "ip", out ip))
         {
             manager.networkAddress = ip;
             Debug.LogFormat("Ip adess: {0}", ip);
         }
 
         int port;
-        if (TryRead(obj, "port", out port))
+        if (TryRead(parameters, "port", out port))
         {
             manager.networkPort = port;
             Debug.LogFormat("Port: {0}", port);
@@ -105,7 +105,7 @@ public class ConfigReader : MonoBehaviour
 
         bool isServer;
         // Without "isServer" only ip and port are applied; the mode and tokens stay untouched.
-        if (!TryRead(obj, "isServer", out isServer)) return;
+        if (!TryRead(parameters, "isServer", out isServer)) return;
 
         if (isServer)
         {
@@ -113,7 +113,7 @@ public class ConfigReader : MonoBehaviour
             Debug.Log("Initializating server");
 
             bool UseAutoDisconnect;
-            if (TryRead(obj, "UseAutoDisconnect", out UseAutoDisconnect))
+            if (TryRead(parameters, "UseAutoDisconnect", out UseAutoDisconnect))
             {
                 ClientManager.Instance.UseAutoDisconnect = UseAutoDisconnect;
                 Debug.LogFormat("Use autodisconnect: {0}", UseAutoDisconnect);
@@ -121,7 +121,7 @@ public class ConfigReader : MonoBehaviour
 
             // The range is applied only when both ends are present and parse; no check that
             // portMin <= portMax.
-            if (TryRead(obj, "portMin", out int portMin) && TryRead(obj, "portMax", out int portMax))
+            if (TryRead(parameters, "portMin", out int portMin) && TryRead(parameters, "portMax", out int portMax))
             {
                 manager.PortMin = portMin;
                 manager.PortMax = portMax;
@@ -129,7 +129,7 @@ public class ConfigReader : MonoBehaviour
             }
 
             int maxPlayers;
-            if (TryRead(obj, "maxPlayers", out maxPlayers))
+            if (TryRead(parameters, "maxPlayers", out maxPlayers))
             {
                 // With auto-disconnect on, one extra slot is reserved, e.g. maxPlayers 8 gives
                 // maxConnections 9. UseAutoDisconnect is false here when its key was missing.
@@ -138,7 +138,7 @@ public class ConfigReader : MonoBehaviour
             }
 
             string serverToken;
-            if (TryRead(obj, "ServerToken", out serverToken))
+            if (TryRead(parameters, "ServerToken", out serverToken))
             {
                 ConnectManager.Instance.ServerToken = serverToken;
                 Debug.LogFormat("Server token was set");
@@ -151,7 +151,7 @@ public class ConfigReader : MonoBehaviour
             }
 
             List<string> compatibleVersions;
-            if (TryReadList(obj, "CompatibleVersions", out compatibleVersions))
+            if (TryReadList(parameters, "CompatibleVersions", out compatibleVersions))
             {
                 // List items come from JToken.ToString(), which keeps JSON quotes around strings,
                 // so they are stripped here.
@@ -166,14 +166,14 @@ public class ConfigReader : MonoBehaviour
             Debug.Log("Initializating client");
 
             bool autoControlledClient;
-            if (TryRead(obj, "AutoControlledClient", out autoControlledClient))
+            if (TryRead(parameters, "AutoControlledClient", out autoControlledClient))
             {
                 ConnectManager.Instance.AutoControlledClient = autoControlledClient;
                 Debug.LogFormat("AutoControlledClient: {0}", autoControlledClient);
             }
 
             int BotBehaviourType;
-            if (TryRead(obj, "BotBehaviourType", out BotBehaviourType))
+            if (TryRead(parameters, "BotBehaviourType", out BotBehaviourType))
             {
                 var controllerSimulators = FindObjectsOfType<PlayerControllerSimulator>();
                 // The behaviour type is set only when exactly one simulator exists; zero also
@@ -192,7 +192,7 @@ public class ConfigReader : MonoBehaviour
             }
 
             string masterToken;
-            if (TryRead(obj, "MasterToken", out masterToken))
+            if (TryRead(parameters, "MasterToken", out masterToken))
             {
                 ConnectManager.Instance.MasterToken = masterToken;
                 Debug.LogFormat("Master token was set");
@@ -206,7 +206,7 @@ public class ConfigReader : MonoBehaviour
         }
     }
 
-    private void FirebaseParamsHandler(JToken obj)
+    private void FirebaseParamsHandler(JToken parameters)
     {
         var firebaseManager = GetComponent<FirebaseManager>();
         if (null == firebaseManager)
@@ -215,7 +215,7 @@ public class ConfigReader : MonoBehaviour
         }
 
         float updateInterval;
-        if (TryRead(obj, "UpdateInterval", out updateInterval))
+        if (TryRead(parameters, "UpdateInterval", out updateInterval))
         {
             firebaseManager.UpdateInterval = updateInterval;
         }
@@ -227,7 +227,7 @@ public class ConfigReader : MonoBehaviour
         }
 
         float clientsCountUpdateInterval;
-        if (TryRead(obj, "ClientsCountUpdateInterval", out clientsCountUpdateInterval))
+        if (TryRead(parameters, "ClientsCountUpdateInterval", out clientsCountUpdateInterval))
         {
             firebaseManager.ClientsCountUpdateInterval = clientsCountUpdateInterval;
         }
@@ -237,27 +237,27 @@ public class ConfigReader : MonoBehaviour
         }
 
         string getServerListFunction;
-        if (TryRead(obj, "GetServerListFunction", out getServerListFunction)) {
+        if (TryRead(parameters, "GetServerListFunction", out getServerListFunction)) {
             firebaseManager.GetServerListFunction = getServerListFunction;
         }
 
         string getDataServerListFunction;
-        if (TryRead(obj, "GetDataServerListFunction", out getDataServerListFunction)) {
+        if (TryRead(parameters, "GetDataServerListFunction", out getDataServerListFunction)) {
             firebaseManager.GetDataServerListFunction = getDataServerListFunction;
         }
 
         string updateServerFunction;
-        if (TryRead(obj, "UpdateServerFunction", out updateServerFunction)) {
+        if (TryRead(parameters, "UpdateServerFunction", out updateServerFunction)) {
             firebaseManager.UpdateServerFunction = updateServerFunction;
         }
 
         string funcToken;
-        if (TryRead(obj, "FuncToken", out funcToken)) {
+        if (TryRead(parameters, "FuncToken", out funcToken)) {
             firebaseManager.FuncToken = funcToken;
         }
 
         int pingTimeout;
-        if (TryRead(obj, "PingTimeout", out pingTimeout)) {
+        if (TryRead(parameters, "PingTimeout", out pingTimeout)) {
             // PingTimeout is static, so it affects every FirebaseManager, not only this one.
             FirebaseManager.PingTimeout = pingTimeout;
         }
