@@ -133,8 +133,8 @@ public class ReplicationManager : MonoBehaviour
 
     public void RecieveAbilityState(IEncodable state, ClientId client, bool fromServer)
     {
-        var myState = state as AbilityState;
-        if (myState == null)
+        var abilityState = state as AbilityState;
+        if (abilityState == null)
         {
             return;
         }
@@ -142,19 +142,19 @@ public class ReplicationManager : MonoBehaviour
         {
             return;
         }
-        if (!AvatarManager.Instance.IdToPlayer.ContainsKey(myState.Id))
+        if (!AvatarManager.Instance.IdToPlayer.ContainsKey(abilityState.Id))
         {
             return;
         }
 
 
-        AvatarManager.Instance.NPlayers[AvatarManager.Instance.IdToPlayer[myState.Id]].AbilityStateProcessor.ApplyEntity(myState);
+        AvatarManager.Instance.NPlayers[AvatarManager.Instance.IdToPlayer[abilityState.Id]].AbilityStateProcessor.ApplyEntity(abilityState);
     }
 
     public void RecieveInventoryState(IEncodable state, ClientId client, bool fromServer)
     {
-        var myState = state as InventoryState;
-        if (myState == null)
+        var inventoryState = state as InventoryState;
+        if (inventoryState == null)
         {
             return;
         }
@@ -162,11 +162,11 @@ public class ReplicationManager : MonoBehaviour
         {
             return;
         }
-        if (!AvatarManager.Instance.IdToPlayer.ContainsKey(myState.Id))
+        if (!AvatarManager.Instance.IdToPlayer.ContainsKey(inventoryState.Id))
         {
             return;
         }
-        AvatarManager.Instance.NPlayers[AvatarManager.Instance.IdToPlayer[myState.Id]].InventoryStateProcessor.ApplyEntity(myState);
+        AvatarManager.Instance.NPlayers[AvatarManager.Instance.IdToPlayer[inventoryState.Id]].InventoryStateProcessor.ApplyEntity(inventoryState);
     }
 
     public void RecievePdoState(IEncodable state, ClientId client, bool fromServer)
