@@ -103,7 +103,7 @@ public class ReplicationManager : MonoBehaviour
         Init();
     }
 
-    public void RecieveTurretState(IEncodable state, ClientId client, bool fromClient)
+    public void RecieveTurretState(IEncodable state, ClientId client, bool fromServer)
     {
         var turretState = state as TurretSate;
         if (turretState == null)
@@ -131,10 +131,10 @@ public class ReplicationManager : MonoBehaviour
        
     }
 
-    public void RecieveAbilityState(IEncodable state, ClientId client, bool fromClient)
+    public void RecieveAbilityState(IEncodable state, ClientId client, bool fromServer)
     {
-        var myState = state as AbilityState;
-        if (myState == null)
+        var abilityState = state as AbilityState;
+        if (abilityState == null)
         {
             return;
         }
@@ -142,19 +142,19 @@ public class ReplicationManager : MonoBehaviour
         {
             return;
         }
-        if (!AvatarManager.Instance.IdToPlayer.ContainsKey(myState.Id))
+        if (!AvatarManager.Instance.IdToPlayer.ContainsKey(abilityState.Id))
         {
             return;
         }
 
 
-        AvatarManager.Instance.NPlayers[AvatarManager.Instance.IdToPlayer[myState.Id]].AbilityStateProcessor.ApplyEntity(myState);
+        AvatarManager.Instance.NPlayers[AvatarManager.Instance.IdToPlayer[abilityState.Id]].AbilityStateProcessor.ApplyEntity(abilityState);
     }
 
-    public void RecieveInventoryState(IEncodable state, ClientId client, bool fromClient)
+    public void RecieveInventoryState(IEncodable state, ClientId client, bool fromServer)
     {
-        var myState = state as InventoryState;
-        if (myState == null)
+        var inventoryState = state as InventoryState;
+        if (inventoryState == null)
         {
             return;
         }
@@ -162,14 +162,14 @@ public class ReplicationManager : MonoBehaviour
         {
             return;
         }
-        if (!AvatarManager.Instance.IdToPlayer.ContainsKey(myState.Id))
+        if (!AvatarManager.Instance.IdToPlayer.ContainsKey(inventoryState.Id))
         {
             return;
         }
-        AvatarManager.Instance.NPlayers[AvatarManager.Instance.IdToPlayer[myState.Id]].InventoryStateProcessor.ApplyEntity(myState);
+        AvatarManager.Instance.NPlayers[AvatarManager.Instance.IdToPlayer[inventoryState.Id]].InventoryStateProcessor.ApplyEntity(inventoryState);
     }
 
-    public void RecievePdoState(IEncodable state, ClientId client, bool fromClient)
+    public void RecievePdoState(IEncodable state, ClientId client, bool fromServer)
     {
         // Pdo states are ignored until a location has loaded and filled the table.
         if (pdoDictionary == null)
@@ -208,7 +208,7 @@ public class ReplicationManager : MonoBehaviour
         }
     }
 
-    public void RecieveAvatarState(IEncodable state, ClientId client, bool fromClient)
+    public void RecieveAvatarState(IEncodable state, ClientId client, bool fromServer)
     {
         var avatarState = state as AvatarState;
         if (avatarState == null)
@@ -232,7 +232,7 @@ public class ReplicationManager : MonoBehaviour
         avatarProcessor.BaseApplyEntity(avatarState);
     }
 
-    public void RecieveCharacterState(IEncodable state, ClientId client, bool fromClient)
+    public void RecieveCharacterState(IEncodable state, ClientId client, bool fromServer)
     {
         var avatarState = state as CallbackCharacterState;
         if (avatarState == null)
@@ -275,7 +275,7 @@ public class ReplicationManager : MonoBehaviour
 
                 // A failed spawn leaves the flag false, so nothing is cached or confirmed and the
                 // server will send the spawn again.
-                isSpawnOrUpdated = (bool)procesor;
+                isSpawnOrUpdated = procesor;
 
                 if (procesor)
                 {

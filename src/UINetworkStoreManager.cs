@@ -188,12 +188,11 @@ public class UINetworkStoreManager : MonoBehaviour
 
 	public void UpdateMoneyDisplay()
 	{
-		MoneyDisplay[] array = FindObjectsOfType<MoneyDisplay>();
-		foreach (MoneyDisplay item in array)
+		foreach (MoneyDisplay moneyDisplay in FindObjectsOfType<MoneyDisplay>())
 		{
-			if (!MoneyDisplays.Contains(item))
+			if (!MoneyDisplays.Contains(moneyDisplay))
 			{
-				MoneyDisplays.Add(item);
+				MoneyDisplays.Add(moneyDisplay);
 			}
 		}
 		// Destroyed displays compare equal to null under Unity's overloaded equality, so they are
@@ -239,12 +238,11 @@ public class UINetworkStoreManager : MonoBehaviour
 
 	public void UpdateLevelDisplay()
 	{
-		LevelDisplay[] array = FindObjectsOfType<LevelDisplay>();
-		foreach (LevelDisplay item in array)
+		foreach (LevelDisplay levelDisplay in FindObjectsOfType<LevelDisplay>())
 		{
-			if (!LevelDisplays.Contains(item))
+			if (!LevelDisplays.Contains(levelDisplay))
 			{
-				LevelDisplays.Add(item);
+				LevelDisplays.Add(levelDisplay);
 			}
 		}
 		// The loop iterates backwards so that RemoveAt does not skip the element that shifts into
@@ -272,13 +270,12 @@ public class UINetworkStoreManager : MonoBehaviour
 		// These are defaults. GetNormalizeXpToNextLevel fills them by ref together with the
 		// normalised progress it returns. For example, 30 of 120 xp shows as "30 / 120".
 		int currentLevel = 1;
-		int extXp = 0;
+		int nextLevelXp = 0;
 		int currentXp = 0;
-		float xp = NetworkStoreManager.Instance.GetNormalizeXpToNextLevel(ref extXp, ref currentXp, ref currentLevel);
-		LevelDisplay[] array = levelDisplays;
-		foreach (LevelDisplay obj in array)
+		float normalizedXp = NetworkStoreManager.Instance.GetNormalizeXpToNextLevel(ref nextLevelXp, ref currentXp, ref currentLevel);
+		foreach (LevelDisplay levelDisplay in levelDisplays)
 		{
-			obj.UpdateDisplay(currentLevel, xp, currentXp + " / " + extXp);
+			levelDisplay.UpdateDisplay(currentLevel, normalizedXp, currentXp + " / " + nextLevelXp);
 		}
 	}
 
@@ -522,7 +519,7 @@ public class UINetworkStoreManager : MonoBehaviour
 		public void Buy()
 		{
 			MoneyScrollItem centerItem = Scroll.GetCenterItem().GetComponent<MoneyScrollItem>();
-			ShowAdButton centerItem2 = Scroll.GetCenterItem().GetComponent<ShowAdButton>();
+			ShowAdButton centerAdButton = Scroll.GetCenterItem().GetComponent<ShowAdButton>();
 			if (null != centerItem)
 			{
 				int id = centerItem.CurrentItem.Id;
@@ -537,10 +534,10 @@ public class UINetworkStoreManager : MonoBehaviour
 					}
 				}, false, 1);
 			}
-			else if (null != centerItem2)
+			else if (null != centerAdButton)
 			{
 				waitPanel.gameObject.SetActive(true);
-				centerItem2.ShowAd(delegate(bool data)
+				centerAdButton.ShowAd(delegate(bool data)
 				{
 					MainThreadExecuter.Instance.Run(delegate
 					{
@@ -554,9 +551,9 @@ public class UINetworkStoreManager : MonoBehaviour
 		{
 			List<GameObject> list = new List<GameObject>();
 			MoneyStuffItem[] itemsForStoreView = Stuff.Singletone.GetItemsForStoreView<MoneyStuffItem>();
-			for (int num = itemsForStoreView.Length - 1; num >= 0; num--)
+			for (int i = itemsForStoreView.Length - 1; i >= 0; i--)
 			{
-				list.Add(CreateItem(itemsForStoreView[num]));
+				list.Add(CreateItem(itemsForStoreView[i]));
 			}
 			// The special scroll item, the ad reward, is always appended after the money items.
 			list.Add(UnityEngine.Object.Instantiate(SpecificScrollItemPrefab));
@@ -604,53 +601,53 @@ public class UINetworkStoreManager : MonoBehaviour
 
 		public void UpdatePanel(CharacterType characterType)
 		{
-			CharacterStuffItem personageByType = Stuff.Singletone.AllStuff.GetPersonageByType(characterType);
-			bool flag = Stuff.Singletone.LockalStuffOnClient.Exist(personageByType.Id);
-			bool flag2 = personageByType.Id == StatsProfile.CharacterItemId;
+			CharacterStuffItem characterItem = Stuff.Singletone.AllStuff.GetPersonageByType(characterType);
+			bool isOwned = Stuff.Singletone.LockalStuffOnClient.Exist(characterItem.Id);
+			bool isSelected = characterItem.Id == StatsProfile.CharacterItemId;
 			// The character is available once account xp reaches its required xp, and expensive
 			// when its cost exceeds the current money.
-			bool flag3 = personageByType.MainInfo.exp <= NetworkStoreManager.Instance.AccountXp;
-			bool flag4 = personageByType.MainInfo.cost > NetworkStoreManager.Instance.Money;
+			bool isLevelReached = characterItem.MainInfo.exp <= NetworkStoreManager.Instance.AccountXp;
+			bool isExpensive = characterItem.MainInfo.cost > NetworkStoreManager.Instance.Money;
 			if (null != CharacterNameLable)
 			{
-				CharacterNameLable.text = personageByType.MainInfo.name.ToUpper();
+				CharacterNameLable.text = characterItem.MainInfo.name.ToUpper();
 			}
 			if (null != PriceLable)
 			{
-				PriceLable.text = personageByType.PriceString;
-				PriceLable.color = ((!flag4) ? UINetworkStoreManager.Singletone.NormalPriceTextColor : UINetworkStoreManager.Singletone.ExpensivePriceTextColor);
+				PriceLable.text = characterItem.PriceString;
+				PriceLable.color = ((!isExpensive) ? UINetworkStoreManager.Singletone.NormalPriceTextColor : UINetworkStoreManager.Singletone.ExpensivePriceTextColor);
 			}
 			if (null != DescriptionLable)
 			{
-				DescriptionLable.text = personageByType.Description;
+				DescriptionLable.text = characterItem.Description;
 			}
 			if (null != StateImage)
 			{
-				if (flag2)
+				if (isSelected)
 				{
 					StateImage.sprite = UnlockSprite;
 				}
-				else if (!flag3)
+				else if (!isLevelReached)
 				{
 					StateImage.sprite = LockSprite;
 				}
 				// The status icon shows for the selected character, or for one that is both
 				// level-locked and not owned.
-				StatusIconPlace.gameObject.SetActive(flag2 || (!flag3 && !flag));
+				StatusIconPlace.gameObject.SetActive(isSelected || (!isLevelReached && !isOwned));
 			}
 			if (null != StateLable)
 			{
-				StateLable.text = (flag2 ? "Is selected" : (Stuff.Singletone.LockalStuffOnClient.Exist(personageByType.Id) ? "Available" : "Not purchased"));
+				StateLable.text = (isSelected ? "Is selected" : (Stuff.Singletone.LockalStuffOnClient.Exist(characterItem.Id) ? "Available" : "Not purchased"));
 			}
 			if (null != PricePlace)
 			{
-				PricePlace.gameObject.SetActive(!flag);
+				PricePlace.gameObject.SetActive(!isOwned);
 			}
 			if (null != LevelLable)
 			{
-				LevelLable.gameObject.SetActive(!flag);
-				LevelLable.text = "Level " + NetworkStoreManager.Instance.GetLevelValue(personageByType.MainInfo.exp);
-				LevelLable.color = (flag3 ? AvaolableLevelColor : NotavaolableLevelColor);
+				LevelLable.gameObject.SetActive(!isOwned);
+				LevelLable.text = "Level " + NetworkStoreManager.Instance.GetLevelValue(characterItem.MainInfo.exp);
+				LevelLable.color = (isLevelReached ? AvaolableLevelColor : NotavaolableLevelColor);
 			}
 			UpdateBuyButton();
 		}
@@ -671,9 +668,9 @@ public class UINetworkStoreManager : MonoBehaviour
 		public void Buy()
 		{
 			waitPanel.gameObject.SetActive(true);
-			CharacterStuffItem personageByType = Stuff.Singletone.AllStuff.GetPersonageByType(CharacterSelectorManager.Instance.CurrentCharacterType);
-			int id = personageByType.MainInfo.id;
-			bool isInApp = personageByType.IsInApp;
+			CharacterStuffItem characterItem = Stuff.Singletone.AllStuff.GetPersonageByType(CharacterSelectorManager.Instance.CurrentCharacterType);
+			int id = characterItem.MainInfo.id;
+			bool isInApp = characterItem.IsInApp;
 			NetworkStoreManager.Instance.BuyItem(id, isInApp, delegate(bool isRespos)
 			{
 				UpdateBuyButton();
@@ -843,11 +840,11 @@ public class UINetworkStoreManager : MonoBehaviour
 			{
 				int skinId = currentSlectorStuff.GetSkinId(StatsProfile.GetCharacterSkinIndex(characterType));
 				buyButton.ActivateDeactivate(true);
-				bool flag = Stuff.Singletone.LockalStuffOnClient.Exist(skinItems[id].StuffItem.MainInfo.id);
+				bool isOwned = Stuff.Singletone.LockalStuffOnClient.Exist(skinItems[id].StuffItem.MainInfo.id);
 				// The buy sprite is shown when the skin is not owned. The button is blocked when
 				// the owned skin is already equipped, or when a skin that is not owned is
 				// unavailable for purchase.
-				buyButton.UpdateButton(!flag, (skinId == id && flag) || (!flag && !NetworkStoreManager.Instance.ItemIsAvailable(skinItems[id].StuffItem)));
+				buyButton.UpdateButton(!isOwned, (skinId == id && isOwned) || (!isOwned && !NetworkStoreManager.Instance.ItemIsAvailable(skinItems[id].StuffItem)));
 			}
 			else
 			{
@@ -859,10 +856,10 @@ public class UINetworkStoreManager : MonoBehaviour
 		{
 			item.Init(UiStuffForItem, stuffItem, currentSlectorStuff);
 			item.UpdateItem(i);
-			Button component = item.GetComponent<Button>();
-			component.onClick.RemoveAllListeners();
+			Button button = item.GetComponent<Button>();
+			button.onClick.RemoveAllListeners();
 			// The index is captured per item, so each button reports its own position in the list.
-			component.onClick.AddListener(delegate
+			button.onClick.AddListener(delegate
 			{
 				OnClik(i);
 			});
@@ -870,17 +867,17 @@ public class UINetworkStoreManager : MonoBehaviour
 
 		private SkinItem CreateItem(SkinStuffItem stuffItem, int i)
 		{
-			SkinItem component = UnityEngine.Object.Instantiate(SkinItemPrefab).GetComponent<SkinItem>();
-			component.Init(UiStuffForItem, stuffItem, currentSlectorStuff);
-			component.transform.parent = ContentPlace;
-			component.transform.localScale = Vector3.one;
-			component.transform.localPosition = Vector3.zero;
-			component.UpdateItem(i);
-			component.GetComponent<Button>().onClick.AddListener(delegate
+			SkinItem skinItem = UnityEngine.Object.Instantiate(SkinItemPrefab).GetComponent<SkinItem>();
+			skinItem.Init(UiStuffForItem, stuffItem, currentSlectorStuff);
+			skinItem.transform.parent = ContentPlace;
+			skinItem.transform.localScale = Vector3.one;
+			skinItem.transform.localPosition = Vector3.zero;
+			skinItem.UpdateItem(i);
+			skinItem.GetComponent<Button>().onClick.AddListener(delegate
 			{
 				OnClik(i);
 			});
-			return component;
+			return skinItem;
 		}
 
 		private void ClearItems(int count)
@@ -1103,9 +1100,9 @@ public class UINetworkStoreManager : MonoBehaviour
 			// The previous results are cleared before the new rewards are shown. Children are
 			// destroyed in reverse index order.
 			int childCount = OpenCaseItemPlace.childCount;
-			for (int num = childCount - 1; num >= 0; num--)
+			for (int i = childCount - 1; i >= 0; i--)
 			{
-				UnityEngine.Object.Destroy(OpenCaseItemPlace.GetChild(num).gameObject);
+				UnityEngine.Object.Destroy(OpenCaseItemPlace.GetChild(i).gameObject);
 			}
 			// Money and experience rows appear only for positive amounts. The stuff list may be
 			// null.
@@ -1121,21 +1118,21 @@ public class UINetworkStoreManager : MonoBehaviour
 			{
 				foreach (CaseStuff stuff in openCaseData.stuff)
 				{
-					StuffItemBase itemById = Stuff.Singletone.AllStuff.GetItemById(stuff.typeId);
-					SkinStuffItem skinStuffItem = itemById as SkinStuffItem;
-					BoostStuffItem boostStuffItem = itemById as BoostStuffItem;
-					CharacterStuffItem characterStuffItem = itemById as CharacterStuffItem;						
-					string dec = itemById.Description;
+					StuffItemBase wonItem = Stuff.Singletone.AllStuff.GetItemById(stuff.typeId);
+					SkinStuffItem skinStuffItem = wonItem as SkinStuffItem;
+					BoostStuffItem boostStuffItem = wonItem as BoostStuffItem;
+					CharacterStuffItem characterStuffItem = wonItem as CharacterStuffItem;						
+					string description = wonItem.Description;
 					// Each won skin, boost or character is queued as a cursor in its category, so
 					// that the shop can later highlight it.
 					if (skinStuffItem != null)
 					{
-						dec = skinStuffItem.GetPreNameStrig();
+						description = skinStuffItem.GetPreNameStrig();
 						NetworkStoreCursorManager.Singletone.TryAddItem(stuff.typeId, StufCategory.Skin);
 					}
 					else if (boostStuffItem != null)
 					{
-						dec = boostStuffItem.GetBoostersStringAndDuration();
+						description = boostStuffItem.GetBoostersStringAndDuration();
 						NetworkStoreCursorManager.Singletone.TryAddItem(stuff.typeId, StufCategory.Boost);
 					}
 					else if(characterStuffItem != null)
@@ -1143,7 +1140,7 @@ public class UINetworkStoreManager : MonoBehaviour
 						NetworkStoreCursorManager.Singletone.TryAddItem(stuff.typeId, StufCategory.Character);
 					}
 					NetworkStoreManager.Instance.CheckEnoughMoney();
-					CreateItem(itemById.MainInfo.name.ToUpper(), dec, Icons.GetIcon(itemById));
+					CreateItem(wonItem.MainInfo.name.ToUpper(), description, Icons.GetIcon(wonItem));
 				}
 			}
 			OpenCasePpanel.gameObject.SetActive(true);
@@ -1151,13 +1148,13 @@ public class UINetworkStoreManager : MonoBehaviour
 
 		private void CreateItem(string title, string description, Sprite logo)
 		{
-			CaseItem component = UnityEngine.Object.Instantiate(CaseOpenItemPrefab.gameObject).GetComponent<CaseItem>();
-			component.TitleLable.text = title;
-			component.Logo.sprite = logo;
-			component.transform.parent = OpenCaseItemPlace;
-			component.transform.localScale = Vector3.one;
-			component.transform.localPosition = Vector3.zero;
-			component.Description.text = description;
+			CaseItem caseItem = UnityEngine.Object.Instantiate(CaseOpenItemPrefab.gameObject).GetComponent<CaseItem>();
+			caseItem.TitleLable.text = title;
+			caseItem.Logo.sprite = logo;
+			caseItem.transform.parent = OpenCaseItemPlace;
+			caseItem.transform.localScale = Vector3.one;
+			caseItem.transform.localPosition = Vector3.zero;
+			caseItem.Description.text = description;
 		}
 		
 		/// <summary>
@@ -1168,39 +1165,37 @@ public class UINetworkStoreManager : MonoBehaviour
 		{
 			List<GameObject> list = new List<GameObject>();
 			CaseStuffItem[] itemsForStoreView = Stuff.Singletone.GetItemsForStoreView<CaseStuffItem>();
-			bool flag = false;
+			bool needsRebuild = false;
 			if (Scroll.PrefabItems != null)
 			{
-				RectTransform[] prefabItems = Scroll.PrefabItems;
-				foreach (RectTransform rectTransform in prefabItems)
+				foreach (RectTransform rectTransform in Scroll.PrefabItems)
 				{
-					CaseScrollItem component = rectTransform.GetComponent<CaseScrollItem>();
+					CaseScrollItem scrollItem = rectTransform.GetComponent<CaseScrollItem>();
 					// A scroll item without a CaseScrollItem component cannot be compared, so the
 					// whole scroll is rebuilt.
-					if (null == component)
+					if (null == scrollItem)
 					{
-						flag = true;
+						needsRebuild = true;
 						break;
 					}
-					CaseStuffItem[] array = itemsForStoreView;
-					foreach (CaseStuffItem caseStuffItem in array)
+					foreach (CaseStuffItem caseStuffItem in itemsForStoreView)
 					{
 						// Each prefab item starts as a mismatch and is cleared only when some case
 						// item equals it on every field. The first prefab item left a mismatch
 						// stops the check, so the scroll is rebuilt.
-						flag = true;
-						bool flag2 = component.Description.text.Equals(caseStuffItem.Description);
-						flag2 = flag2 && component.Description.text.Equals(caseStuffItem.Description);
-						flag2 = flag2 && component.Lable.text.Equals(caseStuffItem.MainInfo.name.ToUpper());
-						flag2 = flag2 && component.Price.text.Equals(caseStuffItem.PriceString);
-						flag2 = flag2 && component.Id == caseStuffItem.Id;
-						if (flag2)
+						needsRebuild = true;
+						bool isMatch = scrollItem.Description.text.Equals(caseStuffItem.Description);
+						isMatch = isMatch && scrollItem.Description.text.Equals(caseStuffItem.Description);
+						isMatch = isMatch && scrollItem.Lable.text.Equals(caseStuffItem.MainInfo.name.ToUpper());
+						isMatch = isMatch && scrollItem.Price.text.Equals(caseStuffItem.PriceString);
+						isMatch = isMatch && scrollItem.Id == caseStuffItem.Id;
+						if (isMatch)
 						{
-							flag = false;
+							needsRebuild = false;
 							break;
 						}
 					}
-					if (flag)
+					if (needsRebuild)
 					{
 						break;
 					}
@@ -1208,24 +1203,24 @@ public class UINetworkStoreManager : MonoBehaviour
 			}
 			else
 			{
-				flag = true;
+				needsRebuild = true;
 			}
-			if (flag)
+			if (needsRebuild)
 			{
 				// Items are added in reverse store order, so the last store case comes first in
 				// the scroll. The money scroll uses the same order.
-				for (int num = itemsForStoreView.Length - 1; num >= 0; num--)
+				for (int i = itemsForStoreView.Length - 1; i >= 0; i--)
 				{
-					CaseScrollItem component2 = UnityEngine.Object.Instantiate(BuyCaseIetm).GetComponent<CaseScrollItem>();
-					CaseStuffItem caseStuffItem2 = itemsForStoreView[num];
-					list.Add(component2.gameObject);
-					component2.Lable.text = caseStuffItem2.MainInfo.name.ToUpper();
-					component2.Lable.color = caseStuffItem2.NameColor;
-					component2.MainImage.sprite = caseStuffItem2.LogoImage;
-					component2.FxImage.sprite = caseStuffItem2.LogoImage;
-					component2.Description.text = caseStuffItem2.Description;
-					component2.Price.text = caseStuffItem2.PriceString;
-					component2.Id = caseStuffItem2.MainInfo.id;
+					CaseScrollItem newScrollItem = UnityEngine.Object.Instantiate(BuyCaseIetm).GetComponent<CaseScrollItem>();
+					CaseStuffItem newCaseItem = itemsForStoreView[i];
+					list.Add(newScrollItem.gameObject);
+					newScrollItem.Lable.text = newCaseItem.MainInfo.name.ToUpper();
+					newScrollItem.Lable.color = newCaseItem.NameColor;
+					newScrollItem.MainImage.sprite = newCaseItem.LogoImage;
+					newScrollItem.FxImage.sprite = newCaseItem.LogoImage;
+					newScrollItem.Description.text = newCaseItem.Description;
+					newScrollItem.Price.text = newCaseItem.PriceString;
+					newScrollItem.Id = newCaseItem.MainInfo.id;
 				}
 				Scroll.UpdateContent(list.ToArray());
 				scrollInited = true;
@@ -1287,11 +1282,11 @@ public class UINetworkStoreManager : MonoBehaviour
 
 		private GameObject CreateItem(BoostStuffItem stuffItem)
 		{
-			UIBoostScrollItem component = UnityEngine.Object.Instantiate(ScrollItemPrefab).GetComponent<UIBoostScrollItem>();
-			component.UpdateDisplay(stuffItem);
-			component.transform.localPosition = Vector3.zero;
-			component.transform.localScale = Vector3.one;
-			return component.gameObject;
+			UIBoostScrollItem scrollItem = UnityEngine.Object.Instantiate(ScrollItemPrefab).GetComponent<UIBoostScrollItem>();
+			scrollItem.UpdateDisplay(stuffItem);
+			scrollItem.transform.localPosition = Vector3.zero;
+			scrollItem.transform.localScale = Vector3.one;
+			return scrollItem.gameObject;
 		}
 
 		public void UpdateBuyButton()
@@ -1314,19 +1309,19 @@ public class UINetworkStoreManager : MonoBehaviour
 			lastItem = cenetrItemId;
 			// Ownership comes from the client's local stuff. The price comes from the full
 			// catalogue, because an item that is not owned is absent from local stuff.
-			BoostStuffItem itemById = Stuff.Singletone.LockalStuffOnClient.GetItemById<BoostStuffItem>(cenetrItemId);
+			BoostStuffItem boostItem = Stuff.Singletone.LockalStuffOnClient.GetItemById<BoostStuffItem>(cenetrItemId);
 			// The buy button is blocked while an owned copy still has Remain above zero, or when
 			// the price is above the player's money.
-			bool flag = itemById != null && itemById.Remain > 0;
-			itemById = Stuff.Singletone.AllStuff.GetItemById<BoostStuffItem>(cenetrItemId);
-			bool flag2 = itemById != null && itemById.Price <= NetworkStoreManager.Instance.Money;
+			bool isActive = boostItem != null && boostItem.Remain > 0;
+			boostItem = Stuff.Singletone.AllStuff.GetItemById<BoostStuffItem>(cenetrItemId);
+			bool isAffordable = boostItem != null && boostItem.Price <= NetworkStoreManager.Instance.Money;
 			// The highlight cursor for a boost is removed only after the item has stayed centred
 			// for more than one second, and only if it has a false entry in CursoredItems.
 			if (removeTimer > 1f && (StatsProfile.CursoredItems.ContainsKey(cenetrItemId) && !StatsProfile.CursoredItems[cenetrItemId]))
 			{
 				NetworkStoreCursorManager.Singletone.RemoveItem(cenetrItemId);
 			}
-			buyButton.SetBuySprites(flag || !flag2);
+			buyButton.SetBuySprites(isActive || !isAffordable);
 			buyButton.ActivateDeactivate(true);
 			buyButton.UpdateListener(Buy);
 		}
@@ -1340,12 +1335,12 @@ public class UINetworkStoreManager : MonoBehaviour
 			scrollItems = new Dictionary<int, List<UIBoostScrollItem>>();
 			foreach (Transform content in Scroll.content)
 			{
-				UIBoostScrollItem component = content.GetComponent<UIBoostScrollItem>();
-				if (!scrollItems.ContainsKey(component.Id))
+				UIBoostScrollItem scrollItem = content.GetComponent<UIBoostScrollItem>();
+				if (!scrollItems.ContainsKey(scrollItem.Id))
 				{
-					scrollItems.Add(component.Id, new List<UIBoostScrollItem>());
+					scrollItems.Add(scrollItem.Id, new List<UIBoostScrollItem>());
 				}
-				scrollItems[component.Id].Add(component);
+				scrollItems[scrollItem.Id].Add(scrollItem);
 			}
 			UpdatePanel();
 		}
@@ -1372,8 +1367,7 @@ public class UINetworkStoreManager : MonoBehaviour
 			// The boost scroll is rebuilt only when the item count differs from the store list.
 			// Changes in content alone do not trigger a rebuild here; UpdatePanel refreshes
 			// existing items in place instead.
-			bool flag = Scroll.PrefabItems == null || Scroll.PrefabItems.Length != Stuff.Singletone.GetItemsForStoreView<BoostStuffItem>().Length;
-			if (flag)
+			if (Scroll.PrefabItems == null || Scroll.PrefabItems.Length != Stuff.Singletone.GetItemsForStoreView<BoostStuffItem>().Length)
 			{
 				BoostStuffItem[] itemsForStoreView = Stuff.Singletone.GetItemsForStoreView<BoostStuffItem>();
 				foreach (BoostStuffItem stuffItem in itemsForStoreView)
