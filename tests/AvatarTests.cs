@@ -4,11 +4,11 @@ using TelraRio.Network;
 using UnityEngine;
 using Xunit;
 
-// The avatars issue's jobs: the test process is the dedicated server; the players are the program started as client
+// The avatars' tests: the test process is the dedicated server; the players are the program started as client
 // processes, driven by typed lines and read through "screen".
 public partial class NetworkTests
 {
-    // Jobs 17 and 18: a person's held axis moves its avatar on its client, the input reaches the server, which moves
+    // A person's held axis moves its avatar on its client, the input reaches the server, which moves
     // the avatar there, and the other client sees it where the server put it.
     [Fact]
     public void PlayerInputMovesItsAvatarOnTheServerAndOnEveryClient()
@@ -24,7 +24,7 @@ public partial class NetworkTests
         Assert.True(a.ShowsMatch(", ([4-9]|\\d\\d)\\.\\d\\) avatar " + avatar.Id + " "));
     }
 
-    // Job 19: killed on the server, the avatar is dead on every client; its player asks to come back, and the server
+    // Killed on the server, the avatar is dead on every client; its player asks to come back, and the server
     // resurrects it at a free respawn point, which every client sees.
     [Fact]
     public void DeadAvatarComesBackWhenItsPlayerAsks()
@@ -52,7 +52,7 @@ public partial class NetworkTests
         Assert.True(b.ShowsMatch("avatar " + avatar.Id + " .* hp 100 .*Heavy \\(Skin 3-2\\)"));
     }
 
-    // Job 20: the owner's client receives its avatar's inventory (the status panel counts the messages it got by type),
+    // The owner's client receives its avatar's inventory (the status panel counts the messages it got by type),
     // which holds the ammo of the avatar's guns on the server.
     [Fact]
     public void OwnersInventoryReachesItsClient()
@@ -69,7 +69,7 @@ public partial class NetworkTests
         Assert.True(a.ShowsMatch("avatar " + avatar.Id + " .* weapon 0 ammo 5 \\[", 4f));
     }
 
-    // Job 21: states of an avatar outside a client's active sector are not sent, so that client stops showing it; back
+    // States of an avatar outside a client's active sector are not sent, so that client stops showing it; back
     // in the sector, it shows again.
     [Fact]
     public void AvatarOutsideAClientsSectorIsNotSentToIt()

@@ -11,11 +11,11 @@ using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The combat issue's jobs: the test process is the dedicated server, the players are client processes driven by typed
+// The combat tests: the test process is the dedicated server, the players are client processes driven by typed
 // lines; a client's shot is its held fire button, and what other peers play of it is read from their output.
 public partial class NetworkTests
 {
-    // Job 28 and the rules it rests on: a client holding the fire button hits the other player, whose death reaches
+    // A client holding the fire button hits the other player, whose death reaches
     // every peer and counts on the server's scoreboard; the server tests a client's shot where the target was at the
     // shot's time, from a live shooter, for its own avatar, with a bullet left (the last one too).
     [Fact]
@@ -54,7 +54,7 @@ public partial class NetworkTests
         Assert.Equal(5, weapon.AmmoInCartridgeCount);
     }
 
-    // Jobs 29 and 31: a shot by the server's own shooter takes the same path and its hit reaches the clients; a
+    // A shot by the server's own shooter takes the same path and its hit reaches the clients; a
     // client's miss is relayed to the others, which draw its tracer. A swing on the server plays on every client; a
     // player who switches to its hand swings it, and the swing goes to the others, not back to it.
     [Fact]
@@ -98,7 +98,7 @@ public partial class NetworkTests
         Assert.Equal(swings, b.Count("avatar " + target.Id + " swings Hand"));
     }
 
-    // Job 30: a client's grenade is thrown once, by the server, which replicates it to the other client; that client's
+    // A client's grenade is thrown once, by the server, which replicates it to the other client; that client's
     // copy of the thrower throws none of its own.
     [Fact]
     public void GrenadeIsThrownOnceByTheServer()
@@ -112,7 +112,7 @@ public partial class NetworkTests
         Assert.NotEqual(0, Grenades().Single().GetComponent<ProjectileStateProcessor>().InitialId);
     }
 
-    // Job 32: a player's shield makes its avatar immortal on the server while it lasts and plays on the other client;
+    // A player's shield makes its avatar immortal on the server while it lasts and plays on the other client;
     // its owner's client ends it after the server's last state, not before (which would take that state up anew).
     // Area damage, damage over time and self-destruction hurt those around the owner.
     [Fact]
@@ -148,7 +148,7 @@ public partial class NetworkTests
         Assert.True(BackendFixture.StepUntil(() => target.Player.IsDead && shooter.Player.IsDead));
     }
 
-    // Job 33: a turret built by a player's ability aims at the nearest enemy and shoots it through the server's shots,
+    // A turret built by a player's ability aims at the nearest enemy and shoots it through the server's shots,
     // whose damage the clients see; the clients show the turret, where it aims and its target. An enemy behind a wall
     // is not taken.
     [Fact]

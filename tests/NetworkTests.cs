@@ -15,12 +15,12 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The network issue's jobs: the test process is a dedicated server (or a client, or a host for matches) through the
+// The network tests: the test process is a dedicated server (or a client, or a host for matches) through the
 // project's own classes, and the other peers are the program started as separate processes on 127.0.0.1.
 [Collection("Backend")]
 public partial class NetworkTests : ProgramTest
 {
-    // Job 7: the stored port is taken, the next one is busy, so the one after is used; Game and the first location
+    // The stored port is taken, the next one is busy, so the one after is used; Game and the first location
     // load, and the server lists itself on the backend.
     [Fact]
     public void DedicatedServerTakesTheNextFreePortLoadsTheFirstLocationAndPublishesItself()
@@ -35,7 +35,7 @@ public partial class NetworkTests : ProgramTest
         Assert.NotNull(Listed(server => server.port == port + 2 && server.compatible_versions.Contains("1.0")));
     }
 
-    // Job 8: from the menu, a too old client is told so; fast connect joins the compatible server, Disconnect goes
+    // From the menu, a too old client is told so; fast connect joins the compatible server, Disconnect goes
     // back to the menu, and direct connect joins it again.
     [Fact]
     public void ClientJoinsFromTheMenuByFastAndDirectConnectAndDisconnects()
@@ -64,7 +64,7 @@ public partial class NetworkTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => ClientManager.IsNetworkActiv && SceneManager.GetActiveScene().name == "Location1"));
     }
 
-    // Job 9: both players are accepted, the server spawns their avatars and each client sees both.
+    // Both players are accepted, the server spawns their avatars and each client sees both.
     [Fact]
     public void ServerAcceptsPlayersAndEachSeesTheOthersAvatar()
     {
@@ -76,7 +76,7 @@ public partial class NetworkTests : ProgramTest
         Assert.True(b.WaitFor("Avatar \\d+ spawned", 2));
     }
 
-    // Job 9's rules: a client of another version is turned away; a full server with UseAutoDisconnect refuses.
+    // A client of another version is turned away; a full server with UseAutoDisconnect refuses.
     [Fact]
     public void ServerTurnsAwayAWrongVersionAndRefusesWhenFull()
     {
@@ -94,7 +94,7 @@ public partial class NetworkTests : ProgramTest
         Assert.Empty(AvatarManager.Instance.ServerOnlyAvatarList);
     }
 
-    // Job 9's rule: a player who comes back before its old connection timed out takes its place again.
+    // A player who comes back before its old connection timed out takes its place again.
     [Fact]
     public void ReturningPlayerReconnectsToItsPlace()
     {
@@ -111,7 +111,7 @@ public partial class NetworkTests : ProgramTest
         Assert.Single(RemoteClients());
     }
 
-    // Job 10: a client's message reaches the server's subscriber for its type; two messages to a client go out in one
+    // A client's message reaches the server's subscriber for its type; two messages to a client go out in one
     // flush and both are decoded there.
     [Fact]
     public void MessagesReachTheSubscribersOfTheirTypeBothWays()
@@ -135,7 +135,7 @@ public partial class NetworkTests : ProgramTest
         Assert.True(a.Shows("down1") && a.Shows("down2"));
     }
 
-    // Job 11: pings measure each client's latency on the server and on the client.
+    // Pings measure each client's latency on the server and on the client.
     [Fact]
     public void PingsMeasureLatencyOnBothSides()
     {
@@ -152,7 +152,7 @@ public partial class NetworkTests : ProgramTest
         }));
     }
 
-    // Job 12: a reliable message is resent until the client's confirmation is accepted, then no more.
+    // A reliable message is resent until the client's confirmation is accepted, then no more.
     [Fact]
     public void ReliableMessageIsResentUntilConfirmed()
     {
@@ -187,7 +187,7 @@ public partial class NetworkTests : ProgramTest
         Assert.Equal(2, ((System.Collections.IList)typeof(ConfirmManager).GetField("RelibleSenders", Private).GetValue(ConfirmManager.Instance)).Count);
     }
 
-    // Job 13: the client loads and confirms the server's location, follows it to the next one at a round's end, and
+    // The client loads and confirms the server's location, follows it to the next one at a round's end, and
     // goes back to the menu when the server stops.
     [Fact]
     public void ClientFollowsTheServersLocationsAndReturnsToTheMenu()
@@ -203,7 +203,7 @@ public partial class NetworkTests : ProgramTest
         Assert.True(a.Shows("Canvas/Nickname"));
     }
 
-    // Job 14: a chat line of a client that came through the menu goes to every client through the server; at most 30
+    // A chat line of a client that came through the menu goes to every client through the server; at most 30
     // letters, one message per 0.5 s, an empty line sends nothing; lines after earlier ones ran out of time still show.
     [Fact]
     public void ChatRelaysLinesWithinTheLimits()
@@ -242,7 +242,7 @@ public partial class NetworkTests : ProgramTest
         Assert.Equal(0, b.Count("\\]: \"$"));
     }
 
-    // Job 14's sender: a client's chat line is taken under its own avatar's id only, not under another player's.
+    // The chat's sender: a client's chat line is taken under its own avatar's id only, not under another player's.
     [Fact]
     public void ChatTakesAClientsLineOnlyUnderItsOwnId()
     {
@@ -261,7 +261,7 @@ public partial class NetworkTests : ProgramTest
         Assert.DoesNotContain(lines, line => line.Contains("theirs"));
     }
 
-    // Job 15: the bytes sent to a client count against its traffic per second and shrink the bit quota of its next send.
+    // The bytes sent to a client count against its traffic per second and shrink the bit quota of its next send.
     [Fact]
     public void SendQuotaShrinksAsAClientsTrafficIsUsed()
     {
@@ -278,7 +278,7 @@ public partial class NetworkTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => NetworkStatsManager.Instance.GetCurrentQuotaForClient(client) < 2000 / ClientManager.Instance.SendRate * 8, 2f));
     }
 
-    // Job 16: a match made through the matchmaking stand-in is listed, joined and destroyed.
+    // A match made through the matchmaking stand-in is listed, joined and destroyed.
     [Fact]
     public void InternetMatchIsCreatedFoundJoinedAndDestroyed()
     {
