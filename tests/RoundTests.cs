@@ -15,12 +15,12 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The rounds issue's jobs: the test process is the dedicated server, the players are the program started as client
+// The round tests: the test process is the dedicated server, the players are the program started as client
 // processes. Kills come from combat, which reports them to StatisticsManager.Fragged; the tests call it as it does.
 [Collection("Backend")]
 public class RoundTests : ProgramTest
 {
-    // Job 34: -roundCount sets the rounds to play; a round starts on its location, the client mirrors the state the
+    // -roundCount sets the rounds to play; a round starts on its location, the client mirrors the state the
     // server sends, the end moves everyone to the next location, and after the last round the server quits.
     [Fact]
     public void RoundsStartEndMoveToTheNextLocationAndStopAfterTheRoundCount()
@@ -44,7 +44,7 @@ public class RoundTests : ProgramTest
         Assert.Equal("Location2", SceneManager.GetActiveScene().name);
     }
 
-    // Job 35: a kill counts a frag and a death, shows in the kill feed of the server and the clients (at most 3 lines,
+    // A kill counts a frag and a death, shows in the kill feed of the server and the clients (at most 3 lines,
     // gone after 5 s) and on the scoreboard sorted by frags, then fewest deaths; a late client gets the counts from
     // the statistics sent every 3 s; the leader is first; a leaving player's row goes, on the other client too.
     [Fact]
@@ -80,7 +80,7 @@ public class RoundTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => !b.Shows("Canvas/Score/FragLine(Clone)#2/", 1f), 10f));
     }
 
-    // Job 35 when the scoreboard wakes with the network already active and two players in: it numbers both rows.
+    // When the scoreboard wakes with the network already active and two players in, it numbers both rows.
     [Fact]
     public void ScoreboardWokenInARunningGameNumbersEveryRow()
     {
@@ -97,7 +97,7 @@ public class RoundTests : ProgramTest
         Assert.Equal(new[] { "1", "2" }, place.GetComponentsInChildren<FragLine>().Select(line => line.Index.text).OrderBy(text => text));
     }
 
-    // Job 36: at the round's end each player's reward, raised by its boosts, is uploaded: the totals with updateAll, the
+    // At the round's end each player's reward, raised by its boosts, is uploaded: the totals with updateAll, the
     // messages with addAll; a player who earned nothing is skipped. The player's next player/get carries both, and the
     // messages stay until the menu's reward panel has shown them. A pickup counts once, to the first who reports it.
     [Fact]
@@ -143,7 +143,7 @@ public class RoundTests : ProgramTest
         Assert.True(killerProcess.Shows("Canvas/RewardPanel/Items/Reward(Clone)/Name \"2 Kills\""));
     }
 
-    // Job 37: while the round is about to restart, each client shows its money and level, read again once the server
+    // While the round is about to restart, each client shows its money and level, read again once the server
     // has uploaded the round's rewards.
     [Fact]
     public void RoundEndShowsTheMoneyAndLevelAfterTheUpload()

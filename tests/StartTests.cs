@@ -10,14 +10,14 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The start issue's jobs through the program's own classes: the host loop, the start config, the data-server login
+// The start's tests through the program's own classes: the host loop, the start config, the data-server login
 // and the data-server client, beside the backend stand-in.
 [Collection("Backend")]
 public class StartTests
 {
     private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
-    // Job 3: the host's frame loop runs the Menu scene until a typed "quit".
+    // The host's frame loop runs the Menu scene until a typed "quit".
     [Fact]
     public void HostLoopShowsTheFirstPanelOnceLoggedInAndQuitEndsIt()
     {
@@ -45,7 +45,7 @@ public class StartTests
         BackendFixture.Settle();
     }
 
-    // Job 4: -configFile, -title and -roundCount, then the file's network-params and firebase-params.
+    // -configFile, -title and -roundCount, then the file's network-params and firebase-params.
     [Fact]
     public void ConfigReaderAppliesArgumentsAndServerConfig()
     {
@@ -79,7 +79,7 @@ public class StartTests
         }
     }
 
-    // Job 5: the first start registers and stores the static login; the next start logs in with it as the same player.
+    // The first start registers and stores the static login; the next start logs in with it as the same player.
     [Fact]
     public void FirstStartRegistersAndTheNextLogsInAsTheSamePlayer()
     {
@@ -102,7 +102,7 @@ public class StartTests
         Assert.True(StartMenu(BackendFixture.DeadUrl).DataServerConnectErrorPanel.activeSelf);
     }
 
-    // Job 6: a request fails over from a dead data server to the next one.
+    // A request fails over from a dead data server to the next one.
     [Fact]
     public void RequestFailsOverToTheNextDataServer()
     {
@@ -116,7 +116,7 @@ public class StartTests
         BackendFixture.Settle();
     }
 
-    // Job 6: a request made while disconnected is kept, and run once the lost data server is found again.
+    // A request made while disconnected is kept, and run once the lost data server is found again.
     [Fact]
     public void RequestWhileDisconnectedRunsOnceTheDataServerIsFoundAgain()
     {
@@ -132,7 +132,7 @@ public class StartTests
         BackendFixture.Settle();
     }
 
-    // Job 6: a list holding no usable data server, or none at all, fails the connection without naming a server, and
+    // A list holding no usable data server, or none at all, fails the connection without naming a server, and
     // the data server is found again.
     [Fact]
     public void AListWithNoUsableDataServerFailsAndTheDataServerIsFoundAgain()

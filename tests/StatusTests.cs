@@ -15,12 +15,12 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The status issue's jobs: the test process is a dedicated server through the project's own classes, the players are
+// The status tests: the test process is a dedicated server through the project's own classes, the players are
 // the program started as separate processes on 127.0.0.1.
 [Collection("Backend")]
 public class StatusTests : ProgramTest
 {
-    // Job 46: with two players the server's panel counts 2 and shows each one's ping, traffic per channel and bit
+    // With two players the server's panel counts 2 and shows each one's ping, traffic per channel and bit
     // quota; a client counts 2 too and shows its own connection. The avatars' spawns stop once the clients confirm them.
     [Fact]
     public void StatusPanelCountsThePlayersAndShowsEachClientsTrafficAndQuota()
@@ -37,7 +37,7 @@ public class StatusTests : ProgramTest
         Assert.True(a.Shows("Traffic \"Client "));
     }
 
-    // Job 46 when a player leaves: the server destroys its Client on the others, whose panels count one player again.
+    // When a player leaves, the server destroys its Client on the others, whose panels count one player again.
     [Fact]
     public void StatusPanelCountsAPlayerNoMoreOnceItLeaves()
     {
@@ -49,7 +49,7 @@ public class StatusTests : ProgramTest
         Assert.True(a.Shows("Players \"1\""), a.ToString());
     }
 
-    // Job 46's switch: a release build hides the panel and counts no messages by type; the server runs on.
+    // The debug switch: a release build hides the panel and counts no messages by type; the server runs on.
     [Fact]
     public void ReleaseBuildHidesTheStatusPanel()
     {
@@ -68,7 +68,7 @@ public class StatusTests : ProgramTest
         }
     }
 
-    // Job 47: watching a player, the server labels each object the packer sends to that player's client with the
+    // Watching a player, the server labels each object the packer sends to that player's client with the
     // states sent per send tick (one per processor the object holds) and its last priority; the status panel counts the
     // messages by type. A client of a debug build labels what its processors apply with the share of packets carrying it.
     [Fact]
@@ -85,7 +85,7 @@ public class StatusTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => Regex.IsMatch(Text("Traffic").text, @"messages .*NStatePing [1-9]\d*/[1-9]")));
     }
 
-    // Job 47 when a labelled object is destroyed, as a leaving player's avatar is: its label goes with it.
+    // When a labelled object is destroyed, as a leaving player's avatar is, its label goes with it.
     [Fact]
     public void DebugOverlayDropsTheLabelOfADestroyedObject()
     {
@@ -98,7 +98,7 @@ public class StatusTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => !GameObject.Find("Debug object for [Crate]"), 2f));
     }
 
-    // Job 47's rule: replicated positions are marked by at most ten cubes without colliders, the oldest reused.
+    // Replicated positions are marked by at most ten cubes without colliders, the oldest reused.
     [Fact]
     public void DebugCubesKeepTheLastTenPositions()
     {
@@ -113,7 +113,7 @@ public class StatusTests : ProgramTest
         Assert.All(marked, box => Assert.False(box.enabled));
     }
 
-    // Job 48: another player's chat line stretches the last-messages panel open on the server; the input states a
+    // Another player's chat line stretches the last-messages panel open on the server; the input states a
     // connection gets are counted against their increments, 8 of 10 giving an input loss of 20%.
     [Fact]
     public void LastMessagesPanelOpensAndInputLossIsEstimated()
@@ -141,7 +141,7 @@ public class StatusTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => Math.Abs(local.UnityClient.InputLossFactor - 0.2f) < 0.001f, 3f));
     }
 
-    // Job 48's panel: a close asked for while one runs, or in the frame of an open, no longer shrinks the panel against
+    // The last-messages panel: a close asked for while one runs, or in the frame of an open, no longer shrinks the panel against
     // the opening; a close asked for while it opens closes it once, and the next open stays open.
     [Fact]
     public void LastMessagesPanelOpensAfterAnyCloseAndStaysOpen()

@@ -15,13 +15,13 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The store issue's jobs in the Menu scene, clicked as a user would, against the backend stand-in.
+// The store's tests in the Menu scene, clicked as a user would, against the backend stand-in.
 [Collection("Backend")]
 public class StoreTests
 {
     private static NetworkStoreManager Store => NetworkStoreManager.Instance;
 
-    // Job 38: the money and level displays show the player the data server holds; subscribers get each update.
+    // The money and level displays show the player the data server holds; subscribers get each update.
     [Fact]
     public void MenuShowsMoneyAndLevelFromTheDataServer()
     {
@@ -49,7 +49,7 @@ public class StoreTests
         Assert.Equal(new[] { 200, 50, 2 }, new[] { next, current, level });
     }
 
-    // Job 39: a case bought in the store is opened at once; the open panel lists the drop, the won boost gets a store
+    // A case bought in the store is opened at once; the open panel lists the drop, the won boost gets a store
     // cursor, and the boost counts down.
     [Fact]
     public void CaseBoughtInTheStoreIsOpenedAndItsBoostCountsDown()
@@ -105,7 +105,7 @@ public class StoreTests
         BackendFixture.Settle();
     }
 
-    // Job 40: the daily (timed) reward is claimed and shown; round-reward messages are shown once and deleted.
+    // The daily (timed) reward is claimed and shown; round-reward messages are shown once and deleted.
     [Fact]
     public void DailyRewardAndRewardMessagesAreShown()
     {
@@ -146,7 +146,7 @@ public class StoreTests
         StatsProfile.RewardInfos.Clear();
     }
 
-    // Job 41: an in-app money pack stays unpaid as the billing stand-in answers; a receipt this test pays registers once
+    // An in-app money pack stays unpaid as the billing stand-in answers; a receipt this test pays registers once
     // and the pack is opened.
     [Fact]
     public void InAppPurchaseStaysUnpaidUnlessTheTestPaysIt()
@@ -167,7 +167,7 @@ public class StoreTests
         BackendFixture.Settle();
     }
 
-    // Job 42: the ad item in the money tab plays the ad stand-in, which reports it finished: the ad reward is granted
+    // The ad item in the money tab plays the ad stand-in, which reports it finished: the ad reward is granted
     // and the item waits for its cooldown. A disconnect shows the ad banner.
     [Fact]
     public void AdRewardIsGrantedThenWaitsForItsCooldown()
