@@ -16,12 +16,12 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The selection issue's jobs: the menu's character selector, the training run, and the swipe control, through the
+// The selection tests: the menu's character selector, the training run, and the swipe control, through the
 // scenes the program builds; a match is joined on a dedicated server started as a separate process.
 [Collection("Backend")]
 public class SelectTests : ProgramTest
 {
-    // Job 43: the profile's character is shown; after buying a skin, the player picks it, the model turns and shows its
+    // The profile's character is shown; after buying a skin, the player picks it, the model turns and shows its
     // weapon's stats, and the avatar the server spawns in the match carries and wears the character and the skin.
     [Fact]
     public void CharacterAndSkinSelectedInTheMenuAreTheOnesTheAvatarSpawnsWith()
@@ -72,7 +72,7 @@ public class SelectTests : ProgramTest
         Assert.True(processes[0].Shows("Scout (Skin 1-2)"));
     }
 
-    // Job 43's rules: next and previous skip characters not owned; skins are grouped by character and sorted by the
+    // Next and previous skip characters not owned; skins are grouped by character and sorted by the
     // experience the data server gives; only owned choices are stored, and the select is announced either way; the next
     // start shows what was stored.
     [Fact]
@@ -113,7 +113,7 @@ public class SelectTests : ProgramTest
         Assert.Equal(new[] { (int)CharacterType.Heavy, 2 }, new[] { manager.CurrentCharacterTypeIndex, manager.CurrentSkinIndex });
     }
 
-    // Job 45: the store's swipe area hands its presses to the scroll control: a tap on an edge or a swipe steps the
+    // The store's swipe area hands its presses to the scroll control: a tap on an edge or a swipe steps the
     // case carousel, a tap near the middle or a short swipe does nothing.
     [Fact]
     public void SwipeAreaStepsTheStoresCarousel()
@@ -138,7 +138,7 @@ public class SelectTests : ProgramTest
         Assert.Equal(first, centre());
     }
 
-    // Job 44: offline, the local player follows the camera, walks by the typed axis and, while the typed fire button is
+    // Offline, the local player follows the camera, walks by the typed axis and, while the typed fire button is
     // held, its rifle shoots where the crosshair is; the target there dies after two hits and a new one stands on its point a while later; the
     // training's character selector is built when its button opens it.
     [Fact]
@@ -188,7 +188,7 @@ public class SelectTests : ProgramTest
         Assert.Equal(4, Object.FindObjectOfType<CharacterSelectorGame>().Content.childCount);
     }
 
-    // Job 44's rule: a practice target takes hits until its health reaches zero, then dies once, gives its mark back and
+    // A practice target takes hits until its health reaches zero, then dies once, gives its mark back and
     // returns to the pool; its death effect returns after 4 s.
     [Fact]
     public void PracticeTargetDiesAtZeroHealthAndReturnsToThePool()

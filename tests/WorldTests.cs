@@ -19,7 +19,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The world issue's jobs: the test process is a dedicated server whose location holds vehicles, NPCs, pickup spawners
+// The world tests: the test process is a dedicated server whose location holds vehicles, NPCs, pickup spawners
 // and props, and a client process shows what reaches it (its `screen` lists the bodies of its world by position). For
 // the pickups the test process is the client of a server process.
 [Collection("Backend")]
@@ -27,7 +27,7 @@ public class WorldTests : ProgramTest
 {
     private ClientId client;
 
-    // Job 22: the server's vehicles spawn on the client, which shows the pose, the smoke and the wreck the server gives.
+    // The server's vehicles spawn on the client, which shows the pose, the smoke and the wreck the server gives.
     [Fact]
     public void VehiclesSpawnOnTheClientWithTheServersPoseSmokeAndWreck()
     {
@@ -42,7 +42,7 @@ public class WorldTests : ProgramTest
         Assert.True(Lists(a, @"^PoliceJeep\(Clone\)(#2)? @ \(10\.0, -?0\.0, 70\.0\) \[Wreck, Seat"));
     }
 
-    // Job 23: a client's button turns its avatar into a jeep on the server, its Vertical axis drives the jeep there and
+    // A client's button turns its avatar into a jeep on the server, its Vertical axis drives the jeep there and
     // on the other client, and the button again brings it out, the jeep gone from its world.
     [Fact]
     public void AClientGetsInDrivesItsVehicleAndGetsOut()
@@ -62,7 +62,7 @@ public class WorldTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => Listed(a, "^PoliceJeep") == 2), a.ToString());
     }
 
-    // Job 24: the server's NPCs (ids from IdManager) spawn on the client, walk where the server walks them, and a
+    // The server's NPCs (ids from IdManager) spawn on the client, walk where the server walks them, and a
     // killed smart NPC falls as a ragdoll there too.
     [Fact]
     public void NpcsSpawnOnTheClientWalkWhereTheServerWalksThemAndFallAsRagdolls()
@@ -79,7 +79,7 @@ public class WorldTests : ProgramTest
         Assert.True(Lists(a, @"^Ragdoll\(Clone\)/Hips"));
     }
 
-    // The rules of jobs 22 and 24: a spawn goes out until the client confirms it; what the server stops updating for the
+    // The rules of the vehicles' and NPCs' spawns: a spawn goes out until the client confirms it; what the server stops updating for the
     // client (out of its sectors) goes back to the client's pool, and the next state respawns it from the cached spawn.
     [Fact]
     public void SpawnIsResentUntilConfirmedAndATimedOutObjectRespawnsFromTheCachedSpawn()
@@ -103,7 +103,7 @@ public class WorldTests : ProgramTest
         Assert.True(spawn.IsClientRecieveConfirmed(client));
     }
 
-    // Job 25: the client gets each spawner's timer; the player walks onto a pickup, its client tells the server, and the
+    // The client gets each spawner's timer; the player walks onto a pickup, its client tells the server, and the
     // server's spawner starts its timer while the other keeps its pickup.
     [Fact]
     public void PickupSpawnersSendTheirTimerAndATakenPickupRestartsTheServersTimer()
@@ -118,7 +118,7 @@ public class WorldTests : ProgramTest
         Assert.Equal(0f, other.LastPickupSpawnerState.NormalizedTimerValue);
     }
 
-    // Job 25's rule: a pickup taken on the server's side (by the host's player) leaves the client's world too.
+    // A pickup taken on the server's side (by the host's player) leaves the client's world too.
     [Fact]
     public void APickupTakenOnTheServerLeavesTheClientsWorld()
     {
@@ -128,7 +128,7 @@ public class WorldTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => Listed(a, @"^Money\(Clone\)(#2)? @ \(0\.0") == 0 && Listed(a, @"^Money\(Clone\)(#2)? @ \(4\.0") == 1));
     }
 
-    // Job 26: a blast makes the static crate dynamic on the server, and the client sees it thrown.
+    // A blast makes the static crate dynamic on the server, and the client sees it thrown.
     [Fact]
     public void ABlastThrowsAPropAndTheClientSeesItMove()
     {
@@ -140,7 +140,7 @@ public class WorldTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => Position(a, "^Crate2 ").z > 17f));
     }
 
-    // Job 26's harness: PdoSyncTest copies a thrown prop's states to another with lag and swapped order; stale states
+    // The props' harness: PdoSyncTest copies a thrown prop's states to another with lag and swapped order; stale states
     // are dropped and the copy comes to rest beside the prop.
     [Fact]
     public void PdoSyncTestCopiesAThrownPropWithLagAndReordering()
@@ -160,7 +160,7 @@ public class WorldTests : ProgramTest
         Assert.True(BackendFixture.StepUntil(() => harness.From.transform.position.z > 3f && Vector3.Distance(harness.To.transform.position, harness.From.transform.position + harness.Shift) < 0.2f, 10f));
     }
 
-    // Job 26's correction on a client: a host state repeated before the prop has moved keeps the whole gap, which closes
+    // A prop's correction on a client: a host state repeated before the prop has moved keeps the whole gap, which closes
     // by the same part at each physics step however many frames are drawn.
     [Fact]
     public void APropClosesTheGapToARepeatedHostStateAtThePhysicsRate()
@@ -181,7 +181,7 @@ public class WorldTests : ProgramTest
         Assert.Equal(1f - Mathf.Pow(1f - 5f * Time.fixedDeltaTime, steps), crate.transform.position.z, 3);
     }
 
-    // Job 27: a projectile fired on the server flies on the client until it detonates, then leaves the client's world.
+    // A projectile fired on the server flies on the client until it detonates, then leaves the client's world.
     [Fact]
     public void AProjectileFliesOnTheClientUntilItDetonates()
     {
