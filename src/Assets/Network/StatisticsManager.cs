@@ -92,7 +92,7 @@ namespace Assets.Network
 			UpdateUi();
 		}
 
-        void RecieveStatisticState(IEncodable state, ClientId client, bool fromClient)
+        void RecieveStatisticState(IEncodable state, ClientId client, bool fromServer)
 	    {
 	        var statState = (StatisticState) state;
 
@@ -101,7 +101,7 @@ namespace Assets.Network
 			UpdateUi();
 		}
 
-        void RecieveFragState(IEncodable state, ClientId client, bool fromClient)
+        void RecieveFragState(IEncodable state, ClientId client, bool fromServer)
         {
             var fragState = (FragState)state;
 
