@@ -331,7 +331,7 @@ namespace TelraRio.Network.Shooting
                     var shootTargetState = shootResult as ShootTargetState;
                     if (shootTargetState != null)
                     {
-                        hitEntity = GetEntityById(unchecked((ushort)shootTargetState.TargetId));
+                        hitEntity = GetEntityById((ushort)shootTargetState.TargetId);
                         hitPosition = shootTargetState.HitPosition;
                     }
 
@@ -475,7 +475,7 @@ namespace TelraRio.Network.Shooting
                     return;
                 }
 
-                if (!fromServer && !IsEntityOfClient(GetEntityById(unchecked((ushort)shootMissState.ShootOwnerId)), client))
+                if (!fromServer && !IsEntityOfClient(GetEntityById((ushort)shootMissState.ShootOwnerId), client))
                 {
                     return;
                 }
@@ -579,7 +579,7 @@ namespace TelraRio.Network.Shooting
                     var resultTargetState = shootState as ShootTargetState;
                     if (resultTargetState != null)
                     {
-                        hitEntity = GetEntityById(unchecked((ushort)resultTargetState.TargetId));
+                        hitEntity = GetEntityById((ushort)resultTargetState.TargetId);
                         hitPosition = resultTargetState.HitPosition;
                     }
 
@@ -588,8 +588,8 @@ namespace TelraRio.Network.Shooting
             }
             else
             {
-                var shootOwner = GetEntityById(unchecked((ushort)shootTargetState.ShootOwnerId));
-                var target = GetEntityById(unchecked((ushort)shootTargetState.TargetId));
+                var shootOwner = GetEntityById((ushort)shootTargetState.ShootOwnerId);
+                var target = GetEntityById((ushort)shootTargetState.TargetId);
 
                 ShootTrace(shootOwner, target, shootTargetState.ShootPosition, shootTargetState.HitPosition, shootTargetState.ShootDirection, shootTargetState.TracerType);
 
@@ -658,7 +658,7 @@ namespace TelraRio.Network.Shooting
                 return;
             }
 
-            var owner = GetEntityById(unchecked((ushort)shootHitState.ShootOwnerId));
+            var owner = GetEntityById((ushort)shootHitState.ShootOwnerId);
             var drawTrace = (owner == null) || (owner != PlayerInteractionsManager.LocalPlayer) || (shootHitState.TracerType == TracerType.Turret);
 
             OnShootHitMessageAction(shootHitState, drawTrace, 1);
@@ -671,8 +671,8 @@ namespace TelraRio.Network.Shooting
 
         private void OnShootHitMessageAction(ShootHitState state, bool drawTrace, float damageMultipler)
         {
-            var owner = GetEntityById(unchecked((ushort)state.ShootOwnerId));
-            var target = GetEntityById(unchecked((ushort)state.TargetId));
+            var owner = GetEntityById((ushort)state.ShootOwnerId);
+            var target = GetEntityById((ushort)state.TargetId);
 
             if (drawTrace)
             {
@@ -723,7 +723,7 @@ namespace TelraRio.Network.Shooting
 
             if (!fromServer && ClientManager.IsServer)
             {
-                if (!IsEntityOfClient(GetEntityById(unchecked((ushort)shootProjectileState.ShootOwnerId)), client))
+                if (!IsEntityOfClient(GetEntityById((ushort)shootProjectileState.ShootOwnerId), client))
                 {
                     return;
                 }
@@ -732,7 +732,7 @@ namespace TelraRio.Network.Shooting
             }
 
             // Attack
-            var owner = GetEntityById(unchecked((ushort)shootProjectileState.ShootOwnerId)) as Player;
+            var owner = GetEntityById((ushort)shootProjectileState.ShootOwnerId) as Player;
             if (owner == null)
             {
                 return;
@@ -977,7 +977,7 @@ namespace TelraRio.Network.Shooting
 
             if (targetId != -1)
             {
-                var entity = GetEntityById(unchecked((ushort)targetId));
+                var entity = GetEntityById((ushort)targetId);
                 if (entity != null)
                 {
                     if (!alreadyShifted.Contains(entity))
