@@ -109,7 +109,19 @@ namespace Backend
             while (true)
             {
                 var context = listener.GetContext();
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    // A client that hung up before its answer was written (it timed out, or its program stopped)
+                    // loses only that answer.
+                    try
+                    {
+                        Handle(context);
+                    }
+                    catch (Exception e) when (e is HttpListenerException || e is IOException)
+                    {
+                        Console.WriteLine("Answer not sent: " + e.Message);
+                    }
+                });
             }
         }
 
