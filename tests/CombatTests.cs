@@ -6,6 +6,7 @@ using TelraRio.Character;
 using TelraRio.Character.CharacterController;
 using TelraRio.Network;
 using TelraRio.Network.Shooting;
+using TelraRio.Vehicle;
 using TelraRio.Weapon;
 using UnityEngine;
 using Xunit;
@@ -150,11 +151,15 @@ public partial class NetworkTests
 
     // A turret built by a player's ability aims at the nearest enemy and shoots it through the server's shots,
     // whose damage the clients see; the clients show the turret, where it aims and its target. An enemy behind a wall
-    // is not taken.
+    // is not taken. The parked jeeps are moved out of the turret's reach, as the shooter may spawn beside one.
     [Fact]
     public void TurretAimsAtTheNearestEnemyAndShootsIt()
     {
         var (_, shooter, b, target) = Duel();
+        foreach (var vehicle in VehiclesManager.Instance.GetUsedVehicles())
+        {
+            vehicle.transform.position += new Vector3(0f, 0f, 100f);
+        }
         var abilities = shooter.Player.GetComponent<AbilityController>();
         abilities.Ability = shooter.AvatarGameObject.GetComponentInChildren<AbilityTurret>();
         abilities.UseAbility();
