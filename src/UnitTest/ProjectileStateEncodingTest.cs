@@ -132,24 +132,21 @@ namespace UnitTest
 		public void RandomCheck()
 		{
 			var projectiles = System.Enum.GetValues(typeof(TelraRio.Weapon.Projectile.Kind));
-			TelraRio.Network.ProjectileState original;
 			TelraRio.Network.ProjectileState decoded;
 
-			TelraRio.Network.ProjectileState actualProjectileState = new TelraRio.Network.ProjectileState();
+			TelraRio.Network.ProjectileState original = new TelraRio.Network.ProjectileState();
 			// Random ids stay within 0 to 255, the same range as the fixed cases.
-			actualProjectileState.Id = (ushort)UnityEngine.Random.Range(0, 256);
-			actualProjectileState.Increment = (byte)UnityEngine.Random.Range(0, 256);
+			original.Id = (ushort)UnityEngine.Random.Range(0, 256);
+			original.Increment = (byte)UnityEngine.Random.Range(0, 256);
 			// The kind is chosen from the enum's actual values, so gaps in the enum values do not
 			// matter here.
-			actualProjectileState.Kind = (TelraRio.Weapon.Projectile.Kind)projectiles.GetValue(UnityEngine.Random.Range(0, projectiles.Length));
-			actualProjectileState.Position = UnitTestHelper.RandomPosition();
-			actualProjectileState.Rotation = UnityEngine.Random.rotationUniform;
-			actualProjectileState.TempId = (byte)UnityEngine.Random.Range(0, 256);
+			original.Kind = (TelraRio.Weapon.Projectile.Kind)projectiles.GetValue(UnityEngine.Random.Range(0, projectiles.Length));
+			original.Position = UnitTestHelper.RandomPosition();
+			original.Rotation = UnityEngine.Random.rotationUniform;
+			original.TempId = (byte)UnityEngine.Random.Range(0, 256);
 			// Each velocity component lies within plus or minus 150, the range covered by the 0.1
 			// tolerance below.
-			actualProjectileState.Velocity = new Vector3(UnityEngine.Random.Range(-150f, 150f), UnityEngine.Random.Range(-150f, 150f), UnityEngine.Random.Range(-150f, 150f));
-
-			original = actualProjectileState;
+			original.Velocity = new Vector3(UnityEngine.Random.Range(-150f, 150f), UnityEngine.Random.Range(-150f, 150f), UnityEngine.Random.Range(-150f, 150f));
 
 			buffer.ResetOffset();
 			TelraRio.Network.DataEncoder.Instance.WriteTo(buffer, original);
