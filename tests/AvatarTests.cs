@@ -43,6 +43,7 @@ public partial class NetworkTests
         Assert.Contains(avatar.AvatarGameObject.transform.position, AvatarManager.Instance.AvatarRespawnPoints.Select(point => point.transform.position));
         Assert.Equal(100f, avatar.Player.Health.Current);
         Assert.True(b.ShowsMatch("avatar " + avatar.Id + " .* hp 100 weapon 0 \\["));
+        Assert.True(a.ShowsMatch("avatar " + avatar.Id + " .* hp 100 weapon 0 "));
         Assert.False(a.Shows("Canvas/DeathPanel/Respawn", 1));
 
         // Back as another character and skin, after the clients confirmed its spawn: every client shows the new model.
